@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Core;
+
+public sealed partial class Chest : XNSprite
+{
+    private static Microsoft.Xna.Framework.Graphics.Texture2D[,] spriteAnimForward;
+    private static Microsoft.Xna.Framework.Graphics.Texture2D[] spriteAnimPieceForward;
+    private static Microsoft.Xna.Framework.Graphics.Texture2D[] spriteAnimPiece;
+    private static List<Microsoft.Xna.Framework.Graphics.Texture2D>[] spriteAnimParticle;
+    private static Microsoft.Xna.Framework.Graphics.Texture2D shadowTexture; 
+    private Core.XNParticleSystem mainParticleSystem;
+    private Core.XNParticleSystem teleportParticleSystem;
+    public ChestState State;
+    public Core.XNPool<Spark> Effects;
+    private GameplayScreen dungeon;
+    public TileSprite Anchor;
+
+    private static XNSprite collisionBarrierSprite;
+
+    private static SoundEffect soundOpenChest;
+    private static SoundEffect soundHitChest;
+    private static SoundEffect soundBreakChest;
+
+    private SoundEffectInstance playerSound;
+    private SoundEffectInstance breakSound;
+
+    private int stageForward;
+    private int healthForward;
+    private int maxHealthForward;
+    public bool IsVariant;
+    private bool queueHighScore;
+
+    public Chest() {
+        // Ten slots hold every piece and particle sprite that one break scatters.
+        this.Effects = new XNPool<Spark>(10);
+        // LoadContent must run before any Chest is built, because both particle systems take the
+        // shared shadow texture here.
+        this.mainParticleSystem = new BloodSpray(Chest.shadowTexture, 50);
+        this.mainParticleSystem.SortLevel = 2;
+        this.teleportParticleSystem = new LongBurstParticles(Chest.shadowTexture, 1);
+        this.teleportParticleSystem.SortLevel = 6;
+        this.SortLevel = 5;
+        this.DepthSort = true;
+    }
+    public static void LoadContent(ContentManager content) {
+        // The tables hold 2 chest types by 3 damage stages. Each name is a base name plus the type
+        // digit and the stage digit.
+        Chest.spriteAnimForward = new Microsoft.Xna.Framework.Graphics.Texture2D[2,3];
+        Chest.spriteAnimPieceForward = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
+
+        Chest.spriteAnimPiece = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
+        Chest.spriteAnimParticle = new List<Microsoft.Xna.Framework.Graphics.Texture2D>[2];
+
+        for (int type = 0; type < 2; type++) {
+            for (int stage = 0; stage < 3; stage++) {
+                Chest.spriteAnimForward[type, stage] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828108) + type.ToString() + stage.ToString());
+            }
+            Chest.spriteAnimPieceForward[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828132) + type.ToString());
+
+            Chest.spriteAnimPiece[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828058) + type.ToString());
+
+            Chest.spriteAnimParticle[type] = new List<Microsoft.Xna.Framework.Graphics.Texture2D>();
+            for (int particle = 0; particle < 3; particle++) {
+                Chest.spriteAnimParticle[type].Add(content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828087) + type.ToString() + particle.ToString()));
+            }
+        }
+        Chest.shadowTexture = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973));
+        Chest.collisionBarrierSprite = new XNSprite(content.Load<Texture2D>(StringResolver.ResolveString(-387828080)));
+        Chest.collisionBarrierSprite.Scale = new Vector2(3, 2);
+        Chest.collisionBarrierSprite.SortLevel = 7;
+
+        Chest.soundOpenChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387827994));
+        Chest.soundHitChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387828023));
+        Chest.soundBreakChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387827936));
+    }
+    public void Reset(GameplayScreen dg, TileSprite rm, bool isTreasureChest) {
+        // A treasure chest uses row 1 of every texture table and a normal chest uses row 0.
+        this.IsVariant = isTreasureChest;
+        if (isTreasureChest)
+        {
+            this.Initialise(Chest.spriteAnimForward[1, 0]);
+        }
+        else
+        {
+            this.Initialise(Chest.spriteAnimForward[0, 0]);
+        }
+        this.dungeon = dg;
+        this.Anchor = rm;
+        this.stageForward = 0; 
+        // Health starts at 18, which puts the stage thresholds at 12 and 6.
+        this.healthForward = 18; 
+        this.maxHealthForward = 18; 
+        this.Effects.Clear();
+        this.teleportParticleSystem.Clear();
+        this.State = ChestState.Initalise;
+        this.Position = this.Anchor.Position;
+        this.Scale = new Vector2(2f, 2f);
+        this.Rotation = 0.0f;
+        this.queueHighScore = false;
+    }
+
+    public void Update(TimeSpan elapsedTime) {
+        foreach (XNPool<Spark>.Node chunk in this.Effects.ActiveNodes) {
+            chunk.Item.Update(elapsedTime);
+        }
+        this.mainParticleSystem.Update(elapsedTime);
+        this.teleportParticleSystem.Update(elapsedTime);
+
+        // Open only sets the flag. The score is shown on the next Update and the flag is cleared,
+        // so it appears once per opening.
+        if (this.queueHighScore) {
+            this.dungeon.HighScore(this.Position, Vector2.One, Color.White);
+            this.queueHighScore = false;
+        }
+    }
+
+    public void Open() {
+        GameScreen.Instance.ShowHelpScreen();
+        this.State = ChestState.Destroy;
+        this.queueHighScore = true;
+        XNSound.Play(Chest.soundOpenChest);
+        SteamManager.Manager.AddStat(PlayerStat.STAT_CHESTSOPENED, 1);
+    }
+
+    public void Hit(int dmg, Vector2 direction) {
+        
+        if (dmg > 0) {
+            this.Position += direction * 2;
+            
+            playerSound = XNSound.PlayIfFinished(playerSound, StringResolver.ResolveString(-387827943), 1f, 0.0f, this.Position, this.dungeon.GetPlayer().Position);
+
+            this.Rotation = XNMath.RandomBetween(-0.05f, 0.05f);
+            float lowerBound;
+            float upperBound;
+
+            // A zero direction has no angle, so the spray covers the full circle instead.
+            if (direction != Vector2.Zero)
+            {
+                // The spray goes back towards the attacker, half a radian either side.
+                float angle = XNMath.AngleFromDirection(-direction);
+                lowerBound = angle - 0.5f; 
+                upperBound = angle + 0.5f;
+            }
+            else
+            {
+                lowerBound = 0;
+                upperBound = MathHelper.TwoPi;
+            }
+
+            this.mainParticleSystem.Add(this.Position, Color.White, Color.White, lowerBound, upperBound);
+        }
+        
+        // Damage is taken even when it is zero or negative; only the knock, sound and spray need a
+        // positive hit.
+        this.healthForward -= dmg;
+        if (this.healthForward <= 0) {
+            this.CreateChunk(direction);
+            
+        } else {
+            int type = (IsVariant ? 1 : 0);
+            // Stage 2 is checked first but needs stage 1, so one blow can advance only one stage.
+            // With 18 health: 12 or less gives stage 1, 6 or less gives stage 2. A hit from 18
+            // straight to 5 shows stage 1, and the next hit shows stage 2.
+            if (this.healthForward <= this.maxHealthForward / 3 && this.stageForward == 1) {
+                // Position, rotation and scale are carried across Initialise so the new stage
+                // keeps this hit's knock and tilt.
+                Vector2 position = this.Position;
+                float rotation = this.Rotation;
+                Vector2 scale = this.Scale;
+                this.Initialise(Chest.spriteAnimForward[type, 2]);
+                this.Position = position;
+                this.Rotation = rotation;
+                this.Scale = scale;
+
+                this.RandomParticle();
+                XNSound.Play(Chest.soundHitChest, 1f, 0, this.Position, this.dungeon.GetPlayer().Position);
+                this.stageForward = 2;
+            } else if (this.healthForward <= this.maxHealthForward / 3 * 2 && this.stageForward == 0) {
+                Vector2 position = this.Position;
+                float rotation = this.Rotation;
+                Vector2 scale = this.Scale;
+                this.Initialise(Chest.spriteAnimForward[type, 1]);
+                this.Position = position;
+                this.Rotation = rotation;
+                this.Scale = scale;
+                this.RandomParticle();
+                XNSound.Play(Chest.soundHitChest, 1f, 0, this.Position, this.dungeon.GetPlayer().Position);
+                this.stageForward = 1;
+            }
+        }
+    }
+
+    private void CreateChunk(Vector2 direction) {
+        // Pieces fly along the blow's direction, one radian either side.
+        float angle = XNMath.AngleFromDirection(direction);
+        float lowerBound = angle - 1f;
+        float upperBound = angle + 1f;
+        int type = (IsVariant ? 1 : 0); //0 for normal chest, 1 for special
+
+        // The two large pieces come out first, so they take pool slots before the small particles.
+        Effects.Get().Item.Initialise(Chest.spriteAnimPieceForward[type],
+            Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
+        Effects.Get().Item.Initialise(Chest.spriteAnimPiece[type],
+            Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
+
+        for (int i = 0; i < Effects.AvailableCount; i++)
+        {
+            Effects.Get().Item.Initialise(
+            Chest.spriteAnimParticle[type][XNMath.Random.Next(Chest.spriteAnimParticle[type].Count - 1)],
+            this.Position, this.Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
+        }
+
+        // In these three dungeons every active piece is greyed to 100,100,100.
+        if (this.dungeon.DungeonType == GameplayScreen.GameState.Snow || this.dungeon.DungeonType == GameplayScreen.GameState.Candy || this.dungeon.DungeonType == GameplayScreen.GameState.Dark)
+        {
+            foreach (XNPool<Spark>.Node node in Effects.ActiveNodes)
+            {
+                node.Item.Colour = new Color(100, 100, 100);
+            }
+        }
+        this.RandomParticle();
+        XNSound.Play(Chest.soundBreakChest, 1f, 0f, this.Position, this.dungeon.GetPlayer().Position);
+        SteamManager.Manager.AddStat(PlayerStat.STAT_CHESTSDESTROYED, 1);
+        // Next(2) gives 0 or 1, so a coin and a gem are equally likely.
+        PooledUnitSprite.SpawnAt(XNMath.Random.Next(2) == 1 ? BeamKind.Coin : BeamKind.Gem, this.Position, 0f, MathHelper.TwoPi, this.dungeon, this.Anchor);
+        this.State = ChestState.Destroy;
+    }
+
+    /// <summary>
+    /// Runs at each stage change and again on breaking, so the hero and enemies can be affected up
+    /// to three times per chest.
+    /// </summary>
+    private void RandomParticle() {
+        // The hero check uses a point a third of the sprite height below the centre.
+        Vector2 position = new Vector2(Position.X, Position.Y + Height / 3f);
+
+        // The hero only needs to be within 200 units of that point.
+        if (Vector2.Distance(position, Hero.Instance.Position) <= 200f)
+        {
+            Hero.Instance.ActivateModeAt(AttackType.Chest, XNMath.GetDirection(Position, Hero.Instance.Position));
+        }
+        for (int i = 0; i < EffectSprite.ActiveEffects.Count; i++)
+        {
+            EffectSprite enemy = EffectSprite.ActiveEffects[i];
+            // Enemies are measured from the chest's own position, not the lowered point. Each one
+            // within 200 units takes 5 damage with a knock of 20.
+            if(enemy.Kind == EffectSprite.EffectKind.Enemy &&
+                Vector2.Distance(Position, enemy.Position) <= 200f)
+            {
+                enemy.Hit(5,XNMath.GetDirection(Position, enemy.Position),20f);
+            }
+        }
+
+        this.teleportParticleSystem.Add(position, Color.White, IsVariant ? Color.Blue : Color.Green);
+        GameScreen.Instance.Vibrate(Hero.Instance.Player, 10.0f, TimeSpan.FromMilliseconds(100.0));
+
+        breakSound = XNSound.PlayIfFinished(breakSound, StringResolver.ResolveString(-387827861), 1f, 1.0f, this.Position, this.dungeon.GetPlayer().Position);
+    }
+
+    public override void Draw(SpriteBatch spriteBatch) {
+        // The body and its barrier are drawn only before destruction. Pieces and particles keep
+        // drawing afterwards so the break can play out.
+        if (this.State == ChestState.Initalise) {
+            // The barrier sits 30 units below the chest's centre.
+            Chest.collisionBarrierSprite.Position = new Vector2(this.Position.X, this.Position.Y + 30);
+            Chest.collisionBarrierSprite.Draw(spriteBatch);
+            base.Draw(spriteBatch);
+        }
+        foreach (XNPool<Spark>.Node chunk in this.Effects.ActiveNodes) {
+            chunk.Item.Draw(spriteBatch);
+        }
+        this.mainParticleSystem.Draw(spriteBatch);
+        this.teleportParticleSystem.Draw(spriteBatch);
+    }
+
+    public sealed partial class Spark : XNSprite {
+        private Microsoft.Xna.Framework.Vector2 velocityForward;
+        private Microsoft.Xna.Framework.Vector2 velocityBackward;
+        private float pi;
+        public bool IsFlipped;
+        private GameplayScreen dungeon;
+        private TileSprite owner;
+
+        public Spark() {
+            this.SortLevel = 8;
+        }
+    }
+
+    public enum ChestState
+    {
+        Initalise,
+        Destroy
+    }
+}

@@ -1,0 +1,364 @@
+using System;
+using Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Audio;
+
+public sealed class BladeEnemy : EffectSprite
+{
+    TimeSpan elapsed;
+    float moveSpeed;
+    TimeSpan directionTimer;
+    TimeSpan chargeTimer;
+    XNSprite flame;
+    Blade[] specialAttack;
+
+    SoundEffect explosionSound;
+    SoundEffect fireDamageSound;
+    SoundEffect flameTanSound;
+    SoundEffectInstance blowUpSoundInstance;
+    SoundEffectInstance damageSoundInstance;
+
+    XNParticleSystem blowUpParticles;
+    bool isCircling;
+
+    public BladeEnemy()
+        : base()
+    {
+
+        #region Animations
+        // Animation set 0 uses 39×48 frames at 0.25 s each and is shown while charging.
+        AddAnimation(XN4DirectionSprite.SpriteView.North, 
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
+            "FIIAFFA", 0.25f, XNAnimationFrameDirection.Advance, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.East, 
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
+            "FECAFFA", 0.25f, XNAnimationFrameDirection.Advance, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.South,
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
+            "FECAFFB", 0.25f, XNAnimationFrameDirection.Advance, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.West,
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
+            "FECCFFE", 0.25f, XNAnimationFrameDirection.Advance, true));
+        // East frames are drawn mirrored. Set 1 gets the same treatment at the end of the region.
+        GetAnimation(XN4DirectionSprite.SpriteView.East, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+
+        // Animation set 1 uses larger 67×76 frames at 0.06 s each and is shown while spinning.
+        AddAnimation(XN4DirectionSprite.SpriteView.North, 
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
+            "FECAFOA", 0.06f, XNAnimationFrameDirection.Advance, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.East, 
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
+            "FECCFOC", 0.06f, XNAnimationFrameDirection.Advance, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.South,
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
+            "FECCFOD", 0.06f, XNAnimationFrameDirection.Advance, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.West, 
+            new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
+            "FECAFOB", 0.06f, XNAnimationFrameDirection.Advance, true));
+        GetAnimation(XN4DirectionSprite.SpriteView.East, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+        #endregion
+
+        Scale = new Vector2(1.3f);
+        SetView(XN4DirectionSprite.SpriteView.North);
+        SetAnimation(0);
+
+        // Three fragments use textures FlameCircle0 to FlameCircle2. Die launches them, and they
+        // are updated and drawn only while dying.
+        specialAttack = new Blade[3];
+        for (int i = 0; i < 3; i++)
+        {
+            specialAttack[i] = new Blade(Content.Load<Texture2D>("Enemies/FlameCircle" + i));
+        }
+
+        flame = new XNSprite(Content.Load<Texture2D>("Enemies/Boss0Hurt"));
+        flame.Scale = new Vector2(1.5f);
+        flame.SortLevel = 2;
+
+        blowUpParticles = new LongBurstParticles(Content.Load<Texture2D>("Enemies/Boss0"), 1);
+        blowUpParticles.SortLevel = 6;
+
+        explosionSound = Content.Load<SoundEffect>("Sounds/BossExplosion");
+        fireDamageSound = Content.Load<SoundEffect>("Sounds/DiveBomberLand");
+        flameTanSound = Content.Load<SoundEffect>("Sounds/BossFlameTan2");
+
+        // Set up Collision radius
+        SetCollisionRadius(new Vector2(Width / 20f), new Vector2(0, 32));
+
+        Stage = 5;
+    }
+
+    public override void OnEnter(GameplayScreen screen, TileSprite tile)
+    {
+        base.OnEnter(screen, tile);
+        // Every timer resets and the boss returns to the charge phase, so a reused instance starts
+        // a fresh cycle.
+        moveSpeed = 0.15f;
+        Variant = 12;   
+        Play(true);
+        elapsed = TimeSpan.Zero;
+        directionTimer = TimeSpan.Zero;
+        isCircling = false;
+        blowUpParticles.Clear();
+        chargeTimer = TimeSpan.Zero;
+    }
+
+    public override void Update(TimeSpan delta)
+    {
+        base.Update(delta);
+
+        // While chasing, the boss alternates between two phases. It charges in place for 2 seconds
+        // with the flame spinning, then bursts, then spins around for 3 seconds dealing contact
+        // damage.
+        if (Kind == EffectKind.Chasing)
+        {
+            if (isCircling)
+            {
+                // Nudges the heading by up to 0.1 radian each frame so the spin wanders instead of
+                // running straight.
+                Offset = XNMath.DirectionFromAngle(
+                    XNMath.AngleFromDirection(Offset)
+                    + XNMath.RandomBetween(-0.1f, 0.1f));
+
+                // moveSpeed is per millisecond: a 16 ms frame moves 0.15 × 16 = 2.4 units, about
+                // 150 units per second.
+                UpdatePosition(Offset * moveSpeed
+                    * (float)delta.Milliseconds);
+
+                directionTimer += delta;
+                // On top of the wobble, a fresh random heading is picked once more than a second
+                // has passed.
+                if (directionTimer.TotalSeconds > 1.0)
+                {
+                    Offset = XNMath.DirectionFromAngle(
+                        XNMath.RandomBetween(0, MathHelper.TwoPi));
+                    directionTimer = TimeSpan.Zero;
+                }
+
+                CheckForCollision();
+
+                elapsed += delta;
+                if (elapsed.TotalSeconds >= 3)
+                {
+                    SetAnimation(0);
+                    elapsed = TimeSpan.Zero;
+                    isCircling = false;
+                    // The charge branch moves the flame every frame, but the flame can be drawn
+                    // before that runs. Placing it here keeps the first charge frame from showing
+                    // it where it was left before the spin.
+                    flame.Position = new Vector2(Position.X, Position.Y - 35);
+                }
+            }
+            else
+            {
+                flame.Position = new Vector2(Position.X, Position.Y - 35);
+                flame.Rotation += 10f * (float)delta.TotalSeconds;
+                elapsed += delta;
+                // The hero is hit with fire only within 200 units of a point a third of the height
+                // below Position. Particles, rumble and sounds play regardless of range.
+                if (elapsed.TotalSeconds >= 2)
+                {
+                    Vector2 centerOfBoss = new Vector2(Position.X, Position.Y + Height / 3f);
+
+                    if (Vector2.Distance(centerOfBoss,
+                          Hero.Instance.Position) <= 200)
+                    {
+                        Hero.Instance.ActivateModeAt(AttackType.Fire, XNMath.GetDirection(Position, Hero.Instance.Position));
+                    }
+                    blowUpParticles.Add(centerOfBoss, Color.White, Color.Black);
+                    GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
+                    XNSound.Play(explosionSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+                    XNSound.Play(flameTanSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+                    SetAnimation(1);
+                    Play(true);
+                    // elapsed restarts here so the 3-second spin is timed from the burst.
+                    elapsed = TimeSpan.Zero;
+                    isCircling = true;
+                }
+            }
+        }
+        else if (Kind == EffectKind.Dying)
+        {
+            // While dying only the fragments move. The particle update below runs in every state,
+            // so a burst already under way still finishes.
+            foreach (Blade a in specialAttack)
+            {
+                a.Update(delta);
+            }
+        }
+
+        blowUpParticles.Update(delta);
+    }
+
+    private void CheckForCollision()
+    {
+        // The contact circle has a 40-unit radius around Position. It is checked every frame of
+        // the spin, so anything still overlapping has its hit method called again each frame.
+        Circle area = new Circle(new Vector2(Position.X, Position.Y), 40f);
+
+        if (Hero.Instance.State != Hero.PlayerState.Dead
+            && XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), area))
+        {
+            Hero.Instance.TakeHit(2, XNMath.GetDirection(Position, Hero.Instance.Position), true);
+        }
+
+        ExplosiveContainer container;
+        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        {
+            container = node.Item;
+            // Only intact crates are struck.
+            if (container.State == ContainerState.Intact
+                && XNMath.CirclesIntersect(container.BoundingCircle(), area))
+            {
+                container.TakeDamage(1, XNMath.GetDirection(Position, container.Position), false);
+            }
+        }
+
+        if (GameWorld.HasTarget
+            && GameWorld.Target.State == TargetState.Ready
+            && XNMath.CirclesIntersect(GameWorld.Target.BoundingCircle(), area))
+        {
+            GameWorld.Target.TakeDamage(1, XNMath.GetDirection(Position, GameWorld.Target.Position));
+        }
+
+        EffectSprite effect;
+        for (int i = 0; i < ActiveEffects.Count; i++)
+        {
+            effect = ActiveEffects[i];
+            // Skips itself and enemies already dying. The others take 1 damage with knockback
+            // speed 10.
+            if (!ReferenceEquals(effect, this)
+                && effect.Kind != EffectKind.Dying
+                && XNMath.CirclesIntersect(effect.BoundingCircle(), area))
+            {
+                effect.TakeDamage(1, XNMath.GetDirection(Position, effect.Position), 10f);
+            }
+        }
+    }
+
+    protected override void Pause(float amount)
+    {
+    }
+
+    public override void OnAnimationChange(AttackType attack, bool knockback)
+    {
+        base.OnAnimationChange(attack, knockback);
+        if (IsActive)
+        {
+            // After any base animation change, an active boss is put back on the spinning set,
+            // index 1.
+            SetAnimation(1);
+        }
+    }
+
+
+    public override DamageResult TakeDamage(int damage, Vector2 knockbackDirection, float knockbackSpeed)
+    {
+        DamageResult result = DamageResult.None;
+        if (isCircling)
+        {
+            // While spinning, hits of 4 or less are ignored and knockback is quartered. Damage 3
+            // becomes 0, damage 5 stays 5, and knockback 10 becomes 2.5.
+            damage = damage > 4 ? damage : 0;
+
+            result = base.TakeDamage(damage, knockbackDirection, knockbackSpeed / 4);
+
+            damageSoundInstance = XNSound.PlayIfFinished(
+                damageSoundInstance,
+                "Swap-02", 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+
+        }
+        else
+        {
+            result = base.TakeDamage(damage, knockbackDirection, knockbackSpeed);
+        }
+
+        if (result == DamageResult.Damaged)
+        { 
+            // The grunt needs a nonzero hit as well as a Damaged result, so hits zeroed while
+            // spinning stay silent.
+            if (damage > 0)
+            {
+                blowUpSoundInstance = XNSound.PlayIfFinished(
+                    blowUpSoundInstance,
+                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, GameWorld.GetClosestPlayer().Position);
+            }
+        }
+
+        return result;
+    }
+
+    public override void Die(Vector2 attackerPosition)
+    {
+        base.Die(attackerPosition);
+
+        float angle;
+        foreach (Blade f in specialAttack)
+        {
+            angle = XNMath.AngleFromDirection(attackerPosition);
+            // Each of the three fragments leaves at a random offset of up to 1 radian, about 57
+            // degrees, either side of the same angle.
+            f.Play(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+        }
+
+        XNSound.Play(fireDamageSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+    }
+
+    public override RectangleF BaseRectangle()
+    {
+        // Footprint is 36 wide and 30 deep, centred on Position.X and running down from
+        // Position.Y.
+        return new RectangleF(
+            Position.X - 18,
+            Position.Y,
+            36,
+            30);
+    }
+
+    public override void Draw(TimeSpan delta, SpriteBatch spriteBatch)
+    {
+        blowUpParticles.Draw(spriteBatch);
+
+        if (Kind == EffectKind.Dying)
+        {
+            foreach (Blade f in specialAttack)
+            {
+                f.Draw(spriteBatch);
+            }
+        }
+        else if(!isCircling)
+        {
+            // The flame shows only during the charge phase.
+            flame.Draw(spriteBatch);
+        }
+        
+        base.Draw(delta, spriteBatch);
+    }
+
+    #region Blade Class
+    /// <summary>
+    /// A simple class for the enemy's special attack.
+    /// </summary>
+    private sealed class Blade : XNSprite
+        {
+        #region Fields
+
+        GameplayScreen screen;
+        TileSprite tile;
+        float rotation;
+        Vector2 direction;
+        bool firing;
+
+        #endregion
+
+        #region Constructor
+
+        public Blade(Texture2D texture)
+            : base(texture)
+        {
+            SortLevel = 7;
+        }
+        #endregion
+        }
+    #endregion
+}

@@ -1,0 +1,249 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Core;
+
+/// <summary>
+/// Alternates every five seconds between a chase in which it takes damage and a faster charge in
+/// which small hits do nothing.
+/// </summary>
+public sealed class FourthBoss
+    : EffectSprite
+{
+	private bool isSummoning;
+	private TimeSpan stateTimer;
+	private TimeSpan phaseTimer;
+	private float moveSpeed;
+	private bool isCharging;
+	private XNParticleSystem explosionParticles;
+	private XNParticleSystem trailParticles;
+	private bool pendingFinish;
+	private bool isHardMode;
+	public FourthBoss()
+	{
+		State = EffectState.Left;
+
+		base.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829192)), new Vector2(61f, 58f), StringResolver.ResolveString(-387826395), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829192)), new Vector2(61f, 58f), StringResolver.ResolveString(-387826371), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829192)), new Vector2(61f, 58f), StringResolver.ResolveString(-387826379), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829192)), new Vector2(61f, 58f), StringResolver.ResolveString(-387826419), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.GetAnimation(SpriteView.Down, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+
+		// Index 1 in each view is the charge animation, chosen by SetAnimation(1).
+		base.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829243)), new Vector2(89f, 69f), StringResolver.ResolveString(-387826459), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829243)), new Vector2(89f, 69f), StringResolver.ResolveString(-387826446), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829243)), new Vector2(89f, 69f), StringResolver.ResolveString(-387826485), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829243)), new Vector2(89f, 69f), StringResolver.ResolveString(-387826496), 0.1f, XNAnimationFrameDirection.Forward, true));
+		base.GetAnimation(SpriteView.Down, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+
+		explosionParticles = new ExplosionParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 1);
+		explosionParticles.SortLevel = 2;
+		trailParticles = new BloodParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 50);
+		trailParticles.SortLevel = 2;
+
+		Stage = 100;
+	}
+	public override void OnActivate(GameplayScreen level, TileSprite block)
+	{
+		base.OnActivate(level, block);
+
+		if (level.hm == GameplayScreen.MenuChoice.Easy)
+		{
+			Variant = 100;
+			isHardMode = false;
+		}
+		else
+		{
+			Variant = 150;
+			isHardMode = true;
+		}
+
+		// Speed is the same on every difficulty.
+		moveSpeed = 0.055f;
+
+		sm(Color.Red, 0.8f, 2f, 2f, 8f, true);
+		Play(true);
+		Settings.SetExcluded(new AttackType[] { AttackType.Slow, AttackType.Stunned, AttackType.Paralyzed, AttackType.Invincible });
+		Scale = new Vector2(2.5f);
+
+		base.SetView(SpriteView.Right);
+
+		isSummoning = true;
+		stateTimer = TimeSpan.Zero;
+
+		Position = block.Position;
+		IsDead = false;
+		pendingFinish = false;
+
+		sm(new Vector2(6f), new Vector2(0f, Height / 6f));
+	}
+	public override void OnUpdate(TimeSpan gameTime)
+	{
+		base.OnUpdate(gameTime);
+
+		if (Kind == EffectKind.Active)
+		{
+			if (isSummoning)
+			{
+				stateTimer += gameTime;
+				if (stateTimer.TotalSeconds >= 0.5)
+				{
+					GameScreen.Instance.ShowItemPick(3);
+
+					stateTimer = TimeSpan.Zero;
+					isSummoning = false;
+				}
+			}
+			else
+			{
+				if (isCharging)
+				{
+					// 0.055 × 2.5 is about 0.14 units per ms, or about 2.2 a frame at 16 ms,
+					// against 0.88 outside the charge.
+					sm(Hero.DirectionToPlayer(Position) * (moveSpeed * 2.5f * (float)gameTime.Milliseconds));
+
+					phaseTimer += gameTime;
+					if (phaseTimer.TotalSeconds > 5.0)
+					{
+						isCharging = false;
+						phaseTimer = TimeSpan.Zero;
+
+						SetAnimation(0);
+						IsDead = false;
+					}
+				}
+				else
+				{
+					sm(Hero.DirectionToPlayer(Position) * (moveSpeed * gameTime.Milliseconds));
+
+					phaseTimer += gameTime;
+					if (phaseTimer.TotalSeconds > 5.0)
+					{
+						isCharging = true;
+						phaseTimer = TimeSpan.Zero;
+
+						SetAnimation(1);
+						// IsDead follows the charge here: it is set when the charge starts and
+						// cleared when the charge ends.
+						IsDead = true;
+					}
+				}
+
+				trailParticles.Add(new Vector2(Position.X, Position.Y - 10f), Color.Black, Color.Black, -0.5f, 0.5f);
+			}
+		}
+		else if (IsReady && pendingFinish)
+		{
+			stateTimer += gameTime;
+			if (stateTimer.TotalSeconds >= 1.0)
+			{
+				Owner.nr(false);
+
+				pendingFinish = false;
+			}
+		}
+
+		explosionParticles.Update(gameTime);
+		trailParticles.Update(gameTime);
+	}
+	public override DamageResult ApplyHit(int damage, Vector2 origin, float knock)
+	{
+		DamageResult result = DamageResult.None;
+
+		// While charging, only hits above 3 do damage; the rest become 0 with half the knockback,
+		// so 2 gives 0 and 4 gives 4.
+		if (damage > 3 || !isCharging)
+			result = base.ApplyHit(damage, origin, knock);
+		else
+			result = base.ApplyHit(0, origin, knock * 0.5f);
+
+		// Every hit outside the charge calls Owner with Options and a count that is one higher
+		// when damage is above 1.
+		if (!isCharging)
+		{
+			// This compares with Hard exactly, while isHardMode is true for any choice but Easy.
+			// On Hard, about one hit in three takes this branch.
+			if (Owner.hm == GameplayScreen.MenuChoice.Hard && XNMath.Random.Next(3) == 1)
+				Owner.nr(Options, (damage > 1) ? 2 : 1);
+			else
+				Owner.nq(Options, (damage > 1) ? 3 : 2);
+		}
+
+		return result;
+	}
+	protected override void OnCollision(CollisionKind weaponType)
+	{
+		// Collisions are handled only while charging.
+		if (isCharging)
+		{
+			base.OnCollision(weaponType);
+
+			// A sweep that meets the charging boss also hits every other active enemy overlapping
+			// it, for 1 with knockback 10.
+			if (weaponType == CollisionKind.Sweep)
+			{
+				for (int i = 0; i < ActiveEffects.Count; i++)
+				{
+					EffectSprite enemy = ActiveEffects[i];
+					if (enemy != this && enemy.Kind == EffectKind.Active)
+					{
+						if (BoundingRectangle().Intersects(enemy.BoundingRectangle()))
+						{
+							enemy.ApplyHit(1, XNMath.GetDirection(Position, enemy.Position), 10f);
+						}
+					}
+				}
+			}
+		}
+	}
+	public override void __n2b3fa65b07b0e9623dedbdf0(Vector2 loot)
+	{
+		base.__n2b3fa65b07b0e9623dedbdf0(loot);
+
+		explosionParticles.Add(Position);
+
+		// Every LightSprite within 500 units that is not inactive and has not flashed takes 1
+		// damage.
+		Circle circle = new Circle(Position, 500f);
+		foreach (XNPool<LightSprite>.Node node in Owner.jz.ActiveNodes)
+		{
+			LightSprite enemy = node.Item;
+			if (enemy.State != EffectSprite.EffectKind.Inactive)
+			{
+				if (enemy.HasFlashed == false)
+				{
+					if (XNMath.CirclesIntersect(enemy.BoundingCircle(), circle))
+					{
+						enemy.TakeDamage(1, XNMath.GetDirection(Position, enemy.Position));
+					}
+				}
+			}
+		}
+
+		//loot
+		ParticleSystem2.Spawn(Particle.ParticleKind.Star, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Heart, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+
+		XNMusic.Instance.Stop(true);
+
+		// OnUpdate calls Owner.nr(false) a second after IsReady.
+		pendingFinish = true;
+
+		if (isHardMode)
+			SteamManager.Manager.bnp(Achievement.ACH_BOSS4_HARD);
+		else
+			SteamManager.Manager.bnp(Achievement.ACH_BOSS4);
+	}
+	public override RectangleF BaseRectangle()
+	{
+		// A fixed 140 × 130 box centred on Position, not scaled by Scale.
+		return new RectangleF(Position.X - 70f, Position.Y - 65f, 140f, 130f);
+	}
+	public override void Draw(TimeSpan gameTime, SpriteBatch spriteBatch)
+	{
+		base.Draw(gameTime, spriteBatch);
+
+		explosionParticles.Draw(spriteBatch);
+		trailParticles.Draw(spriteBatch);
+	}
+}

@@ -1,0 +1,823 @@
+using System;
+using System.Globalization;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+using Core;
+
+
+sealed class GameScreen : XNScreen
+{
+    public static GameScreen Instance;
+
+    ContentManager content;
+    Rectangle boardBounds;
+    Random random = new Random((int)DateTime.Now.Ticks);
+    GameTime lastGameTime;
+
+    Texture2D greyBox;
+    Texture2D redBox;
+    Texture2D iconHeroUsed;
+    Texture2D iconHeroRolled;
+
+    XNSprite gemSprite;
+    XNTextE gemAmountText;
+
+    Texture2D[] iconAbility;
+    Texture2D iconAbilityEmpty;
+    Texture2D whitePixel;
+
+    float lineScale;
+    float lineLoop;
+
+    public bool ShowTokens;
+
+    bool showWhiteOverlay;
+    bool whiteOverlayOut;
+    bool showDungeonOverlay;
+
+    float whiteOverlayMove;
+    float whiteOverlayT;
+
+    bool shiftVibrationOn;
+    float shiftVibrationPower;
+    TimeSpan shiftVibrationDuration;
+
+    bool showUnknownTileReminder = false;
+    float unknownTileReminderT = 0f;
+    Color unknownTileReminderColourTemp;
+    Color unknownTileReminderColour;
+
+    GameplayScreen logicEnumerator;
+
+    RenderTarget2D FBOSprites;
+    RenderTarget2D FBOMenus;
+    BlendState blendState;
+    RenderTarget2D FBOFill;
+
+    XNTextE fullscreenMessage;
+    public bool HasHint;
+    public bool SoundEnabled = true;
+    public bool IsTimeAttack;
+    public bool TimerRunning;
+
+    XNTextE orbText;
+    XNTextE orbQuestionText;
+    TimeSpan orbTime;
+
+    XNText sampleNum;
+    XNText sampleText;
+    XNText sampleNum2;
+
+    public PromptScreen ItemDialog;
+    public StartMenuScreen ResultsView;
+    IntroScreen2 introScreen;
+    AnimatedBackdropScreen backdropScreen;
+    CountdownScreen helpScreen;
+    LevelIntroScreen levelIntroScreen;
+    ContinuePromptScreen continueScreen;
+    ChoicePopupScreen chestScreen;
+    TimedSpriteScreen confirmScreen;
+    ResultPopupScreen resultScreen;
+    MessagePopupScreen messageScreen;
+
+    Texture2D bagGraphic;
+    Texture2D healthGraphic;
+    Texture2D soundGraphic;
+    Texture2D specialGraphic;
+    Texture2D rewardGraphic;
+    Texture2D trapGraphic;
+    Texture2D enemyGraphic;
+    Texture2D noteGraphic;
+    Texture2D extraGraphic;
+    Texture2D choiceYesGraphic;
+    Texture2D choiceNoGraphic;
+    Texture2D[] itemGraphics;
+    Texture2D[] itemPickGraphics;
+    Texture2D[] itemPickAltGraphics;
+    Texture2D chestItemGraphic;
+    Texture2D shopGraphic;
+    Texture2D tipGraphic;
+    Texture2D mapGraphic;
+    Texture2D coinGraphic;
+    Texture2D keyGraphic;
+    Texture2D exitGraphic;
+
+    SoundEffect choiceSoundEffect;
+    SoundEffect soundDialogSoundEffect;
+
+
+    public GameScreen(bool isTimeAttack)
+    {
+        // The most recently constructed screen becomes the shared instance.
+        Instance = this;
+        IsTimeAttack = isTimeAttack;
+    }
+
+    public override void Initialise()
+    {
+        shiftVibrationOn = false;
+        showUnknownTileReminder = false;
+
+        // Multiply blend: the result is source colour times destination colour, and the old
+        // destination contributes nothing else. Drawing FBOSprites with this scales the frame by
+        // the ground pass, so a clear value of 80 leaves about 80/255, or 31%, of the brightness
+        // where no ground was drawn.
+        blendState = new BlendState();
+        blendState.AlphaSourceBlend = Blend.DestinationColor;
+        blendState.ColorSourceBlend = Blend.DestinationColor;
+        blendState.AlphaDestinationBlend = Blend.Zero;
+        blendState.ColorDestinationBlend = Blend.Zero;
+
+        lineLoop = 1f;
+
+        base.Initialise();
+    }
+
+    public override void UnloadContent()
+    {
+        MediaPlayer.Stop();
+    }
+
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+        lastGameTime = gameTime;
+
+        if (IsActive)
+        {
+            if (IsTimeAttack && TimerRunning)
+            {
+                orbTime -= gameTime.ElapsedGameTime;
+                // Minutes is the minutes part, not the total, so the text turns red only in the
+                // final ten seconds, e.g. at 0:10, but not at 1:05.
+                if (orbTime.Minutes == 0 && orbTime.Seconds <= 10)
+                {
+                    orbText.Colour = Color.Red;
+                    orbQuestionText.Colour = Color.Red;
+                }
+                // Clamped before the text is built so the display stops at 00:00 and never shows
+                // negative parts.
+                if (orbTime.TotalSeconds <= 0)
+                {
+                    orbTime = TimeSpan.Zero;
+                    ShowGameOver(Hero.Instance.ShotController.GetScore());
+                }
+                // Both parts are zero-padded to two digits, e.g. 65 seconds left gives "01:" and
+                // "05".
+                orbText.Text = (orbTime.Minutes > 9) ? orbTime.Minutes.ToString() + ":" : "0" + orbTime.Minutes.ToString() + ":";
+                orbQuestionText.Text = (orbTime.Seconds > 9) ? orbTime.Seconds.ToString() : "0" + orbTime.Seconds.ToString();
+            }
+
+            logicEnumerator.UpdateBoard(gameTime.ElapsedGameTime);
+
+            UpdateWhiteOverlay(gameTime);
+            UpdateShiftVibration(gameTime);
+            UpdateHighlightTile(gameTime);
+        }
+    }
+
+    public override void HandleInput()
+    {
+        logicEnumerator.Move();
+
+        PlayerIndex pausePlayerIndex;
+        if (XNInput.IsNewKeyPress(Keys.Escape, Hero.Instance.Player, out pausePlayerIndex) ||
+             XNInput.IsNewButtonPress(Buttons.Start, Hero.Instance.Player, out pausePlayerIndex))
+        {
+            // The pause menu goes to whichever pad or keyboard pressed the button.
+            ScreenManager.AddScreen(new PauseMenuScreen(), pausePlayerIndex);
+        }
+    }
+
+    public void StartFade()
+    {
+        showWhiteOverlay = true;
+        showDungeonOverlay = true;
+        whiteOverlayT = 0;
+    }
+
+    public void StartFadeOut()
+    {
+        whiteOverlayOut = true;
+        whiteOverlayT = 0;
+    }
+
+    private void UpdateWhiteOverlay(GameTime gameTime)
+    {
+        if (showWhiteOverlay)
+        {
+            // The rate is 5 per second, so the bars take 0.2 s. SmoothStep clamps its amount, so
+            // whiteOverlayMove stays between 0 and 100 px.
+            whiteOverlayT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            whiteOverlayMove = MathHelper.SmoothStep(0, 100, whiteOverlayT);
+            if (whiteOverlayT >= 1f)
+            {
+                showWhiteOverlay = false;
+            }
+        }
+        else if (whiteOverlayOut)
+        {
+            whiteOverlayT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            whiteOverlayMove = MathHelper.SmoothStep(100, 0, whiteOverlayT);
+            if (whiteOverlayT >= 1f)
+            {
+                whiteOverlayOut = false;
+                // The HUD stays hidden until the bars have fully withdrawn.
+                showDungeonOverlay = false;
+            }
+        }
+    }
+
+    private void UpdateShiftVibration(GameTime gameTime)
+    {
+        if (shiftVibrationOn)
+        {
+            shiftVibrationDuration -= gameTime.ElapsedGameTime;
+            if (shiftVibrationDuration.TotalSeconds <= 0.0)
+            {
+                shiftVibrationOn = false;
+            }
+        }
+    }
+
+    public void Vibrate(PlayerIndex controllingPlayer, float intensity, TimeSpan duration)
+    {
+        // Timed mode gets neither screen shake nor rumble.
+        if (IsTimeAttack) return;
+        shiftVibrationPower = intensity;
+        shiftVibrationDuration = duration;
+        shiftVibrationOn = true;
+        // Rumble is always at full strength. The intensity only sets the screen shake offset.
+        XNInput.Vibrate(controllingPlayer, duration, 1f);
+    }
+
+    public void StopVibration()
+    {
+        shiftVibrationOn = false;
+        XNInput.StopVibrate(null);
+    }
+
+    private void UpdateHighlightTile(GameTime gameTime)
+    {
+        if (showUnknownTileReminder)
+        {
+            // The colour is taken before T advances, so the first frame shows the full flash
+            // colour. The flash ends once the lerped alpha reads 0, about 0.2 s at 5 per second.
+            unknownTileReminderColour = Color.Lerp(unknownTileReminderColourTemp, Color.Transparent, unknownTileReminderT);
+            unknownTileReminderT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (unknownTileReminderColour.A == 0)
+            {
+                showUnknownTileReminder = false;
+                unknownTileReminderT = 0f;
+            }
+        }
+    }
+
+    //actions
+    public void StartFlash(Color colour)
+    {
+        // T is not reset here, so a flash started during another keeps the current progress with
+        // the new colour.
+        unknownTileReminderColourTemp = colour;
+
+        showUnknownTileReminder = true;
+    }
+
+    public void ShowHint(string text, Vector2 position)
+    {
+        fullscreenMessage.Initialise(text, position, 0f, new Vector2(0.5f), Color.White, XNTextAlignment.Centre);
+        fullscreenMessage.ButtonScale = 0.3f;
+        HasHint = true;
+    }
+
+    public void HideHint()
+    {
+        HasHint = false;
+    }
+
+    //screens
+    public void ShowItemDialog(int item)
+    {
+        // The item number is 1-based: item 1 shows itemGraphics[0] and unlocks achievement value
+        // 16.
+        ItemDialog.SetDisplayGraphic(itemGraphics[item - 1], false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+        SteamManager.Manager.UnlockAchievement((Achievement)(16 + (item - 1)));
+    }
+
+    public void ShowConfirmScreen()
+    {
+        ScreenManager.AddScreen(confirmScreen, ControllingPlayer);
+    }
+
+    public void ShowGameOver(int score)
+    {
+        // The snapshot must exist before SetScore hands FBOFill to the result screen.
+        PrintBoard();
+        ScreenManager.AddScreen(resultScreen, ControllingPlayer);
+        // The score is set after the screen is added to the manager.
+        resultScreen.SetScore(score, FBOFill);
+        XNMusic.Instance.Stop(true);
+    }
+
+    public void ShowBagDialog()
+    {
+        ItemDialog.SetDisplayGraphic(bagGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowHealthDialog()
+    {
+        ItemDialog.SetDisplayGraphic(healthGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowChoiceDialog(bool yes)
+    {
+        ItemDialog.SetDisplayGraphic(yes ? choiceYesGraphic : choiceNoGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+        XNSound.Play(choiceSoundEffect);
+    }
+
+    public void ShowSoundDialog()
+    {
+        // When SoundEnabled is false, this dialog is skipped entirely, not just silenced.
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(soundGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+        XNSound.Play(soundDialogSoundEffect);
+    }
+
+    public void ShowSpecialDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(specialGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowRewardDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(rewardGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowTrapDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(trapGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowEnemyDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(enemyGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowHelpScreen()
+    {
+        ScreenManager.AddScreen(helpScreen, ControllingPlayer);
+        // State is reset after the screen is added.
+        helpScreen.ResetState();
+    }
+
+    public void ShowLevelIntro(int level)
+    {
+        ScreenManager.AddScreen(levelIntroScreen, ControllingPlayer);
+        levelIntroScreen.SetLevel(level);
+        XNMusic.Instance.Stop(true);
+    }
+
+    public void ShowNoteDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(noteGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowSummary()
+    {
+        ScreenManager.AddScreen(ResultsView, ControllingPlayer);
+        ResultsView.Refresh();
+    }
+
+    public void ShowStats()
+    {
+        ScreenManager.AddScreen(backdropScreen, ControllingPlayer);
+        backdropScreen.Start();
+    }
+
+    public void ShowOptions(bool reset)
+    {
+        ScreenManager.AddScreen(continueScreen, ControllingPlayer);
+        continueScreen.ResetScreen(reset);
+    }
+
+    public void ShowItemPick(int item)
+    {
+        if (logicEnumerator.Choice == GameplayScreen.MenuChoice.Alternate)
+        {
+            // Unlike ShowItemDialog, this item index is 0-based.
+            introScreen.ShowWithBackdrop(itemPickAltGraphics[item]);
+        }
+        else
+        {
+            introScreen.ShowWithBackdrop(itemPickGraphics[item]);
+        }
+        ScreenManager.AddScreen(introScreen, ControllingPlayer);
+    }
+
+    public void ShowChestItem()
+    {
+        introScreen.ShowWithBackdrop(chestItemGraphic);
+        ScreenManager.AddScreen(introScreen, ControllingPlayer);
+    }
+
+    public void ShowChest()
+    {
+        ScreenManager.AddScreen(chestScreen, ControllingPlayer);
+        SteamManager.Manager.UnlockAchievement(Achievement.ACH_GOLDCHEST);
+    }
+
+    public void ShowScore(string playerText, string killer, bool knew)
+    {
+        ScreenManager.AddScreen(messageScreen, ControllingPlayer);
+        messageScreen.ShowMessage(playerText, killer, knew);
+        // A rank of r unlocks the achievement with value r - 1, e.g. rank 3 unlocks value 2. A
+        // rank of 0 unlocks nothing.
+        if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) > 0)
+        {
+            SteamManager.Manager.UnlockAchievement((Achievement)(SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) - 1));
+        }
+    }
+
+    public void ShowShopDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(shopGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowTipDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(tipGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowMapDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(mapGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowCoinDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(coinGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowKeyDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(keyGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowExitDialog()
+    {
+        if (!SoundEnabled)
+        {
+            return;
+        }
+        ItemDialog.SetDisplayGraphic(exitGraphic, false);
+        ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
+    }
+
+    public void ShowLevelComplete(int level)
+    {
+        XNScreenManager screenManager = ScreenManager;
+        PlayerIndex? controllingPlayer = ControllingPlayer;
+        XNScreen[] screens = new XNScreen[1];
+        screens[0] = new SplashScreen(level);
+        TypedTextLoadingScreen.TransitionTo(screenManager, controllingPlayer, screens);
+        // A champion escape returns early, so this call never also unlocks ACH_ESCAPE. Level 0
+        // unlocks neither.
+        if (logicEnumerator.ChampionEscape)
+        {
+            SteamManager.Manager.UnlockAchievement(Achievement.ACH_ESCAPE_CHAMPION);
+            return;
+        }
+        if (level > 0)
+        {
+            SteamManager.Manager.UnlockAchievement(Achievement.ACH_ESCAPE);
+        }
+    }
+
+    public void StepBoard()
+    {
+        logicEnumerator.NextLogicState();
+    }
+
+    /// <summary>
+    /// Renders one still frame of the board into FBOFill for the result screen. It uses zero
+    /// elapsed time, no shake and no ScaleMatrix, and has a darker empty-ground clear (50) than the
+    /// live view (80).
+    /// </summary>
+    private void PrintBoard()
+    {
+        SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+        Matrix transform = logicEnumerator.GetCamera().GetTransformation();
+
+        //GROUND
+        ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
+        if (logicEnumerator.DarkBackground)
+            ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
+        else
+            ScreenManager.GraphicsDevice.Clear(new Color(50, 50, 50));
+
+        spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
+        logicEnumerator.DrawGround(spriteBatch);
+        spriteBatch.End();
+
+        ScreenManager.GraphicsDevice.SetRenderTarget(FBOFill);
+        ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
+        ScreenManager.GraphicsDevice.Clear(Color.Black);
+
+        spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
+        XNSpriteBase.StartSortedDrawing();
+        logicEnumerator.Draw(TimeSpan.Zero, spriteBatch);
+        XNSpriteBase.EndSortedDrawing();
+        spriteBatch.End();
+
+        spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null);
+        spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
+        spriteBatch.End();
+
+        // Restores the back buffer and the real viewport so the next Draw does not render into
+        // FBOFill.
+        ScreenManager.GraphicsDevice.SetRenderTarget(null);
+        ScreenManager.GraphicsDevice.Viewport = ScreenManager.ActualViewport;
+        ScreenManager.GraphicsDevice.Clear(Color.Black);
+    }
+
+    public override void Draw(GameTime gameTime)
+    {
+        //if another screen is shown, don't advance the board
+        TimeSpan elapsedTime = gameTime.ElapsedGameTime;
+        // Any screen above this one, such as a pop-up or the pause menu, freezes board animation
+        // by passing zero elapsed time to the board draw.
+        if (ScreenManager.GetScreens().Length > 1)
+        {
+            elapsedTime = TimeSpan.Zero;
+        }
+
+        SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+
+        //Render sprites
+        Matrix transform = logicEnumerator.GetCamera().GetTransformation();
+
+        // The glow pass is built from the camera transform before the shake offset is added below,
+        // so the glow layer does not shake while ground and sprites do.
+        if (logicEnumerator.UsingDragonsEye || logicEnumerator.HeroArmsEye)
+        {
+            ScreenManager.GraphicsDevice.SetRenderTarget(FBOMenus);
+            ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
+            ScreenManager.GraphicsDevice.Clear(Color.Black);
+
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
+            logicEnumerator.DrawGlow(spriteBatch);
+            spriteBatch.End();
+        }
+
+        if (shiftVibrationOn)
+        {
+            // Each axis gets a random offset in [-power, power] every frame, e.g. a power of 4
+            // moves the view up to 4 units either way.
+            transform.Translation += new Vector3((float)(XNMath.Random.NextDouble() * shiftVibrationPower * 2.0 - shiftVibrationPower), (float)(XNMath.Random.NextDouble() * shiftVibrationPower * 2.0 - shiftVibrationPower), 0.0f);
+        }
+
+        //GROUND
+        ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
+        if (logicEnumerator.DarkBackground)
+            ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
+        else
+            ScreenManager.GraphicsDevice.Clear(new Color(80, 80, 80));
+
+        spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
+        logicEnumerator.DrawGround(spriteBatch);
+        spriteBatch.End();
+
+        ScreenManager.GraphicsDevice.SetRenderTarget(null);
+        ScreenManager.GraphicsDevice.Viewport = ScreenManager.ActualViewport;
+        ScreenManager.GraphicsDevice.Clear(Color.Black);
+
+        //DRAW NORMAL
+        spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform * ScreenManager.ScaleMatrix);
+        XNSpriteBase.StartSortedDrawing();
+
+        logicEnumerator.Draw(elapsedTime, spriteBatch);
+
+        XNSpriteBase.EndSortedDrawing();
+        // The hint is drawn inside the camera-transformed batch, so its position moves with the
+        // board view.
+        if (HasHint)
+            fullscreenMessage.Draw(spriteBatch);
+        spriteBatch.End();
+
+        spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
+
+        spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
+
+        if (logicEnumerator.UsingDragonsEye || logicEnumerator.HeroArmsEye)
+        {
+            // FBOMenus was cleared to black before the additive glow, so multiplying it in turns
+            // every area without glow black.
+            spriteBatch.Draw(FBOMenus, FBOMenus.Bounds, Color.White);
+        }
+
+        spriteBatch.End();
+
+        // The HUD uses only the scale matrix, so coordinates here are in the fixed 1280x720
+        // layout.
+        spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
+
+        if (!showDungeonOverlay)
+        {
+            if (!Hero.Instance.IsInCutscene)
+            {
+                if (!IsTimeAttack)
+                {
+                    for (int a = 0; a < Hero.Instance.MaxLives; a++)
+                    {
+                        float lineAlpha = 1f;
+                        Color boxColour = Color.Red;
+                        // On the last life every red box pulses its scale between 1 and 2.5 at 5
+                        // per second and turns white above 2. Grey boxes always draw at scale 1.
+                        if (Hero.Instance.Lives == 1)
+                        {
+                            lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            if (lineScale >= 2.5f)
+                                lineLoop = -5f;
+                            else if (lineScale <= 1f)
+                                lineLoop = 5f;
+
+                            lineAlpha = lineScale;
+                            if (lineScale >= 2f)
+                                boxColour = Color.White;
+
+                        }
+                        else if (a == Hero.Instance.Lives - 1)
+                        {
+                            lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            if (lineScale >= 1.5f)
+                                lineLoop = -1f;
+                            else if (lineScale <= 1f)
+                                lineLoop = 1f;
+
+                            lineAlpha = lineScale;
+                        }
+
+                        // Boxes 0 to 9 form the first row, 32 px apart. Later boxes wrap to a
+                        // second row 32 px lower, e.g. box 12 sits at Left + 64, Top + 32.
+                        if (a < 10)
+                        {
+                            if (a < Hero.Instance.Lives)
+                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, boxColour, 0f, new Vector2(11, 10), lineAlpha, SpriteEffects.None, 0);
+                            else
+                                spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
+                        }
+                        else
+                        {
+                            if (a < Hero.Instance.Lives)
+                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), lineAlpha, SpriteEffects.None, 0);
+                            else
+                                spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
+                        }
+                    }
+
+                    if (ShowTokens)
+                    {
+                        gemSprite.Draw(spriteBatch);
+                        // Invariant grouping, e.g. 12345 shows as "12,345" in any culture.
+                        gemAmountText.Text = SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS).ToString("#,0", CultureInfo.InvariantCulture);
+                        gemAmountText.Draw(spriteBatch);
+                    }
+
+                    if (Hero.Instance.Combo > 0)
+                    {
+                        // Always ten slots, filled from the right 25 px apart. A combo above 10
+                        // shows all ten filled.
+                        for (int a = 0; a < 10; a++)
+                        {
+                            if (a < Hero.Instance.Combo)
+                            {
+                                spriteBatch.Draw(
+                                iconHeroRolled,
+                                new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
+                                null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
+                            }
+                            else
+                            {
+                                spriteBatch.Draw(
+                                iconHeroUsed,
+                                new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
+                                null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    sampleNum.Text = Hero.Instance.ShotController.GetScore().ToString("#,0", CultureInfo.InvariantCulture);
+                    sampleNum.Draw(spriteBatch);
+                    sampleText.Draw(spriteBatch);
+                    // The step is shown 1-based.
+                    sampleNum2.Text = (logicEnumerator.TutorialStep + 1).ToString();
+                    sampleNum2.Draw(spriteBatch);
+                }
+
+                if (Hero.Instance.Abilities.Count > 0)
+                {
+                    int xCount = 0;
+                    foreach (Hero.Ability h in Hero.Instance.Abilities)
+                    {
+                        int _h = (int)h;
+                        spriteBatch.Draw(
+                            iconAbility[_h],
+                            new Vector2(boardBounds.Left - 10 + (xCount * 55), boardBounds.Bottom + 20 - iconAbility[_h].Height),
+                            null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
+                        xCount++;
+                    }
+                    // One empty slot follows the last ability while fewer than ten are held.
+                    if (xCount < 10)
+                        spriteBatch.Draw(
+                        iconAbilityEmpty,
+                        new Vector2(boardBounds.Left - 10 + (xCount * 55), boardBounds.Bottom + 20 - iconAbilityEmpty.Height),
+                        null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
+                }
+            }
+
+            // The flash covers the whole 1280x720 layout, even during cutscenes.
+            if (showUnknownTileReminder)
+                spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, 720), unknownTileReminderColour);
+        }
+        else
+        {
+            // Letterbox bars grow from the top and bottom edges, e.g. at 100 the top bar covers 0
+            // to 100 and the bottom bar covers 620 to 720.
+            spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, (int)whiteOverlayMove), Color.Black);
+            spriteBatch.Draw(whitePixel, new Rectangle(0, 720 - (int)whiteOverlayMove, 1280, (int)whiteOverlayMove), Color.Black);
+        }
+
+        // The timer is drawn even while the fade bars hide the rest of the HUD.
+        if (IsTimeAttack)
+        {
+            orbText.Draw(spriteBatch);
+            orbQuestionText.Draw(spriteBatch);
+        }
+
+        spriteBatch.End();
+    }
+}

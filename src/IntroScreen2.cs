@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+public sealed class IntroScreen2 : XNScreen
+{
+    XNSprite _image;
+    bool _isFading;
+    float _opacity;
+    float _fadeAmount;
+    float _pulseMin;
+    float _pulseMax;
+    TimeSpan _elapsed;
+    XNTextE _prompt;
+    public IntroScreen2()
+    {
+        IsPopup = true;
+        _image = new XNSprite();
+        // The prompt text is picked once, from the input type preferred at construction.
+        _prompt = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ?
+            "Please press the A button to continue." :
+            "Please press the space bar to continue.", Vector2.Zero,
+            new Vector2(.7f), Color.White, XNTextAlignment.Centre);
+    }
+    public override void Initialise()
+    {
+        // The image is centred in the safe area.
+        _image.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
+        _opacity = 1f;
+        _fadeAmount = 0f;
+        _pulseMin = 0.9f;
+        _pulseMax = 1.1f;
+        // While _isFading is set, input is ignored and the prompt is hidden.
+        _isFading = true;
+        _elapsed = TimeSpan.Zero;
+    }
+    public void ShowWithBackdrop(Texture2D Texture)
+    {
+        _image.Initialise(Texture);
+        XNMusic.Instance.Play(@"Sounds/BossMusic2", false);
+        // Playback starts at position 14, not at the beginning.
+        XNMusic.Instance.Song.Position = 14f;
+    }
+    public override void HandleInput()
+    {
+        PlayerIndex playerIndex;
+        if (!_isFading)
+        {
+            // && binds tighter than ||, so menu select always counts. Space counts only when the
+            // keyboard is preferred.
+            if (XNInput.IsMenuSelect(ControllingPlayer, out playerIndex) ||
+                XNInput.PreferredInputType == InputType.Keyboard &&
+                XNInput.IsNewKeyPress(Keys.Space, ControllingPlayer, out playerIndex)
+                )
+            {
+                ExitScreen();
+            }
+        }
+    }
+    public override void Draw(GameTime GameTime)
+    {
+        // Darkening is capped at 175 so the screen underneath stays partly visible.
+        ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 175f));
+        var spriteBatch = ScreenManager.SpriteBatch;
+        spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
+            SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
+        _image.Draw(spriteBatch);
+        if (!_isFading)
+        {
+            _prompt.Draw(spriteBatch);
+        }
+        spriteBatch.End();
+    }
+}

@@ -1,0 +1,411 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using Core;
+using System;
+
+public sealed partial class PatrolEnemy : global::EffectSprite
+{
+    private PatrolEnemy.EffectSprite[] legs;
+
+    #region IdleSearching Members
+
+    private float speed;
+    private float rotationSpeed;
+
+    private bool spinning;
+    private bool resting;
+    private bool searching;
+
+    private bool charging;
+
+    private TimeSpan chargeTime;
+    private TimeSpan spinTime;
+
+    private TimeSpan searchTime;
+    private TimeSpan patrolTime;
+
+    #endregion
+
+    SoundEffect bossLeap;
+    SoundEffect bossHit;
+    SoundEffectInstance bossHitInstance;
+
+    public PatrolEnemy() :base()
+    {
+        AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Visual/bossUp"), new Vector2(39, 57), "back_idle", 0.1f, XNAnimationFrameDirection.Up, true));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Visual/bossSide"), new Vector2(42, 56), "right_idle", 0.1f, XNAnimationFrameDirection.Up, true));
+        AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Visual/bossDown"), new Vector2(40, 54), "front_idle", 0.1f, XNAnimationFrameDirection.Up, true));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Visual/bossSide"), new Vector2(42, 56), "left_idle", 0.1f, XNAnimationFrameDirection.Up, true));
+
+        // Left and Right share the side texture. Right is the mirrored copy.
+        GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+
+        AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeUp"), new Vector2(44, 80), "back_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDiagonalUp"), new Vector2(74, 49), "right_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
+        AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDown"), new Vector2(40, 74), "front_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDiagonalUp"), new Vector2(74, 49), "left_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
+
+        GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+
+        Scale = new Vector2(1.3f, 1.3f);
+
+        SetView(SpriteView.Back);
+        // Index 0 is the looping idle set and index 1 the spin set, because each view's animations
+        // were added in that order.
+        SetAnimation(0);
+
+        legs = new EffectSprite[3];
+        for (int i = 0; i < 3; i++)
+        {
+            legs[i] = new EffectSprite(Content.Load<Texture2D>("Visual/leg" + i.ToString()));
+        }
+
+        bossLeap = Content.Load<SoundEffect>("Sound/bossLeap");
+        bossHit = Content.Load<SoundEffect>("Sound/bossHit");
+
+        SetCollisionRectangleOffset(new Vector2(Width / 20f, Width / 20f), new Vector2(0, 32));
+
+        Stage = 5;
+    }
+
+    public override void Start(GameplayScreen level, TileSprite tile)
+    {
+        base.Start(level, tile);
+        speed = 0.1f;
+        rotationSpeed = 1f;
+        Variant = 12;
+        Play(true);
+
+        #region IdleSearching Members
+
+        // Clearing every timer and flag makes a restarted enemy begin in plain patrol.
+        chargeTime = TimeSpan.Zero;
+        spinTime = TimeSpan.Zero; 
+        searchTime = TimeSpan.Zero;
+        patrolTime = TimeSpan.Zero;
+
+        spinning = false;
+        resting = false;
+        searching = false;
+        charging = false;
+
+        #endregion
+    }
+
+    public override void Update(TimeSpan elapsedTime)
+    {
+        base.Update(elapsedTime);
+
+        if(Kind == EffectKind.Active && IsPaused)
+        {
+            if(spinning)
+            {
+                if(!resting)
+                {
+                    if (AnimationController.IsFinished)
+                    {
+                        SpawnLasers();
+                        resting = true;
+                        spinTime = TimeSpan.Zero;
+                        XNSound.Play(bossLeap, 1, -1, Position, Owner.GetPlayer().Position);
+                    }
+                }
+                else
+                {
+                    spinTime += elapsedTime;
+                    if(spinTime.TotalSeconds > 0.1f)
+                    {
+                        SetAnimation(0);
+                        spinning = false;
+                        resting = false;
+                        spinTime = TimeSpan.Zero;
+                    }
+                }
+
+                // Leap thrust is applied only while the rest timer is still under 0.01 s, which is
+                // normally just the frame the spin ends, since that step sets resting and zeroes
+                // spinTime first. It uses elapsedTime.Milliseconds (0–999), so a 16 ms frame adds
+                // Offset * 16.
+                if(AnimationController.IsFinished && spinTime.TotalSeconds < 0.01f)
+                {
+                    AddVelocity(Offset * (rotationSpeed * elapsedTime.Milliseconds));
+                }
+            }
+            else if(charging)
+            {
+                chargeTime += elapsedTime;
+                // Charging lasts 0.5 s, then the heading flips and normal movement resumes.
+                if (chargeTime.TotalSeconds >= 0.5f)
+                {
+                    charging = false;
+                    chargeTime = TimeSpan.Zero;
+                    Offset = -Offset;
+                }
+            }
+            else
+            {
+                patrolTime += elapsedTime;
+                if (searching)
+                {
+                    searchTime += elapsedTime;
+                    // A search lasts 2 s of searchTime. After that the enemy goes back to Patrol.
+                    if (searchTime.TotalSeconds >= 2)
+                    {
+                        searching = false;
+                    }
+                    else
+                    {
+                        // spinTime is shared: here it counts the 0.15 s between spins, and while
+                        // resting it counts the 0.1 s pause. Both paths zero it when they finish.
+                        spinTime += elapsedTime;
+                        if (spinTime.TotalSeconds >= 0.15f)
+                        {
+                            // Animation 1 was added without looping, so
+                            // AnimationController.IsFinished turns true when the spin plays out.
+                            SetAnimation(1);
+                            spinTime = TimeSpan.Zero;
+                            spinning = true;
+                        }
+                        else
+                        {
+                            // Each frame nudges the heading by up to ±0.1 rad so the search path
+                            // wanders.
+                            Offset = XNMath.DirectionFromAngle(
+                                XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+
+                           // At speed 0.1 a 16 ms frame adds Offset * 1.6.
+                           AddVelocity(Offset * speed * elapsedTime.Milliseconds);
+
+                            // A new random heading is picked every 0.5 s of patrolTime, both while
+                            // searching and when the AI reports Idle.
+                            if (patrolTime.TotalSeconds > 0.5f)
+                            {
+                                Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                                patrolTime = TimeSpan.Zero;
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    Patrol(elapsedTime);
+                    // chargeTime grows only while plain patrolling. It acts as a cooldown: AI
+                    // contact needs more than 1 s of it and a hit needs more than 0.5 s before
+                    // searching starts.
+                    chargeTime += elapsedTime;
+                }
+            }
+        }
+        else if(Kind == EffectKind.Dying)
+        {
+            // Legs are updated and drawn only while dying.
+            foreach (EffectSprite leg in legs)
+            {
+                leg.Update(elapsedTime);
+            }   
+        }
+    }
+
+    protected override void Patrol(float time)
+    {
+        // Base patrol movement is suppressed while spinning or charging so it does not fight the
+        // leap or retreat.
+        if (!spinning && !charging)
+        {
+            base.Patrol(time);
+        }
+    }
+
+    public override void OnWall(AttackType direction, bool mapCheck)
+    {
+        base.OnWall(direction, mapCheck);
+        if (IsActive)
+        {
+            // Hitting a wall cancels every mode and returns to the idle animation.
+            spinning = false;
+            charging = false;
+            searching = false;
+            SetAnimation(0);
+        }
+    }
+
+    protected override void AIActions(CollisionKind ai)
+    {
+        base.AIActions(ai);
+
+        if (ai != CollisionKind.Idle)
+        {
+            if (!searching && chargeTime.TotalSeconds > 1d)
+            {
+                searchTime = TimeSpan.Zero;
+                searching = true;
+                chargeTime = TimeSpan.Zero;
+            }
+        }
+        else
+        {
+            if (patrolTime.TotalSeconds > 0.5f)
+            {
+                Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                patrolTime = TimeSpan.Zero;
+            }
+        }
+    }
+
+    public override DamageResult ActivateDamage(int damage, Vector2 direction, float force)
+    {
+        DamageResult result = DamageResult.Fired;
+
+        result = base.ActivateDamage(damage, direction, force);
+
+        if (result == DamageResult.Normal)
+        {
+            if (damage > 0)
+            {
+                // The returned instance is stored so the next hit passes it back in. Pitch varies
+                // randomly between 0.1 and 0.2.
+                bossHitInstance = XNSound.PlayIfFinished(bossHitInstance, "Sound/bossHit", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
+            }                    
+        }
+
+        // This check runs whatever result the base returned, so any damage call can start a search
+        // once chargeTime passes 0.5 s. Setting charging too means the enemy first moves on its
+        // current heading for 0.5 s, then reverses it.
+        if (!searching && chargeTime.TotalSeconds > 0.5f)
+        {
+            searchTime = TimeSpan.Zero;
+            searching = true;
+            chargeTime = TimeSpan.Zero;
+            charging = true;
+            patrolTime = TimeSpan.Zero;
+        }
+
+        return result;
+    }
+
+    public override void Die(Vector2 direction)
+    {
+        base.Die(direction);
+
+        foreach (EffectSprite leg in legs)
+        {
+            // Each leg flies off within ±1 rad of the death direction.
+            float floatAngle = XNMath.AngleFromDirection(direction);
+            leg.Activate(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+        }
+
+        XNSound.Play(bossHit, 1, 0, Position, Owner.GetPlayer().Position);
+    }
+
+    private void SpawnLasers()
+    {
+        Circle attackArea = new Circle();
+
+        // The strike circle has radius 20, centred 50 px from Position along the axis the current
+        // view selects.
+        switch (View)
+        {
+            case SpriteView.Forward:
+                attackArea = new Circle(new Vector2(Position.X, Position.Y - 50), 20);
+                break;
+            case SpriteView.Left:
+                attackArea = new Circle( new Vector2(Position.X + 50, Position.Y ), 20);
+                break;
+            case SpriteView.Back:
+                attackArea = new Circle(new Vector2(Position.X, Position.Y + 50), 20);
+                break;
+            case SpriteView.Right:
+                attackArea = new Circle(new Vector2(Position.X - 50, Position.Y), 20);
+                break;
+        }
+
+        // A dodging hero is never hit. The hero takes 2 damage, while helpers and enemies take 1.
+        if (Hero.Instance.State != Hero.PlayerState.Dodging)
+        {
+            //Damage Player
+            if (XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), attackArea))
+            {
+                Hero.Instance.TakeHit(2, XNMath.GetDirection(Position, Hero.Instance.Position), true);
+            }
+        }
+
+        foreach (var n in Owner.Minions.ActiveNodes)
+        {
+            ExplosiveContainer m = n.Item;
+            if (m.State == MinionState.Following)
+            {
+                if (XNMath.CirclesIntersect(m.BoundingCircle(), attackArea))
+                {
+                    m.Hurt(1, XNMath.GetDirection(Position, m.Position), false);
+                }
+            }
+        }
+
+        if (Owner.Companion_Active)
+        {
+            if (Owner.Companion.Status == MinionState.Following)
+            {
+                var c = Owner.Companion;
+                if (XNMath.CirclesIntersect(c.BoundingCircle(), attackArea))
+                {
+                    c.Hurt(1, XNMath.GetDirection(Position, c.Position));
+                }
+            }
+        }
+
+        for (int i = 0; i < ActiveEffects.Count; i++)
+        {
+            global::EffectSprite e = ActiveEffects[i];
+            // Casting to object makes this a reference check, so the enemy never strikes itself.
+            if ((object)e != this)
+            {
+                if (e.Kind != EffectKind.Dying)
+                {
+                    if (XNMath.CirclesIntersect(e.BoundingCircle(), attackArea))
+                    {
+                        e.ActivateDamage(1, XNMath.GetDirection(Position, e.Position), 10);
+                    }
+                }
+            }
+        }
+    }
+
+    public override RectangleF BaseRectangle()
+    {
+        // This is 36 px wide, centred on X, and 30 px tall below Position.Y.
+        return new RectangleF(Position.X - 18, Position.Y, 36, 30);
+    }
+
+    public override void Draw(TimeSpan elapsedTime, SpriteBatch spriteBatch)
+    {
+        base.Draw(elapsedTime, spriteBatch);
+
+        if (Kind == EffectKind.Dying)
+        {
+            foreach (EffectSprite leg in legs)
+            {
+                leg.Draw(spriteBatch);
+            }
+        }
+    }
+
+    #region Nested Leg Class
+
+    private sealed partial class EffectSprite : XNSprite
+    {
+        private GameplayScreen level;
+        private TileSprite content;
+        private Vector2 speed;
+        private float rotationSpeed;
+
+        private bool isKilling;
+
+        public EffectSprite( Texture2D texture) : base(texture)
+        {
+            SortLevel = 7;
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,64 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Core;
+
+public sealed class PressStartScreen : XNScreen {
+    private XNSprite logo;
+    private bool introPlaying;
+    private float scale;
+    private float alpha;
+    private float minScale;
+    private float maxScale;
+    private TimeSpan elapsed;
+    private XNTextE prompt;
+
+    public PressStartScreen() {
+        this.logo = new XNSprite();
+        // The prompt text is chosen once at construction from the preferred input type. It does
+        // not change if the input type changes later.
+        this.prompt = new XNTextE(((XNInput.PreferredInputType == InputType.Gamepad) ? StringResolver.ResolveString(-387828502) : StringResolver.ResolveString(-387828603)), new Vector2(0f), new Vector2(0.7f), Color.White, XNTextAlignment.LeftMiddle);
+    }
+
+    public override void Initialise() {
+        this.logo.Initialise(this.ScreenManager.Game.Content.Load<Texture2D>(StringResolver.ResolveString(-387828221)));
+        // The logo is centred in the safe area rather than in the full viewport.
+        this.logo.Position = new Vector2((float) this.ScreenManager.SafeArea.Center.X, (float) this.ScreenManager.SafeArea.Center.Y);
+        this.scale = 1f;
+        this.alpha = 0f;
+        this.minScale = 0.9f;
+        this.maxScale = 1.1f;
+        // While introPlaying is true, input is ignored and the prompt is hidden.
+        this.introPlaying = true;
+        this.elapsed = TimeSpan.Zero;
+        XNSound.Play(this.ScreenManager.Game.Content.Load<SoundEffect>(StringResolver.ResolveString(-387828127)));
+        base.Initialise();
+    }
+
+    public override void HandleInput() {
+        PlayerIndex playerIndex;
+        // Space counts as a start press only when the keyboard is the preferred input, in addition
+        // to the usual menu select.
+        if (!this.introPlaying && (XNInput.IsMenuSelect(this.ControllingPlayer, out playerIndex) || (XNInput.PreferredInputType == InputType.Keyboard && XNInput.IsNewKeyPress(Keys.Space, this.ControllingPlayer, out playerIndex)))) {
+            TypedTextLoadingScreen.TransitionTo(this.ScreenManager, this.ControllingPlayer, new XNScreen[] {
+                        new MainMenuScreen()
+                    });
+        }
+    }
+
+    public override void Draw(GameTime gameTime) {
+        // The fade is capped at 175 of 255, so the screen underneath stays partly visible behind
+        // the logo.
+        this.ScreenManager.FadeBackBufferToBlack((int) MathHelper.Min((float) base.TransitionAlpha, 175f));
+        SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
+        spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, this.ScreenManager.ScaleMatrix);
+        this.logo.Draw(spriteBatch);
+        if (!this.introPlaying) {
+            this.prompt.Draw(spriteBatch);
+        }
+        spriteBatch.End();
+    }
+}

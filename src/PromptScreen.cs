@@ -1,0 +1,92 @@
+using System;
+
+using Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+public sealed class PromptScreen : XNScreen
+{
+    protected XNSprite iconSprite;
+    protected bool inputLocked;
+
+    private float counter;
+    private float counter2;
+    private float colourChangeFactor;
+    private float minimumColourChange;
+    private TimeSpan timer;
+
+    private bool keyboard;
+
+    private XNTextE continueMessage;
+
+    public PromptScreen()
+    {
+        IsPopup = true;
+
+        // Create sprite
+        iconSprite = new XNSprite();
+
+        // Create continue message
+        continueMessage = new XNTextE(XNInput.PreferredInputType == InputType.Controller ? StringResolver.ResolveString(-387828502) : StringResolver.ResolveString(-387828603), Vector2.Zero, new Vector2(0.7f), Color.White, XNTextAlignment.Right);
+    }
+
+    public override void Initialise()
+    {
+        // Position sprite to middle of the screen
+        iconSprite.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
+
+        counter = 1f;
+        counter2 = 0.0f;
+        colourChangeFactor = 0.9f;
+        minimumColourChange = 1.1f;
+        inputLocked = true;
+        timer = TimeSpan.Zero;
+    }
+
+    /// <summary>
+    /// Set separately from Initialise. A true keyboard flag hides the continue text and ignores
+    /// continue input.
+    /// </summary>
+    public void InitialiseBackground(Texture2D background, bool keyboard)
+    {
+        iconSprite.Initialise(background);
+        this.keyboard = keyboard;
+    }
+
+    public override void HandleInput()
+    {
+        PlayerIndex player;
+
+        if (!inputLocked && !keyboard)
+        {
+            // Check for return to continue gameplay
+            if (XNInput.IsMenuSelect(ControllingPlayer, out player) || (XNInput.PreferredInputType == InputType.KeyboardMouse && XNInput.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Space, ControllingPlayer, out player)))
+            {
+                ExitScreen();
+            }
+        }
+    }
+
+    public override void Draw(GameTime gameTime)
+    {
+        // Alpha is capped at 175, so the screen behind stays partly visible even when fully
+        // transitioned in.
+        ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 175f));
+
+        SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+
+        spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
+
+
+        // Draw sprite
+        iconSprite.Draw(spriteBatch);
+
+        // Draw continue message
+        if (!inputLocked && !keyboard)
+        {
+            continueMessage.Draw(spriteBatch);
+        }
+
+        spriteBatch.End();
+    }
+}

@@ -1,0 +1,171 @@
+using EasyStorage;
+using Microsoft.Xna.Framework;
+using System;
+using System.IO;
+using Core;
+
+public sealed partial class SettingsStorage
+{
+	/// <summary>
+	/// Static and shared. If no save device is set, neither Load2 branch runs and every field keeps
+	/// its default (zero, false).
+	/// </summary>
+	public static SettingsStorage.SettingsData Settings;
+
+	private static XNScreenManager m_parentScreenManager;
+
+	public static IAsyncSaveDevice saveDevice;
+
+	private static string FileName = "settings.cfg";
+
+	private static string ContainerName = "com.brarora.diehardsfml";
+
+	/// <summary>
+	/// Created once, then reused by every Load2 and Save2 call.
+	/// </summary>
+	private static FileAction SaveDel;
+
+	private static FileAction LoadDel;
+
+	// set loading
+	public static void Load2(XNScreenManager parentScreenManager) {
+		// Does nothing until the device is ready. When the file exists the read is handed to the
+		// device, so Settings are filled by Load rather than before this returns.
+		m_parentScreenManager = parentScreenManager;
+
+		// async open save
+		// only if save device is working
+		if (saveDevice != null) {
+
+			try {
+				if (saveDevice.IsReady) {
+					if (saveDevice.FileExists( ContainerName, FileName ) ) {
+						// open base file
+						saveDevice.Load( ContainerName, FileName, LoadDel ?? (LoadDel = Load) );
+					} else {
+						// No file yet: apply defaults and write them so the file exists on the
+						// next start. Keep this list the same as the one in the catch.
+						Settings.MusicVolume = 0.5f;
+						Settings.MusicVolumeSaved = 0.6f;
+						Settings.ReturnToTitle = true;
+						Settings.GamepadVibration = false;
+						Settings.AutoReload = true;
+						Settings.AutoPause = false;
+						Settings.AutoAim = 0;
+						Settings.RegenHealth = false;
+						Settings.FullScreen = true;
+						Settings.Resolution = new Point(1280, 720);
+						Settings.ShowFrameRate = true;
+						Save2();
+					}
+				}
+			} catch {
+				// Any exception falls back to the same defaults and tries to save them.
+				Settings.MusicVolume = 0.5f;
+				Settings.MusicVolumeSaved = 0.6f;
+				Settings.ReturnToTitle = true;
+				Settings.GamepadVibration = false;
+				Settings.AutoReload = true;
+				Settings.AutoPause = false;
+				Settings.AutoAim = 0;
+				Settings.RegenHealth = false;
+				Settings.FullScreen = true;
+				Settings.Resolution = new Point(1280, 720);
+				Settings.ShowFrameRate = true;
+				Save2();
+			}
+
+		}
+	}
+
+	/// <summary>
+	/// Does nothing when the device is missing or not ready, and any save error is swallowed.
+	/// </summary>
+	public static void Save2() {
+		// only if save device is working
+		if (saveDevice != null) {
+
+			try {
+				if (saveDevice.IsReady) {
+					// save settings
+					saveDevice.Save( ContainerName, FileName, SaveDel ?? (SaveDel = Save) );
+				}
+			} catch {
+			}
+
+		}
+	}
+
+	// use this to make read-in easier
+	private static void Load(System.IO.Stream stream) {
+
+		// One value per line, in exactly the order Save writes them. A shorter file makes ReadLine
+		// return null and the Parse throw.
+		using (var reader = new StreamReader(stream)) {
+			// load options
+			Settings.MusicVolume = float.Parse( reader.ReadLine() );
+			Settings.MusicVolumeSaved = float.Parse(reader.ReadLine());
+			Settings.ReturnToTitle = bool.Parse(reader.ReadLine());
+			Settings.GamepadVibration = bool.Parse(reader.ReadLine());
+			Settings.AutoReload = bool.Parse(reader.ReadLine());
+			Settings.AutoPause = bool.Parse(reader.ReadLine());
+			Settings.AutoAim = int.Parse(reader.ReadLine());
+			Settings.RegenHealth = bool.Parse(reader.ReadLine());
+
+			if (bool.Parse(reader.ReadLine()))
+				Settings.FullScreen = true;
+
+			// Resolution is stored as "X,Y", e.g. "1280,720".
+			string[] arrString = reader.ReadLine().Split(',');
+			Settings.Resolution = new Point(int.Parse(arrString[0]), int.Parse(arrString[1]));
+			Settings.ShowFrameRate = bool.Parse(reader.ReadLine());
+		}
+
+	}
+
+	// use this to make read-in easier
+	private static void Save(System.IO.Stream stream) {
+
+		// Disposing the writer flushes it and closes the stream.
+		using ( var writer = new StreamWriter(stream) ) {
+			// save options
+			writer.WriteLine( Settings.MusicVolume );
+			writer.WriteLine( Settings.MusicVolumeSaved );
+			writer.WriteLine( Settings.ReturnToTitle );
+			writer.WriteLine( Settings.GamepadVibration );
+			writer.WriteLine( Settings.AutoReload );
+			writer.WriteLine( Settings.AutoPause );
+			writer.WriteLine( Settings.AutoAim );
+			writer.WriteLine( Settings.RegenHealth );
+			writer.WriteLine( Settings.FullScreen );
+			writer.WriteLine( Settings.Resolution.X + "," + Settings.Resolution.Y );
+			writer.WriteLine( Settings.ShowFrameRate );
+		}
+
+	}
+
+	public partial struct SettingsData
+	{
+		private float m_musicVolume;
+
+		private float m_musicVolumeSaved;
+
+		private bool m_gamepadVibration;
+
+		private bool m_autoPause;
+
+		private bool m_autoReload;
+
+		private bool m_regenHealth;
+
+		private int m_autoAim;
+
+		private bool m_returnToTitle;
+
+		private bool m_fullScreen;
+
+		private Point m_resolution;
+
+		private bool m_showFrameRate;
+	}
+}
