@@ -181,7 +181,7 @@ public sealed class MainGame : Microsoft.Xna.Framework.Game
 	/// </summary>
 	/// <param name="sender">Sender.</param>
 	/// <param name="args">Arguments.</param>
-	protected override void OnExiting (object sender, EventArgs args)
+	protected override void OnExiting (object sender, ExitingEventArgs args)
 	{
 		// Steam is shut down before the base exit handling runs.
 		SteamManager.Shutdown ();

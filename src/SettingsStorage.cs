@@ -167,5 +167,27 @@ public sealed partial class SettingsStorage
 		private Point m_resolution;
 
 		private bool m_showFrameRate;
+
+		public float MusicVolume { get { return m_musicVolume; } set { m_musicVolume = value; } }
+
+		public float MusicVolumeSaved { get { return m_musicVolumeSaved; } set { m_musicVolumeSaved = value; } }
+
+		public bool GamepadVibration { get { return m_gamepadVibration; } set { m_gamepadVibration = value; } }
+
+		public bool AutoPause { get { return m_autoPause; } set { m_autoPause = value; } }
+
+		public bool AutoReload { get { return m_autoReload; } set { m_autoReload = value; } }
+
+		public bool RegenHealth { get { return m_regenHealth; } set { m_regenHealth = value; } }
+
+		public int AutoAim { get { return m_autoAim; } set { m_autoAim = value; } }
+
+		public bool ReturnToTitle { get { return m_returnToTitle; } set { m_returnToTitle = value; } }
+
+		public bool FullScreen { get { return m_fullScreen; } set { m_fullScreen = value; } }
+
+		public Point Resolution { get { return m_resolution; } set { m_resolution = value; } }
+
+		public bool ShowFrameRate { get { return m_showFrameRate; } set { m_showFrameRate = value; } }
 	}
 }

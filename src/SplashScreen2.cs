@@ -45,7 +45,7 @@ sealed class SplashScreen2 : XNScreen
 
         sprOverlay = content.Load<Texture2D>("LevelTransition");
         sprShield = new XNAnimatedSprite();
-        sprShield.CurrentAnimation.Initialise(content.Load<Texture2D>("Shield"), new Vector2(320), "Shield", 0.2f, XNAnimationFrameDirection.Right, false);
+        sprShield.CurrentAnimation.Initialise(content.Load<Texture2D>("Shield"), new Vector2(320), "Shield", 0.2f, XNAnimationFrameDirection.Forward, false);
         // Centred horizontally, 50 pixels above the vertical centre.
         sprShield.Position = new Vector2(ScreenManager.Viewport.Width / 2, ScreenManager.Viewport.Height / 2 - 50);
         sprShield.Scale = new Vector2(.8f);
