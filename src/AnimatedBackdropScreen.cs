@@ -38,7 +38,7 @@ sealed class AnimatedBackdropScreen : XNScreen
                                          new Vector2(58, 49),
                                          StringResolver.ResolveString(-387826715), 
                                          (float)0.05, 
-                                         XNAnimationFrameDirection.Right, 
+                                         XNAnimationFrameDirection.Forward, 
                                          true);
         boss.Scale = new Vector2(5);
         // Starts at x = -Width, just past the left edge, at y 360 in the scaled space.

@@ -10,13 +10,13 @@ public sealed class AnimatedEnemy : EffectSprite
     public AnimatedEnemy()
     {
         AddAnimation(SpriteView.Down,
-            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_f"), new Vector2(37, 60), "front standing", 0.1f, XNAnimationFrameDirection.Forwards, true));
+            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_f"), new Vector2(37, 60), "front standing", 0.1f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Left,
-            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_r"), new Vector2(40, 49), "right standing", 0.1f, XNAnimationFrameDirection.Forwards, true));
+            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_r"), new Vector2(40, 49), "right standing", 0.1f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Right,
-            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_l"), new Vector2(35, 47), "left standing", 0.1f, XNAnimationFrameDirection.Forwards, true));
+            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_l"), new Vector2(35, 47), "left standing", 0.1f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Up,
-            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_r"), new Vector2(40, 49), "back standing", 0.1f, XNAnimationFrameDirection.Forwards, true));
+            new XNAnimation(Content.Load<Texture2D>("Chars/playerF_r"), new Vector2(40, 49), "back standing", 0.1f, XNAnimationFrameDirection.Forward, true));
 
         // The Left view reuses the playerF_r sheet, flipped.
         GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;

@@ -36,8 +36,8 @@ public sealed class Blinker : XNAnimatedSprite
     }
     public void Attach(GameplayScreen screen, TileSprite tile, float angle)
     {
-        this.Animations[0].Initialise(frameTexture1, new Vector2(80, 101), StringResolver.ResolveString(-387817961), 0.1f, XNAnimationFrameDirection.Horizontal, false);
-        this.Animations[1].Initialise(frameTexture2, new Vector2(80, 101), StringResolver.ResolveString(-387817875), 0.1f, XNAnimationFrameDirection.Horizontal, false);
+        this.Animations[0].Initialise(frameTexture1, new Vector2(80, 101), StringResolver.ResolveString(-387817961), 0.1f, XNAnimationFrameDirection.Forward, false);
+        this.Animations[1].Initialise(frameTexture2, new Vector2(80, 101), StringResolver.ResolveString(-387817875), 0.1f, XNAnimationFrameDirection.Forward, false);
         this.SetAnimation(1);
         isLit = false;
         // Placed 20 units out from the tile along the angle.

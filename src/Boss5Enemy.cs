@@ -51,24 +51,24 @@ public sealed class Boss5Enemy : EffectSprite
         : base()
     {
         State = EffectState.Boss;
-        AddAnimation(SpriteView.South, new XNAnimation(
+        AddAnimation(SpriteView.Down, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E"),
                      new Vector2(43f,48f), "SF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.West, new XNAnimation(
+        AddAnimation(SpriteView.Left, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E_Side"),
                      new Vector2(46f,40f), "WF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.North, new XNAnimation(
+        AddAnimation(SpriteView.Up, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E"),
                      new Vector2(43f,48f), "NF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.East, new XNAnimation(
+        AddAnimation(SpriteView.Right, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E_Side"),
                      new Vector2(46f,40f), "EF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        GetAnimation(SpriteView.West, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-        SetView(SpriteView.South);
+        GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+        SetView(SpriteView.Down);
         SetAnimation(0);
         _trailParticles = new NavyFlashSystem(Content.Load<Texture2D>(@"Sprites/Enemies/Part2"), 50);
         _trailParticles.SortLevel = 6;
@@ -115,7 +115,7 @@ public sealed class Boss5Enemy : EffectSprite
             _spawnInterval = 7;
             _hardMode = true;
         }
-        SetView(SpriteView.South);
+        SetView(SpriteView.Down);
         SetAnimation(0);
         Play(true);
         SetIndicatorProperties(Color.Green,

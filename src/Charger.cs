@@ -31,33 +31,33 @@ public sealed class Charger : EffectSprite
     public Charger()
     {
         AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Left_Idle"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387826395), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826395), 0.2f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Right_Idle"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387826371), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826371), 0.2f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Down_Idle"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387826379), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826379), 0.2f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Right_Idle"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387826419), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826419), 0.2f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Left_Run"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828971), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828971), 0.05f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Right_Run"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828902), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828902), 0.05f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Down_Run"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828854), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828854), 0.05f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Right_Run"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828861), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828861), 0.05f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Left_Run_Fuse"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828749), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828749), 0.2f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Right_Run_Fuse"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828701), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828701), 0.2f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Down_Run_Fuse"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828718), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828718), 0.2f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Bomber/Bomber_Right_Run_Fuse"), new Vector2(63, 68),
-            StringResolver.ResolveString(-387828629), 0.2f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387828629), 0.2f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         Scale = new Vector2(1.6f);

@@ -25,13 +25,13 @@ public sealed class ChargingEnemy2 : EffectSprite
 
     public ChargingEnemy2()
     {
-        AddAnimation(SpriteView.Front, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningFront", 0.15f, XNAnimationFrameDirection.LeftToRight));
-        AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningBack", 0.15f, XNAnimationFrameDirection.LeftToRight));
-        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningSideRight", 0.15f, XNAnimationFrameDirection.LeftToRight));
-        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningSideLeft", 0.15f, XNAnimationFrameDirection.LeftToRight));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningFront", 0.15f, XNAnimationFrameDirection.Forward));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningBack", 0.15f, XNAnimationFrameDirection.Forward));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningSideRight", 0.15f, XNAnimationFrameDirection.Forward));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Images/Enemies/ShotGunner"), new Vector2(23, 24), "ShotGunnerWarningSideLeft", 0.15f, XNAnimationFrameDirection.Forward));
         // The left view is drawn mirrored.
         GetAnimation(SpriteView.Left).SpriteEffect = SpriteEffects.FlipHorizontally;
-        SetView(SpriteView.Front);
+        SetView(SpriteView.Down);
         SetAnimation(0);
 
         Scale = new Vector2(2.5f);

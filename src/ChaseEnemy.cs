@@ -32,32 +32,32 @@ public sealed class ChaseEnemy : EffectSprite
     public ChaseEnemy()
     {
         // Setup animations
-        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/stillAnim"), new Vector2(37, 52), "idle", 0.1f, XNAnimationFrameDirection.Horizontal, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/stillAnim"), new Vector2(37, 52), "idle", 0.1f, XNAnimationFrameDirection.Forward, true));
         // Each block of four AddAnimation calls adds one animation per view, and block order gives
         // the index SetAnimation takes: 0 walking, 1 lunge wind-up, 2 attack stance, 3 charge.
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/bushAnim"), new Vector2(40, 51), "idle", 0.1f, XNAnimationFrameDirection.Horizontal, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/rewindAnim"), new Vector2(35, 49), "idle", 0.1f, XNAnimationFrameDirection.Horizontal, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/bushAnim"), new Vector2(40, 51), "attack", 0.1f, XNAnimationFrameDirection.Horizontal, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/bushAnim"), new Vector2(40, 51), "idle", 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/rewindAnim"), new Vector2(35, 49), "idle", 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/bushAnim"), new Vector2(40, 51), "attack", 0.1f, XNAnimationFrameDirection.Forward, true));
         // Left reuses the Right texture and is drawn mirrored; the same holds for each later
         // block.
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramEndAnim"), new Vector2(44, 80), "idle", 0.5f, XNAnimationFrameDirection.Horizontal, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramHorAnim"), new Vector2(74, 49), "idle", 0.5f, XNAnimationFrameDirection.Horizontal, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramEndAnim"), new Vector2(40, 74), "idle", 0.5f, XNAnimationFrameDirection.Horizontal, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramHorAnim"), new Vector2(74, 49), "attack", 0.5f, XNAnimationFrameDirection.Horizontal, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramEndAnim"), new Vector2(44, 80), "idle", 0.5f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramHorAnim"), new Vector2(74, 49), "idle", 0.5f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramEndAnim"), new Vector2(40, 74), "idle", 0.5f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramHorAnim"), new Vector2(74, 49), "attack", 0.5f, XNAnimationFrameDirection.Forward, false));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleAnim"), new Vector2(37, 50), "idle", 0.5f, XNAnimationFrameDirection.Horizontal, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleHorAnim"), new Vector2(40, 49), "idle", 0.5f, XNAnimationFrameDirection.Horizontal, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleAnim"), new Vector2(35, 47), "idle", 0.5f, XNAnimationFrameDirection.Horizontal, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleHorAnim"), new Vector2(40, 49), "attack", 0.5f, XNAnimationFrameDirection.Horizontal, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleAnim"), new Vector2(37, 50), "idle", 0.5f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleHorAnim"), new Vector2(40, 49), "idle", 0.5f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleAnim"), new Vector2(35, 47), "idle", 0.5f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/idleHorAnim"), new Vector2(40, 49), "attack", 0.5f, XNAnimationFrameDirection.Forward, false));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "idle", 0.06f, XNAnimationFrameDirection.Horizontal, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "idle", 0.06f, XNAnimationFrameDirection.Horizontal, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "idle", 0.06f, XNAnimationFrameDirection.Horizontal, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "attack", 0.06f, XNAnimationFrameDirection.Horizontal, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "idle", 0.06f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "idle", 0.06f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "idle", 0.06f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Graphics/EnemyPlantA/ramStillAnim"), new Vector2(67, 76), "attack", 0.06f, XNAnimationFrameDirection.Forward, true));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         Scale = new Vector2(1.3f);

@@ -18,10 +18,10 @@ public sealed class ChaserEnemy : EffectSprite
 	#region Constructor
 	public ChaserEnemy()
 	{
-		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813591)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826395), 0.2f, XNAnimationFrameDirection.Forwards, true));
-		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813617)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826371), 0.2f, XNAnimationFrameDirection.Forwards, true));
-		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813523)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826379), 0.2f, XNAnimationFrameDirection.Forwards, true));
-		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813617)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826419), 0.2f, XNAnimationFrameDirection.Forwards, true));
+		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813591)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826395), 0.2f, XNAnimationFrameDirection.Forward, true));
+		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813617)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826371), 0.2f, XNAnimationFrameDirection.Forward, true));
+		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813523)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826379), 0.2f, XNAnimationFrameDirection.Forward, true));
+		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387813617)), new Vector2(63.0f, 68.0f), StringResolver.ResolveString(-387826419), 0.2f, XNAnimationFrameDirection.Forward, true));
 		GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 		Scale = new Vector2(1.6f);
 		SetView(SpriteView.Down);

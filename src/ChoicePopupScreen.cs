@@ -41,7 +41,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
         titleText = new XNTextE("continue?", new Vector2(0F), new Vector2(0.7F), Color.White, XNTextAlignment.Center);
 
-        mouseText = new XNTextE(XNInput.PreferredInputType == InputType.Gamepad ? "(click to select)" : "(click the button to select it)", new Vector2(0F), new Vector2(1F), Color.White, XNTextAlignment.Center);
+        mouseText = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? "(click to select)" : "(click the button to select it)", new Vector2(0F), new Vector2(1F), Color.White, XNTextAlignment.Center);
 
         menuSelectSound = content.Load<SoundEffect>("audio/menuselect");
     }
@@ -120,7 +120,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
         if (!IsPulsing)
         {
-            if (XNInput.PreferredInputType == InputType.Mouse)
+            if (XNInput.PreferredInputType == InputType.KeyboardAndMouse)
             {
                 Vector2 mPos = XNInput.GetMousePosition();
 
@@ -136,7 +136,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
                     currSelectionIndex = 0;
 
-                    if (XNInput.IsNewMouseButtonPress(MouseButton.LeftButton))
+                    if (XNInput.IsNewMouseButtonPress(MouseButton.Left))
                     {
                         int selected = currSelectionIndex == 0 ? 1 : 2;
 
@@ -163,7 +163,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
                     currSelectionIndex = 1;
 
-                    if (XNInput.IsNewMouseButtonPress(MouseButton.LeftButton))
+                    if (XNInput.IsNewMouseButtonPress(MouseButton.Left))
                     {
                         int selected = currSelectionIndex == 0 ? 1 : 2;
 
@@ -180,7 +180,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
             // A and D are mapped from their QWERTY positions, so other keyboard layouts use the
             // same physical keys.
-            if (XNInput.IsMenuLeft(ControllingPlayer) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.A), ControllingPlayer, ref player))
+            if (XNInput.IsMenuLeft(ControllingPlayer) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.A), ControllingPlayer, out player))
             {
                 LeftOption.Scale = Vector2.One;
                 LeftOption.Colour = Color.White;
@@ -190,7 +190,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
                 currSelectionIndex = 0;
             }
-            else if (XNInput.IsMenuRight(ControllingPlayer) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.D), ControllingPlayer, ref player))
+            else if (XNInput.IsMenuRight(ControllingPlayer) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.D), ControllingPlayer, out player))
             {
                 RightOption.Scale = Vector2.One;
                 RightOption.Colour = Color.White;
@@ -201,7 +201,7 @@ public sealed class ChoicePopupScreen : XNScreen
                 currSelectionIndex = 1;
             }
 
-            if (XNInput.IsMenuSelect(ControllingPlayer, ref player))
+            if (XNInput.IsMenuSelect(ControllingPlayer, out player))
             {
                 int selected = currSelectionIndex == 0 ? 1 : 2;
 

@@ -37,13 +37,13 @@ internal sealed class ContinuePromptScreen : XNScreen
         this.allowResume = allowResume;
         if (allowResume)
         {
-            selectText = new XNTextE(XNInput.PreferredInputType == InputType.Controller ? "ToResume_Controller" : "ToResume_Keyboard", new Vector2(ScreenManager.SafeArea.Right - 700, ScreenManager.SafeArea.Bottom-50), new Vector2(1f), Color.White, XNTextAlignment.Left);
+            selectText = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? "ToResume_Controller" : "ToResume_Keyboard", new Vector2(ScreenManager.SafeArea.Right - 700, ScreenManager.SafeArea.Bottom-50), new Vector2(1f), Color.White, XNTextAlignment.Left);
         }
-                quitText = new XNTextE(XNInput.PreferredInputType == InputType.Controller ? "ToQuit_Controller" : "ToQuit_Keyboard", new Vector2(ScreenManager.SafeArea.Right - 400, ScreenManager.SafeArea.Bottom-50), new Vector2(1f), Color.White, XNTextAlignment.Left);
+                quitText = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? "ToQuit_Controller" : "ToQuit_Keyboard", new Vector2(ScreenManager.SafeArea.Right - 400, ScreenManager.SafeArea.Bottom-50), new Vector2(1f), Color.White, XNTextAlignment.Left);
                 // For 3 seconds input is ignored and the prompts stay hidden.
                 sinceInstatiatedWithoutInput = TimeSpan.FromSeconds(3f);
                 acceptInput = false;
-        if (XNInput.PreferredInputType == InputType.Mouse)
+        if (XNInput.PreferredInputType == InputType.KeyboardAndMouse)
             ScreenManager.CursorVisible = true;
         // 0 shows no score. 1 selects the 60-second rankings, and any other nonzero value selects
         // the 90-second ones.
@@ -109,7 +109,7 @@ internal sealed class ContinuePromptScreen : XNScreen
             }
 
             // Resume is tested first, so a click inside both text boxes resumes.
-            if (XNInput.PreferredInputType == InputType.Mouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
+            if (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
             {
                 Vector2 mousePosition = XNInput.GetMousePosition();
                 if (allowResume && XNMath.PointInRectangle(mousePosition, selectText.BoundingRectangle))

@@ -28,27 +28,27 @@ public sealed class Crawler : EffectSprite
         // There are four sets of Front/Back/Left/Right animations, with set indices 0 to 3. Left
         // reuses the Front texture and Right reuses the Back texture, with Right flipped
         // horizontally.
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817862)), new Vector2(25, 35), StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387841042)), new Vector2(30, 30), StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817862)), new Vector2(25, 35), StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387841042)), new Vector2(30, 30), StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817862)), new Vector2(25, 35), StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387841042)), new Vector2(30, 30), StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817862)), new Vector2(25, 35), StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387841042)), new Vector2(30, 30), StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817918)), new Vector2(25, 35), StringResolver.ResolveString(-387817814), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817821)), new Vector2(30, 30), StringResolver.ResolveString(-387817848), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817918)), new Vector2(25, 35), StringResolver.ResolveString(-387817855), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817821)), new Vector2(30, 30), StringResolver.ResolveString(-387817826), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817918)), new Vector2(25, 35), StringResolver.ResolveString(-387817814), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817821)), new Vector2(30, 30), StringResolver.ResolveString(-387817848), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817918)), new Vector2(25, 35), StringResolver.ResolveString(-387817855), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817821)), new Vector2(30, 30), StringResolver.ResolveString(-387817826), 0.05f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817833)), new Vector2(25, 35), StringResolver.ResolveString(-387817729), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817740)), new Vector2(30, 30), StringResolver.ResolveString(-387817763), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817833)), new Vector2(25, 35), StringResolver.ResolveString(-387817686), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817740)), new Vector2(30, 30), StringResolver.ResolveString(-387817693), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817833)), new Vector2(25, 35), StringResolver.ResolveString(-387817729), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817740)), new Vector2(30, 30), StringResolver.ResolveString(-387817763), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817833)), new Vector2(25, 35), StringResolver.ResolveString(-387817686), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817740)), new Vector2(30, 30), StringResolver.ResolveString(-387817693), 0.05f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(XN4DirectionSprite.SpriteView.Right, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Front, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817672)), new Vector2(25, 35), StringResolver.ResolveString(-387817728), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Back, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817703)), new Vector2(30, 30), StringResolver.ResolveString(-387817626), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817672)), new Vector2(25, 35), StringResolver.ResolveString(-387817601), 0.05f, XNAnimationFrameDirection.Horizontal, true));
-        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817703)), new Vector2(30, 30), StringResolver.ResolveString(-387817612), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817672)), new Vector2(25, 35), StringResolver.ResolveString(-387817728), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817703)), new Vector2(30, 30), StringResolver.ResolveString(-387817626), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817672)), new Vector2(25, 35), StringResolver.ResolveString(-387817601), 0.05f, XNAnimationFrameDirection.Forward, true));
+        this.AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387817703)), new Vector2(30, 30), StringResolver.ResolveString(-387817612), 0.05f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(XN4DirectionSprite.SpriteView.Right, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
-        this.SetView(XN4DirectionSprite.SpriteView.Front);
+        this.SetView(XN4DirectionSprite.SpriteView.Down);
         this.SetAnimation(0);
         this.SortLevel = 5;
         this.DepthSort = true;
@@ -74,7 +74,7 @@ public sealed class Crawler : EffectSprite
     {
         base.Initialize(screen, tile);
         this.Variant = 9;
-        this.SetView(XN4DirectionSprite.SpriteView.Front);
+        this.SetView(XN4DirectionSprite.SpriteView.Down);
         // The set index follows the hero's shot mode, so Mode must stay within 0 to 3.
         this.SetAnimation((int)Hero.Instance.ShotController.Mode);
         this.Play(true);
@@ -242,7 +242,7 @@ public sealed class Crawler : EffectSprite
                         messageTimer += gameTime;
                         if (messageTimer.TotalSeconds >= 3d)
                         {
-                            Messages.Spawn(new Vector2(this.Position.X, this.Position.Y - 50), 0.7f, Color.White, StringResolver.ResolveString(-387817493), TextStyle.FadingIn);
+                            Messages.Spawn(new Vector2(this.Position.X, this.Position.Y - 50), 0.7f, Color.White, StringResolver.ResolveString(-387817493), TextStyle.Standard);
                             messageTimer = TimeSpan.Zero;
                         }
                     }

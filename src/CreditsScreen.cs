@@ -47,7 +47,7 @@ internal sealed class CreditsScreen : XNScreen
 	{
 		PlayerIndex playerIndex;
 		// A left click closes the screen only while the mouse is the preferred input type.
-		if (XNInput.IsMenuSelect(ControllingPlayer, out playerIndex) || (XNInput.PreferredInputType == InputType.Mouse && XNInput.IsNewMouseButtonPress(MouseButton.Left)))
+		if (XNInput.IsMenuSelect(ControllingPlayer, out playerIndex) || (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewMouseButtonPress(MouseButton.Left)))
 		{
 			ExitScreen();
 		}

@@ -129,15 +129,15 @@ public sealed partial class Particle : XNAnimatedSprite
         switch (type)
         {
             case ParticleKind.Dirt:
-                this.CurrentAnimation.Initialise(texture, new Vector2(8, 10), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Horizontal, true);
+                this.CurrentAnimation.Initialise(texture, new Vector2(8, 10), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Forward, true);
                 this.Scale = new Vector2(1.75f);
                 break;
             case ParticleKind.Grey:
-                this.CurrentAnimation.Initialise(texture, new Vector2(17, 16), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Horizontal, true);
+                this.CurrentAnimation.Initialise(texture, new Vector2(17, 16), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Forward, true);
                 this.Scale = new Vector2(1.5f);
                 break;
             case ParticleKind.Red:
-                this.CurrentAnimation.Initialise(texture, new Vector2(15, 18), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Horizontal, true);
+                this.CurrentAnimation.Initialise(texture, new Vector2(15, 18), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.5f, 0.8f), XNAnimationFrameDirection.Forward, true);
                 this.Scale = new Vector2(2.25f);
                 break;
         }

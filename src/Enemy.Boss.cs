@@ -28,39 +28,39 @@ public sealed class BladeEnemy : EffectSprite
 
         #region Animations
         // Animation set 0 uses 39×48 frames at 0.25 s each and is shown while charging.
-        AddAnimation(XN4DirectionSprite.SpriteView.North, 
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, 
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
-            "FIIAFFA", 0.25f, XNAnimationFrameDirection.Advance, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.East, 
+            "FIIAFFA", 0.25f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, 
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
-            "FECAFFA", 0.25f, XNAnimationFrameDirection.Advance, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.South,
+            "FECAFFA", 0.25f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down,
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
-            "FECAFFB", 0.25f, XNAnimationFrameDirection.Advance, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.West,
+            "FECAFFB", 0.25f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left,
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0H"), new Vector2(39, 48),
-            "FECCFFE", 0.25f, XNAnimationFrameDirection.Advance, true));
+            "FECCFFE", 0.25f, XNAnimationFrameDirection.Forward, true));
         // East frames are drawn mirrored. Set 1 gets the same treatment at the end of the region.
-        GetAnimation(XN4DirectionSprite.SpriteView.East, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+        GetAnimation(XN4DirectionSprite.SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         // Animation set 1 uses larger 67×76 frames at 0.06 s each and is shown while spinning.
-        AddAnimation(XN4DirectionSprite.SpriteView.North, 
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, 
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
-            "FECAFOA", 0.06f, XNAnimationFrameDirection.Advance, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.East, 
+            "FECAFOA", 0.06f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, 
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
-            "FECCFOC", 0.06f, XNAnimationFrameDirection.Advance, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.South,
+            "FECCFOC", 0.06f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down,
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
-            "FECCFOD", 0.06f, XNAnimationFrameDirection.Advance, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.West, 
+            "FECCFOD", 0.06f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, 
             new XNAnimation(Content.Load<Texture2D>("Enemies/Boss0B"), new Vector2(67, 76),
-            "FECAFOB", 0.06f, XNAnimationFrameDirection.Advance, true));
-        GetAnimation(XN4DirectionSprite.SpriteView.East, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            "FECAFOB", 0.06f, XNAnimationFrameDirection.Forward, true));
+        GetAnimation(XN4DirectionSprite.SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
         #endregion
 
         Scale = new Vector2(1.3f);
-        SetView(XN4DirectionSprite.SpriteView.North);
+        SetView(XN4DirectionSprite.SpriteView.Up);
         SetAnimation(0);
 
         // Three fragments use textures FlameCircle0 to FlameCircle2. Die launches them, and they

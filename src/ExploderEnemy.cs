@@ -31,20 +31,20 @@ public sealed class ExploderEnemy : EffectSprite
 	{
 		// Each view gets three animations. Index 0 is the appear animation and index 1 is the
 		// attack; neither loops. Index 2 is the looping idle.
-		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826459), 0.1f, XNAnimationFrameDirection.Forwards, false));
-		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826446), 0.1f, XNAnimationFrameDirection.Forwards, false));
-		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826485), 0.1f, XNAnimationFrameDirection.Forwards, false));
-		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826496), 0.1f, XNAnimationFrameDirection.Forwards, false));
+		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826459), 0.1f, XNAnimationFrameDirection.Forward, false));
+		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826446), 0.1f, XNAnimationFrameDirection.Forward, false));
+		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826485), 0.1f, XNAnimationFrameDirection.Forward, false));
+		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817234)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387826496), 0.1f, XNAnimationFrameDirection.Forward, false));
 		GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817177), 0.1f, XNAnimationFrameDirection.Forwards, false));
-		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817156), 0.1f, XNAnimationFrameDirection.Forwards, false));
-		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817163), 0.1f, XNAnimationFrameDirection.Forwards, false));
-		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817214), 0.1f, XNAnimationFrameDirection.Forwards, false));
+		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817177), 0.1f, XNAnimationFrameDirection.Forward, false));
+		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817156), 0.1f, XNAnimationFrameDirection.Forward, false));
+		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817163), 0.1f, XNAnimationFrameDirection.Forward, false));
+		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817267)), new Vector2(17.0f, 23.0f), StringResolver.ResolveString(-387817214), 0.1f, XNAnimationFrameDirection.Forward, false));
 		GetAnimation(SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
-		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817177), 0.2f, XNAnimationFrameDirection.Forwards, true));
-		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817156), 0.2f, XNAnimationFrameDirection.Forwards, true));
-		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817163), 0.2f, XNAnimationFrameDirection.Forwards, true));
-		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817214), 0.2f, XNAnimationFrameDirection.Forwards, true));
+		AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817177), 0.2f, XNAnimationFrameDirection.Forward, true));
+		AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817156), 0.2f, XNAnimationFrameDirection.Forward, true));
+		AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817163), 0.2f, XNAnimationFrameDirection.Forward, true));
+		AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817189)), new Vector2(18.0f, 17.0f), StringResolver.ResolveString(-387817214), 0.2f, XNAnimationFrameDirection.Forward, true));
 		GetAnimation(SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 		SetView(SpriteView.Down);
 		SetAnimation(0);
@@ -57,8 +57,8 @@ public sealed class ExploderEnemy : EffectSprite
 		explosion.SortLevel = 5;
 		// Explosion animation 0 starts when the enemy appears, and animation 1 starts when the
 		// attack timer fires.
-		explosion.CurrentAnimation.Initialise(Content.Load<Texture2D>(StringResolver.ResolveString(-387817116)), new Vector2(40.0f, 43.0f), StringResolver.ResolveString(-387817148), 0.075f, XNAnimationFrameDirection.Forwards, false);
-		explosion.AddAnimation(new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817123)), new Vector2(40.0f, 43.0f), StringResolver.ResolveString(-387817037), 0.075f, XNAnimationFrameDirection.Forwards, false));
+		explosion.CurrentAnimation.Initialise(Content.Load<Texture2D>(StringResolver.ResolveString(-387817116)), new Vector2(40.0f, 43.0f), StringResolver.ResolveString(-387817148), 0.075f, XNAnimationFrameDirection.Forward, false);
+		explosion.AddAnimation(new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387817123)), new Vector2(40.0f, 43.0f), StringResolver.ResolveString(-387817037), 0.075f, XNAnimationFrameDirection.Forward, false));
 		spawnEffect = new OrangeSparkParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 1);
 		spawnEffect.SortLevel = 2;
 		explodeSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387817080));

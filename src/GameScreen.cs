@@ -289,7 +289,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowHint(string text, Vector2 position)
     {
-        fullscreenMessage.Initialise(text, position, 0f, new Vector2(0.5f), Color.White, XNTextAlignment.Centre);
+        fullscreenMessage.Initialise(text, position, 0f, new Vector2(0.5f), Color.White, XNTextAlignment.Center);
         fullscreenMessage.ButtonScale = 0.3f;
         HasHint = true;
     }

@@ -298,34 +298,34 @@ public sealed partial class Hero : XN4DirectionSprite
     /// </summary>
     private void LoadAssets(ContentManager content)
     {
-        AddAnimation(XN4DirectionSprite.SpriteView.Forward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810546)), new Vector2(40f, 78f), StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387826791)), new Vector2(58f, 49f), StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Backward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810454)), new Vector2(35f, 66f), StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387826791)), new Vector2(58f, 49f), StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810546)), new Vector2(40f, 78f), StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387826791)), new Vector2(58f, 49f), StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810454)), new Vector2(35f, 66f), StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387826791)), new Vector2(58f, 49f), StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Forward, true));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Forward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810447)), new Vector2(39f, 50f), StringResolver.ResolveString(-387810472), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810479)), new Vector2(35f, 49f), StringResolver.ResolveString(-387810376), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Backward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810383)), new Vector2(45f, 47f), StringResolver.ResolveString(-387810405), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810479)), new Vector2(35f, 49f), StringResolver.ResolveString(-387810416), 0.05f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810447)), new Vector2(39f, 50f), StringResolver.ResolveString(-387810472), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810479)), new Vector2(35f, 49f), StringResolver.ResolveString(-387810376), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810383)), new Vector2(45f, 47f), StringResolver.ResolveString(-387810405), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810479)), new Vector2(35f, 49f), StringResolver.ResolveString(-387810416), 0.05f, XNAnimationFrameDirection.Forward, true));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Forward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810327)), new Vector2(48f, 96f), StringResolver.ResolveString(-387826135), 0.1f, XNAnimationFrameDirection.Forwards, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810314)), new Vector2(88f, 47f), StringResolver.ResolveString(-387826101), 0.1f, XNAnimationFrameDirection.Forwards, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Backward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810337)), new Vector2(40f, 92f), StringResolver.ResolveString(-387826062), 0.1f, XNAnimationFrameDirection.Forwards, false));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810314)), new Vector2(88f, 47f), StringResolver.ResolveString(-387826172), 0.1f, XNAnimationFrameDirection.Forwards, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810327)), new Vector2(48f, 96f), StringResolver.ResolveString(-387826135), 0.1f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810314)), new Vector2(88f, 47f), StringResolver.ResolveString(-387826101), 0.1f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810337)), new Vector2(40f, 92f), StringResolver.ResolveString(-387826062), 0.1f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810314)), new Vector2(88f, 47f), StringResolver.ResolveString(-387826172), 0.1f, XNAnimationFrameDirection.Forward, false));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 2).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Forward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810265)), new Vector2(33f, 51f), StringResolver.ResolveString(-387826459), 0.1f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810295)), new Vector2(70f, 49f), StringResolver.ResolveString(-387826496), 0.1f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Backward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810285)), new Vector2(34f, 46f), StringResolver.ResolveString(-387826485), 0.1f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810295)), new Vector2(70f, 49f), StringResolver.ResolveString(-387826446), 0.1f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810265)), new Vector2(33f, 51f), StringResolver.ResolveString(-387826459), 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810295)), new Vector2(70f, 49f), StringResolver.ResolveString(-387826496), 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810285)), new Vector2(34f, 46f), StringResolver.ResolveString(-387826485), 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810295)), new Vector2(70f, 49f), StringResolver.ResolveString(-387826446), 0.1f, XNAnimationFrameDirection.Forward, true));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 3).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(XN4DirectionSprite.SpriteView.Forward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810204)), new Vector2(37f, 50f), StringResolver.ResolveString(-387810226), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810233)), new Vector2(55f, 49f), StringResolver.ResolveString(-387810135), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Backward, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810138)), new Vector2(37f, 47f), StringResolver.ResolveString(-387810165), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810233)), new Vector2(55f, 49f), StringResolver.ResolveString(-387810176), 0.05f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Down, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810204)), new Vector2(37f, 50f), StringResolver.ResolveString(-387810226), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Right, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810233)), new Vector2(55f, 49f), StringResolver.ResolveString(-387810135), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810138)), new Vector2(37f, 47f), StringResolver.ResolveString(-387810165), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(XN4DirectionSprite.SpriteView.Left, new XNAnimation(content.Load<Texture2D>(StringResolver.ResolveString(-387810233)), new Vector2(55f, 49f), StringResolver.ResolveString(-387810176), 0.05f, XNAnimationFrameDirection.Forward, true));
         GetAnimation(XN4DirectionSprite.SpriteView.Left, 4).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         PlayAnimation(AnimationKind.Empty);
@@ -335,7 +335,7 @@ public sealed partial class Hero : XN4DirectionSprite
         jumpSprite = new XNAnimatedSprite();
         // The jump animation stays stopped until started. It is not looped and uses a 1.5 s frame
         // time.
-        jumpSprite.CurrentAnimation.Initialise(content.Load<Texture2D>(StringResolver.ResolveString(-387810151)), new Vector2(58f, 56f), StringResolver.ResolveString(-387810078), 1.5f, XNAnimationFrameDirection.Forwards, false);
+        jumpSprite.CurrentAnimation.Initialise(content.Load<Texture2D>(StringResolver.ResolveString(-387810151)), new Vector2(58f, 56f), StringResolver.ResolveString(-387810078), 1.5f, XNAnimationFrameDirection.Forward, false);
         jumpSprite.Stop();
         jumpSprite.SortLevel = 6;
 
@@ -531,7 +531,7 @@ public sealed partial class Hero : XN4DirectionSprite
             {
                 // A strike needs a move direction and CanDash, and it uses up CanDash. Setting
                 // showMarker also stops normal movement and the dash toggle below for the strike.
-                if (Abilities.Contains(Ability.DashStrike) && CanDash && direction != Vector2.Zero && (XNInput.IsNewButtonPress(Buttons.X, Player, ref Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left)))
+                if (Abilities.Contains(Ability.DashStrike) && CanDash && direction != Vector2.Zero && (XNInput.IsNewButtonPress(Buttons.X, Player, out Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left)))
                 {
                     ShotController.showMarker = true;
                     facing = direction;
@@ -563,7 +563,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
                             PlayAnimation(AnimationKind.Aiming);
 
-                            if (XNInput.PreferredInputType == InputType.MouseKeyboard)
+                            if (XNInput.PreferredInputType == InputType.KeyboardAndMouse)
                             {
                                 // The reticle jumps 100 px in front of the player only when
                                 // reticleNeedsReset is set. Otherwise it returns to its last spot.
@@ -578,10 +578,10 @@ public sealed partial class Hero : XN4DirectionSprite
                                         case XN4DirectionSprite.SpriteView.Right:
                                             newPos = Position + new Vector2(100f, 0f);
                                             break;
-                                        case XN4DirectionSprite.SpriteView.Forward:
+                                        case XN4DirectionSprite.SpriteView.Down:
                                             newPos = Position + new Vector2(0f, 100f);
                                             break;
-                                        case XN4DirectionSprite.SpriteView.Backward:
+                                        case XN4DirectionSprite.SpriteView.Up:
                                             newPos = Position + new Vector2(0f, -100f);
                                             break;
                                     }
@@ -607,7 +607,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
                     if (isAiming)
                     {
-                        if (XNInput.PreferredInputType == InputType.MouseKeyboard)
+                        if (XNInput.PreferredInputType == InputType.KeyboardAndMouse)
                         {
                             reticle.Position += XNInput.GetMouseMoved();
                             // Caps the reticle at 150 px from the player. The OS cursor is also
@@ -699,7 +699,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 // running and no aiming.
                 if (LeftActive && !isSwinging && !isAiming)
                 {
-                    if (XNInput.IsNewButtonPress(Buttons.X, Player, ref Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left))
+                    if (XNInput.IsNewButtonPress(Buttons.X, Player, out Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left))
                     {
                         if (IsHoming)
                         {
@@ -748,7 +748,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 // With both hands empty, the attack button throws the star away instead.
                 if (IsIdle() && IsHoming)
                 {
-                    if (XNInput.IsNewButtonPress(Buttons.X, Player, ref Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left))
+                    if (XNInput.IsNewButtonPress(Buttons.X, Player, out Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left))
                     {
                         DropHeld(GetFacingAngle(), GetFacingAngle());
                     }
@@ -833,7 +833,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     }
                 }
 
-                if (XNInput.IsNewButtonPress(Buttons.Y, Player, ref Player) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.F), Player, ref Player))
+                if (XNInput.IsNewButtonPress(Buttons.Y, Player, out Player) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.F), Player, out Player))
                 {
                     // Ending a dash is always allowed. Starting one needs the Dash ability, the
                     // weapon and no active status mode.
@@ -854,7 +854,7 @@ public sealed partial class Hero : XN4DirectionSprite
             // The bomb costs a recoil hit. Outside the arena it takes a life, so using it at one
             // life kills the player. While invulnerable the hit is only a small knockback and the
             // bomb effects still fire.
-            if (XNInput.IsNewButtonPress(Buttons.B, Player, ref Player) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.R), Player, ref Player))
+            if (XNInput.IsNewButtonPress(Buttons.B, Player, out Player) || XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.R), Player, out Player))
             {
                 if (Abilities.Contains(Ability.Bomb))
                 {
@@ -925,7 +925,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
             }
 
-            if (XNInput.IsNewButtonPress(Buttons.A, Player, ref Player) || XNInput.IsNewKeyPress(Keys.Space, Player, ref Player))
+            if (XNInput.IsNewButtonPress(Buttons.A, Player, out Player) || XNInput.IsNewKeyPress(Keys.Space, Player, out Player))
             {
                 // Only one interaction happens per press, in this order: NPC, shop, switch, chest.
                 // Each flag is cleared so the same press cannot trigger it twice.
@@ -990,9 +990,9 @@ public sealed partial class Hero : XN4DirectionSprite
                 return new Vector2(Position.X - 30f, Position.Y - 5f);
             case XN4DirectionSprite.SpriteView.Right:
                 return new Vector2(Position.X + 30f, Position.Y - 5f);
-            case XN4DirectionSprite.SpriteView.Forward:
+            case XN4DirectionSprite.SpriteView.Down:
                 return new Vector2(Position.X - 5f, Position.Y + 15f);
-            case XN4DirectionSprite.SpriteView.Backward:
+            case XN4DirectionSprite.SpriteView.Up:
                 return new Vector2(Position.X + 5f, Position.Y - 20f);
         }
         return Vector2.Zero;
@@ -1021,9 +1021,9 @@ public sealed partial class Hero : XN4DirectionSprite
     {
         if (knockback <= 0f)
         {
-            if (direction < 45 || direction > 315) SetView(XN4DirectionSprite.SpriteView.Backward);
+            if (direction < 45 || direction > 315) SetView(XN4DirectionSprite.SpriteView.Up);
             else if (direction < 135) SetView(XN4DirectionSprite.SpriteView.Right);
-            else if (direction < 225) SetView(XN4DirectionSprite.SpriteView.Forward);
+            else if (direction < 225) SetView(XN4DirectionSprite.SpriteView.Down);
             else SetView(XN4DirectionSprite.SpriteView.Left);
         }
     }
@@ -1122,7 +1122,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
                 else
                 {
-                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Gold, StringResolver.ResolveString(-387813085), TextStyle.Normal);
+                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Gold, StringResolver.ResolveString(-387813085), TextStyle.Standard);
                 }
                 XNSound.Play(noteSound);
                 break;
@@ -1130,7 +1130,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 XNSound.Play(tokenSound, 0.6f, 0f, 0f);
                 SteamManager.Manager.bnq(PlayerStat.STAT_TOKENS, 1);
                 SteamManager.Manager.bnq(PlayerStat.STAT_TOKENSCOLLECTED, 1);
-                Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Gold, StringResolver.ResolveString(-387813070), TextStyle.Normal);
+                Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Gold, StringResolver.ResolveString(-387813070), TextStyle.Standard);
                 // The shop dialog shows only when the stat read back equals 1, that is, on the
                 // pickup that brings it to 1.
                 if (SteamManager.Manager.bnp(PlayerStat.STAT_TOKENSCOLLECTED) == 1)
@@ -1152,7 +1152,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
                 else
                 {
-                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.White, StringResolver.ResolveString(-387813106), TextStyle.Normal);
+                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.White, StringResolver.ResolveString(-387813106), TextStyle.Standard);
                 }
                 XNSound.Play(heartSound);
                 SteamManager.Manager.bnq(PlayerStat.STAT_HEARTSCOLLECTED, 1);
@@ -1162,7 +1162,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 // Durations add up: two pickups give 60 s of time warp.
                 timeWarpTime += TimeSpan.FromSeconds(30);
                 XNSound.Play(timeWarpSound);
-                Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.LawnGreen, StringResolver.ResolveString(-387813115), TextStyle.Normal);
+                Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.LawnGreen, StringResolver.ResolveString(-387813115), TextStyle.Standard);
                 if (!keyDialogShown)
                 {
                     GameScreen.Instance.ShowKeyDialog();
@@ -1174,7 +1174,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 // Durations add up: each pickup extends the boost by 30 s.
                 speedBoostTime += TimeSpan.FromSeconds(30);
                 XNSound.Play(speedBoostSound);
-                Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Red, StringResolver.ResolveString(-387813104), TextStyle.Normal);
+                Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Red, StringResolver.ResolveString(-387813104), TextStyle.Standard);
                 if (!exitDialogShown)
                 {
                     GameScreen.Instance.ShowExitDialog();
@@ -1195,7 +1195,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
                 else
                 {
-                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.White, StringResolver.ResolveString(-387813009), TextStyle.Normal);
+                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.White, StringResolver.ResolveString(-387813009), TextStyle.Standard);
                     if (!coinDialogShown)
                     {
                         GameScreen.Instance.ShowCoinDialog();
@@ -1215,7 +1215,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 else
                 {
                     SteamManager.Manager.bnp(100);
-                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Orange, StringResolver.ResolveString(-387813003), TextStyle.Normal);
+                    Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Orange, StringResolver.ResolveString(-387813003), TextStyle.Standard);
                     if (!mapDialogShown)
                     {
                         GameScreen.Instance.ShowMapDialog();
@@ -1801,11 +1801,11 @@ public sealed partial class Hero : XN4DirectionSprite
     {
         switch (View)
         {
-            case XN4DirectionSprite.SpriteView.Backward:
+            case XN4DirectionSprite.SpriteView.Up:
                 return new Circle(new Vector2(Position.X, Position.Y - 20), grabRadius);
             case XN4DirectionSprite.SpriteView.Right:
                 return new Circle(new Vector2(Position.X + 20, Position.Y), grabRadius);
-            case XN4DirectionSprite.SpriteView.Forward:
+            case XN4DirectionSprite.SpriteView.Down:
                 return new Circle(new Vector2(Position.X, Position.Y + 30), grabRadius);
             case XN4DirectionSprite.SpriteView.Left:
                 return new Circle(new Vector2(Position.X - 20, Position.Y), grabRadius);
@@ -1821,11 +1821,11 @@ public sealed partial class Hero : XN4DirectionSprite
     {
         switch (View)
         {
-            case XN4DirectionSprite.SpriteView.Backward:
+            case XN4DirectionSprite.SpriteView.Up:
                 return new Circle(new Vector2(Position.X, Position.Y - 50), auraRadius);
             case XN4DirectionSprite.SpriteView.Right:
                 return new Circle(new Vector2(Position.X + 50, Position.Y), auraRadius);
-            case XN4DirectionSprite.SpriteView.Forward:
+            case XN4DirectionSprite.SpriteView.Down:
                 return new Circle(new Vector2(Position.X, Position.Y + 50), auraRadius);
             case XN4DirectionSprite.SpriteView.Left:
                 return new Circle(new Vector2(Position.X - 50, Position.Y), auraRadius);
@@ -1842,11 +1842,11 @@ public sealed partial class Hero : XN4DirectionSprite
     {
         switch (View)
         {
-            case XN4DirectionSprite.SpriteView.Backward:
+            case XN4DirectionSprite.SpriteView.Up:
                 return 0f;
             case XN4DirectionSprite.SpriteView.Right:
                 return MathHelper.PiOver2;
-            case XN4DirectionSprite.SpriteView.Forward:
+            case XN4DirectionSprite.SpriteView.Down:
                 return MathHelper.Pi;
             case XN4DirectionSprite.SpriteView.Left:
                 return MathHelper.Pi + MathHelper.PiOver2;

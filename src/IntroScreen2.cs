@@ -23,7 +23,7 @@ public sealed class IntroScreen2 : XNScreen
         _prompt = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ?
             "Please press the A button to continue." :
             "Please press the space bar to continue.", Vector2.Zero,
-            new Vector2(.7f), Color.White, XNTextAlignment.Centre);
+            new Vector2(.7f), Color.White, XNTextAlignment.Center);
     }
     public override void Initialise()
     {
@@ -52,7 +52,7 @@ public sealed class IntroScreen2 : XNScreen
             // && binds tighter than ||, so menu select always counts. Space counts only when the
             // keyboard is preferred.
             if (XNInput.IsMenuSelect(ControllingPlayer, out playerIndex) ||
-                XNInput.PreferredInputType == InputType.Keyboard &&
+                XNInput.PreferredInputType == InputType.KeyboardAndMouse &&
                 XNInput.IsNewKeyPress(Keys.Space, ControllingPlayer, out playerIndex)
                 )
             {

@@ -53,7 +53,7 @@ public sealed class ItemCollector : XNAnimatedSprite
                 new Vector2(30, 32),
                 StringResolver.ResolveString(-387827867),
                 0.1f,
-                XNAnimationFrameDirection.Advance,
+                XNAnimationFrameDirection.Forward,
                 false);
         }
         else
@@ -63,7 +63,7 @@ public sealed class ItemCollector : XNAnimatedSprite
                 new Vector2(30, 32),
                 StringResolver.ResolveString(-387827867),
                 0.1f,
-                XNAnimationFrameDirection.Advance,
+                XNAnimationFrameDirection.Forward,
                 false);
         }
         // Clears holding and moving but leaves isDone. Only Release clears it.
@@ -96,7 +96,7 @@ public sealed class ItemCollector : XNAnimatedSprite
             new Vector2(64, 64),
             StringResolver.ResolveString(-387827731),
             0.01f,
-            XNAnimationFrameDirection.Advance,
+            XNAnimationFrameDirection.Forward,
             true);
         this.idleSprite.Scale = new Vector2(2.5f);
 

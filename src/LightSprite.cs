@@ -156,11 +156,11 @@ public sealed class LightSprite : XNAnimatedSprite
         State = LightState.LIGHT;
         if (_isBright)
         {
-            CurrentAnimation.Initialise(lockedTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+            CurrentAnimation.Initialise(lockedTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
         }
         else
         {
-            CurrentAnimation.Initialise(unlockedTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+            CurrentAnimation.Initialise(unlockedTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
         }
         // The Scale set just after this overrides the size InitialiseCommon leaves on the sprite.
         InitialiseCommon(position, rotation, _player, _arena);
@@ -185,7 +185,7 @@ public sealed class LightSprite : XNAnimatedSprite
     public void SpawnHit(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
     {
         State = LightState.HIT;
-        CurrentAnimation.Initialise(lockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+        CurrentAnimation.Initialise(lockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
         InitialiseCommon(position, rotation, _player, _arena);
         Scale = new Vector2(2.0f);
         lightColour = new Color(255, 220, 220);
@@ -203,7 +203,7 @@ public sealed class LightSprite : XNAnimatedSprite
     public void SpawnCharge(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
     {
         State = LightState.CHARGE;
-        CurrentAnimation.Initialise(seppukuTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+        CurrentAnimation.Initialise(seppukuTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
         InitialiseCommon(position, rotation, _player, _arena);
         Scale = new Vector2(2.0f);
         lightColour = new Color(255, 220, 255);
@@ -374,7 +374,7 @@ public sealed class LightSprite : XNAnimatedSprite
 
                 // The final hit plays the victory sound. Every other charge hit plays the seppuku
                 // sound.
-                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pan: 0.0f, position: Position, listener: player.GetHead().Position);
+                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
                 seppukuParticles.Add(Position, Color.White, Color.White, minAngle, maxAngle);
             }
         }
@@ -384,7 +384,7 @@ public sealed class LightSprite : XNAnimatedSprite
             if (IsBright)
             {
                 particles.Add(Position, Color.White, Color.LightBlue, minAngle, maxAngle);
-                XNSound.Play(unlockedSound, volume: 1.0f, pan: 0.0f, position: Position, listener: player.GetHead().Position);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
                 HasFlashed = true;
             }
             else
@@ -395,7 +395,7 @@ public sealed class LightSprite : XNAnimatedSprite
                 minAngle = angle - 2.0f;
                 maxAngle = angle + 2.0f;
                 ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, minAngle, maxAngle, 2.0f, 20.0f, player, Arena);
-                XNSound.Play(unlockedSound, volume: 1.0f, pan: 0.0f, position: Position, listener: player.GetHead().Position);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
                 HasFlashed = true;
             }
             // Time-attack runs are not counted. SteamManager.Manager is only non-null between a
@@ -416,7 +416,7 @@ public sealed class LightSprite : XNAnimatedSprite
         // finished CHARGE light.
         if (State == LightState.HIT)
         {
-            CurrentAnimation.Initialise(unlockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+            CurrentAnimation.Initialise(unlockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
             Play(true);
             lightColour = new Color(220, 255, 220);
             //Create the texture sparkle particles
@@ -429,14 +429,14 @@ public sealed class LightSprite : XNAnimatedSprite
         }
         else
         {
-            CurrentAnimation.Initialise(readyTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+            CurrentAnimation.Initialise(readyTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
             Play(true);
             lightColour = new Color(255, 220, 255);
             //Create the texture sparkle particles
             particles.Add(Position, Color.White, Color.Purple, 0.0f, MathHelper.TwoPi);
             player.DominateRandomStat();
         }
-        XNSound.Play(dominatedSound, volume: 1.0f, pan: 0.0f, position: Position, listener: player.GetHead().Position);
+        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
         IsHit = true;
     }
 
@@ -447,13 +447,13 @@ public sealed class LightSprite : XNAnimatedSprite
     {
         if (State == LightState.HIT)
         {
-            CurrentAnimation.Initialise(lockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+            CurrentAnimation.Initialise(lockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
             Play(true);
             lightColour = new Color(255, 220, 220);
         }
         else
         {
-            CurrentAnimation.Initialise(seppukuTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.FORWARDS, true);
+            CurrentAnimation.Initialise(seppukuTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
             Play(true);
             lightColour = new Color(255, 220, 255);
         }

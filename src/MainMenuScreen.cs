@@ -151,11 +151,11 @@ internal sealed class MainMenuScreen : MenuScreen
 
 
 
-		menuEntry.Select += NewGameEntrySelected;
-		menuEntry2.Select += ShowStatistics;
-		menuEntry3.Select += ShowSecondMenu;
-		menuEntry4.Select += ShowCredits;
-		menuEntry5.Select += ShowOptionsMenu;
+		menuEntry.Selected += NewGameEntrySelected;
+		menuEntry2.Selected += ShowStatistics;
+		menuEntry3.Selected += ShowSecondMenu;
+		menuEntry4.Selected += ShowCredits;
+		menuEntry5.Selected += ShowOptionsMenu;
 
 		AddEntry (menuEntry);
 		AddEntry (menuEntry2);
@@ -245,7 +245,7 @@ internal sealed class MainMenuScreen : MenuScreen
 		{ 
 			base.HandleInput ();
 
-			if (XNInput.PreferredInputType == InputType.Mouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
+			if (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
 			{
 				Vector2 position = XNInput.GetMousePosition ();
 

@@ -82,8 +82,8 @@ sealed class MainMenuScreen2 : MenuScreen
     {
         // The prompt text is picked from the input type once, here, and is not updated if the
         // input type changes later.
-        header = new XNTextE(XNInput.PreferredInputType == InputType.Keyboard ? "Press SPACE / ENTER" : "Press A", new Vector2(0f), new Vector2(0.7f), Color.White);
-        footer = new XNTextE("v1.4", new Vector2(0f), new Vector2(0.5f), Color.Gray, XNTextAlignment.Centre);
+        header = new XNTextE(XNInput.PreferredInputType == InputType.KeyboardAndMouse ? "Press SPACE / ENTER" : "Press A", new Vector2(0f), new Vector2(0.7f), Color.White);
+        footer = new XNTextE("v1.4", new Vector2(0f), new Vector2(0.5f), Color.Gray, XNTextAlignment.Center);
 
         SetEntriesPosition(new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 30));
 
@@ -174,7 +174,7 @@ sealed class MainMenuScreen2 : MenuScreen
                 new Vector2(34, 31),
                 "default",
                 0.1f,
-                XNAnimationFrameDirection.LeftToRight);
+                XNAnimationFrameDirection.Forward);
             node.Item.Colour = Color.SkyBlue;
         }
 
@@ -185,7 +185,7 @@ sealed class MainMenuScreen2 : MenuScreen
                 new Vector2(44, 37),
                 "default",
                 0.1f,
-                XNAnimationFrameDirection.LeftToRight);
+                XNAnimationFrameDirection.Forward);
             node.Item.Colour = Color.SkyBlue;
         }
 
@@ -193,7 +193,7 @@ sealed class MainMenuScreen2 : MenuScreen
 
         burstSprites = new XNPool<Spark>(100);
 
-        controlInfoTexture = content.Load<Texture2D>(XNInput.PreferredInputType == InputType.Keyboard ? "Images/GUI/ControlsGuideKeyboardAndMouse" : "Images/GUI/ControlsGuideController");
+        controlInfoTexture = content.Load<Texture2D>(XNInput.PreferredInputType == InputType.KeyboardAndMouse ? "Images/GUI/ControlsGuideKeyboardAndMouse" : "Images/GUI/ControlsGuideController");
         overlayTexture = content.Load<Texture2D>("Images/Effects/GradientScreenOverlay");
 
         menuFlip = content.Load<SoundEffect>("Sounds/MenuFlip");
@@ -251,9 +251,9 @@ sealed class MainMenuScreen2 : MenuScreen
         if (!selected && !flipping)
         {
             base.HandleInput();
-            if (XNInput.PreferredInputType == InputType.Mouse)
+            if (XNInput.PreferredInputType == InputType.KeyboardAndMouse)
             {
-                if (XNInput.IsNewMouseButtonPress(MouseButton.LeftButton))
+                if (XNInput.IsNewMouseButtonPress(MouseButton.Left))
                 {
                     Vector2 mousePos = XNInput.GetMousePosition();
                     // Clicking the header prompt cancels the menu. This is checked only while the

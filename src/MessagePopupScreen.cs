@@ -38,8 +38,8 @@ public sealed class MessagePopupScreen : XNScreen
 		this.messageTarget = new Vector2((float)base.ScreenManager.SafeArea.Center.X, (float)(base.ScreenManager.SafeArea.Center.Y + 50));
 		this.titleColour = Color.White;
 		this.messageColour = positive ? Color.Gold : Color.Red;
-		this.titleText.Initialise(title, this.titleStart, 0f, new Vector2(1f), this.titleColour, XNTextAlignment.Middle);
-		this.messageText.Initialise(message, this.messageStart, 0f, new Vector2(2f), this.messageColour, XNTextAlignment.Middle);
+		this.titleText.Initialise(title, this.titleStart, 0f, new Vector2(1f), this.titleColour, XNTextAlignment.Center);
+		this.messageText.Initialise(message, this.messageStart, 0f, new Vector2(2f), this.messageColour, XNTextAlignment.Center);
 		this.isEntering = true;
 		this.progress = 0f;
 		this.holdTime = TimeSpan.Zero;

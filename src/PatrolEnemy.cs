@@ -33,24 +33,24 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
     public PatrolEnemy() :base()
     {
-        AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Visual/bossUp"), new Vector2(39, 57), "back_idle", 0.1f, XNAnimationFrameDirection.Up, true));
-        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Visual/bossSide"), new Vector2(42, 56), "right_idle", 0.1f, XNAnimationFrameDirection.Up, true));
-        AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Visual/bossDown"), new Vector2(40, 54), "front_idle", 0.1f, XNAnimationFrameDirection.Up, true));
-        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Visual/bossSide"), new Vector2(42, 56), "left_idle", 0.1f, XNAnimationFrameDirection.Up, true));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Visual/bossUp"), new Vector2(39, 57), "back_idle", 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Visual/bossSide"), new Vector2(42, 56), "right_idle", 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Visual/bossDown"), new Vector2(40, 54), "front_idle", 0.1f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Visual/bossSide"), new Vector2(42, 56), "left_idle", 0.1f, XNAnimationFrameDirection.Forward, true));
 
         // Left and Right share the side texture. Right is the mirrored copy.
         GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        AddAnimation(SpriteView.Back, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeUp"), new Vector2(44, 80), "back_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
-        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDiagonalUp"), new Vector2(74, 49), "right_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
-        AddAnimation(SpriteView.Forward, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDown"), new Vector2(40, 74), "front_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
-        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDiagonalUp"), new Vector2(74, 49), "left_notInRange", 0.1f, XNAnimationFrameDirection.Up, false));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeUp"), new Vector2(44, 80), "back_notInRange", 0.1f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDiagonalUp"), new Vector2(74, 49), "right_notInRange", 0.1f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDown"), new Vector2(40, 74), "front_notInRange", 0.1f, XNAnimationFrameDirection.Forward, false));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Visual/bossNotInRangeDiagonalUp"), new Vector2(74, 49), "left_notInRange", 0.1f, XNAnimationFrameDirection.Forward, false));
 
         GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         Scale = new Vector2(1.3f, 1.3f);
 
-        SetView(SpriteView.Back);
+        SetView(SpriteView.Up);
         // Index 0 is the looping idle set and index 1 the spin set, because each view's animations
         // were added in that order.
         SetAnimation(0);
@@ -306,13 +306,13 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         // view selects.
         switch (View)
         {
-            case SpriteView.Forward:
+            case SpriteView.Down:
                 attackArea = new Circle(new Vector2(Position.X, Position.Y - 50), 20);
                 break;
             case SpriteView.Left:
                 attackArea = new Circle( new Vector2(Position.X + 50, Position.Y ), 20);
                 break;
-            case SpriteView.Back:
+            case SpriteView.Up:
                 attackArea = new Circle(new Vector2(Position.X, Position.Y + 50), 20);
                 break;
             case SpriteView.Right:

@@ -35,12 +35,12 @@ internal sealed class PauseMenuScreen : MenuScreen
         settings.Scale = new Vector2(0.8f);
         back.Scale = new Vector2(0.8f);
 
-        resume.OnSelectEntry += new EventHandler<PlayerIndexEventArgs>(OnBackSelected);
+        resume.Selected += new EventHandler<PlayerIndexEventArgs>(OnBackSelected);
         // Handler names differ from the entries: statistics opens StatisticsScreen through
         // OnOptionsSelected, and settings opens SettingsScreen through OnHelpSelected.
-        statistics.OnSelectEntry += new EventHandler<PlayerIndexEventArgs>(OnOptionsSelected);
-        settings.OnSelectEntry += new EventHandler<PlayerIndexEventArgs>(OnHelpSelected);
-        back.OnSelectEntry += new EventHandler<PlayerIndexEventArgs>(BackEntrySelected);
+        statistics.Selected += new EventHandler<PlayerIndexEventArgs>(OnOptionsSelected);
+        settings.Selected += new EventHandler<PlayerIndexEventArgs>(OnHelpSelected);
+        back.Selected += new EventHandler<PlayerIndexEventArgs>(BackEntrySelected);
 
         AddEntry(resume);
         // Statistics is left out in time-attack mode.

@@ -109,7 +109,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
                                     Kind == BeamKind.logoLetterThree ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
                                     StringResolver.ResolveString(-387827867),
                                     0.05f,
-                                    XNAnimationFrameDirection.Right,
+                                    XNAnimationFrameDirection.Forward,
                                     true);
 
         Position = target.Position;
@@ -151,7 +151,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
                                     Kind == BeamKind.logoLetterThree ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
                                     StringResolver.ResolveString(-387827867),
                                     0.05f,
-                                    XNAnimationFrameDirection.Right,
+                                    XNAnimationFrameDirection.Forward,
                                     true);
 
         Position = position;

@@ -55,7 +55,7 @@ internal sealed class PressPromptScreen : XNScreen
 		PlayerIndex player;
 
 		// A left click counts only when the mouse is the preferred input.
-		if (XNInput.IsMenuSelect (ControllingPlayer, out player) || (XNInput.PreferredInputType == InputType.Mouse
+		if (XNInput.IsMenuSelect (ControllingPlayer, out player) || (XNInput.PreferredInputType == InputType.KeyboardAndMouse
 			&& XNInput.IsNewMouseButtonPress (MouseButton.Left)))
 		{
 			ExitScreen ();

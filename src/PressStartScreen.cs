@@ -20,7 +20,7 @@ public sealed class PressStartScreen : XNScreen {
         this.logo = new XNSprite();
         // The prompt text is chosen once at construction from the preferred input type. It does
         // not change if the input type changes later.
-        this.prompt = new XNTextE(((XNInput.PreferredInputType == InputType.Gamepad) ? StringResolver.ResolveString(-387828502) : StringResolver.ResolveString(-387828603)), new Vector2(0f), new Vector2(0.7f), Color.White, XNTextAlignment.LeftMiddle);
+        this.prompt = new XNTextE(((XNInput.PreferredInputType == InputType.GamePad) ? StringResolver.ResolveString(-387828502) : StringResolver.ResolveString(-387828603)), new Vector2(0f), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
     }
 
     public override void Initialise() {
@@ -42,7 +42,7 @@ public sealed class PressStartScreen : XNScreen {
         PlayerIndex playerIndex;
         // Space counts as a start press only when the keyboard is the preferred input, in addition
         // to the usual menu select.
-        if (!this.introPlaying && (XNInput.IsMenuSelect(this.ControllingPlayer, out playerIndex) || (XNInput.PreferredInputType == InputType.Keyboard && XNInput.IsNewKeyPress(Keys.Space, this.ControllingPlayer, out playerIndex)))) {
+        if (!this.introPlaying && (XNInput.IsMenuSelect(this.ControllingPlayer, out playerIndex) || (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewKeyPress(Keys.Space, this.ControllingPlayer, out playerIndex)))) {
             TypedTextLoadingScreen.TransitionTo(this.ScreenManager, this.ControllingPlayer, new XNScreen[] {
                         new MainMenuScreen()
                     });

@@ -27,7 +27,7 @@ public sealed class PromptScreen : XNScreen
         iconSprite = new XNSprite();
 
         // Create continue message
-        continueMessage = new XNTextE(XNInput.PreferredInputType == InputType.Controller ? StringResolver.ResolveString(-387828502) : StringResolver.ResolveString(-387828603), Vector2.Zero, new Vector2(0.7f), Color.White, XNTextAlignment.Right);
+        continueMessage = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387828502) : StringResolver.ResolveString(-387828603), Vector2.Zero, new Vector2(0.7f), Color.White, XNTextAlignment.Right);
     }
 
     public override void Initialise()
@@ -60,7 +60,7 @@ public sealed class PromptScreen : XNScreen
         if (!inputLocked && !keyboard)
         {
             // Check for return to continue gameplay
-            if (XNInput.IsMenuSelect(ControllingPlayer, out player) || (XNInput.PreferredInputType == InputType.KeyboardMouse && XNInput.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Space, ControllingPlayer, out player)))
+            if (XNInput.IsMenuSelect(ControllingPlayer, out player) || (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Space, ControllingPlayer, out player)))
             {
                 ExitScreen();
             }

@@ -113,7 +113,7 @@ public sealed partial class Pursuer : XN4DirectionSprite {
         this.attacking = false;
         // The hidden wait lasts a random 2 to 5 seconds.
         this.timer = TimeSpan.FromSeconds((double) XNMath.RandomBetween(2f, 5f));
-        this.label.Initialise(caption, new Vector2(this.Position.X, this.Position.Y - 40f), 0f, new Vector2(0.6f), Color.White, XNTextAlignment.CenterMiddle);
+        this.label.Initialise(caption, new Vector2(this.Position.X, this.Position.Y - 40f), 0f, new Vector2(0.6f), Color.White, XNTextAlignment.Center);
         this.Finished = false;
     }
 

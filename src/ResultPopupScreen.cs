@@ -32,7 +32,7 @@ public sealed class ResultPopupScreen : XNScreen
         header = new XNTextE("Leaderboard", new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 150), Color.Transparent);
         level = new XNTextE(string.Empty, new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y), new Vector2(3f, 4f), Color.Transparent);
 
-        controls = new XNTextE(XNInput.PreferredInputType == InputType.Keyboard ? "Press SPACE / ENTER" : "Press A", new Vector2(ScreenManager.SafeArea.Right - 250, ScreenManager.SafeArea.Bottom - 70), new Vector2(0.7f), Color.Transparent);
+        controls = new XNTextE(XNInput.PreferredInputType == InputType.KeyboardAndMouse ? "Press SPACE / ENTER" : "Press A", new Vector2(ScreenManager.SafeArea.Right - 250, ScreenManager.SafeArea.Bottom - 70), new Vector2(0.7f), Color.Transparent);
 
         base.Initialise();
     }

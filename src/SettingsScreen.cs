@@ -158,8 +158,8 @@ internal sealed class SettingsScreen : MenuScreen
         this.descriptionText = new XNTextE(string.Empty, new Vector2(ScreenManager.Viewport.Width / 2, resolutionLockEntry.Position.Y + 100), new Vector2(0.6f), Color.White);
         // Hint text is chosen from the input type at Initialise and is not refreshed if the player
         // switches devices while the menu is open.
-        this.defaultsHintText = new XNTextE((XNInput.PreferredInputType == InputType.Gamepad ? StringResolver.ResolveString(-387811272) : StringResolver.ResolveString(-387840044)), new Vector2(ScreenManager.SafeArea.Right - 550, ScreenManager.SafeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
-        this.backHintText = new XNTextE((XNInput.PreferredInputType == InputType.Gamepad ? StringResolver.ResolveString(-387811309) : StringResolver.ResolveString(-387811313)), new Vector2(ScreenManager.SafeArea.Right - 250, ScreenManager.SafeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
+        this.defaultsHintText = new XNTextE((XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387811272) : StringResolver.ResolveString(-387840044)), new Vector2(ScreenManager.SafeArea.Right - 550, ScreenManager.SafeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
+        this.backHintText = new XNTextE((XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387811309) : StringResolver.ResolveString(-387811313)), new Vector2(ScreenManager.SafeArea.Right - 250, ScreenManager.SafeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
     }
 
     public override void HandleInput()
@@ -248,7 +248,7 @@ internal sealed class SettingsScreen : MenuScreen
         }
 
         // X on a gamepad or F1 on a keyboard restores the defaults.
-        if (XNInput.IsNewButtonPress(Buttons.X, this.ControllingPlayer, ref index) || XNInput.IsNewKeyPress(Keys.F1, this.ControllingPlayer, ref index))
+        if (XNInput.IsNewButtonPress(Buttons.X, this.ControllingPlayer, out index) || XNInput.IsNewKeyPress(Keys.F1, this.ControllingPlayer, out index))
             this.ResetToDefaults();
 
         // With touch input the two hint texts act as buttons. A tap on the back hint cancels the

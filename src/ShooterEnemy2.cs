@@ -45,21 +45,21 @@ public sealed class ShooterEnemy2 : EffectSprite
         : base()
     {
         // Move / look direction animations
-        AddAnimation(SpriteView.LookingUp, new XNAnimation(
+        AddAnimation(SpriteView.Up, new XNAnimation(
             Content.Load<Texture2D>(@"Projectiles/Projectiles2"), new Vector2(23f, 24f),
             StringResolver.ResolveString(-387826395), 0.15f, XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.LookingRight, new XNAnimation(
+        AddAnimation(SpriteView.Right, new XNAnimation(
             Content.Load<Texture2D>(@"Projectiles/Projectiles2"), new Vector2(23f, 24f),
             StringResolver.ResolveString(-387826371), 0.15f, XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.LookingDown, new XNAnimation(
+        AddAnimation(SpriteView.Down, new XNAnimation(
             Content.Load<Texture2D>(@"Projectiles/Projectiles2"), new Vector2(23f, 24f),
             StringResolver.ResolveString(-387826379), 0.15f, XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.LookingLeft, new XNAnimation(
+        AddAnimation(SpriteView.Left, new XNAnimation(
             Content.Load<Texture2D>(@"Projectiles/Projectiles2"), new Vector2(23f, 24f),
             StringResolver.ResolveString(-387826419), 0.15f, XNAnimationFrameDirection.Forward, true));
         // The left view reuses the same sheet drawn mirrored.
-        this.GetAnimation(SpriteView.LookingLeft, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-        SetView(SpriteView.LookingUp);
+        this.GetAnimation(SpriteView.Left, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+        SetView(SpriteView.Up);
         SetAnimation(0);
         Scale = new Vector2(2.5f);
 

@@ -17,14 +17,14 @@ public sealed class SpellCaster : EffectSprite
 
     public SpellCaster()
     {
-        AddAnimation(SpriteView.South, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/S/BigBeholderSInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.East, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.North, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/N/BigBeholderNInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.West, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/S/BigBeholderSInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/N/BigBeholderNInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEInactive"), new Vector2(24, 24), "1", 0.3f, XNAnimationFrameDirection.Forward, true));
 
         // East and West share the E sheet, and only East is mirrored.
-        GetAnimation(SpriteView.East, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-        SetView(SpriteView.South);
+        GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+        SetView(SpriteView.Down);
         SetAnimation(0);
 
         Orb = new SpellOrb();
@@ -46,7 +46,7 @@ public sealed class SpellCaster : EffectSprite
         base.OnEnter(screen, tile);
         ang = 0.02f;
         Variant = 30;
-        SetView(SpriteView.South);
+        SetView(SpriteView.Down);
         SetAnimation(0);
         this.Play(true);
         SetFlash(Color.Red, 0.4f, 1.2f, 2, 4, true);
@@ -157,21 +157,21 @@ public sealed class SpellCaster : EffectSprite
         public SpellOrb()
         {
 
-            AddAnimation(SpriteView.South, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/S/BigBeholderSPrepare"), new Vector2(33, 40), "1", 1f, XNAnimationFrameDirection.Forward, false));
-            AddAnimation(SpriteView.East, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEPrepare"), new Vector2(36, 36), "1", 1f, XNAnimationFrameDirection.Forward, false));
-            AddAnimation(SpriteView.North, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/N/BigBeholderNPrepare"), new Vector2(33, 36), "1", 1f, XNAnimationFrameDirection.Forward, false));
-            AddAnimation(SpriteView.West, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEPrepare"), new Vector2(36, 36), "1", 1f, XNAnimationFrameDirection.Forward, false));
+            AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/S/BigBeholderSPrepare"), new Vector2(33, 40), "1", 1f, XNAnimationFrameDirection.Forward, false));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEPrepare"), new Vector2(36, 36), "1", 1f, XNAnimationFrameDirection.Forward, false));
+            AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/N/BigBeholderNPrepare"), new Vector2(33, 36), "1", 1f, XNAnimationFrameDirection.Forward, false));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEPrepare"), new Vector2(36, 36), "1", 1f, XNAnimationFrameDirection.Forward, false));
 
-            GetAnimation(SpriteView.East, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+            GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            AddAnimation(SpriteView.South, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/S/BigBeholderSAttack"), new Vector2(35, 40), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.East, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEAttack"), new Vector2(36, 36), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.North, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/N/BigBeholderNAttack"), new Vector2(35, 36), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
-            AddAnimation(SpriteView.West, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEAttack"), new Vector2(36, 36), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
+            AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/S/BigBeholderSAttack"), new Vector2(35, 40), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
+            AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEAttack"), new Vector2(36, 36), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
+            AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/N/BigBeholderNAttack"), new Vector2(35, 36), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
+            AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Sprites/NPC/GB/E/BigBeholderEAttack"), new Vector2(36, 36), "1", 0.1f, XNAnimationFrameDirection.Forward, true));
 
-            GetAnimation(SpriteView.East, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+            GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-            SetView(SpriteView.South);
+            SetView(SpriteView.Down);
             SetAnimation(0);
 
             physical_dust_particles = new ExplosionParticles(Content.Load<Texture2D>("Circle"), 1);

@@ -61,8 +61,8 @@ public sealed class SpinnerEnemy : XNSprite
         SortLevel = 3;
         animatedSprite = new XNAnimatedSprite();
         animatedSprite.AddAnimation(new XNAnimation());
-        animatedSprite.Animations[0].Initialise(idleTexture, new Vector2(26, 36), StringResolver.ResolveString(-387817060), 0.2f, XNAnimationFrameDirection.Right, true);
-        animatedSprite.Animations[1].Initialise(bounceTexture, new Vector2(28, 36), StringResolver.ResolveString(-387816977), 0.2f, XNAnimationFrameDirection.Right, true);
+        animatedSprite.Animations[0].Initialise(idleTexture, new Vector2(26, 36), StringResolver.ResolveString(-387817060), 0.2f, XNAnimationFrameDirection.Forward, true);
+        animatedSprite.Animations[1].Initialise(bounceTexture, new Vector2(28, 36), StringResolver.ResolveString(-387816977), 0.2f, XNAnimationFrameDirection.Forward, true);
         // The X origin is half the frame width (26 / 2 = 13, 28 / 2 = 14), so both animations stay
         // centred horizontally on the ball.
         animatedSprite.Animations[0].FrameOrigin = new Vector2(13, 25);

@@ -33,13 +33,13 @@ public sealed class Spitter : EffectSprite
     public Spitter()
     {
         AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Brute/Brute_Left_Idle"), new Vector2(126, 134),
-            StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Brute/Brute_Right_Idle"), new Vector2(126, 134),
-            StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Brute/Brute_Down_Idle"), new Vector2(126, 134),
-            StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Forward, true));
         AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>("Textures/Enemies/Brute/Brute_Right_Idle"), new Vector2(126, 134),
-            StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Horizontal, true));
+            StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Forward, true));
         this.GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
 
         Scale = new Vector2(1f);

@@ -80,7 +80,7 @@ sealed class StartMenuScreen : XNScreen
                                          new Vector2(58.0f, 49.0f),
                                          "0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10",
                                          0.05f,
-                                          XNAnimationFrameDirection.XNFrameAnimationForwards, true);
+                                          XNAnimationFrameDirection.Forward, true);
         logo.Scale = new Vector2(5.0f);
 
         // The logo starts one logo-width left of x = 0, so it begins outside the visible area.
@@ -187,7 +187,7 @@ sealed class StartMenuScreen : XNScreen
                 hasSelected = false;
                 selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Change : GameplayScreen.MenuChoice.Keep;
             }
-            else if (XNInput.PreferredInputType == InputType.DESKTOP_MOUSE && XNInput.IsNewMouseButtonPress(MouseButton.Left))
+            else if (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
             {
                 Vector2 mousePos = XNInput.GetMousePosition();
 

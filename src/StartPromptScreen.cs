@@ -41,12 +41,12 @@ internal sealed class StartPromptScreen : XNScreen
         {
             // A is checked before Enter, so if both arrive in the same frame the gamepad becomes
             // the preferred input.
-            XNInput.PreferredInputType = InputType.Gamepad;
+            XNInput.PreferredInputType = InputType.GamePad;
             TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new XNScreen[] { new MainMenuScreen() });
         }
         else if (XNInput.IsNewKeyPress(Keys.Enter, null, out playerIndex))
         {
-            XNInput.PreferredInputType = InputType.Keyboard;
+            XNInput.PreferredInputType = InputType.KeyboardAndMouse;
             TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new XNScreen[] { new MainMenuScreen() });
         }
     }

@@ -129,16 +129,16 @@ sealed class StatisticsScreen : XNScreen {
 		// The prompt text is chosen by the input type at Initialise time; it does not change if
 		// the player switches devices while the screen is open. It sits on the same row as
 		// _texts[4].
-		_continue = new XNTextE(XNInput.PreferredInputType == InputType.Gamepad ? StringResolver.ResolveString(-387816208) : StringResolver.ResolveString(-387816209), new Vector2(safeArea.Right - 270, _texts[4].Position.Y), new Vector2(0.5f), Color.White, XNTextAlignment.Left);
+		_continue = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387816208) : StringResolver.ResolveString(-387816209), new Vector2(safeArea.Right - 270, _texts[4].Position.Y), new Vector2(0.5f), Color.White, XNTextAlignment.Left);
 		_continue.ButtonScale = 0.5f;
-		_exit = new XNTextE(XNInput.PreferredInputType == InputType.Gamepad ? StringResolver.ResolveString(-387836551) : StringResolver.ResolveString(-387836568), new Vector2(safeArea.Right - 250, safeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
+		_exit = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387836551) : StringResolver.ResolveString(-387836568), new Vector2(safeArea.Right - 250, safeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
 
 		base.Initialise();
 	}
 
 	public override void HandleInput() {
 		PlayerIndex playerIndex;
-		if (XNInput.PreferredInputType == InputType.Gamepad) {
+		if (XNInput.PreferredInputType == InputType.GamePad) {
 			// Y on a gamepad or F1 on a keyboard opens the reset confirmation. The same request is
 			// also reachable by clicking _continue below.
 			if (XNInput.IsNewButtonPress(Buttons.Y, ControllingPlayer, out playerIndex))
@@ -155,10 +155,10 @@ sealed class StatisticsScreen : XNScreen {
 		}
 
 		// Mouse clicks are read only when the keyboard is the preferred input.
-		if (XNInput.PreferredInputType != InputType.Keyboard)
+		if (XNInput.PreferredInputType != InputType.KeyboardAndMouse)
 			return;
 
-		if (XNInput.IsNewMouseButtonPress(MouseButton.LeftButton)) {
+		if (XNInput.IsNewMouseButtonPress(MouseButton.Left)) {
 			Vector2 mousePosition = XNInput.GetMousePosition();
 			// The two hit tests are independent. A click inside both rectangles would run both
 			// actions.

@@ -29,43 +29,43 @@ public sealed class TeleportEnemy : EffectSprite
     SoundEffectInstance _damageSound;
     public TeleportEnemy() : base()
     {
-        AddAnimation(SpriteView.South, new XNAnimation(
+        AddAnimation(SpriteView.Down, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6"),
                      new Vector2(23f, 25f), "SF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.West, new XNAnimation(
+        AddAnimation(SpriteView.Left, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6"),
                      new Vector2(23f, 25f), "WF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.North, new XNAnimation(
+        AddAnimation(SpriteView.Up, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6"),
                      new Vector2(23f, 25f), "NF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.East, new XNAnimation(
+        AddAnimation(SpriteView.Right, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6"),
                      new Vector2(23f, 25f), "EF", 0.1f,
                      XNAnimationFrameDirection.Forward, true));
         // East reuses the same strip as West, flipped. The same holds for the second animation
         // set, index 1.
-        GetAnimation(SpriteView.East, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
-        AddAnimation(SpriteView.South, new XNAnimation(
+        GetAnimation(SpriteView.Right, 0).SpriteEffect = SpriteEffects.FlipHorizontally;
+        AddAnimation(SpriteView.Down, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6P"),
                      new Vector2(25f, 28f), "FF", 0.05f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.West, new XNAnimation(
+        AddAnimation(SpriteView.Left, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6P"),
                      new Vector2(25f, 28f), "SF", 0.05f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.North, new XNAnimation(
+        AddAnimation(SpriteView.Up, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6P"),
                      new Vector2(25f, 28f), "FB", 0.05f,
                      XNAnimationFrameDirection.Forward, true));
-        AddAnimation(SpriteView.East, new XNAnimation(
+        AddAnimation(SpriteView.Right, new XNAnimation(
                      Content.Load<Texture2D>(@"Sprites/Enemies/E6P"),
                      new Vector2(25f, 28f), "SB", 0.05f,
                      XNAnimationFrameDirection.Forward, true));
-        GetAnimation(SpriteView.East, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
-        SetView(SpriteView.South);
+        GetAnimation(SpriteView.Right, 1).SpriteEffect = SpriteEffects.FlipHorizontally;
+        SetView(SpriteView.Down);
         SetAnimation(0);
         Scale = new Vector2(2f);
         _marker = new XNSprite(Content.Load<Texture2D>(@"Sprites/LevelSpawnBox"));

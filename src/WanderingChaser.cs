@@ -28,20 +28,20 @@ public sealed partial class WanderingChaser : EffectSprite
 
     public WanderingChaser()
     {
-        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826395), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826371), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826379), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816772)), new Vector2(29), StringResolver.ResolveString(-387826419), 0.05f, XNAnimationFrameDirection.Forward, true));
 
-        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387825731), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387825695), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387825708), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387829715), 0.05f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387825731), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387825695), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387825708), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816802)), new Vector2(29), StringResolver.ResolveString(-387829715), 0.05f, XNAnimationFrameDirection.Forward, true));
 
-        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387816752), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387816663), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387839849), 0.05f, XNAnimationFrameDirection.Forwards, true));
-        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387816666), 0.05f, XNAnimationFrameDirection.Forwards, true));
+        AddAnimation(SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387816752), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387816663), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Down, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387839849), 0.05f, XNAnimationFrameDirection.Forward, true));
+        AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387816718)), new Vector2(29), StringResolver.ResolveString(-387816666), 0.05f, XNAnimationFrameDirection.Forward, true));
 
         SetView(SpriteView.Up);
         SetAnimation(0);
