@@ -398,11 +398,11 @@ public sealed class Boss5Enemy : EffectSprite
         // The achievement follows the difficulty fixed in Activate.
         if (_hardMode)
         {
-            SteamManager.Manager.Unlock(Achievement.ACH_BOSS5_HARD);
+            SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS5_HARD);
         }
         else
         {
-            SteamManager.Manager.Unlock(Achievement.ACH_BOSS5);
+            SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS5);
         }
     }
     protected override void HandleCollision(CollisionKind Collision)

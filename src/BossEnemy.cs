@@ -483,11 +483,11 @@ public sealed class BossEnemy : EffectSprite
 		// Hard mode grants only the hard achievement.
 		if ( m_hardMode )
 		{
-			SteamManager.Manager.Unlock( Achievement.ACH_BOSS6_HARD );
+			SteamManager.Manager.UnlockAchievement( Achievement.ACH_BOSS6_HARD );
 			return;
 		}
 
-		SteamManager.Manager.Unlock( Achievement.ACH_BOSS6 );
+		SteamManager.Manager.UnlockAchievement( Achievement.ACH_BOSS6 );
 	}
 
 	// drawing routine

@@ -1045,7 +1045,7 @@ public sealed class BossMonster : EffectSprite
 			XNMusic.Instance.Stop(true);
 
 			Hero.Instance.IsFrozen = true;
-			SteamManager.Manager.IntStats(PlayerStat.STAT_DMDEFEATED, 1);
+			SteamManager.Manager.AddToStat(PlayerStat.STAT_DMDEFEATED, 1);
 			SteamManager.Manager.UnlockAchievement(Achievement.ACH_DEFEAT_DM);
 		}
 	}

@@ -124,7 +124,7 @@ public sealed partial class Chest : XNSprite
         this.State = ChestState.Destroy;
         this.queueHighScore = true;
         XNSound.Play(Chest.soundOpenChest);
-        SteamManager.Manager.AddStat(PlayerStat.STAT_CHESTSOPENED, 1);
+        SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSOPENED, 1);
     }
 
     public void Hit(int dmg, Vector2 direction) {
@@ -225,7 +225,7 @@ public sealed partial class Chest : XNSprite
         }
         this.RandomParticle();
         XNSound.Play(Chest.soundBreakChest, 1f, 0f, this.Position, this.dungeon.GetPlayer().Position);
-        SteamManager.Manager.AddStat(PlayerStat.STAT_CHESTSDESTROYED, 1);
+        SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSDESTROYED, 1);
         // Next(2) gives 0 or 1, so a coin and a gem are equally likely.
         PooledUnitSprite.SpawnAt(XNMath.Random.Next(2) == 1 ? BeamKind.Coin : BeamKind.Gem, this.Position, 0f, MathHelper.TwoPi, this.dungeon, this.Anchor);
         this.State = ChestState.Destroy;

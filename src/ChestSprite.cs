@@ -66,7 +66,7 @@ public sealed partial class ChestSprite : XNSprite
         // Each call plays the sound, adds 1 to the chests-opened stat and 50 currency. State is
         // not checked here, so every call pays out.
         XNSound.Play(coinPickupSound);
-        SteamManager.Manager.IncrementStatistic(PlayerStat.STAT_CHESTSOPENED, 1);
+        SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSOPENED, 1);
         SteamManager.Manager.AddCurrency(50);
     }
 

@@ -768,11 +768,11 @@ public sealed partial class ExplosiveContainer : XNSprite
         // Time-attack breaks are not counted. A burnt break counts in both stats.
         if (!GameScreen.Instance.IsTimeAttack)
         {
-            SteamManager.Manager.IncrementStat(PlayerStat.STAT_CONTAINERSDESTROYED, 1);
+            SteamManager.Manager.AddToStat(PlayerStat.STAT_CONTAINERSDESTROYED, 1);
 
             if (burnt)
             {
-                SteamManager.Manager.IncrementStat(PlayerStat.STAT_FIRECONTAINERS, 1);
+                SteamManager.Manager.AddToStat(PlayerStat.STAT_FIRECONTAINERS, 1);
             }
         }
 

@@ -230,9 +230,9 @@ public sealed class FourthBoss
 		pendingFinish = true;
 
 		if (isHardMode)
-			SteamManager.Manager.bnp(Achievement.ACH_BOSS4_HARD);
+			SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS4_HARD);
 		else
-			SteamManager.Manager.bnp(Achievement.ACH_BOSS4);
+			SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS4);
 	}
 	public override RectangleF BaseRectangle()
 	{

@@ -1128,12 +1128,12 @@ public sealed partial class Hero : XN4DirectionSprite
                 break;
             case BeamKind.Token:
                 XNSound.Play(tokenSound, 0.6f, 0f, 0f);
-                SteamManager.Manager.bnq(PlayerStat.STAT_TOKENS, 1);
-                SteamManager.Manager.bnq(PlayerStat.STAT_TOKENSCOLLECTED, 1);
+                SteamManager.Manager.AddToStat(PlayerStat.STAT_TOKENS, 1);
+                SteamManager.Manager.AddToStat(PlayerStat.STAT_TOKENSCOLLECTED, 1);
                 Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Gold, StringResolver.ResolveString(-387813070), TextStyle.Standard);
                 // The shop dialog shows only when the stat read back equals 1, that is, on the
                 // pickup that brings it to 1.
-                if (SteamManager.Manager.bnp(PlayerStat.STAT_TOKENSCOLLECTED) == 1)
+                if (SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENSCOLLECTED) == 1)
                 {
                     GameScreen.Instance.ShowShopDialog();
                 }
@@ -1155,7 +1155,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.White, StringResolver.ResolveString(-387813106), TextStyle.Standard);
                 }
                 XNSound.Play(heartSound);
-                SteamManager.Manager.bnq(PlayerStat.STAT_HEARTSCOLLECTED, 1);
+                SteamManager.Manager.AddToStat(PlayerStat.STAT_HEARTSCOLLECTED, 1);
                 break;
             case BeamKind.Clock:
                 IsTimeWarped = true;
@@ -1205,7 +1205,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 XNSound.Play(maxHeartSound);
                 break;
             case BeamKind.Gem:
-                if (SteamManager.Manager.bnp(PlayerStat.STAT_RANK) == 9)
+                if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) == 9)
                 {
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
                     screen.nq(spot, new Vector2(1f), Color.White);
@@ -1214,7 +1214,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
                 else
                 {
-                    SteamManager.Manager.bnp(100);
+                    SteamManager.Manager.AddRankPoints(100);
                     Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Orange, StringResolver.ResolveString(-387813003), TextStyle.Standard);
                     if (!mapDialogShown)
                     {
@@ -1351,7 +1351,7 @@ public sealed partial class Hero : XN4DirectionSprite
         // every non-item kind at or before it. Otherwise STAT_ABILITIESCOLLECTED is miscounted.
         if (kind > BeamKind.Gem)
         {
-            SteamManager.Manager.bnq(PlayerStat.STAT_ABILITIESCOLLECTED, 1);
+            SteamManager.Manager.AddToStat(PlayerStat.STAT_ABILITIESCOLLECTED, 1);
         }
     }
 
@@ -1407,8 +1407,8 @@ public sealed partial class Hero : XN4DirectionSprite
                         GameScreen.Instance.StartFlash(Color.Red);
                         XNMusic.Instance.Stop(true);
                         XNSound.Play(deathSound);
-                        SteamManager.Manager.bnq(PlayerStat.STAT_TIMESDIED, 1);
-                        SteamManager.Manager.bnp(-250);
+                        SteamManager.Manager.AddToStat(PlayerStat.STAT_TIMESDIED, 1);
+                        SteamManager.Manager.AddRankPoints(-250);
                     }
 
                     // Every recoil hit, including the fatal one, starts 2 s of invulnerability and
@@ -1420,12 +1420,12 @@ public sealed partial class Hero : XN4DirectionSprite
                     // A recoil hit cuts any remaining slow to a quarter, for example 5 s down to
                     // 1.25 s.
                     slowTime = TimeSpan.FromSeconds(slowTime.TotalSeconds * 0.25);
-                    SteamManager.Manager.bnq(PlayerStat.STAT_HEARTSLOST, 1);
+                    SteamManager.Manager.AddToStat(PlayerStat.STAT_HEARTSLOST, 1);
                     // Death already applied the -250 above, so the -25 applies only to survived
                     // hits.
                     if (State != PlayerState.Dead)
                     {
-                        SteamManager.Manager.bnp(-25);
+                        SteamManager.Manager.AddRankPoints(-25);
                     }
                 }
 

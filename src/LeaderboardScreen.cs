@@ -63,7 +63,7 @@ internal sealed class LeaderboardScreen : MenuScreen
         SetTitlePosition(new Vector2(ScreenManager.Viewport.Width / 2, ScreenManager.SafeArea.Top + 50));
         // The casual board is requested as soon as the screen opens. Rows show up in Draw once
         // SteamManager reports data.
-        SteamManager.Manager.FetchLeaderboards();
+        SteamManager.Manager.FetchEntriesAroundUser();
         ScreenManager.CursorVisible = true;
         base.Initialise();
     }
@@ -123,11 +123,11 @@ internal sealed class LeaderboardScreen : MenuScreen
                 {
                     // An offset of 0 reloads the current board at its present position. Up and
                     // down below pass -1 and +1.
-                    SteamManager.Manager.SetSpeedrunLeaderboard(0);
+                    SteamManager.Manager.BrowseFriendEntries(0);
                 }
                 else
                 {
-                    SteamManager.Manager.SetLeaderboard(0);
+                    SteamManager.Manager.BrowseGlobalEntries(0);
                 }
             }
             if (XNInput.IsNewButtonPress(Buttons.A, ControllingPlayer, out playerIndex))
@@ -137,12 +137,12 @@ internal sealed class LeaderboardScreen : MenuScreen
                 SpeedrunMode = !SpeedrunMode;
                 if (SpeedrunMode)
                 {
-                    SteamManager.Manager.SetSpeedrunLeaderboard(0);
+                    SteamManager.Manager.BrowseFriendEntries(0);
                     SwitchText.Text = "[X] Casual";
                 }
                 else
                 {
-                    SteamManager.Manager.FetchLeaderboards();
+                    SteamManager.Manager.FetchEntriesAroundUser();
                     SwitchText.Text = "[X] Speedrun";
                 }
                 
@@ -152,7 +152,7 @@ internal sealed class LeaderboardScreen : MenuScreen
             {
                 if (XNInput.IsNewButtonPress(Buttons.X, ControllingPlayer, out playerIndex))
                 {
-                    SteamManager.Manager.FetchLeaderboards();
+                    SteamManager.Manager.FetchEntriesAroundUser();
                 }
             }
         }
@@ -162,11 +162,11 @@ internal sealed class LeaderboardScreen : MenuScreen
             {
                 if (SpeedrunMode)
                 {
-                    SteamManager.Manager.SetSpeedrunLeaderboard(0);
+                    SteamManager.Manager.BrowseFriendEntries(0);
                 }
                 else
                 {
-                    SteamManager.Manager.SetLeaderboard(0);
+                    SteamManager.Manager.BrowseGlobalEntries(0);
                 }
             }
             if (XNInput.IsNewKeyPress(Keys.S, ControllingPlayer, out playerIndex))
@@ -174,12 +174,12 @@ internal sealed class LeaderboardScreen : MenuScreen
                 SpeedrunMode = !SpeedrunMode;
                 if (SpeedrunMode)
                 {
-                    SteamManager.Manager.SetSpeedrunLeaderboard(0);
+                    SteamManager.Manager.BrowseFriendEntries(0);
                     SwitchText.Text = "[TAB] Casual";
                 }
                 else
                 {
-                    SteamManager.Manager.FetchLeaderboards();
+                    SteamManager.Manager.FetchEntriesAroundUser();
                     SwitchText.Text = "[TAB] Speedrun";
                 }
 
@@ -189,7 +189,7 @@ internal sealed class LeaderboardScreen : MenuScreen
             {
                 if (XNInput.IsNewKeyPress(Keys.A, ControllingPlayer, out playerIndex))
                 {
-                    SteamManager.Manager.FetchLeaderboards();
+                    SteamManager.Manager.FetchEntriesAroundUser();
                 }
             }
         }
@@ -198,22 +198,22 @@ internal sealed class LeaderboardScreen : MenuScreen
         {
             if (SpeedrunMode)
             {
-                SteamManager.Manager.SetSpeedrunLeaderboard(-1);
+                SteamManager.Manager.BrowseFriendEntries(-1);
             }
             else
             {
-                SteamManager.Manager.SetLeaderboard(-1);
+                SteamManager.Manager.BrowseGlobalEntries(-1);
             }
         }
         if (XNInput.IsMenuDown(ControllingPlayer))
         {
             if (SpeedrunMode)
             {
-                SteamManager.Manager.SetSpeedrunLeaderboard(1);
+                SteamManager.Manager.BrowseFriendEntries(1);
             }
             else
             {
-                SteamManager.Manager.SetLeaderboard(1);
+                SteamManager.Manager.BrowseGlobalEntries(1);
             }
         }
 
@@ -243,11 +243,11 @@ internal sealed class LeaderboardScreen : MenuScreen
                 {
                     if (SpeedrunMode)
                     {
-                        SteamManager.Manager.SetSpeedrunLeaderboard(0);
+                        SteamManager.Manager.BrowseFriendEntries(0);
                     }
                     else
                     {
-                        SteamManager.Manager.SetLeaderboard(0);
+                        SteamManager.Manager.BrowseGlobalEntries(0);
                     }
                     return;
                 }
@@ -256,12 +256,12 @@ internal sealed class LeaderboardScreen : MenuScreen
                     SpeedrunMode = !SpeedrunMode;
                     if (SpeedrunMode)
                     {
-                        SteamManager.Manager.SetSpeedrunLeaderboard(0);
+                        SteamManager.Manager.BrowseFriendEntries(0);
                         SwitchText.Text = "[TAB] Casual";
                     }
                     else
                     {
-                        SteamManager.Manager.FetchLeaderboards();
+                        SteamManager.Manager.FetchEntriesAroundUser();
                         SwitchText.Text = "[TAB] Speedrun";
                     }
                     return;
@@ -270,7 +270,7 @@ internal sealed class LeaderboardScreen : MenuScreen
                 {
                     if (SpeedrunMode == false)
                     {
-                        SteamManager.Manager.FetchLeaderboards();
+                        SteamManager.Manager.FetchEntriesAroundUser();
                     }
                     return;
                 }
@@ -280,11 +280,11 @@ internal sealed class LeaderboardScreen : MenuScreen
 
                     if (SpeedrunMode)
                     {
-                        SteamManager.Manager.SetSpeedrunLeaderboard(-1);
+                        SteamManager.Manager.BrowseFriendEntries(-1);
                     }
                     else
                     {
-                        SteamManager.Manager.SetLeaderboard(-1);
+                        SteamManager.Manager.BrowseGlobalEntries(-1);
                     }
                     return;
                 }
@@ -293,11 +293,11 @@ internal sealed class LeaderboardScreen : MenuScreen
 
                     if (SpeedrunMode)
                     {
-                        SteamManager.Manager.SetSpeedrunLeaderboard(1);
+                        SteamManager.Manager.BrowseFriendEntries(1);
                     }
                     else
                     {
-                        SteamManager.Manager.SetLeaderboard(1);
+                        SteamManager.Manager.BrowseGlobalEntries(1);
                     }
                     return;
                 }
@@ -365,9 +365,9 @@ internal sealed class LeaderboardScreen : MenuScreen
         // Rows are drawn only once SteamManager is ready. Until then the screen shows no entries.
         if (SteamManager.IsReady)
         {
-            for (int i = 0; i < SteamManager.Manager.ReceivedSize; i++)
+            for (int i = 0; i < SteamManager.Manager.downloadedEntryCount; i++)
             {
-                LeaderboardEntry_t leaders = SteamManager.Manager.Received[i];
+                LeaderboardEntry_t leaders = SteamManager.Manager.nearbyEntries[i];
 
                 LeaderboardRankText.Text = leaders.m_nGlobalRank.ToString();
                 // Rows are 45 units apart, starting at Top + 170. For example, row 2 sits at Top +

@@ -242,7 +242,7 @@ sealed class MainMenuScreen2 : MenuScreen
     {
         // Also reached by clicking the header prompt. Leaves through the loading screen with the
         // stored playerIndex.
-        TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new MainMenuScreen());
+        TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new XNScreen[] { new MainMenuScreen() });
     }
 
     public override void HandleInput()

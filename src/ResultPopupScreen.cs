@@ -82,26 +82,26 @@ public sealed class ResultPopupScreen : XNScreen
             {
                 if (!SteamUser.BLoggedOn())
                 {
-                    TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new LeaderboardScreen());
+                    TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new XNScreen[] { new LeaderboardScreen() });
                     return;
                 }
                 if (SteamManager.IsReady)
                 {
                     // The handler is subscribed before the upload starts. It unsubscribes itself,
                     // then leaves for the leaderboard.
-                    SteamManager.Manager.ScoreUploaded += new SimpleCallback(SteamManager_ScoreUploaded);
-                    SteamManager.Manager.UploadScore(currentLevel);
+                    SteamManager.Manager.Subscribe(SteamManager_ScoreUploaded);
+                    SteamManager.Manager.SubmitScore(currentLevel);
                     return;
                 }
-                TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new LeaderboardScreen());
+                TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new XNScreen[] { new LeaderboardScreen() });
             }
         }
     }
 
     void SteamManager_ScoreUploaded()
     {
-        TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new LeaderboardScreen());
-        SteamManager.Manager.ScoreUploaded -= new SimpleCallback(SteamManager_ScoreUploaded);
+        TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new XNScreen[] { new LeaderboardScreen() });
+        SteamManager.Manager.Unsubscribe(SteamManager_ScoreUploaded);
     }
 
     public override void Draw(GameTime gameTime)

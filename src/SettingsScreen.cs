@@ -139,10 +139,10 @@ internal sealed class SettingsScreen : MenuScreen
         // column, on its entry's row.
         this.musicVolumeText = new XNTextE(Convert.ToInt32(SettingsStorage.Settings.MusicVolume * 10).ToString(), new Vector2(this.GetEntriesPosition().X + 500, musicVolumeEntry.Position.Y), new Vector2(0.7f), Color.Gray);
         this.sfxVolumeText = new XNTextE(Convert.ToInt32(SettingsStorage.Settings.SfxVolume * 10).ToString(), new Vector2(this.GetEntriesPosition().X + 500, sfxVolumeEntry.Position.Y), new Vector2(0.7f), Color.Gray);
-        this.vibrationText = new XNTextE((SettingsStorage.Settings.Vibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088)), new Vector2(this.GetEntriesPosition().X + 500, vibrationEntry.Position.Y), new Vector2(0.7f), Color.Gray);
-        this.fullscreenText = new XNTextE((SettingsStorage.Settings.Fullscreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088)), new Vector2(this.GetEntriesPosition().X + 500, fullscreenEntry.Position.Y), new Vector2(0.7f), Color.Gray);
+        this.vibrationText = new XNTextE((SettingsStorage.Settings.GamepadVibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088)), new Vector2(this.GetEntriesPosition().X + 500, vibrationEntry.Position.Y), new Vector2(0.7f), Color.Gray);
+        this.fullscreenText = new XNTextE((SettingsStorage.Settings.FullScreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088)), new Vector2(this.GetEntriesPosition().X + 500, fullscreenEntry.Position.Y), new Vector2(0.7f), Color.Gray);
         this.showHudText = new XNTextE((SettingsStorage.Settings.ShowHud ? StringResolver.ResolveString(-387840117) : StringResolver.ResolveString(-387840065)), new Vector2(this.GetEntriesPosition().X + 500, showHudEntry.Position.Y), new Vector2(0.7f), Color.Gray);
-        this.showFpsText = new XNTextE((SettingsStorage.Settings.ShowFps ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088)), new Vector2(this.GetEntriesPosition().X + 500, showFpsEntry.Position.Y), new Vector2(0.7f), Color.Gray);
+        this.showFpsText = new XNTextE((SettingsStorage.Settings.ShowFrameRate ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088)), new Vector2(this.GetEntriesPosition().X + 500, showFpsEntry.Position.Y), new Vector2(0.7f), Color.Gray);
         // Only 1 and 2 have their own labels. Any other stored difficulty shows the level-0 label.
         var difficultyLabel = StringResolver.ResolveString(-387840123);
         if (SettingsStorage.Settings.Difficulty == 1)
@@ -194,24 +194,24 @@ internal sealed class SettingsScreen : MenuScreen
                     break;
                 case 2:
                     // Left and right both simply toggle on/off rows, whatever the direction.
-                    SettingsStorage.Settings.Vibration = !SettingsStorage.Settings.Vibration;
+                    SettingsStorage.Settings.GamepadVibration = !SettingsStorage.Settings.GamepadVibration;
                     // Applied to XNInput before the test pulse, so the pulse is issued with the
                     // new setting already in effect.
-                    XNInput.Vibration = SettingsStorage.Settings.Vibration;
+                    XNInput.Vibration = SettingsStorage.Settings.GamepadVibration;
                     XNInput.Vibrate(this.ControllingPlayer, TimeSpan.FromMilliseconds(100), 1.0f);
-                    this.vibrationText.Text = (SettingsStorage.Settings.Vibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+                    this.vibrationText.Text = (SettingsStorage.Settings.GamepadVibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
                     break;
                 case 3:
-                    SettingsStorage.Settings.Fullscreen = !SettingsStorage.Settings.Fullscreen;
-                    this.fullscreenText.Text = (SettingsStorage.Settings.Fullscreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+                    SettingsStorage.Settings.FullScreen = !SettingsStorage.Settings.FullScreen;
+                    this.fullscreenText.Text = (SettingsStorage.Settings.FullScreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
                     break;
                 case 4:
                     SettingsStorage.Settings.ShowHud = !SettingsStorage.Settings.ShowHud;
                     this.showHudText.Text = (SettingsStorage.Settings.ShowHud ? StringResolver.ResolveString(-387840117) : StringResolver.ResolveString(-387840065));
                     break;
                 case 5:
-                    SettingsStorage.Settings.ShowFps = !SettingsStorage.Settings.ShowFps;
-                    this.showFpsText.Text = (SettingsStorage.Settings.ShowFps ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+                    SettingsStorage.Settings.ShowFrameRate = !SettingsStorage.Settings.ShowFrameRate;
+                    this.showFpsText.Text = (SettingsStorage.Settings.ShowFrameRate ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
                     break;
                 case 6:
                     // Steps by plus or minus 1 and clamps to 0 to 2, with no wrap. Activation
@@ -276,11 +276,11 @@ internal sealed class SettingsScreen : MenuScreen
         SettingsStorage.Settings.MusicVolume = 0.5f;
         SettingsStorage.Settings.SfxVolume = 0.6f;
 
-        SettingsStorage.Settings.Vibration = true;
-        SettingsStorage.Settings.Fullscreen = false;
+        SettingsStorage.Settings.GamepadVibration = true;
+        SettingsStorage.Settings.FullScreen = false;
 
         SettingsStorage.Settings.ShowHud = true;
-        SettingsStorage.Settings.ShowFps = false;
+        SettingsStorage.Settings.ShowFrameRate = false;
 
         SettingsStorage.Settings.Difficulty = 0;
         SettingsStorage.Settings.ShowTips = false;
@@ -292,10 +292,10 @@ internal sealed class SettingsScreen : MenuScreen
 
         this.musicVolumeText.Text = Convert.ToInt32(SettingsStorage.Settings.MusicVolume * 10).ToString();
         this.sfxVolumeText.Text = Convert.ToInt32(SettingsStorage.Settings.SfxVolume * 10).ToString();
-        this.vibrationText.Text = (SettingsStorage.Settings.Vibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
-        this.fullscreenText.Text = (SettingsStorage.Settings.Fullscreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+        this.vibrationText.Text = (SettingsStorage.Settings.GamepadVibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+        this.fullscreenText.Text = (SettingsStorage.Settings.FullScreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
         this.showHudText.Text = (SettingsStorage.Settings.ShowHud ? StringResolver.ResolveString(-387840117) : StringResolver.ResolveString(-387840065));
-        this.showFpsText.Text = (SettingsStorage.Settings.ShowFps ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+        this.showFpsText.Text = (SettingsStorage.Settings.ShowFrameRate ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
         // Difficulty is always 0 here, so the level-0 label is set directly.
         this.difficultyText.Text = StringResolver.ResolveString(-387840123);
         this.showTipsText.Text = (SettingsStorage.Settings.ShowTips ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
@@ -333,16 +333,16 @@ internal sealed class SettingsScreen : MenuScreen
 
     protected void OnVibrationActivated(object o, PlayerIndexEventArgs v)
     {
-        SettingsStorage.Settings.Vibration = !SettingsStorage.Settings.Vibration;
-        XNInput.Vibration = SettingsStorage.Settings.Vibration;
+        SettingsStorage.Settings.GamepadVibration = !SettingsStorage.Settings.GamepadVibration;
+        XNInput.Vibration = SettingsStorage.Settings.GamepadVibration;
         XNInput.Vibrate(this.ControllingPlayer, TimeSpan.FromMilliseconds(100), 1.0f);
-        this.vibrationText.Text = (SettingsStorage.Settings.Vibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+        this.vibrationText.Text = (SettingsStorage.Settings.GamepadVibration ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
     }
 
     protected void OnFullscreenActivated(object o, PlayerIndexEventArgs v)
     {
-        SettingsStorage.Settings.Fullscreen = !SettingsStorage.Settings.Fullscreen;
-        this.fullscreenText.Text = (SettingsStorage.Settings.Fullscreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+        SettingsStorage.Settings.FullScreen = !SettingsStorage.Settings.FullScreen;
+        this.fullscreenText.Text = (SettingsStorage.Settings.FullScreen ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
     }
 
     protected void OnShowHudActivated(object o, PlayerIndexEventArgs v)
@@ -353,8 +353,8 @@ internal sealed class SettingsScreen : MenuScreen
 
     protected void OnShowFpsActivated(object o, PlayerIndexEventArgs v)
     {
-        SettingsStorage.Settings.ShowFps = !SettingsStorage.Settings.ShowFps;
-        this.showFpsText.Text = (SettingsStorage.Settings.ShowFps ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
+        SettingsStorage.Settings.ShowFrameRate = !SettingsStorage.Settings.ShowFrameRate;
+        this.showFpsText.Text = (SettingsStorage.Settings.ShowFrameRate ? StringResolver.ResolveString(-387840090) : StringResolver.ResolveString(-387840088));
     }
 
     protected void OnDifficultyActivated(object o, PlayerIndexEventArgs v)

@@ -189,5 +189,16 @@ public sealed partial class SettingsStorage
 		public Point Resolution { get { return m_resolution; } set { m_resolution = value; } }
 
 		public bool ShowFrameRate { get { return m_showFrameRate; } set { m_showFrameRate = value; } }
+
+		// Edited by the settings screen but not part of the saved file, so they last for the run.
+		public float SfxVolume { get; set; }
+
+		public bool ShowHud { get; set; }
+
+		public int Difficulty { get; set; }
+
+		public bool ShowTips { get; set; }
+
+		public bool ResolutionLocked { get; set; }
 	}
 }

@@ -44,14 +44,14 @@ sealed class StatisticsScreen : XNScreen {
 		_texts[2] = new XNTextE(SteamManager.Manager.GetRankName(), new Vector2(_texts[1].BoundingRectangle.Right + 20, _texts[1].Position.Y), new Vector2(1f), Color.White, XNTextAlignment.Left);
 
 		Color diffColor = Color.Yellow;
-		Difficulty diff = SteamManager.Manager.GetPreviousDifficulty();
+		Difficulty diff = SteamManager.Manager.GetDifficulty();
 		// Any difficulty not listed here stays yellow.
 		switch (diff) {
 			case Difficulty.Hard: diffColor = Color.Orange; break;
 			case Difficulty.Insane: diffColor = Color.Red; break;
 			case Difficulty.Master: diffColor = Color.Purple; break;
 		}
-		_texts[3] = new XNTextE(SteamManager.Manager.GetPreviousDifficulty().ToString(), new Vector2(_texts[2].BoundingRectangle.Right + 40, _texts[2].Position.Y), new Vector2(0.7f), diffColor, XNTextAlignment.Left);
+		_texts[3] = new XNTextE(SteamManager.Manager.GetDifficulty().ToString(), new Vector2(_texts[2].BoundingRectangle.Right + 40, _texts[2].Position.Y), new Vector2(0.7f), diffColor, XNTextAlignment.Left);
 
 		_texts[4] = new XNTextE(StringResolver.ResolveString(-387816596), new Vector2(safeArea.Left + 100, _texts[1].Position.Y + 50), new Vector2(0.6f), Color.Gray, XNTextAlignment.Left);
 		// A count of zero or less shows the placeholder string instead of a number. The invariant
@@ -177,19 +177,19 @@ sealed class StatisticsScreen : XNScreen {
 		if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) > 0) {
 			string sceneLoc = StringResolver.ResolveString(-387816149);
 			ConfirmExitScreen messageBox = new ConfirmExitScreen(sceneLoc);
-			messageBox.Closed += SummaryMessage_Closed;
+			messageBox.Accepted += SummaryMessage_Closed;
 			ScreenManager.AddScreen(messageBox, ControllingPlayer);
 		}
 	}
 
 	/// <summary>
-	/// Runs when the confirmation screen raises Closed. The texts are fixed once Initialise has
+	/// Runs when the confirmation screen raises Accepted. The texts are fixed once Initialise has
 	/// run, so this screen is closed and a new instance is added to show the updated values.
 	/// </summary>
 	void SummaryMessage_Closed(object sender, PlayerIndexEventArgs e) {
 		// Runs before ExitScreen so that this happens before the screen is removed and replaced.
-		SteamManager.Manager.SaveScreenPos();
-		SteamManager.Manager.ShouldLoad = true;
+		SteamManager.Manager.DemoteRank();
+		SteamManager.Manager.statsDirty = true;
 		ExitScreen();
 		ScreenManager.AddScreen(new StatisticsScreen(), ControllingPlayer);
 	}

@@ -393,9 +393,9 @@ public sealed partial class ThirdBoss
 		pendingFinish = true;
 
 		if (isHardMode)
-			SteamManager.Manager.bnp(Achievement.ACH_BOSS3_HARD);
+			SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS3_HARD);
 		else
-			SteamManager.Manager.bnp(Achievement.ACH_BOSS3);
+			SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS3);
 	}
 	public override void Draw(TimeSpan gameTime, SpriteBatch spriteBatch)
 	{

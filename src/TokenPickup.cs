@@ -67,8 +67,8 @@ public sealed class TokenPickup : XNSprite
         if (Charges > 0 && IsReady)
         {
             // Each successful use lowers the token count by one and raises the used count by one.
-            SteamManager.Manager.IncrementStat(PlayerStat.STAT_TOKENS, -1);
-            SteamManager.Manager.IncrementStat(PlayerStat.STAT_TOKENSUSED, 1);
+            SteamManager.Manager.AddToStat(PlayerStat.STAT_TOKENS, -1);
+            SteamManager.Manager.AddToStat(PlayerStat.STAT_TOKENSUSED, 1);
             Charges--;
             showPopup = true;
             popupSprite.Position = new Vector2(Position.X, Position.Y - 50f);
