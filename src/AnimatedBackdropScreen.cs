@@ -59,6 +59,17 @@ sealed class AnimatedBackdropScreen : XNScreen
         base.LoadContent();
     }
 
+    /// <summary>
+    /// Starts the backdrop over (GameScreen.ShowStats): the boss back just past the left edge,
+    /// no dust, and its sound.
+    /// </summary>
+    public void Start()
+    {
+        boss.Position = new Vector2(-boss.Width, 360);
+        dust.Clear();
+        bossSound.Play();
+    }
+
     public override void Draw(GameTime gameTime)
     {
         SpriteBatch batch = ScreenManager.SpriteBatch;

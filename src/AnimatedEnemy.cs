@@ -24,28 +24,28 @@ public sealed class AnimatedEnemy : EffectSprite
         SetView(SpriteView.Down);
         SetAnimation(0);
 
-        SetBoundingRectangle(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
 
         IsRunning = false;
         Stage = 5;
     }
 
-    public override void Start(GameplayScreen map, TileSprite tile)
+    public override void Activate(GameplayScreen map, TileSprite tile)
     {
-        base.Start(map, tile);
+        base.Activate(map, tile);
 
         particleTimer = TimeSpan.Zero;
 
         Variant = 6;
         Play(true);
-        SetAttack(AttackType.Burst, true);
+        OnStateChanged(AttackType.Blasted, true);
     }
 
-    public override void Tick(TimeSpan deltaTime)
+    public override void OnUpdate(TimeSpan deltaTime)
     {
-        base.Tick(deltaTime);
+        base.OnUpdate(deltaTime);
 
-        if (Kind == EffectKind.Hostile)
+        if (Kind == EffectKind.Active)
         {
             // The timer starts at zero, so the first hostile tick spawns at once.
             particleTimer -= deltaTime;

@@ -52,7 +52,7 @@ public sealed partial class AnimatedSprite : EffectSprite
         #endregion
 
         Scale = new Vector2(1.25f);
-        MovementSetup(new Vector2(Width / 20f), new Vector2(0, 20));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 20));
         Stage = 3;
     }
 }

@@ -64,17 +64,17 @@ public sealed class Bolt
             // Targets are checked as hero, other hostile effects, containers, then boss; once a
             // ball is Hit later checks are skipped. The hero is spared while dashing or not
             // playing.
-            if (ball.Phase != Projectile.BallPhase.Hit &&
-                Hero.Instance.State == Hero.PlayerState.Playing &&
+            if (ball.Phase != Projectile.BallPhase.Dead &&
+                Hero.Instance.State == Hero.PlayerState.Alive &&
                 !Hero.Instance.IsDashing &&
                 XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), ball.BoundingCircle()))
             {
                 Hero.Instance.TakeHit(1, ball.Velocity, true);
-                ball.Phase = Projectile.BallPhase.Hit;
+                ball.Phase = Projectile.BallPhase.Dead;
                 hitSomething = true;
             }
 
-            if (ball.Phase != Projectile.BallPhase.Hit)
+            if (ball.Phase != Projectile.BallPhase.Dead)
             {
                 // The loop does not stop at a hit, so every overlapping hostile effect takes
                 // damage in the same tick.
@@ -82,17 +82,17 @@ public sealed class Bolt
                 {
                     EffectSprite effect = EffectSprite.ActiveEffects[i];
                     if (effect != owner &&
-                        effect.Kind == EffectSprite.EffectKind.Hostile &&
+                        effect.Kind == EffectSprite.EffectKind.Active &&
                         XNMath.CirclesIntersect(effect.BoundingCircle(), ball.BoundingCircle()))
                     {
                         effect.TakeHit(ball.Damage, ball.Velocity, 5f);
-                        ball.Phase = Projectile.BallPhase.Hit;
+                        ball.Phase = Projectile.BallPhase.Dead;
                         hitSomething = true;
                     }
                 }
             }
 
-            if (ball.Phase != Projectile.BallPhase.Hit)
+            if (ball.Phase != Projectile.BallPhase.Dead)
             {
                 foreach (XNPool<ExplosiveContainer>.Node containerNode in map.Containers.ActiveNodes)
                 {
@@ -100,23 +100,23 @@ public sealed class Bolt
                     if (container.State == 0 && XNMath.CirclesIntersect(container.BoundingCircle(), ball.BoundingCircle()))
                     {
                         container.TakeHit(1, ball.Velocity, false);
-                        ball.Phase = Projectile.BallPhase.Hit;
+                        ball.Phase = Projectile.BallPhase.Dead;
                         hitSomething = true;
                     }
                 }
             }
 
-            if (ball.Phase != Projectile.BallPhase.Hit &&
+            if (ball.Phase != Projectile.BallPhase.Dead &&
                 map.HasBoss &&
                 map.Boss.State == 0 &&
                 XNMath.CirclesIntersect(map.Boss.BoundingCircle(), ball.BoundingCircle()))
             {
                 map.Boss.TakeHit(1, ball.Velocity);
-                ball.Phase = Projectile.BallPhase.Hit;
+                ball.Phase = Projectile.BallPhase.Dead;
                 hitSomething = true;
             }
 
-            if (ball.Phase == Projectile.BallPhase.Hit)
+            if (ball.Phase == Projectile.BallPhase.Dead)
             {
                 projectilePool.FlagForReturn(node);
 
@@ -137,7 +137,7 @@ public sealed class Bolt
         // enumerated.
         projectilePool.ReturnAllFlagged();
 
-        if (leadBall.Phase == Projectile.BallPhase.Hit && !hasSplit)
+        if (leadBall.Phase == Projectile.BallPhase.Dead && !hasSplit)
         {
             float angle = XNMath.AngleFromDirection(leadBall.Velocity);
             // Read after the returns above, so the lead's own slot counts; with only the lead

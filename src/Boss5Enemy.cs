@@ -97,7 +97,7 @@ public sealed class Boss5Enemy : EffectSprite
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {
         base.Activate(Level, Target);
-        if (Level.Difficulty == DifficultyMode.Easy)
+        if (Level.Difficulty == GameplayScreen.DamageType.Easy)
         {
             Variant = 100;
             _speed = 0.06f;
@@ -118,14 +118,14 @@ public sealed class Boss5Enemy : EffectSprite
         SetView(SpriteView.Down);
         SetAnimation(0);
         Play(true);
-        SetIndicatorProperties(Color.Green,
+        SetGlow(Color.Green,
             0.4f, 1.2f, 2f, 8f, false);
         Settings.SetExcluded(new AttackType[]
         {
-            AttackType.Melee,
-            AttackType.Ranged,
-            AttackType.Bomb,
-            AttackType.Blast
+            AttackType.Marked,
+            AttackType.Stunned,
+            AttackType.Slowed,
+            AttackType.Blasted
         });
         Scale = new Vector2(2f);
         // Starting at Charge means the first wander ends by advancing to Stomp. The cycle is then
@@ -141,7 +141,7 @@ public sealed class Boss5Enemy : EffectSprite
         Position = Target.Position;
         _levelEndPending = false;
 
-        SetIndicatorPositioning(new Vector2(2.5f), new Vector2(0f, 32f));
+        SetCollisionBox(new Vector2(2.5f), new Vector2(0f, 32f));
     }
     public override void Update(TimeSpan GameTime)
     {
@@ -211,7 +211,7 @@ public sealed class Boss5Enemy : EffectSprite
                                     angle = XNMath.AngleFromDirection(XNMath.GetDirection(Position, Hero.Instance.Position));
                                     for (count = 0; count < 3; count++)
                                     {
-                                        _bullets.Get().Item.Fire(Owner, Options, _bulletTexture, _bulletCapTexture, 1, Position,
+                                        _bullets.Get().Item.Initialize(Owner, Options, _bulletTexture, _bulletCapTexture, 1, Position,
                                             XNMath.DirectionFromAngle(angle - 0.7853982f + count * 0.7853982f), 0.2f, 10f);
                                     }
                                     _shootTimer = TimeSpan.Zero;
@@ -265,7 +265,7 @@ public sealed class Boss5Enemy : EffectSprite
                                 // on every stomp.
                                 if (Vector2.Distance(Position, Hero.Instance.Position) <= 200f)
                                 {
-                                    Hero.Instance.ActivateModeAt(AttackType.Blast, XNMath.GetDirection(Position, Hero.Instance.Position));
+                                    Hero.Instance.ActivateModeAt(AttackType.Blasted, XNMath.GetDirection(Position, Hero.Instance.Position));
                                 }
                                 _stompParticles.Add(Position, Color.White, Color.Red);
                                 _stompTimer = TimeSpan.Zero;
@@ -328,7 +328,7 @@ public sealed class Boss5Enemy : EffectSprite
                     enemy = ActiveEffects[count];
                     if (enemy != this && enemy.Kind == EffectKind.Active && XNMath.CirclesIntersect(enemy.BoundingCircle(), bullet.BoundingCircle()))
                     {
-                        enemy.ApplyDamage(bullet.Damage, bullet.Velocity, 5f);
+                        enemy.TakeHit(bullet.Damage, bullet.Velocity, 5f);
                         bullet.Phase = Projectile.BallPhase.Dead;
                     }
                 }
@@ -338,9 +338,9 @@ public sealed class Boss5Enemy : EffectSprite
                 foreach (XNPool<ExplosiveContainer>.Node boxNode in Owner.Containers.ActiveNodes)
                 {
                     ExplosiveContainer box = boxNode.Item;
-                    if (box.State == BoxState.Closed && XNMath.CirclesIntersect(box.BoundingCircle(), bullet.BoundingCircle()))
+                    if (box.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(box.BoundingCircle(), bullet.BoundingCircle()))
                     {
-                        box.Damage(1, bullet.Velocity, false);
+                        box.TakeHit(1, bullet.Velocity, false);
                         bullet.Phase = Projectile.BallPhase.Dead;
                     }
                 }
@@ -361,22 +361,22 @@ public sealed class Boss5Enemy : EffectSprite
         _bulletParticles.Update(GameTime);
         _stompParticles.Update(GameTime);
     }
-    public override DamageResult ApplyDamage(int Mod, Vector2 Direction, float Knockback)
+    public override DamageResult TakeHit(int Mod, Vector2 Direction, float Knockback)
     {
         // Hits of 2 or less keep their damage but only a tenth of the knockback, e.g. 10 becomes
         // 1.
         if (Mod > 2)
         {
-            return base.ApplyDamage(Mod, Direction, Knockback);
+            return base.TakeHit(Mod, Direction, Knockback);
         }
         else
         {
-            return base.ApplyDamage(Mod, Direction, Knockback * 0.1f);
+            return base.TakeHit(Mod, Direction, Knockback * 0.1f);
         }
     }
-    public override void Died(Vector2 DeathDirection)
+    public override void Die(Vector2 DeathDirection)
     {
-        base.Died(DeathDirection);
+        base.Die(DeathDirection);
         _deathParticles.Add(Position);
         // Every lit, not-yet-flashed light within 500 units of the boss takes a hit.
         Circle blastArea = new Circle(Position, 500f);
@@ -384,13 +384,13 @@ public sealed class Boss5Enemy : EffectSprite
         foreach (XNPool<LightSprite>.Node node in Owner.Lights.ActiveNodes)
         {
             light = node.Item;
-            if (light.State != LightState.Off && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), blastArea))
+            if (light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), blastArea))
             {
                 light.TakeDamage(1, XNMath.GetDirection(Position, light.Position));
             }
         }
-        ParticleSystem2.Spawn(Particle.ParticleKind.Shockwave, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-        ParticleSystem2.Spawn(Particle.ParticleKind.Pop, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
         // Clearing the pool removes bullets still in flight when the boss dies.
         _bullets.Clear();
         XNMusic.Instance.Stop(true);
@@ -405,12 +405,12 @@ public sealed class Boss5Enemy : EffectSprite
             SteamManager.Manager.UnlockAchievement(Achievement.ACH_BOSS5);
         }
     }
-    protected override void HandleCollision(CollisionKind Collision)
+    protected override void HandleEvent(CollisionKind Collision)
     {
-        base.HandleCollision(Collision);
+        base.HandleEvent(Collision);
         // On a Dash collision, every other active effect whose base rectangle overlaps the boss
         // takes 1 damage with knockback 10 away from it.
-        if (Collision == CollisionKind.Dash)
+        if (Collision == CollisionKind.Enemy)
         {
             for (int count = 0; count < ActiveEffects.Count; count++)
             {
@@ -419,7 +419,7 @@ public sealed class Boss5Enemy : EffectSprite
                 {
                     if (BaseRectangle().Intersects(enemy.BaseRectangle()))
                     {
-                        enemy.ApplyDamage(1, XNMath.GetDirection(Position, enemy.Position), 10f);
+                        enemy.TakeHit(1, XNMath.GetDirection(Position, enemy.Position), 10f);
                     }
                 }
             }

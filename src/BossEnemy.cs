@@ -94,7 +94,7 @@ public sealed class BossEnemy : EffectSprite
 			Content.Load<Texture2D>("Particles/particlesquare"), 1 );
 		m_particlestun.SortLevel = 6;
 
-		SetShadow( new Vector2(4f), new Vector2(0f, Height / 2f) );
+		SetCollisionBox( new Vector2(4f), new Vector2(0f, Height / 2f) );
 
 		m_stunsound = Content.Load<SoundEffect>( StringResolver.ResolveString(-387828617) );
 		m_chargesound = Content.Load<SoundEffect>( StringResolver.ResolveString(-387828651) );
@@ -110,9 +110,9 @@ public sealed class BossEnemy : EffectSprite
 
 
 	// set state
-	public override void Spawn( GameplayScreen screen, TileSprite tile )
+	public override void Activate( GameplayScreen screen, TileSprite tile )
 	{
-		base.Spawn( screen, tile );
+		base.Activate( screen, tile );
 
 		// dependent on difficulty
 		if ( screen.Difficulty == 0 )
@@ -132,7 +132,7 @@ public sealed class BossEnemy : EffectSprite
 			m_hardMode = true;
 		}
 
-		SetTint( Color.Red, 0.4f, 1.2f, 2f, 6f, true );
+		SetGlow( Color.Red, 0.4f, 1.2f, 2f, 6f, true );
 
 		Play( true );
 		SetView( SpriteView.Left );
@@ -140,7 +140,7 @@ public sealed class BossEnemy : EffectSprite
 		// reset particles
 		m_particlestun.Clear();
 
-		Settings.SetExcluded( new AttackType[] { AttackType.Freeze, AttackType.Burn, AttackType.Poison, AttackType.Stun } );
+		Settings.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
 
 		// no movement
 		m_firstChargeFrame	= false;
@@ -204,7 +204,7 @@ public sealed class BossEnemy : EffectSprite
 					{
 						// The impact point sits Height/3 below Position, and the hero is stunned
 						// within 200 of it.
-						Hero.Instance.ActivateModeAt( AttackType.Stun,
+						Hero.Instance.ActivateModeAt( AttackType.Stunned,
 							XNMath.GetDirection( Position, Hero.Instance.Position ) );
 					}
 
@@ -223,10 +223,10 @@ public sealed class BossEnemy : EffectSprite
 					GameScreen.Instance.Vibrate( Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds( 100 ) );
 
 					// play sound
-					XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position );
+					XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, Owner.GetPlayer().Position );
 
 					// Every slam adds enemies: 1 on difficulty 0, 3 otherwise.
-					GameWorld.SpawnEnemies( GameWorld.Difficulty == 0 ? 1 : 3 );
+					Owner.SpawnEnemies( Owner.Difficulty == 0 ? 1 : 3 );
 
 					// reset
 					m_finishSmash			= false;
@@ -245,7 +245,7 @@ public sealed class BossEnemy : EffectSprite
 			else if ( m_firstChargeFrame )
 			{
 				// move boss
-				MoveBy( m_chargeDir * ( m_dashSpeed * gameTime.Milliseconds ) );
+				Move( m_chargeDir * ( m_dashSpeed * gameTime.Milliseconds ) );
 
 				// update frame offset for smashing
 				if (AnimationController.FrameIndex == 0
@@ -280,7 +280,7 @@ public sealed class BossEnemy : EffectSprite
 				m_chargeDir = Hero.DirectionToPlayer( Position );
 
 				// move boss
-				MoveBy( m_chargeDir * ( m_chargeSpeed * gameTime.Milliseconds ) );
+				Move( m_chargeDir * ( m_chargeSpeed * gameTime.Milliseconds ) );
 
 				// accelerate boss for next time
 				m_chargeSpeed = MathHelper.Min( m_chargeSpeed + 0.2f * (float)gameTime.TotalSeconds, 0.2f );
@@ -297,7 +297,7 @@ public sealed class BossEnemy : EffectSprite
 					m_delayTime = TimeSpan.Zero;
 
 					// play sound
-					XNSound.Play( m_chargesound, 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position );
+					XNSound.Play( m_chargesound, 1.0f, 0.0f, Position, Owner.GetPlayer().Position );
 				}
 
 				// update frame offset for smashing
@@ -325,7 +325,7 @@ public sealed class BossEnemy : EffectSprite
 			if ( m_tick.TotalSeconds >= 1 )
 			{
 				// unlock screen
-				GameWorld.LockMovement( false );
+				Owner.LockMovement( false );
 				m_unlockPending = false;
 			}
 		}
@@ -336,16 +336,16 @@ public sealed class BossEnemy : EffectSprite
 
 
 	// collision routine
-	protected override void HandleMessage( CollisionKind which )
+	protected override void HandleEvent( CollisionKind which )
 	{
-		base.HandleMessage( which );
+		base.HandleEvent( which );
 
 		// No contact effects at all during the slam wait.
 		if ( !m_finishSmash )
 		{
 			if ( which == CollisionKind.Player )
 			{
-				if ( Hero.Instance.State != PlayerState.Dead )
+				if ( Hero.Instance.State != Hero.PlayerState.Dead )
 				{
 					// Overlap uses BaseRectangle: 68 wide centred on X, Height/2 down from
 					// Position.Y. With Position (100, 200) and Height 136 that is x 66–134, y
@@ -359,14 +359,14 @@ public sealed class BossEnemy : EffectSprite
 			}
 			else if ( which == CollisionKind.Container )
 			{
-				foreach ( XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes )
+				foreach ( XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes )
 				{
 					ExplosiveContainer container = node.Item;
 					if ( container.State == 0 )
 					{
 						if ( BaseRectangle().Intersects( container.BaseRectangle() ) )
 						{
-							container.Damage( 10, XNMath.GetDirection( Position, container.Position ), false );
+							container.TakeHit( 10, XNMath.GetDirection( Position, container.Position ), false );
 						}
 					}
 				}
@@ -377,11 +377,11 @@ public sealed class BossEnemy : EffectSprite
 				for ( int i = 0; i < ActiveEffects.Count; i++ )
 				{
 					EffectSprite effect = ActiveEffects[i];
-					if ( effect != this && effect.Kind != EffectKind.Dead )
+					if ( effect != this && effect.Kind != EffectKind.Dying )
 					{
 						if ( BaseRectangle().Intersects( effect.BaseRectangle() ) )
 						{
-							effect.TakeDamage( 1, XNMath.GetDirection( Position, effect.Position ), 0f );
+							effect.TakeHit( 1, XNMath.GetDirection( Position, effect.Position ), 0f );
 						}
 					}
 				}
@@ -390,10 +390,10 @@ public sealed class BossEnemy : EffectSprite
 			else if ( m_firstChargeFrame )
 			{
 				// Any other collision kind during a charge counts as a wall. Calling
-				// base.TakeDamage directly skips this class's knock scaling and hit sound, so the
+				// base.TakeHit directly skips this class's knock scaling and hit sound, so the
 				// full 13 knock pushes the boss back against the charge direction.
 				GameScreen.Instance.Vibrate( Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds( 100 ) );
-				base.TakeDamage( 0, -m_chargeDir, 13f );
+				base.TakeHit( 0, -m_chargeDir, 13f );
 				SetAnimation( 2 );
 				m_finishSmash		= true;
 				m_firstChargeFrame	= false;
@@ -402,8 +402,8 @@ public sealed class BossEnemy : EffectSprite
 					Position.X,
 					Position.Y - 65);
 
-				XNSound.Play( m_stunsound, 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position );
-				XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position );
+				XNSound.Play( m_stunsound, 1.0f, 0.0f, Position, Owner.GetPlayer().Position );
+				XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, Owner.GetPlayer().Position );
 			}
 		}
 	}
@@ -429,14 +429,14 @@ public sealed class BossEnemy : EffectSprite
 	}
 
 	// hit routine
-	public override DamageResult TakeDamage( int damage, Vector2 sender, float knock )
+	public override DamageResult TakeHit( int damage, Vector2 sender, float knock )
 	{
 		if ( damage > 0 )
 		{
 			m_hitsound = XNSound.PlayIfFinished( m_hitsound,
 												 StringResolver.ResolveString(-387828598),
 												 1.0f, 0.0f, Position,
-												 GameWorld.GetPlayer().Position );
+												 Owner.GetPlayer().Position );
 		}
 
 		// while smashing, barely pushed back
@@ -444,16 +444,16 @@ public sealed class BossEnemy : EffectSprite
 		{
 			// Knock drops to 10% during the slam wait and 50% otherwise: a knock of 10 becomes 1
 			// or 5.
-			return base.TakeDamage( damage, sender, knock * 0.1f );
+			return base.TakeHit( damage, sender, knock * 0.1f );
 		}
 
-		return base.TakeDamage( damage, sender, knock * 0.5f );
+		return base.TakeHit( damage, sender, knock * 0.5f );
 	}
 
 	// death routine
-	public override void Kill( Vector2 shake_amount )
+	public override void Die( Vector2 shake_amount )
 	{
-		base.Kill( shake_amount );
+		base.Die( shake_amount );
 
 		// add spray
 		m_particlespray.Add( Position );
@@ -461,7 +461,7 @@ public sealed class BossEnemy : EffectSprite
 		// break all nearby lights
 		Circle blast = new Circle( Position, 500 );
 		// Lights within 500 that are not in state 0 and have not flashed take 1 damage.
-		foreach ( XNPool<LightSprite>.Node node in GameWorld.Lights.ActiveNodes )
+		foreach ( XNPool<LightSprite>.Node node in Owner.Lights.ActiveNodes )
 		{
 			LightSprite light = node.Item;
 			if ( light.State != 0 

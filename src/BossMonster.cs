@@ -64,7 +64,7 @@ public sealed class BossMonster : EffectSprite
 	private int sleepBossAnim;
 	public bool isPassive;
 	/// <summary>
-	/// Counts OnPositionChanged calls while passive; ResetPassive clears it.
+	/// Counts Die calls while passive; ResetPassive clears it.
 	/// </summary>
 	private int beatBoss;
 
@@ -482,16 +482,16 @@ public sealed class BossMonster : EffectSprite
 		soundLaser = Content.Load<SoundEffect>("Sound/dm_laser");
 		soundBlood = Content.Load<SoundEffect>("Sound/explosion");
 
-		Initialize(new Vector2(Width / 20f), new Vector2(0, 32));
+		SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
 
-		// Starts passive; it switches to active on the fifth OnPositionChanged call in a
+		// Starts passive; it switches to active on the fifth Die call in a
 		// FinalBossBattle map.
 		isPassive = true;
 	}
 
-	public override void OnActivated(GameplayScreen screen, TileSprite tile)
+	public override void Activate(GameplayScreen screen, TileSprite tile)
 	{
-		base.OnActivated(screen, tile);
+		base.Activate(screen, tile);
 
 		// Reset stuffs
 		speedDM = 0.1f;
@@ -510,7 +510,7 @@ public sealed class BossMonster : EffectSprite
 		}
 		else
 		{
-			State = EffectState.Active;
+			State = EffectState.Boss;
 			sleepBossAnim = 4;
 
 			Variant = 200;
@@ -535,10 +535,10 @@ public sealed class BossMonster : EffectSprite
 		// Exclude attack modes
 		Settings.SetExcluded(new AttackType[]
 		{
-			AttackType.Slash,
-			AttackType.Shoot,
-			AttackType.Bomb,
-			AttackType.Confusion
+			AttackType.Blasted,
+			AttackType.Stunned,
+			AttackType.Slowed,
+			AttackType.Marked
 		});
 
 		particleLaser.Clear();
@@ -559,7 +559,7 @@ public sealed class BossMonster : EffectSprite
 	{
 		base.OnUpdate(gameTime);
 
-		if (Kind == EffectKind.Walk)
+		if (Kind == EffectKind.Active)
 		{
 			if (brake)
 			{
@@ -602,13 +602,13 @@ public sealed class BossMonster : EffectSprite
 							timeShootTime = TimeSpan.Zero;
 							if (shooting)
 							{
-								XNSound.Play(soundLaser, 1f, 0f, Position, GameWorld.GetCamera().Position);
+								XNSound.Play(soundLaser, 1f, 0f, Position, Owner.GetCamera().Position);
 							}
 							else
 							{
 								// Pitch -1 makes the plain strike sound lower than the
 								// counter-attack.
-								XNSound.Play(soundSlash, 1f, -1f, Position, GameWorld.GetCamera().Position);
+								XNSound.Play(soundSlash, 1f, -1f, Position, Owner.GetCamera().Position);
 							}
 						}
 					}
@@ -636,7 +636,7 @@ public sealed class BossMonster : EffectSprite
 						// Milliseconds is the component of the TimeSpan, not its total. For frames
 						// under 1 s it is the frame length, so a 16 ms frame moves 16 ×
 						// lastLaserVelocity.
-						Translate(lastLaserVelocity * (laserSpeedDM * gameTime.Milliseconds));
+						Move(lastLaserVelocity * (laserSpeedDM * gameTime.Milliseconds));
 					}
 				}
 				else if (protecting)
@@ -656,7 +656,7 @@ public sealed class BossMonster : EffectSprite
 					{
 						Vector2 position = Hero.DirectionToPlayer(Position);
 						lastLaserVelocity += (position - lastLaserVelocity) * 0.03f;
-						Translate(lastLaserVelocity * (slashSpeedDM * gameTime.Milliseconds));
+						Move(lastLaserVelocity * (slashSpeedDM * gameTime.Milliseconds));
 					}
 
 					// The 40-unit contact damage runs every frame of the burst, not just once.
@@ -674,26 +674,26 @@ public sealed class BossMonster : EffectSprite
 						// Affect player
 						if (Vector2.Distance(direction, Hero.Instance.Position) <= CONFUSE_RADIOUS)
 						{
-							Hero.Instance.ActivateModeAt(AttackType.Confusion, XNMath.GetDirection(Position, Hero.Instance.Position));
+							Hero.Instance.ActivateModeAt(AttackType.Marked, XNMath.GetDirection(Position, Hero.Instance.Position));
 						}
 
 						// Hit other entities
 						for (int i = 0; i < ActiveEffects.Count; ++i)
 						{
 							EffectSprite entity = ActiveEffects[i];
-							if (entity != this && entity.Kind != EffectKind.Dead && Vector2.Distance(direction, entity.Position) <= CONFUSE_RADIOUS)
+							if (entity != this && entity.Kind != EffectKind.Dying && Vector2.Distance(direction, entity.Position) <= CONFUSE_RADIOUS)
 							{
 								// Other entities take item 3 here, unlike the item 1 of strikes
 								// and contact.
-								entity.OnHit(3, XNMath.GetDirection(Position, entity.Position), 10f);
+								entity.TakeHit(3, XNMath.GetDirection(Position, entity.Position), 10f);
 							}
 						}
 
 						// Burst
 						particleLaser.Add(direction, Color.White, Color.Black);
 						GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
-						XNSound.Play(soundBlood, 1f, 0f, Position, GameWorld.GetCamera().Position);
-						XNSound.Play(soundLaser, 1f, 0f, Position, GameWorld.GetCamera().Position);
+						XNSound.Play(soundBlood, 1f, 0f, Position, Owner.GetCamera().Position);
+						XNSound.Play(soundLaser, 1f, 0f, Position, Owner.GetCamera().Position);
 
 						// The burst plays the shoot clip of the current set.
 						SetAnimation(3 + sleepBossAnim);
@@ -709,7 +709,7 @@ public sealed class BossMonster : EffectSprite
 
 						lastLaserVelocity = Hero.DirectionToPlayer(Position);
 						// Chase speed is 0.1 per ms: a 16 ms frame moves 1.6 × the direction.
-						Translate(lastLaserVelocity * (speedDM * gameTime.Milliseconds));
+						Move(lastLaserVelocity * (speedDM * gameTime.Milliseconds));
 
 						if (distance < SLASH_DISTANCE)
 						{
@@ -736,19 +736,19 @@ public sealed class BossMonster : EffectSprite
 					// ExitBoss.
 					if (timeStateTime.TotalSeconds >= 5)
 					{
-						GameWorld.ExitBoss(true);
+						Owner.ExitBoss(true);
 						timeStateTime = TimeSpan.Zero;
 					}
 				}
 			}
 		}
-		else if (IsReady && !isPassive && !GameWorld.IsTestRoom)
+		else if (IsReady && !isPassive && !Owner.IsTestRoom)
 		{
 			introTime += gameTime;
 			// Reuses introTime, which OnActivated resets.
 			if (introTime.TotalSeconds >= 1)
 			{
-				GameWorld.EnterBoss(false);
+				Owner.EnterBoss(false);
 			}
 		}
 
@@ -757,24 +757,24 @@ public sealed class BossMonster : EffectSprite
 		particleLaser.Update(gameTime);
 	}
 
-	protected override void OnIdleUpdate(float value)
+	protected override void Move(float value)
 	{
 		// Base idle handling runs only when no strike, block or burst is in progress.
 		if (!protecting && !waitTime && !slashing)
 		{
-			base.OnIdleUpdate(value);
+			base.Move(value);
 		}
 	}
 
-	protected override void OnStatusChanged(CollisionKind confusion)
+	protected override void HandleEvent(CollisionKind confusion)
 	{
-		base.OnStatusChanged(confusion);
+		base.HandleEvent(confusion);
 
 		switch (confusion)
 		{
-		case CollisionKind.Knockback:
-		case CollisionKind.KnockbackWall:
-		case CollisionKind.Stun:
+		case CollisionKind.Player:
+		case CollisionKind.Wall:
+		case CollisionKind.Enemy:
 			// Start attack
 			if (!waitTime && !slashing && !protecting && timeWalk.TotalSeconds > 0.5f)
 			{
@@ -787,7 +787,7 @@ public sealed class BossMonster : EffectSprite
 		}
 	}
 
-	public override DamageResult OnHit(int itemID, Vector2 origin, float slowValue)
+	public override DamageResult TakeHit(int itemID, Vector2 origin, float slowValue)
 	{
 		DamageResult confusionType = DamageResult.Blocked;
 
@@ -796,11 +796,11 @@ public sealed class BossMonster : EffectSprite
 		if (protecting)
 		{
 			// During a burst every hit lands, at a quarter of the slow value.
-			confusionType = base.OnHit(itemID, origin, slowValue * 0.25f);
+			confusionType = base.TakeHit(itemID, origin, slowValue * 0.25f);
 		}
 		else if (XNMath.Random.Next(4) == 1 || waitTime || itemID == 0)
 		{
-			confusionType = base.OnHit(itemID, origin, slowValue);
+			confusionType = base.TakeHit(itemID, origin, slowValue);
 		}
 		else
 		{
@@ -837,7 +837,7 @@ public sealed class BossMonster : EffectSprite
 			if (confusionType == DamageResult.Hit)
 			{
 				// The base result is discarded and Hit is returned.
-				base.OnHit(itemID, origin, slowValue);
+				base.TakeHit(itemID, origin, slowValue);
 			}
 			else
 			{
@@ -845,20 +845,20 @@ public sealed class BossMonster : EffectSprite
 				// full slow value on a counter.
 				if (slashing)
 				{
-					base.OnHit(0, origin, slowValue * 0.5f);
-					instanceSlash = XNSound.PlayIfFinished(instanceSlash, "electric3", 1f, 0f, Position, GameWorld.GetCamera().Position);
+					base.TakeHit(0, origin, slowValue * 0.5f);
+					instanceSlash = XNSound.PlayIfFinished(instanceSlash, "electric3", 1f, 0f, Position, Owner.GetCamera().Position);
 				}
 				else if (XNMath.Random.Next(2) == 0 || timeShootTime.TotalSeconds < 2)
 				{
 					SetAnimation(2 + sleepBossAnim);
 					slashing = true;
 					timeSlashTime = TimeSpan.Zero;
-					base.OnHit(0, origin, slowValue * 0.5f);
-					instanceSlash = XNSound.PlayIfFinished(instanceSlash, "electric3", 1f, 0f, Position, GameWorld.GetCamera().Position);
+					base.TakeHit(0, origin, slowValue * 0.5f);
+					instanceSlash = XNSound.PlayIfFinished(instanceSlash, "electric3", 1f, 0f, Position, Owner.GetCamera().Position);
 				}
 				else
 				{
-					base.OnHit(0, origin, slowValue);
+					base.TakeHit(0, origin, slowValue);
 					counterAttack = true;
 				}
 
@@ -881,7 +881,7 @@ public sealed class BossMonster : EffectSprite
 		// Item 0 hits never play this sound.
 		if (confusionType == DamageResult.Hit && itemID > 0)
 		{
-			instanceLaser = XNSound.PlayIfFinished(instanceLaser, "electric4", 1f, XNMath.RandomBetween(0.1f, 0.2f), Position, GameWorld.GetCamera().Position);
+			instanceLaser = XNSound.PlayIfFinished(instanceLaser, "electric4", 1f, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetCamera().Position);
 		}
 
 		// Any hit, blocked or not, restarts the walk timer.
@@ -914,7 +914,7 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Explosion player
-		if (Hero.Instance.State != Hero.PlayerState.Hurt)
+		if (Hero.Instance.State != Hero.PlayerState.Dead)
 		{
 			if (XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), attackZone))
 			{
@@ -923,24 +923,24 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bombs
-		foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.bombs.ActiveNodes)
+		foreach (XNPool<ExplosiveContainer>.Node node in Owner.bombs.ActiveNodes)
 		{
 			ExplosiveContainer bomb = node.Item;
-			if (bomb.State == ExplosiveContainer.BombState.Wait)
+			if (bomb.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 			{
 				if (XNMath.CirclesIntersect(bomb.BoundingCircle(), attackZone))
 				{
-					bomb.Bump(1, XNMath.GetDirection(Position, bomb.Position), false);
+					bomb.TakeHit(1, XNMath.GetDirection(Position, bomb.Position), false);
 				}
 			}
 		}
 
 		// Bomberman
-		if (GameWorld.IsBomberActive && GameWorld.bomber.State == 0)
+		if (Owner.IsBomberActive && Owner.bomber.State == 0)
 		{
-			if (XNMath.CirclesIntersect(GameWorld.bomber.BoundingCircle(), attackZone))
+			if (XNMath.CirclesIntersect(Owner.bomber.BoundingCircle(), attackZone))
 			{
-				GameWorld.bomber.Bump(1, XNMath.GetDirection(Position, GameWorld.bomber.Position));
+				Owner.bomber.Bump(1, XNMath.GetDirection(Position, Owner.bomber.Position));
 			}
 		}
 
@@ -948,9 +948,9 @@ public sealed class BossMonster : EffectSprite
 		for (int i = 0; i < ActiveEffects.Count; ++i)
 		{
 			EffectSprite entity = ActiveEffects[i];
-			if (entity != this && entity.Kind != EffectKind.Dead && XNMath.CirclesIntersect(entity.BoundingCircle(), attackZone))
+			if (entity != this && entity.Kind != EffectKind.Dying && XNMath.CirclesIntersect(entity.BoundingCircle(), attackZone))
 			{
-				entity.OnHit(1, XNMath.GetDirection(Position, entity.Position), 10f);
+				entity.TakeHit(1, XNMath.GetDirection(Position, entity.Position), 10f);
 			}
 		}
 	}
@@ -964,7 +964,7 @@ public sealed class BossMonster : EffectSprite
 		Circle attackZone = new Circle(new Vector2(Position.X, Position.Y), 40);
 
 		// Explosion player
-		if (Hero.Instance.State != Hero.PlayerState.Hurt)
+		if (Hero.Instance.State != Hero.PlayerState.Dead)
 		{
 			if (XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), attackZone))
 			{
@@ -973,24 +973,24 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bombs
-		foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.bombs.ActiveNodes)
+		foreach (XNPool<ExplosiveContainer>.Node node in Owner.bombs.ActiveNodes)
 		{
 			ExplosiveContainer bomb = node.Item;
-			if (bomb.State == ExplosiveContainer.BombState.Wait)
+			if (bomb.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 			{
 				if (XNMath.CirclesIntersect(bomb.BoundingCircle(), attackZone))
 				{
-					bomb.Bump(1, XNMath.GetDirection(Position, bomb.Position), false);
+					bomb.TakeHit(1, XNMath.GetDirection(Position, bomb.Position), false);
 				}
 			}
 		}
 
 		// Bomberman
-		if (GameWorld.IsBomberActive && GameWorld.bomber.State == 0)
+		if (Owner.IsBomberActive && Owner.bomber.State == 0)
 		{
-			if (XNMath.CirclesIntersect(GameWorld.bomber.BoundingCircle(), attackZone))
+			if (XNMath.CirclesIntersect(Owner.bomber.BoundingCircle(), attackZone))
 			{
-				GameWorld.bomber.Bump(1, XNMath.GetDirection(Position, GameWorld.bomber.Position));
+				Owner.bomber.Bump(1, XNMath.GetDirection(Position, Owner.bomber.Position));
 			}
 		}
 
@@ -998,20 +998,20 @@ public sealed class BossMonster : EffectSprite
 		for (int i = 0; i < ActiveEffects.Count; ++i)
 		{
 			EffectSprite entity = ActiveEffects[i];
-			if (entity != this && entity.Kind != EffectKind.Dead && XNMath.CirclesIntersect(entity.BoundingCircle(), attackZone))
+			if (entity != this && entity.Kind != EffectKind.Dying && XNMath.CirclesIntersect(entity.BoundingCircle(), attackZone))
 			{
-				entity.OnHit(1, XNMath.GetDirection(Position, entity.Position), 10f);
+				entity.TakeHit(1, XNMath.GetDirection(Position, entity.Position), 10f);
 			}
 		}
 	}
 
-	public override void OnPositionChanged(Vector2 diff)
+	public override void Die(Vector2 diff)
 	{
-		base.OnPositionChanged(diff);
+		base.Die(diff);
 
 		if (isPassive)
 		{
-			if (GameWorld.map_type == GameplayScreen.DamageType.FinalBossBattle)
+			if (Owner.map_type == GameplayScreen.DamageType.FinalBossBattle)
 			{
 				beatBoss++;
 				if (beatBoss == 5)
@@ -1033,7 +1033,7 @@ public sealed class BossMonster : EffectSprite
 
 			// Lights in range
 			LightSprite curLight;
-			foreach (XNPool<LightSprite>.Node node in GameWorld.lights.ActiveNodes)
+			foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
 			{
 				curLight = node.Item;
 				if (curLight.State != 0 && !curLight.HasFlashed && XNMath.CirclesIntersect(curLight.BoundingCircle(), circleExplosion))

@@ -51,6 +51,19 @@ public sealed partial class BossTwo {
 		}
 
 		/// <summary>
+		/// The escort's attack at the end of BossTwo's charge: it bursts where it stands, with the
+		/// charge sound, and hurts the hero it touches. BossTwo respawns it straight after.
+		/// </summary>
+		public void Attack() {
+			explosion.Add(Position);
+			chargeSoundInstance = chargeSound.CreateInstance();
+			chargeSoundInstance.Play();
+			if(BaseRectangle().Intersects(global::Hero.Instance.BaseRectangle())) {
+				global::Hero.Instance.TakeHit(1, global::Core.XNMath.GetDirection(Position, global::Hero.Instance.Position), true);
+			}
+		}
+
+		/// <summary>
 		/// The reverse of BossTwo.Draw: the explosion goes into the batch before the body.
 		/// </summary>
 		public override void Draw(global::System.TimeSpan elapsedtime, global::Microsoft.Xna.Framework.Graphics.SpriteBatch sb) {

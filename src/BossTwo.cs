@@ -50,8 +50,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 		Stage = 100;
 	}
 
-	public override void Spawn(global::GameplayScreen screen, global::TileSprite tile) {
-		base.Spawn(screen, tile);
+	public override void Activate(global::GameplayScreen screen, global::TileSprite tile) {
+		base.Activate(screen, tile);
 		// Difficulty 0 gives Variant 150 and normal mode. Any other value gives 200 and hardMode,
 		// which picks the achievement in Die.
 		if(screen.Difficulty == 0) {
@@ -68,7 +68,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		SetAnimation(0);
 		Play(true);
 		SetGlow(global::Microsoft.Xna.Framework.Color.Red, 0.4f, 1.4f, 2f, 8f, true);
-		Settings.SetExcluded(new global::AttackType[] { global::AttackType.Bomb, global::AttackType.Arrow, global::AttackType.Magic, global::AttackType.Trap });
+		Settings.SetExcluded(new global::AttackType[] { global::AttackType.Slowed, global::AttackType.Stunned, global::AttackType.Blasted, global::AttackType.Marked });
 		Scale = new global::Microsoft.Xna.Framework.Vector2(3f);
 		phaseTimer = global::System.TimeSpan.Zero;
 		showIntro = true;
@@ -77,8 +77,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 		Position = tile.Position;
 		dying = false;
 		// Shadow radius is Width/20 on both axes, offset half the sprite height downward.
-		SetShadow(new global::Microsoft.Xna.Framework.Vector2(Width / 20f), new global::Microsoft.Xna.Framework.Vector2(0f, Height / 2f));
-		escort.Spawn(screen, tile);
+		SetCollisionBox(new global::Microsoft.Xna.Framework.Vector2(Width / 20f), new global::Microsoft.Xna.Framework.Vector2(0f, Height / 2f));
+		escort.Activate(screen, tile);
 		// The escort sits 60 units above the boss. This offset is reapplied every frame and on
 		// every respawn.
 		escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
@@ -117,7 +117,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 					speed = 0.08f;
 					// After each attack the escort is respawned and placed back above the boss,
 					// and the cycle restarts from zero.
-					escort.Spawn(Owner, Options);
+					escort.Activate(Owner, Options);
 					escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
 				}
 			} else {
@@ -127,15 +127,15 @@ public sealed partial class BossTwo : global::EffectSprite {
 				shrapnel.Add(new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 30f));
 				// If the escort dies in this phase, it is respawned and the walking speed is
 				// restored.
-				if(escort.Kind == global::EffectSprite.EffectKind.Dead) {
-					escort.Spawn(Owner, Options);
+				if(escort.Kind == global::EffectSprite.EffectKind.Dying) {
+					escort.Activate(Owner, Options);
 					escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
 					charging = false;
 					speed = 0.08f;
 				}
 				phaseTimer += elapsedtime;
 				if(phaseTimer.TotalSeconds >= 0.5) {
-					TakeDamage(1, global::Microsoft.Xna.Framework.Vector2.Zero, 0f);
+					TakeHit(1, global::Microsoft.Xna.Framework.Vector2.Zero, 0f);
 					phaseTimer = global::System.TimeSpan.Zero;
 				}
 				fireTimer += elapsedtime;
@@ -147,7 +147,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 					for(int i = 0; i < 3; i++) {
 						// 0.7853982 rad is 45°, so the three shots go at aim −45°, aim and aim
 						// +45°.
-						bullets.Get().Item.Launch(Owner, Options, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - 0.7853982f + i * 0.7853982f), 0.25f, 10f);
+						bullets.Get().Item.Initialize(Owner, Options, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - 0.7853982f + i * 0.7853982f), 0.25f, 10f);
 					}
 					fireTimer = global::System.TimeSpan.Zero;
 				}
@@ -165,33 +165,33 @@ public sealed partial class BossTwo : global::EffectSprite {
 			bullet.Update(elapsedtime);
 			// The hero is hit only while alive and not dashing. A bullet finishes on its first
 			// hero hit.
-			if(bullet.Phase != global::Projectile.BallPhase.Done && global::Hero.Instance.State == global::Hero.PlayerState.Alive && !global::Hero.Instance.IsDashing && global::Core.XNMath.CirclesIntersect(global::Hero.Instance.BoundingCircle(), bullet.BoundingCircle())) {
+			if(bullet.Phase != global::Projectile.BallPhase.Dead && global::Hero.Instance.State == global::Hero.PlayerState.Alive && !global::Hero.Instance.IsDashing && global::Core.XNMath.CirclesIntersect(global::Hero.Instance.BoundingCircle(), bullet.BoundingCircle())) {
 				global::Hero.Instance.TakeHit(1, bullet.Velocity, true);
-				bullet.Phase = global::Projectile.BallPhase.Done;
+				bullet.Phase = global::Projectile.BallPhase.Dead;
 			}
-			if(bullet.Phase != global::Projectile.BallPhase.Done) {
+			if(bullet.Phase != global::Projectile.BallPhase.Dead) {
 				// The loop does not stop at the first hit, so every other overlapping active
 				// effect takes damage this frame.
 				for(int i = 0; i < global::EffectSprite.ActiveEffects.Count; i++) {
 					global::EffectSprite effect = global::EffectSprite.ActiveEffects[i];
 					if((object)effect != this && effect.Kind == global::EffectSprite.EffectKind.Active && global::Core.XNMath.CirclesIntersect(effect.BoundingCircle(), bullet.BoundingCircle())) {
-						effect.TakeDamage(bullet.Damage, bullet.Velocity, 5f);
-						bullet.Phase = global::Projectile.BallPhase.Done;
+						effect.TakeHit(bullet.Damage, bullet.Velocity, 5f);
+						bullet.Phase = global::Projectile.BallPhase.Dead;
 					}
 				}
 			}
-			if(bullet.Phase != global::Projectile.BallPhase.Done) {
+			if(bullet.Phase != global::Projectile.BallPhase.Dead) {
 				foreach(global::Core.XNPool<global::ExplosiveContainer>.Node containerNode in Owner.Containers.ActiveNodes) {
 					global::ExplosiveContainer container = containerNode.Item;
 					// Only containers with State 0 are hit. All overlapping ones are damaged in
 					// the same frame.
 					if(container.State == 0 && global::Core.XNMath.CirclesIntersect(container.BoundingCircle(), bullet.BoundingCircle())) {
-						container.TakeDamage(1, bullet.Velocity, false);
-						bullet.Phase = global::Projectile.BallPhase.Done;
+						container.TakeHit(1, bullet.Velocity, false);
+						bullet.Phase = global::Projectile.BallPhase.Dead;
 					}
 				}
 			}
-			if(bullet.Phase == global::Projectile.BallPhase.Done) {
+			if(bullet.Phase == global::Projectile.BallPhase.Dead) {
 				// Return is deferred so ActiveNodes is not changed while it is being enumerated.
 				// ReturnAllFlagged after the loop does the actual return.
 				bullets.FlagForReturn(node);
@@ -211,11 +211,11 @@ public sealed partial class BossTwo : global::EffectSprite {
 	/// Until the escort is defeated, the hit still reaches base with zero damage. Force is always
 	/// cut to 10%, including for the self-damage from Update.
 	/// </summary>
-	public override global::DamageResult TakeDamage(int amount, global::Microsoft.Xna.Framework.Vector2 hitDirection, float force) {
+	public override global::DamageResult TakeHit(int amount, global::Microsoft.Xna.Framework.Vector2 hitDirection, float force) {
 		if(escort.IsDefeated) {
-			return base.TakeDamage(amount, hitDirection, force * 0.1f);
+			return base.TakeHit(amount, hitDirection, force * 0.1f);
 		}
-		return base.TakeDamage(0, hitDirection, force * 0.1f);
+		return base.TakeHit(0, hitDirection, force * 0.1f);
 	}
 
 	public override void Die(global::Microsoft.Xna.Framework.Vector2 hitDirection) {
@@ -232,8 +232,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 			}
 		}
 		// The 0 to 2π range spreads debris and smoke in a full circle.
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Debris, 4, Position, 0f, 6.2831855f, Owner, Options);
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Smoke, 1, Position, 0f, 6.2831855f, Owner, Options);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, 6.2831855f, Owner, Options);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, 6.2831855f, Owner, Options);
 		bullets.Clear();
 		global::Core.XNMusic.Instance.Stop(true);
 		// Lets Update end boss mode one second after death.

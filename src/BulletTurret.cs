@@ -69,7 +69,7 @@ public sealed class BulletTurret : XNSprite
             if (fireTimer.TotalSeconds <= 0 && projectiles.AvailableCount > 0)
             {
                 Projectile projectile = projectiles.Get().Item;
-                projectile.Initialise(screen, origin, fragmentTexture1, fragmentTexture2, 10, this.Position, fireDirection, 0.5f, 0f);
+                projectile.Initialize(screen, origin, fragmentTexture1, fragmentTexture2, 10, this.Position, fireDirection, 0.5f, 0f);
                 fireTimer = TimeSpan.FromSeconds(2);
             }
         }
@@ -94,7 +94,7 @@ public sealed class BulletTurret : XNSprite
             // A dashing or inactive hero is passed through. Each later check is skipped once the
             // projectile is dead, so it lands on only one kind of target.
             if (projectile.Phase != Projectile.BallPhase.Dead &&
-                Hero.Instance.State == Hero.PlayerState.Active &&
+                Hero.Instance.State == Hero.PlayerState.Alive &&
                 !Hero.Instance.IsDashing &&
                 XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), projectile.BoundingCircle()))
             {
@@ -108,9 +108,9 @@ public sealed class BulletTurret : XNSprite
                 for (i = 0; i < EffectSprite.ActiveEffects.Count; i++)
                 {
                     effect = EffectSprite.ActiveEffects[i];
-                    if (effect.Kind == EffectSprite.EffectKind.Alive && XNMath.CirclesIntersect(effect.BoundingCircle(), projectile.BoundingCircle()))
+                    if (effect.Kind == EffectSprite.EffectKind.Active && XNMath.CirclesIntersect(effect.BoundingCircle(), projectile.BoundingCircle()))
                     {
-                        effect.Strike(projectile.Damage, projectile.Velocity, 5f);
+                        effect.TakeHit(projectile.Damage, projectile.Velocity, 5f);
                         projectile.Phase = Projectile.BallPhase.Dead;
                     }
                 }

@@ -232,7 +232,7 @@ public sealed class ChargeOrb : XNSprite
                 // Chance to spawn particles.
                 if (this.Kind == ChargeKind.Directed && XNMath.Random.Next(2) == 1)
                 {
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Gold, 1, this.Position, -orbit, -orbit, this.screen, this.tile);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 1, this.Position, -orbit, -orbit, this.screen, this.tile);
                 }
 
                 this.trailParticles.Add(this.Position, this.primaryColour, this.secondaryColour, 0f, 0f);
@@ -300,7 +300,7 @@ public sealed class ChargeOrb : XNSprite
                     // with the direction from the orb.
                     if (effect.Kind == EffectSprite.EffectKind.Dying || !XNMath.CirclesIntersect(effect.BoundingCircle(), circle)) continue;
 
-                    effect.ArmOnHit(10, XNMath.GetDirection(this.Position, effect.Position), 15f);
+                    effect.TakeHit(10, XNMath.GetDirection(this.Position, effect.Position), 15f);
                 }
 
                 // Affect hostile containers
@@ -309,9 +309,9 @@ public sealed class ChargeOrb : XNSprite
                     ExplosiveContainer container = containerNode.Item;
 
                     // Only hostile containers are damaged.
-                    if (container.State != Faction.Hostile || !XNMath.CirclesIntersect(container.BoundingCircle(), circle)) continue;
+                    if (container.State != ExplosiveContainer.ContainerState.NOT_DESTROYED || !XNMath.CirclesIntersect(container.BoundingCircle(), circle)) continue;
 
-                    container.TakeDamage(10, XNMath.GetDirection(this.Position, container.Position), false);
+                    container.TakeHit(10, XNMath.GetDirection(this.Position, container.Position), false);
                 }
 
                 if (this.screen.HasKeeper && this.screen.Keeper.State == Faction.Hostile && XNMath.CirclesIntersect(this.screen.Keeper.BoundingCircle(), circle))
@@ -325,7 +325,7 @@ public sealed class ChargeOrb : XNSprite
                     LightSprite light = lightNode.Item;
 
                     // Lights that are off or have already flashed are left alone.
-                    if (light.State == LightState.None || light.HasFlashed || !XNMath.CirclesIntersect(light.BoundingCircle(), circle)) continue;
+                    if (light.State == LightState.NONE || light.HasFlashed || !XNMath.CirclesIntersect(light.BoundingCircle(), circle)) continue;
 
                     light.TakeDamage(1, XNMath.GetDirection(this.Position, light.Position));
                 }
@@ -417,11 +417,11 @@ public sealed class ChargeOrb : XNSprite
                 // Spawn units or particles
                 if (XNMath.Random.Next(5) == 1)
                 {
-                    PooledUnitSprite.SpawnAt(BeamKind.Blue, this.Position, max, min, this.screen, this.tile);
+                    PooledUnitSprite.SpawnAt(BeamKind.Note, this.Position, max, min, this.screen, this.tile);
                 }
                 else
                 {
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Blue, 1, this.Position, max, min, this.screen, this.tile);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, this.Position, max, min, this.screen, this.tile);
                 }
                 
                 break;

@@ -89,12 +89,12 @@ public sealed class Charger : EffectSprite
 
         SetAnimation(0);
         Variant = 60;
-        SetHitFlash(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
+        SetGlow(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
         speed = 0.05f;
         chargeSpeed = 0.35f;
         Play(true);
         explosionParticles.Clear();
-        Settings.SetExcluded(new AttackType[] { AttackType.Down, AttackType.Up, AttackType.Left, AttackType.Right });
+        Settings.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
 
         // Clears the charge, fuse and timer state so every activation starts in the seek phase.
         isCharging = false;
@@ -123,7 +123,7 @@ public sealed class Charger : EffectSprite
                     Vector2 detPosition = new Vector2(Position.X, Position.Y + Height / 3f);
                     if (Vector2.Distance(detPosition, Hero.Instance.Position) <= 200f)
                     {
-                        Hero.Instance.ActivateModeAt(AttackType.Right, XNMath.GetDirection(Position, Hero.Instance.Position));
+                        Hero.Instance.ActivateModeAt(AttackType.Blasted, XNMath.GetDirection(Position, Hero.Instance.Position));
                     }
 
                     explosionParticles.Add(detPosition, Color.White, Color.Black);
@@ -225,7 +225,7 @@ public sealed class Charger : EffectSprite
             if (type == CollisionKind.Player)
             {
                 // A rolling hero takes no contact damage.
-                if (Hero.Instance.State != Hero.PlayerState.Rolling)
+                if (Hero.Instance.State != Hero.PlayerState.Dead)
                 {
                     RectangleF rect = BaseRectangle();
                     if (rect.Intersects(Hero.Instance.BaseRectangle()))
@@ -238,17 +238,17 @@ public sealed class Charger : EffectSprite
                     }
                 }
             }
-            else if (type == CollisionKind.Tower)
+            else if (type == CollisionKind.Container)
             {
                 foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
                 {
                     ExplosiveContainer tower = node.Item;
-                    if (tower.State == ExplosiveContainer.ContainerState.Active)
+                    if (tower.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                     {
                         RectangleF rect = BaseRectangle();
                         if (rect.Intersects(tower.BaseRectangle()))
                         {
-                            tower.TakeDamage(10, XNMath.GetDirection(Position, tower.Position),
+                            tower.TakeHit(10, XNMath.GetDirection(Position, tower.Position),
                                 false);
                         }
                     }
@@ -266,17 +266,17 @@ public sealed class Charger : EffectSprite
                     }
                 }
             }
-            else if (type == CollisionKind.Minion)
+            else if (type == CollisionKind.Enemy)
             {
                 for (int i = 0; i < ActiveEffects.Count; i++)
                 {
                     EffectSprite minion = ActiveEffects[i];
                     // Skips itself and any minion already exploding.
-                    if (minion != this && minion.Kind != EffectKind.Exploding)
+                    if (minion != this && minion.Kind != EffectKind.Dying)
                     {
                         if (BaseRectangle().Intersects(minion.BaseRectangle()))
                         {
-                            minion.ReceiveHit(1, XNMath.GetDirection(Position, minion.Position),
+                            minion.TakeHit(1, XNMath.GetDirection(Position, minion.Position),
                                 0f);
                         }
                     }
@@ -289,7 +289,7 @@ public sealed class Charger : EffectSprite
                 GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
                 // Calls the base directly, which skips this class's damage sound and knockback
                 // halving. The recoil therefore uses the full 13, away from the charge.
-                base.ReceiveHit(0, -direction, 13f);
+                base.TakeHit(0, -direction, 13f);
                 SetAnimation(2);
                 isFuseLit = true;
                 // Clearing the charge flag hands the next Update to the fuse branch.
@@ -322,7 +322,7 @@ public sealed class Charger : EffectSprite
             / 2);
     }
 
-    public override DamageResult ReceiveHit(int damage, Vector2 dir, float knockback)
+    public override DamageResult TakeHit(int damage, Vector2 dir, float knockback)
     {
         if (damage > 0)
         {
@@ -335,11 +335,11 @@ public sealed class Charger : EffectSprite
         {
             // Knockback is cut to 10% with the fuse lit and to 50% otherwise, so 20 becomes 2 or
             // 10.
-            return base.ReceiveHit(damage, dir, knockback * 0.1f);
+            return base.TakeHit(damage, dir, knockback * 0.1f);
         }
         else
         {
-            return base.ReceiveHit(damage, dir, knockback * 0.5f);
+            return base.TakeHit(damage, dir, knockback * 0.5f);
         }
     }
 

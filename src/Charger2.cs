@@ -91,15 +91,15 @@ public sealed class Charger2 : EffectSprite
         Stage = 15;
     }
 
-    public override void Initialize(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Initialize(screen, tile);
+        base.Activate(screen, tile);
 
         speed = 0.03f;
         launchSpeed = 1f;
         Variant = 18;
 
-        SetOutlineColor(Color.Red, 0.4f, 1.2f,2f, 6f,true);
+        SetGlow(Color.Red, 0.4f, 1.2f,2f, 6f,true);
 
 
         attackTimes = 0;
@@ -118,10 +118,10 @@ public sealed class Charger2 : EffectSprite
 
         Play(true);
 
-        Settings.SetExcluded(new AttackType[] { AttackType.Left, AttackType.Right, AttackType.Up, AttackType.Down });
+        Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned });
 
 
-        SetHitbox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
     }
 
     public override void Update(TimeSpan elapsedTime)
@@ -170,11 +170,11 @@ public sealed class Charger2 : EffectSprite
                         rangeAfter = TimeSpan.Zero;
                         if (isRange)
                         {
-                            XNSound.Play(swordSound2, 1, -0.2f, Position, GameWorld.GetListener().Position);
+                            XNSound.Play(swordSound2, 1, -0.2f, Position, Owner.GetListener().Position);
                         }
                         else
                         {
-                            XNSound.Play(swordSound, 1, -1f, Position, GameWorld.GetListener().Position);
+                            XNSound.Play(swordSound, 1, -1f, Position, Owner.GetListener().Position);
                         }
 
                     }
@@ -248,7 +248,7 @@ public sealed class Charger2 : EffectSprite
                     Wander(elapsedTime);
                 }
 
-                // rangeAfter keeps counting while roaming, so the "< 2 s" checks in ResolveHit
+                // rangeAfter keeps counting while roaming, so the "< 2 s" checks in TakeHit
                 // measure time since the last charge started or ended.
                 rangeAfter += elapsedTime;
                 farTime += elapsedTime;
@@ -260,7 +260,7 @@ public sealed class Charger2 : EffectSprite
         {
             // ReflectLaser takes the rune's grid, position and direction by ref, and the rune is
             // drawn at whatever launchLastPos ends up as.
-            GameWorld.ReflectLaser(ref launchLastGrid, ref launchLastPos, ref circlePos, launchAngle);
+            Owner.ReflectLaser(ref launchLastGrid, ref launchLastPos, ref circlePos, launchAngle);
             Rune.Rotation += launchAngle * 0.1f;
             Rune.Position = launchLastPos;
             // The spin decays by 0.1 per millisecond. Launch seeds launchAngle with the hit force,
@@ -273,29 +273,29 @@ public sealed class Charger2 : EffectSprite
             }
         }
     }
-    protected override void Step(float fadeTime)
+    protected override void Move(float fadeTime)
     {
         // Base stepping is held off for the whole of a charge or a recoil.
         if (!isFarAttacking&& !isRecoiling)
         {
-            base.Step(fadeTime);
+            base.Move(fadeTime);
         }
     }
-    protected override void OnStimulus(CollisionKind source)
+    protected override void HandleEvent(CollisionKind source)
     {
-        base.OnStimulus(source);
-        // farTime only advances while roaming and every ResolveHit zeroes it. A stimulus therefore
+        base.HandleEvent(source);
+        // farTime only advances while roaming and every TakeHit zeroes it. A stimulus therefore
         // starts a charge only after 0.5 s of roaming without being hit.
         if (!isFarAttacking && !isRecoiling && farTime.TotalSeconds > 0.5)
         {
             switch (source)
             {
-                // Left falls through to Right and Up. Down isn't listed, so it never starts a
-                // charge.
-                case CollisionKind.Left:
+                // Wall falls through to Enemy and Player. Container and boss contact are not listed,
+                // so they never start a charge.
+                case CollisionKind.Wall:
 
-                case CollisionKind.Right:
-                case CollisionKind.Up:
+                case CollisionKind.Enemy:
+                case CollisionKind.Player:
                     if (isRuned)
                 {
                     SetAnimation(4);
@@ -314,18 +314,18 @@ public sealed class Charger2 : EffectSprite
     }
 
     /// <summary>
-    /// Hits from outside the guard run through base.ResolveHit at 75% force: a 1-in-4 roll once
+    /// Hits from outside the guard run through base.TakeHit at 75% force: a 1-in-4 roll once
     /// runed, any hit during a charge, heavy hits of 10 or more, and zero-damage hits. Zero damage
-    /// always takes this path, so the ResolveHit(0, ...) call inside Launch goes no deeper than one
+    /// always takes this path, so the TakeHit(0, ...) call inside Launch goes no deeper than one
     /// level.
     /// </summary>
-    public override DamageResult ResolveHit(int damage, Vector2 direction, float force)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float force)
     {
         DamageResult launchAttack = DamageResult.Blocked;
         bool changeToLaunch = false;
         if ((XNMath.Random.Next(4)==1 && isRuned) || isFarAttacking || damage >= 10 || damage == 0)
         {
-            launchAttack = base.ResolveHit(damage, direction, force*0.75f);
+            launchAttack = base.TakeHit(damage, direction, force*0.75f);
             if (damage >= 10)
             {
                 Launch(direction, force * XNMath.RandomBetween(1f,1.5f));
@@ -366,14 +366,14 @@ public sealed class Charger2 : EffectSprite
 
             if (launchAttack == DamageResult.Hit)
             {
-                base.ResolveHit(damage, direction, force * 0.75f);
+                base.TakeHit(damage, direction, force * 0.75f);
             }
             else if(isRuned)
             {
                 if (isRecoiling)
                 {
-                    base.ResolveHit(0, direction, force * 0.5f);
-                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, GameWorld.GetListener().Position);
+                    base.TakeHit(0, direction, force * 0.5f);
+                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, Owner.GetListener().Position);
                 }
                 else
                 {
@@ -385,12 +385,12 @@ public sealed class Charger2 : EffectSprite
                     SetAnimation(5);
                     isRecoiling = true;
                     afterHit = TimeSpan.Zero;
-                    base.ResolveHit(0, direction, force * 0.5f);
-                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, GameWorld.GetListener().Position);
+                    base.TakeHit(0, direction, force * 0.5f);
+                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, Owner.GetListener().Position);
                     }
                     else
                     {
-                        base.ResolveHit(0, direction, force * 0.75f);
+                        base.TakeHit(0, direction, force * 0.75f);
                         changeToLaunch = true;
                     }
                 }
@@ -409,7 +409,7 @@ public sealed class Charger2 : EffectSprite
                 {
                     if (isRecoiling)
                     {
-                        base.ResolveHit(0, direction, force * 0.25f);
+                        base.TakeHit(0, direction, force * 0.25f);
                     }
                     else
                     {
@@ -421,17 +421,17 @@ public sealed class Charger2 : EffectSprite
                             SetAnimation(1);
                             isRecoiling = true;
                             afterHit = TimeSpan.Zero;
-                            base.ResolveHit(0, direction, force * 0.25f);
+                            base.TakeHit(0, direction, force * 0.25f);
                         }
                         else
                         {
-                            base.ResolveHit(0, direction, force * 0.5f);
+                            base.TakeHit(0, direction, force * 0.5f);
                             isRecoiling = false;
                             changeToLaunch = true;
                         }
                     }
                 }
-                xilip = XNSound.PlayIfFinished(xilip, "Sound/XilipLaser", 1f, -1, Position, GameWorld.GetListener().Position);
+                xilip = XNSound.PlayIfFinished(xilip, "Sound/XilipLaser", 1f, -1, Position, Owner.GetListener().Position);
                 launchAttack = DamageResult.Deflected;
             }
         }
@@ -458,7 +458,7 @@ public sealed class Charger2 : EffectSprite
         }
         
         // A knight that dies unruned is runed on the way out. Launch sets isRuned first, so its
-        // inner ResolveHit skips this block.
+        // inner TakeHit skips this block.
         if (Kind == EffectKind.Dying && !isRuned)
         {
             Launch(direction, force);
@@ -466,7 +466,7 @@ public sealed class Charger2 : EffectSprite
 
         if (launchAttack == DamageResult.Hit && damage>0)
         {
-            runeInst = XNSound.PlayIfFinished(runeInst, "Sound/RuneHit", 1f, XNMath.RandomBetween(-0.1f,-0.2f), Position, GameWorld.GetListener().Position);
+            runeInst = XNSound.PlayIfFinished(runeInst, "Sound/RuneHit", 1f, XNMath.RandomBetween(-0.1f,-0.2f), Position, Owner.GetListener().Position);
         }
 
         farTime = TimeSpan.Zero;
@@ -496,7 +496,7 @@ public sealed class Charger2 : EffectSprite
 
         // isRuned is already true here and damage is 0, so this call only applies the knockback
         // and doesn't call Launch again.
-        ResolveHit(0, direction, force);
+        TakeHit(0, direction, force);
     }
     private void LaunchedAttack()
     {
@@ -504,7 +504,7 @@ public sealed class Charger2 : EffectSprite
         switch (View)
         {
             // The strike circle has radius 30 and sits 50 units on the side opposite the View's
-            // name, matching the sign rule in ResolveHit. Any other View leaves the default
+            // name, matching the sign rule in TakeHit. Any other View leaves the default
             // Circle.
             case SpriteView.Up:
                 c = new Circle(new Vector2(Position.X, Position.Y + 50), 30f);
@@ -522,24 +522,24 @@ public sealed class Charger2 : EffectSprite
 
         // A rolling hero is not checked. The hero takes 2 damage, intact containers take 3, the
         // boss takes 3 only while Idle, and every other non-dying effect takes 3 at force 10.
-        if (Hero.Instance.State != Hero.PlayerState.Rolling)
+        if (Hero.Instance.State != Hero.PlayerState.Dead)
         {
             if (XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), c))
             {
                 Hero.Instance.TakeHit(2,XNMath.GetDirection(Position, Hero.Instance.Position),true);
             }
         }
-        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
         {
             ExplosiveContainer container = node.Item;
-            if (container.State == ExplosiveContainer.ContainerState.Intact && XNMath.CirclesIntersect(container.BoundingCircle(), c))
+            if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), c))
             {
-                container.Hit(3, XNMath.GetDirection(Position, container.Position), false);
+                container.TakeHit(3, XNMath.GetDirection(Position, container.Position), false);
             }
         }
-        if (GameWorld.HasBoss && GameWorld.Boss.State == BossState.Idle && XNMath.CirclesIntersect(GameWorld.Boss.BoundingCircle(), c))
+        if (Owner.HasBoss && Owner.Boss.State == BossState.Idle && XNMath.CirclesIntersect(Owner.Boss.BoundingCircle(), c))
         {
-            GameWorld.Boss.Hit(3, XNMath.GetDirection(Position, GameWorld.Boss.Position));
+            Owner.Boss.Hit(3, XNMath.GetDirection(Position, Owner.Boss.Position));
         }
         for (int i = 0; i < ActiveEffects.Count; i++)
         {
@@ -548,7 +548,7 @@ public sealed class Charger2 : EffectSprite
             {
                 if (XNMath.CirclesIntersect(item.BoundingCircle(), c))
                 {
-                    item.ResolveHit(3, XNMath.GetDirection(Position, item.Position),10f);
+                    item.TakeHit(3, XNMath.GetDirection(Position, item.Position),10f);
                 }
             }
         }

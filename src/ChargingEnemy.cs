@@ -54,22 +54,22 @@ public sealed class ChargingEnemy : EffectSprite {
         summonRate = 0.1f;
         Variant = 12;
         Play(true);
-        BloodBurst(Microsoft.Xna.Framework.Color.Purple, 0.4f, 1.2f, 2f, 5, false);
+        SetGlow(Microsoft.Xna.Framework.Color.Purple, 0.4f, 1.2f, 2f, 5, false);
         summonCount = 0;
         summonAppeared = false;
         fired = false;
-        Settings.SetExcluded(new AttackType[] { AttackType.Nothing, AttackType.SpinnerSword, AttackType.Sword, AttackType.Iceless });
+        Settings.SetExcluded(new AttackType[] { AttackType.None, AttackType.Stunned, AttackType.Marked, AttackType.Slowed });
         setUp = false;
         goTime = TimeSpan.Zero;
         summonGo = false;
         armUp = false;
-        this.SetWaypoint(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
+        this.SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
     }
     public override void Update(TimeSpan time) {
         base.Update(time);
         // All behaviour runs only while Alive and IsPaused. ps.Update at the end runs regardless,
         // so particles already emitted keep animating after this branch stops.
-        if(Kind == EffectKind.Alive && IsPaused) {
+        if(Kind == EffectKind.Active && IsPaused) {
             if(armUp) {
                 goTime += time;
                 // Wind-up: armUp holds the spell for 0.5 s before the cast animation (set 1)
@@ -93,7 +93,7 @@ public sealed class ChargingEnemy : EffectSprite {
                             fired = true;
                             summonCount = 0;
                             setUp = true;
-                            XNSound.Play(beaconApear, 1f, 0, Position, GameWorld.GetPlayer().Position);
+                            XNSound.Play(beaconApear, 1f, 0, Position, Owner.GetPlayer().Position);
                         }
                         summonAppeared = true;
                     }
@@ -109,8 +109,8 @@ public sealed class ChargingEnemy : EffectSprite {
                         // Step is summonRate times the frame's milliseconds, e.g. 0.1 * 16 ms =
                         // 1.6 units. TimeSpan.Milliseconds is only the 0-999 component, so frames
                         // of a second or more do not scale the step up.
-                        this.SetWaypoint(beaconDirection * (summonRate * time.Milliseconds));
-                    } else LookForTree(time);
+                        this.Move(beaconDirection * (summonRate * time.Milliseconds));
+                    } else Wander(time);
                 } else {
                     goTime += time;
                     if(goTime.TotalSeconds > 0.75) {
@@ -122,11 +122,11 @@ public sealed class ChargingEnemy : EffectSprite {
                 // pulse is applied on every frame of that stretch.
                 if(fired) {
                     if(Microsoft.Xna.Framework.Vector2.Distance(Position, Hero.Instance.Position) <= 200) {
-                        Hero.Instance.ActivateModeAt(AttackType.Iceless, XNMath.GetDirection(Position, Hero.Instance.Position));
+                        Hero.Instance.ActivateModeAt(AttackType.Slowed, XNMath.GetDirection(Position, Hero.Instance.Position));
                     }
                     for(int i = 0; i < EffectSprite.ActiveEffects.Count; i++) {
                         EffectSprite e = EffectSprite.ActiveEffects[i];
-                        if(e != this && e.Kind == EffectKind.Alive && Microsoft.Xna.Framework.Vector2.Distance(Position, e.Position) <= 200) {
+                        if(e != this && e.Kind == EffectKind.Active && Microsoft.Xna.Framework.Vector2.Distance(Position, e.Position) <= 200) {
                             // Zero damage with speed 5: nearby living effects are only pushed away
                             // from this enemy, never hurt.
                             e.TakeHit(0, XNMath.GetDirection(Position, e.Position), 5);
@@ -137,7 +137,7 @@ public sealed class ChargingEnemy : EffectSprite {
                 }
             } else if(Hero.Instance.Arena == Options) {
                 armUp = true;
-                XNSound.Play(castInital, 1, 0, Position, GameWorld.GetPlayer().Position);
+                XNSound.Play(castInital, 1, 0, Position, Owner.GetPlayer().Position);
             }
         }
         ps.Update(time);
@@ -145,7 +145,7 @@ public sealed class ChargingEnemy : EffectSprite {
     public override DamageResult TakeHit(int D, Vector2 direction, float speed) {
         if(D > 0) {
             // PlayIfFinished reuses the instance, so repeated hits do not stack the same sound.
-            summonCastInstance = XNSound.PlayIfFinished(summonCastInstance, StringResolver.ResolveString(-387827943), 1, -1, Position, GameWorld.GetPlayer().Position);
+            summonCastInstance = XNSound.PlayIfFinished(summonCastInstance, StringResolver.ResolveString(-387827943), 1, -1, Position, Owner.GetPlayer().Position);
         }
         // Once casting has begun, hits carry their full knockback speed.
         if(summonGo) return base.TakeHit(D, direction, speed);
@@ -154,7 +154,7 @@ public sealed class ChargingEnemy : EffectSprite {
                 // Every damaging hit before casting sets armUp. goTime is not reset here, so
                 // further hits do not lengthen the 0.5 s wind-up.
                 armUp = true;
-                XNSound.Play(castInital, 1, 0, Position, GameWorld.GetPlayer().Position);
+                XNSound.Play(castInital, 1, 0, Position, Owner.GetPlayer().Position);
             }
             // Before casting, knockback speed is forced to 0, so the enemy stays where it stands.
             return base.TakeHit(D, direction, 0);

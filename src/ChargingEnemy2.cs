@@ -39,7 +39,7 @@ public sealed class ChargingEnemy2 : EffectSprite
         shotParticles = new BurstParticles(Content.Load<Texture2D>("Images/Effects/ShotParticle"), 10);
         shotParticles.SortLevel = 4;
 
-        SetRectangle(new Vector2(Width / 20f), new Vector2(0f, 25f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, 25f));
 
         IsRunning = false;
 
@@ -48,24 +48,24 @@ public sealed class ChargingEnemy2 : EffectSprite
         Stage = 10;
     }
 
-    public override void OnSpawned(GameplayScreen game, TileSprite tile)
+    public override void Activate(GameplayScreen game, TileSprite tile)
     {
-        base.OnSpawned(game, tile);
+        base.Activate(game, tile);
 
         Position = tile.Position;
         Variant = 24;
 
-        SetStats(Color.Green, 0.4f, 1.2f, 2f, 5f, true);
+        SetGlow(Color.Green, 0.4f, 1.2f, 2f, 5f, true);
 
         numShots = 0;
         shotParticles.Clear();
 
         Settings.SetExcluded(new AttackType[]
         {
-            AttackType.Melee,
-            AttackType.Ranged,
-            AttackType.Blast,
-            AttackType.Spin
+            AttackType.Marked,
+            AttackType.Stunned,
+            AttackType.Blasted,
+            AttackType.Slowed
         });
 
         shooting = false;
@@ -79,12 +79,12 @@ public sealed class ChargingEnemy2 : EffectSprite
         spinSoundPlayed = false;
     }
 
-    public override void UpdateBehaviour(TimeSpan elapsedTime)
+    public override void OnUpdate(TimeSpan elapsedTime)
     {
-        base.UpdateBehaviour(elapsedTime);
+        base.OnUpdate(elapsedTime);
         // Behaviour runs only while Kind is Alive and IsPaused is set; particles keep updating
         // either way. Modes take priority in this order: shooting, spinning, walking.
-        if (Kind == EffectKind.Alive && IsPaused)
+        if (Kind == EffectKind.Active && IsPaused)
         {
             if (shooting)
             {
@@ -94,7 +94,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                 {
                     if (!spinSoundPlayed)
                     {
-                        XNSound.Play(shootSound, 1f, 0, Position, GameWorld.GetListener().Position);
+                        XNSound.Play(shootSound, 1f, 0, Position, Owner.GetListener().Position);
                         spinSoundPlayed = true;
                     }
 
@@ -146,7 +146,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                 }
                 else
                 {
-                    Motion(elapsedTime);
+                    Wander(elapsedTime);
                 }
 
                 if (AnimationController.FrameIndex == 0)
@@ -181,7 +181,7 @@ public sealed class ChargingEnemy2 : EffectSprite
         //check collision with player.
         if (Vector2.Distance(Position, Hero.Instance.Position) <= 120)
         {
-            Hero.Instance.ActivateModeAt(AttackType.Blast, XNMath.GetDirection(Position, Hero.Instance.Position));
+            Hero.Instance.ActivateModeAt(AttackType.Blasted, XNMath.GetDirection(Position, Hero.Instance.Position));
         }
 
         //check collisions with enemies.
@@ -190,11 +190,11 @@ public sealed class ChargingEnemy2 : EffectSprite
             EffectSprite enemy = ActiveEffects[i];
             if (enemy != this)
             {
-                if (enemy.Kind == EffectKind.Alive)
+                if (enemy.Kind == EffectKind.Active)
                 {
                     if (Vector2.Distance(Position, enemy.Position) <= 120)
                     {
-                        enemy.HandleCollision(AttackType.Blast, false);
+                        enemy.OnStateChanged(AttackType.Blasted, false);
                     }
                 }
             }
@@ -217,7 +217,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                 SparkEffects.EmitSpark(new Vector2(Position.X, Position.Y + (Height / 3f)), 2f);
             }
 
-            spinInstance = XNSound.PlayIfFinished(spinInstance, "Sounds/enemySpinning", 1f, 0, Position, GameWorld.GetListener().Position);
+            spinInstance = XNSound.PlayIfFinished(spinInstance, "Sounds/enemySpinning", 1f, 0, Position, Owner.GetListener().Position);
 
             return base.TakeHit(type, direction, newSpeed * 0.5f);
         }

@@ -69,7 +69,7 @@ public sealed class ChaseEnemy : EffectSprite
         lungeSound = Content.Load<SoundEffect>("Audio/Effects/lunge");
 
         // Modify hit zone to be smaller and lower on the sprite.
-        SetHitZone(new Vector2(Width / 20f), new Vector2(0, 32));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
 
         Stage = 10;
     }
@@ -77,9 +77,9 @@ public sealed class ChaseEnemy : EffectSprite
     /// <summary>
     /// Sets the default vaules.
     /// </summary>
-    public override void OnActivate(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.OnActivate(screen, tile);
+        base.Activate(screen, tile);
 
         // Setup movement
         startSpeed = 0.1f;
@@ -110,13 +110,13 @@ public sealed class ChaseEnemy : EffectSprite
     /// Handles updating and moving this sprite everyframe.
     /// </summary>
     /// <param name="elapsedTime">Amount of time since the last frame.</param>
-    public override void UpdateBehaviour(TimeSpan elapsedTime)
+    public override void OnUpdate(TimeSpan elapsedTime)
     {
-        base.UpdateBehaviour(elapsedTime);
+        base.OnUpdate(elapsedTime);
 
         // The state branches are exclusive and checked in this order, so only one advances per
         // frame.
-        if (Kind == EffectKind.Alive && IsPaused)
+        if (Kind == EffectKind.Active && IsPaused)
         {
             // Handle attacking
             if (attacking)
@@ -155,11 +155,11 @@ public sealed class ChaseEnemy : EffectSprite
 
                         if (lungingBack)
                         {
-                            XNSound.Play(lungeSound, 1, 0, Position, GameWorld.GetActivePlayer().Position);
+                            XNSound.Play(lungeSound, 1, 0, Position, Owner.GetActivePlayer().Position);
                         }
                         else
                         {
-                            XNSound.Play(lungeHitSound, 1, -1, Position, GameWorld.GetActivePlayer().Position);
+                            XNSound.Play(lungeHitSound, 1, -1, Position, Owner.GetActivePlayer().Position);
                         }
                     }
                 }
@@ -239,7 +239,7 @@ public sealed class ChaseEnemy : EffectSprite
                 else
                 {
                     // Scan the surrounding area
-                    Scan(elapsedTime);
+                    Wander(elapsedTime);
                 }
 
                 // Update attack timers
@@ -254,22 +254,22 @@ public sealed class ChaseEnemy : EffectSprite
     /// <summary>
     /// Lets the base handle this only while not attacking, lunging or charging.
     /// </summary>
-    protected override void UpdateMovement(float amount)
+    protected override void Move(float amount)
     {
         // While lunging, in the stance, charging or glowing, base movement is not applied, so only
         // the Move calls in UpdateBehaviour shift the sprite.
         if (!lunging && !attacking && !retreating && !HasGlow)
         {
-            base.UpdateMovement(amount);
+            base.Move(amount);
         }
     }
 
     /// <summary>
     /// Called when this sprite takes damage.
     /// </summary>
-    public override void OnDamageTaken(AttackType attack, bool dropsPowerup)
+    public override void OnStateChanged(AttackType attack, bool dropsPowerup)
     {
-        base.OnDamageTaken(attack, dropsPowerup);
+        base.OnStateChanged(attack, dropsPowerup);
 
         // Lunge, stance and charge are cancelled and walking resumes only while the sprite is
         // still active.
@@ -285,9 +285,9 @@ public sealed class ChaseEnemy : EffectSprite
     /// <summary>
     /// Called when this instance collides with something.
     /// </summary>
-    protected override void OnStimulus(CollisionKind kind)
+    protected override void HandleEvent(CollisionKind kind)
     {
-        base.OnStimulus(kind);
+        base.HandleEvent(kind);
 
         // Attack
         if (retreating == false && lunging == false && attacking == false && attackCooldown.TotalSeconds > 0.5)
@@ -298,7 +298,7 @@ public sealed class ChaseEnemy : EffectSprite
             {
                 case CollisionKind.Wall:
                 case CollisionKind.Enemy:
-                case CollisionKind.Hero:
+                case CollisionKind.Player:
                     SetAnimation(1);
                     CurrentAnimation.FrameTime = 0.1f;
                     startLungeTime = TimeSpan.Zero;
@@ -312,7 +312,7 @@ public sealed class ChaseEnemy : EffectSprite
     /// <summary>
     /// Called when this sprite is about to be damaged; it may block the blow and strike back.
     /// </summary>
-    public override DamageResult ChooseAction(int damage, Vector2 direction, float knockbackDistance)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockbackDistance)
     {
         DamageResult ds = DamageResult.Blocked;
         bool startRetreating = false;
@@ -323,7 +323,7 @@ public sealed class ChaseEnemy : EffectSprite
         {
             // One blow in four (Next(4) returns 0 to 3), any blow while lunging, blows of 10 or
             // more and zero-damage blows skip the side check and use the base handling.
-            ds = base.ChooseAction(damage, direction, knockbackDistance);
+            ds = base.TakeHit(damage, direction, knockbackDistance);
         }
         else
         {
@@ -335,33 +335,33 @@ public sealed class ChaseEnemy : EffectSprite
                     // zero component counts as blocked.
                     if (direction.Y > 0)
                     {
-                        ds = DamageResult.Damaged;
+                        ds = DamageResult.Hit;
                     }
                     break;
                 case XN4DirectionSprite.SpriteView.Up:
                     if (direction.Y < 0)
                     {
-                        ds = DamageResult.Damaged;
+                        ds = DamageResult.Hit;
                     }
                     break;
                 case XN4DirectionSprite.SpriteView.Left:
                     if (direction.X < 0)
                     {
-                        ds = DamageResult.Damaged;
+                        ds = DamageResult.Hit;
                     }
                     break;
                 case XN4DirectionSprite.SpriteView.Right:
                     if (direction.X > 0)
                     {
-                        ds = DamageResult.Damaged;
+                        ds = DamageResult.Hit;
                     }
                     break;
             }
 
             // The base result is not used here; ds stays Damaged.
-            if (ds == DamageResult.Damaged)
+            if (ds == DamageResult.Hit)
             {
-                base.ChooseAction(damage, direction, knockbackDistance);
+                base.TakeHit(damage, direction, knockbackDistance);
             }
             // Attack back
             else
@@ -370,10 +370,10 @@ public sealed class ChaseEnemy : EffectSprite
                 {
                     // Already in the attack stance: the blow knocks back half as far with zero
                     // damage, and the stance timer is not restarted.
-                    base.ChooseAction(0, direction, knockbackDistance * 0.5f);
+                    base.TakeHit(0, direction, knockbackDistance * 0.5f);
 
                     // Play growling sound
-                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, GameWorld.GetActivePlayer().Position);
+                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, Owner.GetActivePlayer().Position);
                 }
                 else if (XNMath.Random.Next(3) == 0 || startLungeTime.TotalSeconds < 0.5)
                 {
@@ -382,16 +382,16 @@ public sealed class ChaseEnemy : EffectSprite
                     SetAnimation(2);
                     attacking = true;
                     attackTime = TimeSpan.Zero;
-                    base.ChooseAction(0, direction, knockbackDistance * 0.5f);
+                    base.TakeHit(0, direction, knockbackDistance * 0.5f);
 
                     // Play growling sound
-                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, GameWorld.GetActivePlayer().Position);
+                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, Owner.GetActivePlayer().Position);
                 }
                 else
                 {
                     // Otherwise take full knockback without damage, then lunge back or charge with
                     // equal odds.
-                    base.ChooseAction(0, direction, knockbackDistance);
+                    base.TakeHit(0, direction, knockbackDistance);
 
                     // Lunge back or charge
                     if (XNMath.Random.Next(2) == 1)
@@ -433,15 +433,15 @@ public sealed class ChaseEnemy : EffectSprite
             retreatingTime = TimeSpan.Zero;
 
             direction = Hero.DirectionToPlayer(Position);
-            XNSound.Play(lungeSound, 1, 0, Position, GameWorld.GetActivePlayer().Position);
+            XNSound.Play(lungeSound, 1, 0, Position, Owner.GetActivePlayer().Position);
         }
 
         // Breathing plays only for a Damaged result with real damage; the returned instance is
         // kept and handed back on the next call.
-        if (ds == DamageResult.Damaged && damage > 0)
+        if (ds == DamageResult.Hit && damage > 0)
         {
             // Play breathing sound
-            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, GameWorld.GetActivePlayer().Position);
+            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetActivePlayer().Position);
         }
 
         // Every call, blocked or not, restarts the 0.5 s wait that OnStimulus needs before a
@@ -504,19 +504,19 @@ public sealed class ChaseEnemy : EffectSprite
         }
 
         // Hit containers
-        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
         {
             ExplosiveContainer container = node.Item;
-            if (container.State == RockCS.Alive && XNMath.CirclesIntersect(container.BoundingCircle(), area))
+            if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), area))
             {
-                container.OnCollide(1, XNMath.GetDirection(Position, container.Position), false);
+                container.TakeHit(1, XNMath.GetDirection(Position, container.Position), false);
             }
         }
 
         // Hit the boulder
-        if (GameWorld.HasBoulder && GameWorld.Boulder.CollisionState == RockCS.Alive && XNMath.CirclesIntersect(GameWorld.Boulder.BoundingCircle(), area))
+        if (Owner.HasBoulder && Owner.Boulder.CollisionState == RockCS.Alive && XNMath.CirclesIntersect(Owner.Boulder.BoundingCircle(), area))
         {
-            GameWorld.Boulder.OnCollide(1, XNMath.GetDirection(Position, GameWorld.Boulder.Position));
+            Owner.Boulder.OnCollide(1, XNMath.GetDirection(Position, Owner.Boulder.Position));
         }
 
         // Hit enemies
@@ -524,10 +524,10 @@ public sealed class ChaseEnemy : EffectSprite
         {
             EffectSprite enemy = ActiveEffects[i];
             // Skipping this sprite keeps its own attack from reaching its own ChooseAction.
-            if (enemy != this && enemy.Kind != EffectKind.Dead && XNMath.CirclesIntersect(enemy.BoundingCircle(), area))
+            if (enemy != this && enemy.Kind != EffectKind.Dying && XNMath.CirclesIntersect(enemy.BoundingCircle(), area))
             {
                 // Knockback enemies
-                enemy.ChooseAction(1, XNMath.GetDirection(Position, enemy.Position), 10);
+                enemy.TakeHit(1, XNMath.GetDirection(Position, enemy.Position), 10);
             }
         }
     }

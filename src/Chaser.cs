@@ -27,14 +27,14 @@ public sealed class Chaser : EffectSprite
         base.SetAnimation(0);
         base.Scale = new Vector2(2f);
         this.landSound = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387836359));
-        this.sm(Color.Red, 0.3f, 0.8f, 1f, 3f, true);
-        this.sm(new Vector2(base.Width / 20f), new Vector2(0f, base.Height / 2f));
-        this.sm(0.5f, 1f);
+        this.SetGlow(Color.Red, 0.3f, 0.8f, 1f, 3f, true);
+        this.SetCollisionBox(new Vector2(base.Width / 20f), new Vector2(0f, base.Height / 2f));
+        this.Configure(0.5f, 1f);
     }
 
-    public override void Initialize(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Initialize(screen, tile);
+        base.Activate(screen, tile);
         this.speed = 0.2f;
         this.Variant = 1;
         this.IsHidden = false;
@@ -47,7 +47,7 @@ public sealed class Chaser : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        if (this.Kind != EffectSprite.EffectKind.Alerted || !this.IsPaused)
+        if (this.Kind != EffectSprite.EffectKind.Active || !this.IsPaused)
         {
             return;
         }
@@ -57,7 +57,7 @@ public sealed class Chaser : EffectSprite
         if (this.isFleeing)
         {
             this.direction = -Hero.DirectionToPlayer(base.Position);
-            this.sm(this.direction * this.speed * (float)elapsed.Milliseconds);
+            this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
             if (num >= 150f)
             {
                 this.isFleeing = false;
@@ -74,7 +74,7 @@ public sealed class Chaser : EffectSprite
             // Heads for the item of ActiveNodes[0] with up to 0.5 radians of jitter. ActiveNodes
             // must hold at least one entry.
             this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, ((XNSpriteBase)this.Owner.ls.ActiveNodes[0].Item).Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
-            this.sm(this.direction * this.speed * (float)elapsed.Milliseconds);
+            this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
         }
         // The timer counts down in every state, including while fleeing.
         this.teleportTimer -= elapsed;
@@ -93,10 +93,10 @@ public sealed class Chaser : EffectSprite
         this.teleportTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(3f, 6f));
     }
 
-    public override void __n2b3fa65b07b0e9623dedbdf0(Vector2 position)
+    public override void Die(Vector2 position)
     {
         // Full volume and no pitch variation, unlike Wanderer.
         XNSound.Play(this.landSound, 1f, 0f, base.Position, this.Owner.cjl().Position);
-        base.__n2b3fa65b07b0e9623dedbdf0(position);
+        base.Die(position);
     }
 }

@@ -27,23 +27,23 @@ public sealed class ChaserEnemy : EffectSprite
 		SetView(SpriteView.Down);
 		SetAnimation(0);
 		// Height / 2 is the same offset BaseRectangle uses for the collision box.
-		SetMovement(new Vector2(4.0f), new Vector2(0.0f, Height / 2.0f));
+		SetCollisionBox(new Vector2(4.0f), new Vector2(0.0f, Height / 2.0f));
 	}
 	#endregion
 
 	#region Reset
-	public override void Reset(GameplayScreen map, TileSprite startNode)
+	public override void Activate(GameplayScreen map, TileSprite startNode)
 	{
-		base.Reset(map, startNode);
+		base.Activate(map, startNode);
 		SetAnimation(0);
 		Variant = 100;
-		SetFlickerRed(Color.Red, 0.4f, 1.2f, 2.0f, 6.0f, true);
+		SetGlow(Color.Red, 0.4f, 1.2f, 2.0f, 6.0f, true);
 		// The first active update moves with a factor of 0.5; after that the Min on hitEnd holds
 		// it at 0.2.
 		hitEnd = 0.5f;
 		Play(true);
 		// All four directional attack types are excluded for this enemy.
-		Settings.SetExcluded(new AttackType[] { AttackType.Up, AttackType.Down, AttackType.Left, AttackType.Right });
+		Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
 		Frame = 1000;
 	}
 	#endregion
@@ -61,7 +61,7 @@ public sealed class ChaserEnemy : EffectSprite
 			// (0.02,0).
 			hitDirection += (direction - hitDirection) * 0.02f;
 			// Milliseconds is the 0-999 part of the TimeSpan, so a 16.7 ms frame counts as 16.
-			SetMovement(hitDirection * (hitEnd * elapsedTime.Milliseconds));
+			Move(hitDirection * (hitEnd * elapsedTime.Milliseconds));
 			hitEnd = MathHelper.Min(hitEnd + 0.65f * (float)elapsedTime.TotalSeconds, 0.2f);
 			// On frames 0 and 3 the origin moves down 3 texture pixels, which draws the sprite 3
 			// pixels higher than on the other frames.
@@ -82,15 +82,15 @@ public sealed class ChaserEnemy : EffectSprite
 	/// Damages whatever the enemy touches, depending on the kind of collision.
 	/// </summary>
 	/// <param name="type">The kind of collision</param>
-	protected override void ApplyAreaEffect(CollisionKind type)
+	protected override void HandleEvent(CollisionKind type)
 	{
-		base.ApplyAreaEffect(type);
+		base.HandleEvent(type);
 		switch (type)
 		{
-			case CollisionKind.Sword:
+			case CollisionKind.Player:
 			{
 				// No contact damage while the player is in a scene transition.
-				if (Hero.Instance.State != Hero.PlayerState.SceneTransition)
+				if (Hero.Instance.State != Hero.PlayerState.Dead)
 				{
 					var rectangle = BaseRectangle();
 					if (rectangle.Intersects(Hero.Instance.BaseRectangle()))
@@ -101,24 +101,24 @@ public sealed class ChaserEnemy : EffectSprite
 				break;
 			}
 
-			case CollisionKind.Fireball:
+			case CollisionKind.Container:
 			{
 				// Only containers in the Player state are damaged.
-				foreach (var fireball in GameWorld.Containers.ActiveNodes)
+				foreach (var fireball in Owner.Containers.ActiveNodes)
 				{
-					if (fireball.Item.State == ContainerState.Player)
+					if (fireball.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 					{
 						var rectangle = BaseRectangle();
 						if (rectangle.Intersects(fireball.Item.BaseRectangle()))
 						{
-							fireball.Item.TakeDamage(100, XNMath.GetDirection(Position, fireball.Item.Position), false);
+							fireball.Item.TakeHit(100, XNMath.GetDirection(Position, fireball.Item.Position), false);
 						}
 					}
 				}
 				break;
 			}
 
-			case CollisionKind.Map:
+			case CollisionKind.Enemy:
 			{
 				for (var enemyIndex = 0; enemyIndex < ActiveEffects.Count; ++enemyIndex)
 				{
@@ -128,7 +128,7 @@ public sealed class ChaserEnemy : EffectSprite
 					{
 						if (BaseRectangle().Intersects(enemy.BaseRectangle()))
 						{
-							enemy.TakeDamage(100, XNMath.GetDirection(Position, enemy.Position), 0.0f);
+							enemy.TakeHit(100, XNMath.GetDirection(Position, enemy.Position), 0.0f);
 						}
 					}
 				}
@@ -146,16 +146,16 @@ public sealed class ChaserEnemy : EffectSprite
 	/// <param name="direction">The direction of the attack</param>
 	/// <param name="sleepTime">The time the enemy is stunned for</param>
 	/// <returns>The damage result of the enemy</returns>
-	public override DamageResult TakeDamage(int damage, Vector2 direction, float sleepTime)
+	public override DamageResult TakeHit(int damage, Vector2 direction, float sleepTime)
 	{
 		if (damage > 0)
 		{
 			// Plays only for positive damage. PlayIfFinished reuses the instance, so hit sounds do
 			// not overlap.
-			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, GameWorld.GetListener().Position);
+			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, Owner.GetListener().Position);
 		}
 		// This enemy takes only half of any stun time.
-		return base.TakeDamage(damage, direction, sleepTime * 0.5f);
+		return base.TakeHit(damage, direction, sleepTime * 0.5f);
 	}
 	#endregion
 

@@ -203,14 +203,14 @@ public sealed partial class Chest : XNSprite
         int type = (IsVariant ? 1 : 0); //0 for normal chest, 1 for special
 
         // The two large pieces come out first, so they take pool slots before the small particles.
-        Effects.Get().Item.Initialise(Chest.spriteAnimPieceForward[type],
+        Effects.Get().Item.Launch(Chest.spriteAnimPieceForward[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
-        Effects.Get().Item.Initialise(Chest.spriteAnimPiece[type],
+        Effects.Get().Item.Launch(Chest.spriteAnimPiece[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
 
         for (int i = 0; i < Effects.AvailableCount; i++)
         {
-            Effects.Get().Item.Initialise(
+            Effects.Get().Item.Launch(
             Chest.spriteAnimParticle[type][XNMath.Random.Next(Chest.spriteAnimParticle[type].Count - 1)],
             this.Position, this.Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
         }
@@ -227,7 +227,7 @@ public sealed partial class Chest : XNSprite
         XNSound.Play(Chest.soundBreakChest, 1f, 0f, this.Position, this.dungeon.GetPlayer().Position);
         SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSDESTROYED, 1);
         // Next(2) gives 0 or 1, so a coin and a gem are equally likely.
-        PooledUnitSprite.SpawnAt(XNMath.Random.Next(2) == 1 ? BeamKind.Coin : BeamKind.Gem, this.Position, 0f, MathHelper.TwoPi, this.dungeon, this.Anchor);
+        PooledUnitSprite.SpawnAt(XNMath.Random.Next(2) == 1 ? BeamKind.Token : BeamKind.Gem, this.Position, 0f, MathHelper.TwoPi, this.dungeon, this.Anchor);
         this.State = ChestState.Destroy;
     }
 
@@ -242,17 +242,17 @@ public sealed partial class Chest : XNSprite
         // The hero only needs to be within 200 units of that point.
         if (Vector2.Distance(position, Hero.Instance.Position) <= 200f)
         {
-            Hero.Instance.ActivateModeAt(AttackType.Chest, XNMath.GetDirection(Position, Hero.Instance.Position));
+            Hero.Instance.ActivateModeAt(AttackType.Blasted, XNMath.GetDirection(Position, Hero.Instance.Position));
         }
         for (int i = 0; i < EffectSprite.ActiveEffects.Count; i++)
         {
             EffectSprite enemy = EffectSprite.ActiveEffects[i];
             // Enemies are measured from the chest's own position, not the lowered point. Each one
             // within 200 units takes 5 damage with a knock of 20.
-            if(enemy.Kind == EffectSprite.EffectKind.Enemy &&
+            if(enemy.Kind == EffectSprite.EffectKind.Active &&
                 Vector2.Distance(Position, enemy.Position) <= 200f)
             {
-                enemy.Hit(5,XNMath.GetDirection(Position, enemy.Position),20f);
+                enemy.TakeHit(5,XNMath.GetDirection(Position, enemy.Position),20f);
             }
         }
 
@@ -288,6 +288,39 @@ public sealed partial class Chest : XNSprite
 
         public Spark() {
             this.SortLevel = 8;
+        }
+
+        /// <summary>
+        /// Throws a broken piece: it takes the texture and the scale of what broke and leaves position
+        /// at a random angle between minAngle and maxAngle, at 2 to 10 units a step, spinning.
+        /// </summary>
+        public void Launch(Texture2D texture, Vector2 position, Vector2 scale, float minAngle, float maxAngle, GameplayScreen dungeon, TileSprite owner) {
+            Initialise(texture);
+            Position = position;
+            Scale = scale;
+            this.dungeon = dungeon;
+            this.owner = owner;
+            this.velocityForward = XNMath.DirectionFromAngle(XNMath.RandomBetween(minAngle, maxAngle)) * XNMath.RandomBetween(2f, 10f);
+            this.pi = XNMath.RandomBetween(-0.3f, 0.3f);
+            // Half the pieces are drawn mirrored.
+            this.IsFlipped = XNMath.Random.Next(2) == 1;
+            this.SpriteEffect = this.IsFlipped ? SpriteEffects.FlipHorizontally : SpriteEffects.None;
+        }
+
+        /// <summary>
+        /// Flies over the floor, kept out of walls by its collision move, and slows by 10 units a
+        /// step each second until it lies still.
+        /// </summary>
+        public void Update(TimeSpan elapsed) {
+            float speed = this.velocityForward.Length();
+            if (speed > 0f) {
+                Vector2 heading = this.velocityForward / speed;
+                Vector2 position = Position;
+                this.dungeon.MoveWithCollision(ref this.owner, ref position, ref heading, speed);
+                Position = position;
+                Rotation += this.pi;
+                this.velocityForward = heading * MathHelper.Max(speed - 0.01f * elapsed.Milliseconds, 0f);
+            }
         }
     }
 

@@ -79,4 +79,10 @@ public sealed partial class ChestSprite : XNSprite
 
         base.Draw(spriteBatch);
     }
+
+    public enum ChestState
+    {
+        Closed,
+        Open
+    }
 }

@@ -163,7 +163,7 @@ internal sealed class CountdownScreen : XNScreen
 		zoomPhase = 0f;
 		// With ItemAbility2 the chooser cycles roundsLeft over 2..4 only. Label "0" can then never
 		// be picked, so at least one round is played.
-		minRounds = (Hero.Instance.Abilities.Contains(Hero.Ability.ItemAbility2) ? 2 : 1);
+		minRounds = (Hero.Instance.Abilities.Contains(Hero.Ability.Fortune) ? 2 : 1);
 		roundsLeft = minRounds;
 		for (int i = 0; i < 4; i++)
 		{
@@ -188,64 +188,64 @@ internal sealed class CountdownScreen : XNScreen
 		{
 			switch (item)
 			{
-			case BeamKind.ExplosionItemSprite:
+			case BeamKind.DashStrikeItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType7);
 				break;
-			case BeamKind.HardenSlimeItemSprite:
+			case BeamKind.SteadyItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType14);
 				break;
-			case BeamKind.HardenStoneItemSprite:
+			case BeamKind.ResilienceItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType19);
 				break;
-			case BeamKind.MegaBombItemSprite:
+			case BeamKind.DashItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType6);
 				break;
-			case BeamKind.FireBombItemSprite:
+			case BeamKind.FortuneItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType5);
 				break;
-			case BeamKind.ItemAbility3Sprite:
+			case BeamKind.GripItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType15);
 				break;
-			case BeamKind.ItemAbility8Sprite:
+			case BeamKind.MagnetItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType10);
 				break;
-			case BeamKind.WeakFrogItemSprite:
+			case BeamKind.EchoShotItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType12);
 				break;
-			case BeamKind.MegaFrogItemSprite:
+			case BeamKind.SwiftnessItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType17);
 				break;
-			case BeamKind.InvisibleFrogItemSprite:
+			case BeamKind.ThriftItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType20);
 				break;
-			case BeamKind.FrogItemSprite:
+			case BeamKind.SlowImmunityItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType16);
 				break;
-			case BeamKind.ItemAbility5Sprite:
+			case BeamKind.InsightItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType11);
 				break;
-			case BeamKind.ItemAbility0Sprite:
+			case BeamKind.ShockwaveItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType8);
 				break;
-			case BeamKind.ItemAbility1Sprite:
+			case BeamKind.ArmorItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType9);
 				break;
-			case BeamKind.ItemAbility4Sprite:
+			case BeamKind.RapidShotItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType18);
 				break;
-			case BeamKind.ItemAbility7Sprite:
+			case BeamKind.BombItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType13);
 				break;
-			case BeamKind.ItemAbility9Sprite:
+			case BeamKind.PowerShotItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType21);
 				break;
-			case BeamKind.ItemAbility10Sprite:
+			case BeamKind.SpreadShotItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType22);
 				break;
-			case BeamKind.ItemAbility11Sprite:
+			case BeamKind.AfterimageItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType23);
 				break;
-			case BeamKind.ItemAbility12Sprite:
+			case BeamKind.StunImmunityItem:
 				ItemCollector.availableItems.Add(ItemKind.SpriteType24);
 				break;
 			}
@@ -318,7 +318,7 @@ internal sealed class CountdownScreen : XNScreen
 				{
 					// Zero rounds were chosen. The branch below waits for this prompt to close,
 					// then 0.5 s, then exits.
-					promptScreen.Configure(promptTexture, true);
+					promptScreen.InitialiseBackground(promptTexture, true);
 					ScreenManager.AddScreen(promptScreen, ControllingPlayer);
 				}
 				isStarting = false;
@@ -348,7 +348,7 @@ internal sealed class CountdownScreen : XNScreen
 					leftDelay -= gameTime.ElapsedGameTime;
 					if (leftDelay.TotalMilliseconds <= 0.0)
 					{
-						leftCollector.GrabItem(ItemKind.SpriteType25);
+						leftCollector.GrabItem(ItemKind.QuestionMark);
 					}
 				}
 				if (!rightCollector.isHolding)
@@ -365,7 +365,7 @@ internal sealed class CountdownScreen : XNScreen
 						}
 						else
 						{
-							rightCollector.GrabItem(ItemKind.SpriteType25);
+							rightCollector.GrabItem(ItemKind.QuestionMark);
 						}
 					}
 				}
@@ -385,7 +385,7 @@ internal sealed class CountdownScreen : XNScreen
 					}
 					else
 					{
-						middleCollector.GrabItem(ItemKind.SpriteType25);
+						middleCollector.GrabItem(ItemKind.QuestionMark);
 					}
 				}
 			}
@@ -401,26 +401,26 @@ internal sealed class CountdownScreen : XNScreen
 						switch (middleCollector.carriedItem)
 						{
 						case ItemKind.SpriteType0:
-							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
 							break;
 						case ItemKind.SpriteType2:
-							ParticleSystem2.Spawn(Particle.ParticleKind.Mana, 1, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 1, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
 							break;
 						case ItemKind.SpriteType1:
-							ParticleSystem2.Spawn(Particle.ParticleKind.Health, 1, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
 							break;
 						case ItemKind.SpriteType3:
-							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
-							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
 							break;
 						case ItemKind.SpriteType4:
-							PooledUnitSprite.SpawnAt(BeamKind.SlimeItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.Heart, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
 							break;
 						default:
 							// Relies on each remaining ItemKind value being exactly 3 below its
 							// BeamKind counterpart. Reordering either enum changes what spawns.
 							// The pool is rebuilt afterwards against the current EnabledKinds.
-							PooledUnitSprite.SpawnAt((BeamKind)(middleCollector.carriedItem + 3), world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt((BeamKind)(middleCollector.carriedItem + 3), world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.Arena);
 							RefreshAvailableItems();
 							break;
 						}

@@ -60,7 +60,7 @@ public sealed class Crawler : EffectSprite
         chargeSounds[1] = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387817553));
         chargeSounds[2] = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387817591));
 
-        this.SetBounds(new Vector2(2f), new Vector2(0f, 23f));
+        this.SetCollisionBox(new Vector2(2f), new Vector2(0f, 23f));
 
         smoke = new SmokeParticles(EffectSprite.Content.Load<Texture2D>(StringResolver.ResolveString(-387826728)), 3);
         smoke.SortLevel = 6;
@@ -72,20 +72,20 @@ public sealed class Crawler : EffectSprite
     }
     public void Activate(GameplayScreen screen, TileSprite tile, bool dormant)
     {
-        base.Initialize(screen, tile);
+        base.Activate(screen, tile);
         this.Variant = 9;
         this.SetView(XN4DirectionSprite.SpriteView.Down);
         // The set index follows the hero's shot mode, so Mode must stay within 0 to 3.
-        this.SetAnimation((int)Hero.Instance.ShotController.Mode);
+        this.SetAnimation((int)Hero.Instance.ShotController.state);
         this.Play(true);
         this.Settings.SetExcluded(new AttackType[]
         {
-            AttackType.Blocking,
-            AttackType.Harassing,
-            AttackType.Reserved,
-            AttackType.Surprising
+            AttackType.Marked,
+            AttackType.Stunned,
+            AttackType.Slowed,
+            AttackType.Blasted
         });
-        this.Colorise(Color.White, 0.4f, 1.2f, 1, 2, false);
+        this.SetGlow(Color.White, 0.4f, 1.2f, 1, 2, false);
         this.Scale = new Vector2(1.5f);
         this.Position = tile.Position;
         this.IsHidden = false;
@@ -111,7 +111,7 @@ public sealed class Crawler : EffectSprite
     public override void Update(TimeSpan gameTime)
     {
         base.Update(gameTime);
-        if (Kind == EffectSprite.EffectKind.Alive)
+        if (Kind == EffectSprite.EffectKind.Active)
         {
             // Returning here also skips the smoke and burst updates at the end, so their particles
             // freeze on these difficulties.
@@ -162,7 +162,7 @@ public sealed class Crawler : EffectSprite
                 // Any chaser not of the Dead kind counts as remaining.
                 foreach (XNPool<Chaser>.Node chaserNode in Owner.Chasers.ActiveNodes)
                 {
-                    if (chaserNode.Item.Kind != EffectSprite.EffectKind.Dead)
+                    if (chaserNode.Item.Kind != EffectSprite.EffectKind.Dying)
                     {
                         allChasersDead = false;
                         break;
@@ -237,7 +237,7 @@ public sealed class Crawler : EffectSprite
                         }
                     }
                     // With shot mode 0 it shows a message every 3 seconds instead of pulsing.
-                    if (Hero.Instance.ShotController.Mode == 0)
+                    if (Hero.Instance.ShotController.state == 0)
                     {
                         messageTimer += gameTime;
                         if (messageTimer.TotalSeconds >= 3d)
@@ -246,7 +246,7 @@ public sealed class Crawler : EffectSprite
                             messageTimer = TimeSpan.Zero;
                         }
                     }
-                    if (Hero.Instance.ShotController.Mode != 0)
+                    if (Hero.Instance.ShotController.state != 0)
                     {
                         pulseTimer += gameTime;
                         // Once a second it emits a burst and deals 1 damage to every other live
@@ -258,9 +258,9 @@ public sealed class Crawler : EffectSprite
                             for (i = 0; i < EffectSprite.ActiveEffects.Count; i++)
                             {
                                 other = EffectSprite.ActiveEffects[i];
-                                if ((object)other != (object)this && other.Kind == EffectSprite.EffectKind.Alive && Vector2.Distance(this.Position, other.Position) <= 50f)
+                                if ((object)other != (object)this && other.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(this.Position, other.Position) <= 50f)
                                 {
-                                    other.Strike(1, XNMath.GetDirection(this.Position, other.Position), 5f);
+                                    other.TakeHit(1, XNMath.GetDirection(this.Position, other.Position), 5f);
                                 }
                             }
                             pulseTimer = TimeSpan.Zero;
@@ -276,13 +276,13 @@ public sealed class Crawler : EffectSprite
         smoke.Update(gameTime);
         burst.Update(gameTime);
     }
-    public override DamageResult Strike(int damage, Vector2 direction, float knockbackAmount)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockbackAmount)
     {
         // Incoming damage is replaced with 0, while direction and knockback pass through
         // unchanged.
-        return base.Strike(0, direction, knockbackAmount);
+        return base.TakeHit(0, direction, knockbackAmount);
     }
-    public override void OnTakeDamage(Vector2 origin)
+    public override void Die(Vector2 origin)
     {
         // Any damage event ends it and drops the weapon at its position, as on the non-Hard finish
         // path.

@@ -130,7 +130,7 @@ public sealed class DetonatingMine : EffectSprite
         this.explosionParticles.SortLevel = 2;
 
         // Set the properties
-        this.SetBounds(new Vector2(this.Width/20f), new Vector2(0f, 52f));
+        this.SetCollisionBox(new Vector2(this.Width/20f), new Vector2(0f, 52f));
 
         // Set the sounds
         this.explodeSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387829616));
@@ -166,10 +166,10 @@ public sealed class DetonatingMine : EffectSprite
         this.isArmed = false;
 
         this.Settings.SetExcluded(new AttackType[] {
-            AttackType.Melee,
-            AttackType.Ranged,
-            AttackType.Beam,
-            AttackType.Burst });
+            AttackType.Marked,
+            AttackType.Stunned,
+            AttackType.Slowed,
+            AttackType.Blasted });
 
         // Clear leftover smoke and blast from a previous life.
         this.smokeParticles.Clear();
@@ -179,13 +179,13 @@ public sealed class DetonatingMine : EffectSprite
     /// <summary>
     /// Updates the monster.
     /// </summary>
-    public override void UpdateBehaviour(TimeSpan gameTime)
+    public override void OnUpdate(TimeSpan gameTime)
     {
-        base.UpdateBehaviour(gameTime);
+        base.OnUpdate(gameTime);
 
         // Movement, the fuse and new smoke happen only while Alive. The particle updates at the
         // end run in every state.
-        if (this.Kind == EffectKind.Alive)
+        if (this.Kind == EffectKind.Active)
         {
             if (this.IsPaused)
             {
@@ -200,7 +200,7 @@ public sealed class DetonatingMine : EffectSprite
                     if (this.armedTime.TotalSeconds >= 2)
                     {
                         // Goes through Kill, which produces the blast.
-                        this.Kill(Vector2.Zero);
+                        this.Die(Vector2.Zero);
                     }
                 }
                 else if (Vector2.Distance(Hero.Instance.Position, this.Position) <= 200f)
@@ -240,7 +240,7 @@ public sealed class DetonatingMine : EffectSprite
     /// <summary>
     /// Arms the mine when it is hit.
     /// </summary>
-    public override DamageResult ArmOnHit(int hp, Vector2 position, float rotation)
+    public override DamageResult TakeHit(int hp, Vector2 position, float rotation)
     {
         // Only the first hit arms the mine and switches to the fast animation. armedTime is not
         // touched, so later hits do not extend the fuse. The base handling still runs on every
@@ -252,16 +252,16 @@ public sealed class DetonatingMine : EffectSprite
             this.isArmed = true;
         }
 
-        return base.ArmOnHit(hp, position, rotation);
+        return base.TakeHit(hp, position, rotation);
     }
 
     /// <summary>
     /// Kills and disposes of the monster.
     /// </summary>
-    public override void Kill(Vector2 direction)
+    public override void Die(Vector2 direction)
     {
         // Base kill runs first, then the blast at the mine's final position.
-        base.Kill(direction);
+        base.Die(direction);
 
         this.explosionParticles.Add(this.Position);
 
@@ -286,7 +286,7 @@ public sealed class DetonatingMine : EffectSprite
             // own two-second fuse.
             if (effect.Kind == EffectKind.Dying || !XNMath.CirclesIntersect(effect.BoundingCircle(), circle)) continue;
 
-            effect.ArmOnHit(10, XNMath.GetDirection(this.Position, effect.Position), 15f);
+            effect.TakeHit(10, XNMath.GetDirection(this.Position, effect.Position), 15f);
         }
 
         // Affect containers
@@ -295,9 +295,9 @@ public sealed class DetonatingMine : EffectSprite
             ExplosiveContainer container = containerNode.Item;
 
             // Only hostile containers take the 10 damage.
-            if (container.State != Faction.Hostile || !XNMath.CirclesIntersect(container.BoundingCircle(), circle)) continue;
+            if (container.State != ExplosiveContainer.ContainerState.NOT_DESTROYED || !XNMath.CirclesIntersect(container.BoundingCircle(), circle)) continue;
 
-            container.TakeDamage(10, XNMath.GetDirection(this.Position, container.Position), false);
+            container.TakeHit(10, XNMath.GetDirection(this.Position, container.Position), false);
         }
 
         // Affect the keeper
@@ -312,7 +312,7 @@ public sealed class DetonatingMine : EffectSprite
             LightSprite light = lightNode.Item;
 
             // Lights that are off or have already flashed are skipped.
-            if (light.State != LightState.None && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))
+            if (light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))
             {
                 light.TakeDamage(1, XNMath.GetDirection(light.BoundingCircle().Center, circle.Center));
             }

@@ -59,9 +59,9 @@ public sealed class DozingEnemy : EffectSprite
         particles.SortLevel = 2;
         Stage = 2;
     }
-    public override void Initialize(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Initialize(screen, tile);
+        base.Activate(screen, tile);
         // The spawn point is jittered by up to a third of the tile each way. For example, a
         // 48-wide tile gives an X offset drawn from Next(-16, 16).
         Microsoft.Xna.Framework.Vector2 offset = new Microsoft.Xna.Framework.Vector2(Core.XNMath.Random.Next(-tile.Width / 3, tile.Width / 3), Core.XNMath.Random.Next(-tile.Height / 3, tile.Height / 3));
@@ -87,7 +87,7 @@ public sealed class DozingEnemy : EffectSprite
         hasAlerted = false;
         // Particles left over from a previous placement of this instance are discarded.
         particles.Clear();
-        this.SetHitBox(new Microsoft.Xna.Framework.Vector2(base.Width / 20f), new Microsoft.Xna.Framework.Vector2(0f, base.Height / 2f));
+        this.SetCollisionBox(new Microsoft.Xna.Framework.Vector2(base.Width / 20f), new Microsoft.Xna.Framework.Vector2(0f, base.Height / 2f));
     }
     public override void Update(System.TimeSpan elapsed)
     {
@@ -142,7 +142,7 @@ public sealed class DozingEnemy : EffectSprite
                 // hasAlerted so the next approach alerts again.
                 if (hasAlerted == false)
                 {
-                    alertSound = Core.XNSound.PlayVariantIfFinished(alertSound, StringResolver.ResolveString(-387841854), 0.5f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, GameWorld.GetCamera().Position);
+                    alertSound = Core.XNSound.PlayVariantIfFinished(alertSound, StringResolver.ResolveString(-387841854), 0.5f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetCamera().Position);
                     hasAlerted = true;
                 }
             }
@@ -153,7 +153,7 @@ public sealed class DozingEnemy : EffectSprite
                 idleSoundDelay -= elapsed;
                 if (idleSoundDelay.TotalSeconds <= 0d)
                 {
-                    idleSound = Core.XNSound.PlayVariantIfFinished(idleSound, StringResolver.ResolveString(-387841896), 0.5f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, GameWorld.GetCamera().Position);
+                    idleSound = Core.XNSound.PlayVariantIfFinished(idleSound, StringResolver.ResolveString(-387841896), 0.5f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetCamera().Position);
                     idleSoundDelay = System.TimeSpan.FromSeconds(Core.XNMath.RandomBetween(2f, 5f));
                 }
                 hasAlerted = false;
@@ -219,15 +219,15 @@ public sealed class DozingEnemy : EffectSprite
         // sleeps or wakes. New ones are added only while awake.
         particles.Update(elapsed);
     }
-    public override DamageResult Strike(int damage, Microsoft.Xna.Framework.Vector2 knockback, float force)
+    public override DamageResult TakeHit(int damage, Microsoft.Xna.Framework.Vector2 knockback, float force)
     {
         // The hit sound is skipped only while dozing, so it still plays during the waking
         // sequence. Damage is passed to the base in every case.
         if (isDozing == false)
         {
-            hitSound = Core.XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, GameWorld.GetCamera().Position);
+            hitSound = Core.XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetCamera().Position);
         }
-        return base.Strike(damage, knockback, force);
+        return base.TakeHit(damage, knockback, force);
     }
     public override void Draw(System.TimeSpan elapsed, Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch)
     {

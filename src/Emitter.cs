@@ -217,4 +217,16 @@ public sealed partial class Particle : XNAnimatedSprite
         this.gameplay.MoveWithCollision(ref this.fieldState, ref this.currentPosition, ref direction, speed);
         this.Position = this.currentPosition;
     }
+
+    /// <summary>
+    /// The pickup a particle is: Dirt, Grey and Red have their own textures and points (1, 25,
+    /// 100); Dungeon is resolved to one of them per particle by ParticleSystem2.Spawn.
+    /// </summary>
+    public enum ParticleKind
+    {
+        Dirt,
+        Grey,
+        Red,
+        Dungeon
+    }
 }

@@ -83,14 +83,14 @@ public sealed class BladeEnemy : EffectSprite
         flameTanSound = Content.Load<SoundEffect>("Sounds/BossFlameTan2");
 
         // Set up Collision radius
-        SetCollisionRadius(new Vector2(Width / 20f), new Vector2(0, 32));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
 
         Stage = 5;
     }
 
-    public override void OnEnter(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.OnEnter(screen, tile);
+        base.Activate(screen, tile);
         // Every timer resets and the boss returns to the charge phase, so a reused instance starts
         // a fresh cycle.
         moveSpeed = 0.15f;
@@ -110,7 +110,7 @@ public sealed class BladeEnemy : EffectSprite
         // While chasing, the boss alternates between two phases. It charges in place for 2 seconds
         // with the flame spinning, then bursts, then spins around for 3 seconds dealing contact
         // damage.
-        if (Kind == EffectKind.Chasing)
+        if (Kind == EffectKind.Active)
         {
             if (isCircling)
             {
@@ -122,7 +122,7 @@ public sealed class BladeEnemy : EffectSprite
 
                 // moveSpeed is per millisecond: a 16 ms frame moves 0.15 × 16 = 2.4 units, about
                 // 150 units per second.
-                UpdatePosition(Offset * moveSpeed
+                Move(Offset * moveSpeed
                     * (float)delta.Milliseconds);
 
                 directionTimer += delta;
@@ -163,12 +163,12 @@ public sealed class BladeEnemy : EffectSprite
                     if (Vector2.Distance(centerOfBoss,
                           Hero.Instance.Position) <= 200)
                     {
-                        Hero.Instance.ActivateModeAt(AttackType.Fire, XNMath.GetDirection(Position, Hero.Instance.Position));
+                        Hero.Instance.ActivateModeAt(AttackType.Blasted, XNMath.GetDirection(Position, Hero.Instance.Position));
                     }
                     blowUpParticles.Add(centerOfBoss, Color.White, Color.Black);
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
-                    XNSound.Play(explosionSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
-                    XNSound.Play(flameTanSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+                    XNSound.Play(explosionSound, 1f, 0, Position, Owner.GetClosestPlayer().Position);
+                    XNSound.Play(flameTanSound, 1f, 0, Position, Owner.GetClosestPlayer().Position);
                     SetAnimation(1);
                     Play(true);
                     // elapsed restarts here so the 3-second spin is timed from the burst.
@@ -203,22 +203,22 @@ public sealed class BladeEnemy : EffectSprite
         }
 
         ExplosiveContainer container;
-        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
         {
             container = node.Item;
             // Only intact crates are struck.
-            if (container.State == ContainerState.Intact
+            if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED
                 && XNMath.CirclesIntersect(container.BoundingCircle(), area))
             {
-                container.TakeDamage(1, XNMath.GetDirection(Position, container.Position), false);
+                container.TakeHit(1, XNMath.GetDirection(Position, container.Position), false);
             }
         }
 
-        if (GameWorld.HasTarget
-            && GameWorld.Target.State == TargetState.Ready
-            && XNMath.CirclesIntersect(GameWorld.Target.BoundingCircle(), area))
+        if (Owner.HasTarget
+            && Owner.Target.State == TargetState.Ready
+            && XNMath.CirclesIntersect(Owner.Target.BoundingCircle(), area))
         {
-            GameWorld.Target.TakeDamage(1, XNMath.GetDirection(Position, GameWorld.Target.Position));
+            Owner.Target.TakeDamage(1, XNMath.GetDirection(Position, Owner.Target.Position));
         }
 
         EffectSprite effect;
@@ -231,18 +231,18 @@ public sealed class BladeEnemy : EffectSprite
                 && effect.Kind != EffectKind.Dying
                 && XNMath.CirclesIntersect(effect.BoundingCircle(), area))
             {
-                effect.TakeDamage(1, XNMath.GetDirection(Position, effect.Position), 10f);
+                effect.TakeHit(1, XNMath.GetDirection(Position, effect.Position), 10f);
             }
         }
     }
 
-    protected override void Pause(float amount)
+    protected override void Move(float amount)
     {
     }
 
-    public override void OnAnimationChange(AttackType attack, bool knockback)
+    public override void OnStateChanged(AttackType attack, bool knockback)
     {
-        base.OnAnimationChange(attack, knockback);
+        base.OnStateChanged(attack, knockback);
         if (IsActive)
         {
             // After any base animation change, an active boss is put back on the spinning set,
@@ -252,7 +252,7 @@ public sealed class BladeEnemy : EffectSprite
     }
 
 
-    public override DamageResult TakeDamage(int damage, Vector2 knockbackDirection, float knockbackSpeed)
+    public override DamageResult TakeHit(int damage, Vector2 knockbackDirection, float knockbackSpeed)
     {
         DamageResult result = DamageResult.None;
         if (isCircling)
@@ -261,27 +261,27 @@ public sealed class BladeEnemy : EffectSprite
             // becomes 0, damage 5 stays 5, and knockback 10 becomes 2.5.
             damage = damage > 4 ? damage : 0;
 
-            result = base.TakeDamage(damage, knockbackDirection, knockbackSpeed / 4);
+            result = base.TakeHit(damage, knockbackDirection, knockbackSpeed / 4);
 
             damageSoundInstance = XNSound.PlayIfFinished(
                 damageSoundInstance,
-                "Swap-02", 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+                "Swap-02", 1f, 0, Position, Owner.GetClosestPlayer().Position);
 
         }
         else
         {
-            result = base.TakeDamage(damage, knockbackDirection, knockbackSpeed);
+            result = base.TakeHit(damage, knockbackDirection, knockbackSpeed);
         }
 
-        if (result == DamageResult.Damaged)
+        if (result == DamageResult.Hit)
         { 
-            // The grunt needs a nonzero hit as well as a Damaged result, so hits zeroed while
+            // The grunt needs a nonzero hit as well as a Hit result, so hits zeroed while
             // spinning stay silent.
             if (damage > 0)
             {
                 blowUpSoundInstance = XNSound.PlayIfFinished(
                     blowUpSoundInstance,
-                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, GameWorld.GetClosestPlayer().Position);
+                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, Owner.GetClosestPlayer().Position);
             }
         }
 
@@ -298,10 +298,10 @@ public sealed class BladeEnemy : EffectSprite
             angle = XNMath.AngleFromDirection(attackerPosition);
             // Each of the three fragments leaves at a random offset of up to 1 radian, about 57
             // degrees, either side of the same angle.
-            f.Play(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+            f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
         }
 
-        XNSound.Play(fireDamageSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+        XNSound.Play(fireDamageSound, 1f, 0, Position, Owner.GetClosestPlayer().Position);
     }
 
     public override RectangleF BaseRectangle()
@@ -359,6 +359,39 @@ public sealed class BladeEnemy : EffectSprite
             SortLevel = 7;
         }
         #endregion
+
+        /// <summary>
+        /// Throws the fragment from position along direction at 2 to 10 units a step, spinning.
+        /// </summary>
+        public void Launch(Vector2 position, Vector2 direction, GameplayScreen screen, TileSprite tile)
+        {
+            this.screen = screen;
+            this.tile = tile;
+            Position = position;
+            this.direction = direction * XNMath.RandomBetween(2f, 10f);
+            rotation = XNMath.RandomBetween(-0.3f, 0.3f);
+            firing = true;
+        }
+
+        /// <summary>
+        /// Flies over the floor, kept out of walls by its collision move, and slows by 10
+        /// units a step each second until it lies still.
+        /// </summary>
+        public void Update(TimeSpan elapsed)
+        {
+            if (firing)
+            {
+                float speed = this.direction.Length();
+                Vector2 heading = this.direction / speed;
+                Vector2 position = Position;
+                this.screen.MoveWithCollision(ref this.tile, ref position, ref heading, speed);
+                Position = position;
+                Rotation += rotation;
+                speed -= 0.01f * elapsed.Milliseconds;
+                firing = speed > 0f;
+                this.direction = heading * speed;
+            }
+        }
         }
     #endregion
 }

@@ -67,12 +67,12 @@ public sealed class ExploderEnemy : EffectSprite
 	#endregion
 
 	#region Reset
-	public override void Reset(GameplayScreen map, TileSprite startNode)
+	public override void Activate(GameplayScreen map, TileSprite startNode)
 	{
-		base.Reset(map, startNode);
+		base.Activate(map, startNode);
 		Position = startNode.Position;
 		Variant = 1;
-		SetFlickerRed(Color.Red, 0.4f, 1.2f, 1.0f, 4.0f, true);
+		SetGlow(Color.Red, 0.4f, 1.2f, 1.0f, 4.0f, true);
 		exploding = false;
 		attacking = false;
 		attackTime = TimeSpan.Zero;
@@ -80,12 +80,12 @@ public sealed class ExploderEnemy : EffectSprite
 		spawnTime = TimeSpan.Zero;
 		// Cycle: hidden for 1 s, skull flashing for 1 s, appear animation, 1.5 s idle, attack
 		// animation, then hidden again.
-		Kind = EffectKind.Spawning;
+		Kind = EffectKind.Inactive;
 		atSpawn = true;
 		SetAnimation(0);
 		Play(true);
 		spawnEffect.Clear();
-		SetMovement(new Vector2(Width / 20.0f), new Vector2(0.0f, 15.0f));
+		SetCollisionBox(new Vector2(Width / 20.0f), new Vector2(0.0f, 15.0f));
 		swing = 5.0f;
 	}
 	#endregion
@@ -99,7 +99,7 @@ public sealed class ExploderEnemy : EffectSprite
 			spawnTime += elapsedTime;
 			if (spawnTime.TotalSeconds >= 1.0)
 			{
-				TileSprite spawnPosition = GameWorld.GetRandomSpawn();
+				TileSprite spawnPosition = Owner.GetRandomSpawn();
 				// If no spawn point is free, the enemy reuses the last one. Options is stored so
 				// the next fallback has it.
 				if (spawnPosition == null)
@@ -132,7 +132,7 @@ public sealed class ExploderEnemy : EffectSprite
 				canAttack = true;
 				explosion.SetAnimation(0);
 				spawnTime = TimeSpan.Zero;
-				XNSound.Play(explodeSound, 1.0f, 0.0f, Position, GameWorld.GetListener().Position);
+				XNSound.Play(explodeSound, 1.0f, 0.0f, Position, Owner.GetListener().Position);
 				spawnEffect.Add(Position, 0.0f, MathHelper.TwoPi);
 			}
 
@@ -167,7 +167,7 @@ public sealed class ExploderEnemy : EffectSprite
 				{
 					attacking = false;
 					atSpawn = true;
-					Kind = EffectKind.Spawning;
+					Kind = EffectKind.Inactive;
 				}
 			}
 			else
@@ -195,7 +195,7 @@ public sealed class ExploderEnemy : EffectSprite
 					canAttack = false;
 					// This second explosion sound uses a pitch of -1, so it sounds lower than the
 					// first.
-					XNSound.Play(explodeSound, 1.0f, -1.0f, Position, GameWorld.GetListener().Position);
+					XNSound.Play(explodeSound, 1.0f, -1.0f, Position, Owner.GetListener().Position);
 				}
 
 				// The check runs on every update while canAttack is set, not just once.
@@ -212,7 +212,7 @@ public sealed class ExploderEnemy : EffectSprite
 						if (XNMath.CirclesIntersect(enemy.BoundingCircle(), explosion.BoundingCircle()))
 						{
 							// Other enemies take 10 damage and a 15 stun.
-							enemy.TakeDamage(10, XNMath.GetDirection(explosion.Position, enemy.Position), 15.0f);
+							enemy.TakeHit(10, XNMath.GetDirection(explosion.Position, enemy.Position), 15.0f);
 						}
 					}
 				}
@@ -232,14 +232,14 @@ public sealed class ExploderEnemy : EffectSprite
 	/// <param name="direction">The direction of the attack</param>
 	/// <param name="sleepTime">The time the enemy is stunned for</param>
 	/// <returns>The damage result of the enemy</returns>
-	public override DamageResult TakeDamage(int damage, Vector2 direction, float sleepTime)
+	public override DamageResult TakeHit(int damage, Vector2 direction, float sleepTime)
 	{
 		// No hit sound while the skull is flashing, but the damage is still passed on.
 		if (!spawning)
 		{
-			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, XNMath.RandomBetween(0.5f, 0.6f), Position, GameWorld.GetListener().Position);
+			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetListener().Position);
 		}
-		return base.TakeDamage(damage, direction, sleepTime);
+		return base.TakeHit(damage, direction, sleepTime);
 	}
 	#endregion
 

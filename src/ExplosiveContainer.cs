@@ -511,9 +511,9 @@ public sealed partial class ExplosiveContainer : XNSprite
         {
             EffectSprite effect = EffectSprite.ActiveEffects[i];
 
-            if (effect.Kind == EffectSprite.EffectKind.VULNERABLE && Vector2.Distance(explosive.Position, effect.Position) <= 150)
+            if (effect.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(explosive.Position, effect.Position) <= 150)
             {
-                effect.ApplyAttack(explosionAttack, false);
+                effect.OnStateChanged(explosionAttack, false);
             }
         }
 
@@ -525,6 +525,20 @@ public sealed partial class ExplosiveContainer : XNSprite
     /// <summary>
     /// Queued beams are spawned at the container when it is destroyed.
     /// </summary>
+    /// <summary>
+    /// Moves the thrown pieces and the sprays on; they run after destruction too, so a break can
+    /// play out.
+    /// </summary>
+    public void Update(TimeSpan elapsed)
+    {
+        foreach (var node in Puffs.ActiveNodes)
+        {
+            node.Item.Update(elapsed);
+        }
+        debrisSpray.Update(elapsed);
+        explosionParticles.Update(elapsed);
+    }
+
     public void AddBeam(BeamKind beam)
     {
         pendingBeams.Add(beam);
@@ -692,7 +706,7 @@ public sealed partial class ExplosiveContainer : XNSprite
             {
                 // The upper bound is exclusive, so 5 to 20 sparks are spawned.
                 int sparkCount = XNMath.Random.Next(5, 21);
-                ParticleSystem2.Spawn(Particle.ParticleKind.SMALL_SPARKS, sparkCount, base.Position, minAngle, maxAngle, this.screen, this.target);
+                ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, sparkCount, base.Position, minAngle, maxAngle, this.screen, this.target);
             }
         }
         else if (XNMath.Random.Next(10) == 1)
@@ -854,6 +868,41 @@ public sealed partial class ExplosiveContainer : XNSprite
         public Puff()
         {
             base.SortLevel = 8;
+        }
+
+        /// <summary>
+        /// Throws a broken piece: it takes the texture and the scale of what broke and leaves position
+        /// at a random angle between minAngle and maxAngle, at 2 to 10 units a step, spinning.
+        /// </summary>
+        public void Launch(Texture2D texture, Vector2 position, Vector2 scale, float minAngle, float maxAngle, GameplayScreen screen, TileSprite tile)
+        {
+            Initialise(texture);
+            Position = position;
+            Scale = scale;
+            this.screen = screen;
+            this.tile = tile;
+            velocity = XNMath.DirectionFromAngle(XNMath.RandomBetween(minAngle, maxAngle)) * XNMath.RandomBetween(2f, 10f);
+            spin = XNMath.RandomBetween(-0.3f, 0.3f);
+            origin = position;
+            IsActive = true;
+        }
+
+        /// <summary>
+        /// Flies over the floor, kept out of walls by its collision move, and slows by 10 units a
+        /// step each second until it lies still.
+        /// </summary>
+        public void Update(TimeSpan elapsed)
+        {
+            float speed = velocity.Length();
+            if (speed > 0f)
+            {
+                Vector2 heading = velocity / speed;
+                Vector2 position = Position;
+                this.screen.MoveWithCollision(ref this.tile, ref position, ref heading, speed);
+                Position = position;
+                Rotation += spin;
+                velocity = heading * MathHelper.Max(speed - 0.01f * elapsed.Milliseconds, 0f);
+            }
         }
     }
 }

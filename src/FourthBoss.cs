@@ -21,7 +21,7 @@ public sealed class FourthBoss
 	private bool isHardMode;
 	public FourthBoss()
 	{
-		State = EffectState.Left;
+		State = EffectState.Boss;
 
 		base.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829192)), new Vector2(61f, 58f), StringResolver.ResolveString(-387826395), 0.1f, XNAnimationFrameDirection.Forward, true));
 		base.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829192)), new Vector2(61f, 58f), StringResolver.ResolveString(-387826371), 0.1f, XNAnimationFrameDirection.Forward, true));
@@ -43,9 +43,9 @@ public sealed class FourthBoss
 
 		Stage = 100;
 	}
-	public override void OnActivate(GameplayScreen level, TileSprite block)
+	public override void Activate(GameplayScreen level, TileSprite block)
 	{
-		base.OnActivate(level, block);
+		base.Activate(level, block);
 
 		if (level.hm == GameplayScreen.MenuChoice.Easy)
 		{
@@ -61,9 +61,9 @@ public sealed class FourthBoss
 		// Speed is the same on every difficulty.
 		moveSpeed = 0.055f;
 
-		sm(Color.Red, 0.8f, 2f, 2f, 8f, true);
+		SetGlow(Color.Red, 0.8f, 2f, 2f, 8f, true);
 		Play(true);
-		Settings.SetExcluded(new AttackType[] { AttackType.Slow, AttackType.Stunned, AttackType.Paralyzed, AttackType.Invincible });
+		Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
 		Scale = new Vector2(2.5f);
 
 		base.SetView(SpriteView.Right);
@@ -75,7 +75,7 @@ public sealed class FourthBoss
 		IsDead = false;
 		pendingFinish = false;
 
-		sm(new Vector2(6f), new Vector2(0f, Height / 6f));
+		SetCollisionBox(new Vector2(6f), new Vector2(0f, Height / 6f));
 	}
 	public override void OnUpdate(TimeSpan gameTime)
 	{
@@ -100,7 +100,7 @@ public sealed class FourthBoss
 				{
 					// 0.055 × 2.5 is about 0.14 units per ms, or about 2.2 a frame at 16 ms,
 					// against 0.88 outside the charge.
-					sm(Hero.DirectionToPlayer(Position) * (moveSpeed * 2.5f * (float)gameTime.Milliseconds));
+					Move(Hero.DirectionToPlayer(Position) * (moveSpeed * 2.5f * (float)gameTime.Milliseconds));
 
 					phaseTimer += gameTime;
 					if (phaseTimer.TotalSeconds > 5.0)
@@ -114,7 +114,7 @@ public sealed class FourthBoss
 				}
 				else
 				{
-					sm(Hero.DirectionToPlayer(Position) * (moveSpeed * gameTime.Milliseconds));
+					Move(Hero.DirectionToPlayer(Position) * (moveSpeed * gameTime.Milliseconds));
 
 					phaseTimer += gameTime;
 					if (phaseTimer.TotalSeconds > 5.0)
@@ -146,16 +146,16 @@ public sealed class FourthBoss
 		explosionParticles.Update(gameTime);
 		trailParticles.Update(gameTime);
 	}
-	public override DamageResult ApplyHit(int damage, Vector2 origin, float knock)
+	public override DamageResult TakeHit(int damage, Vector2 origin, float knock)
 	{
 		DamageResult result = DamageResult.None;
 
 		// While charging, only hits above 3 do damage; the rest become 0 with half the knockback,
 		// so 2 gives 0 and 4 gives 4.
 		if (damage > 3 || !isCharging)
-			result = base.ApplyHit(damage, origin, knock);
+			result = base.TakeHit(damage, origin, knock);
 		else
-			result = base.ApplyHit(0, origin, knock * 0.5f);
+			result = base.TakeHit(0, origin, knock * 0.5f);
 
 		// Every hit outside the charge calls Owner with Options and a count that is one higher
 		// when damage is above 1.
@@ -171,16 +171,16 @@ public sealed class FourthBoss
 
 		return result;
 	}
-	protected override void OnCollision(CollisionKind weaponType)
+	protected override void HandleEvent(CollisionKind weaponType)
 	{
 		// Collisions are handled only while charging.
 		if (isCharging)
 		{
-			base.OnCollision(weaponType);
+			base.HandleEvent(weaponType);
 
 			// A sweep that meets the charging boss also hits every other active enemy overlapping
 			// it, for 1 with knockback 10.
-			if (weaponType == CollisionKind.Sweep)
+			if (weaponType == CollisionKind.Enemy)
 			{
 				for (int i = 0; i < ActiveEffects.Count; i++)
 				{
@@ -189,16 +189,16 @@ public sealed class FourthBoss
 					{
 						if (BoundingRectangle().Intersects(enemy.BoundingRectangle()))
 						{
-							enemy.ApplyHit(1, XNMath.GetDirection(Position, enemy.Position), 10f);
+							enemy.TakeHit(1, XNMath.GetDirection(Position, enemy.Position), 10f);
 						}
 					}
 				}
 			}
 		}
 	}
-	public override void __n2b3fa65b07b0e9623dedbdf0(Vector2 loot)
+	public override void Die(Vector2 loot)
 	{
-		base.__n2b3fa65b07b0e9623dedbdf0(loot);
+		base.Die(loot);
 
 		explosionParticles.Add(Position);
 
@@ -208,7 +208,7 @@ public sealed class FourthBoss
 		foreach (XNPool<LightSprite>.Node node in Owner.jz.ActiveNodes)
 		{
 			LightSprite enemy = node.Item;
-			if (enemy.State != EffectSprite.EffectKind.Inactive)
+			if (enemy.State != LightState.NONE)
 			{
 				if (enemy.HasFlashed == false)
 				{
@@ -221,8 +221,8 @@ public sealed class FourthBoss
 		}
 
 		//loot
-		ParticleSystem2.Spawn(Particle.ParticleKind.Star, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-		ParticleSystem2.Spawn(Particle.ParticleKind.Heart, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
 
 		XNMusic.Instance.Stop(true);
 

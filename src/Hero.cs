@@ -152,6 +152,10 @@ public sealed partial class Hero : XN4DirectionSprite
     public XNHashSet<Ability> Abilities;
     public bool IsSpeedBoosted;
     public bool IsTimeWarped;
+    /// <summary>
+    /// The bonus reels (CountdownScreen) spin only the middle reel and always pay out.
+    /// </summary>
+    public bool HasGuaranteedReward;
     private TimeSpan speedBoostTime;
     private TimeSpan timeWarpTime;
     private TimeSpan arenaTime;
@@ -661,7 +665,7 @@ public sealed partial class Hero : XN4DirectionSprite
                                 Vector2 d = XNMath.DirectionFromAngle(aimAngle);
 
                                 Projectile newBullet = projectiles.Get().Item;
-                                newBullet.Fire(screen, Arena, tex, shotTrailTexture, shotDamage, GetShotOrigin(), d, 0.9f, 0f, TimeSpan.FromSeconds(1));
+                                newBullet.Initialize(screen, Arena, tex, shotTrailTexture, shotDamage, GetShotOrigin(), d, 0.9f, 0f, TimeSpan.FromSeconds(1));
 
                                 // Side shots go ±0.2 rad (about 11.5°) off the main line, slower
                                 // (0.7 instead of 0.9), live 1.25 s instead of 1 s, and pass 0
@@ -673,11 +677,11 @@ public sealed partial class Hero : XN4DirectionSprite
                                     Vector2 right = XNMath.DirectionFromAngle(aimAngle + 0.2f);
 
                                     newBullet = projectiles.Get().Item;
-                                    newBullet.Fire(screen, Arena, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), left, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
+                                    newBullet.Initialize(screen, Arena, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), left, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
                                     newBullet.Scale = new Vector2(0.75f);
 
                                     newBullet = projectiles.Get().Item;
-                                    newBullet.Fire(screen, Arena, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), right, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
+                                    newBullet.Initialize(screen, Arena, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), right, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
                                     newBullet.Scale = new Vector2(0.75f);
                                 }
 
@@ -739,7 +743,7 @@ public sealed partial class Hero : XN4DirectionSprite
                             {
                                 Vector2 v = XNMath.DirectionFromAngle(GetFacingAngle());
                                 Projectile newBullet = projectiles.Get().Item;
-                                newBullet.Fire(screen, Arena, echoTexture, shotTrailTexture, echoDamage, Position, v, 0.6f, 0f);
+                                newBullet.Initialize(screen, Arena, echoTexture, shotTrailTexture, echoDamage, Position, v, 0.6f, 0f);
                             }
                         }
                     }
@@ -864,7 +868,7 @@ public sealed partial class Hero : XN4DirectionSprite
                         EffectSprite effect = EffectSprite.ActiveEffects[i];
                         // Only effects in state 0 that are not Fixed are pushed, each straight
                         // away from the player.
-                        if (effect.State == 0 && effect.Kind != EffectSprite.EffectKind.Fixed)
+                        if (effect.State == 0 && effect.Kind != EffectSprite.EffectKind.Dying)
                         {
                             effect.PushAway(XNMath.GetDirection(Position, effect.Position));
                         }
@@ -1012,6 +1016,20 @@ public sealed partial class Hero : XN4DirectionSprite
         IsDashing = true;
     }
 
+    private void EndDash()
+    {
+        IsDashing = false;
+    }
+
+    /// <summary>
+    /// A pickup the hero has no room for (a heart at full health, a heart container at the
+    /// limit, a gem at the top rank) is paid out as points on the floor's score instead.
+    /// </summary>
+    private void AwardBonus(int points)
+    {
+        screen.score += points;
+    }
+
     /// <summary>
     /// Takes degrees with 0 meaning Backward (up), increasing clockwise, the same convention as
     /// GetFacingAngle. Exactly 45 maps to Right and exactly 315 to Left. No view change happens
@@ -1147,7 +1165,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     Lives = MaxLives;
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
                     screen.nq(spot, new Vector2(1f), Color.White);
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
                 else
@@ -1190,7 +1208,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     MaxLives = 20;
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
                     screen.nq(spot, new Vector2(1f), Color.White);
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
                 else
@@ -1209,7 +1227,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 {
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
                     screen.nq(spot, new Vector2(1f), Color.White);
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
                 else
@@ -1901,5 +1919,56 @@ public sealed partial class Hero : XN4DirectionSprite
 
         Camera.Zoom = overviewZoom;
         Camera.Rotation = 0f;
+    }
+
+    /// <summary>
+    /// The hero is either alive or dead; enemies spare a dead hero their contact damage.
+    /// </summary>
+    public enum PlayerState
+    {
+        Alive,
+        Dead
+    }
+
+    /// <summary>
+    /// What the ability items give, in the order of their BeamKind items (CollectPickup), so
+    /// GameScreen's ability icons are indexed by the value. Stake is given by no item.
+    /// </summary>
+    public enum Ability
+    {
+        Fortune,
+        Dash,
+        DashStrike,
+        Shockwave,
+        Armor,
+        Magnet,
+        Insight,
+        EchoShot,
+        Bomb,
+        Steady,
+        Grip,
+        SlowImmunity,
+        Swiftness,
+        RapidShot,
+        Resilience,
+        Thrift,
+        PowerShot,
+        SpreadShot,
+        Afterimage,
+        StunImmunity,
+        Stake
+    }
+
+    /// <summary>
+    /// The animation group PlayAnimation shows: the value is the group's index in the order the
+    /// constructor adds them. Throwing is the one group that does not loop.
+    /// </summary>
+    public enum AnimationKind
+    {
+        Empty,
+        Carrying,
+        Throwing,
+        Aiming,
+        Powered
     }
 }

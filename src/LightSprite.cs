@@ -548,7 +548,7 @@ public sealed class LightSprite : XNAnimatedSprite
 }
 
 /// <summary>
-/// Keeps one attack type by priority: MELEE &gt; RANGED &gt; MAGIC &gt; SPECIAL &gt; NONE.
+/// Keeps one attack type by priority: Marked &gt; Stunned &gt; Slowed &gt; Blasted &gt; None.
 /// Exclusions apply only to requested types, not to one already current.
 /// </summary>
 public sealed class ModeSelector
@@ -569,43 +569,43 @@ public sealed class ModeSelector
     /// <returns>True if the type was selected and false if it was excluded or lost to the current type</returns>
     public bool TrySelect(AttackType type)
     {
-        // Returns true only when Current actually changes. Requesting NONE never changes it, so
-        // only Reset goes back to NONE.
+        // Returns true only when Current actually changes. Requesting None never changes it, so
+        // only Reset goes back to None.
         bool status = false;
 
         if (!Excluded.Contains(type) && Current != type)
         {   // we can add
             // The || means a higher-priority current type blocks lower requests. For example,
-            // Current RANGED and type MAGIC enters the RANGED branch and returns false.
-            if (type == AttackType.MELEE || Current == AttackType.MELEE)
-            {   // melee wins over everything else
-                if (Current != AttackType.MELEE)
+            // Current Stunned and type Slowed enters the Stunned branch and returns false.
+            if (type == AttackType.Marked || Current == AttackType.Marked)
+            {   // marked wins over everything else
+                if (Current != AttackType.Marked)
                 {
-                    Current = AttackType.MELEE;
+                    Current = AttackType.Marked;
                     status = true;
                 }
             }
-            else if (type == AttackType.RANGED || Current == AttackType.RANGED)
-            {   // ranged wins over the remaining types
-                if (Current != AttackType.RANGED)
+            else if (type == AttackType.Stunned || Current == AttackType.Stunned)
+            {   // stunned wins over the remaining types
+                if (Current != AttackType.Stunned)
                 {
-                    Current = AttackType.RANGED;
+                    Current = AttackType.Stunned;
                     status = true;
                 }
             }
-            else if (type == AttackType.MAGIC || Current == AttackType.MAGIC)
-            {   // magic wins over special
-                if (Current != AttackType.MAGIC)
+            else if (type == AttackType.Slowed || Current == AttackType.Slowed)
+            {   // slowed wins over blasted
+                if (Current != AttackType.Slowed)
                 {
-                    Current = AttackType.MAGIC;
+                    Current = AttackType.Slowed;
                     status = true;
                 }
             }
-            else if (type == AttackType.SPECIAL || Current == AttackType.SPECIAL)
-            {   // special only wins over no type
-                if (Current != AttackType.SPECIAL)
+            else if (type == AttackType.Blasted || Current == AttackType.Blasted)
+            {   // blasted only wins over no type
+                if (Current != AttackType.Blasted)
                 {
-                    Current = AttackType.SPECIAL;
+                    Current = AttackType.Blasted;
                     status = true;
                 }
             }
@@ -634,7 +634,7 @@ public sealed class ModeSelector
     /// </summary>
     public void Reset()
     {
-        Current = AttackType.NONE;
+        Current = AttackType.None;
         Excluded.Clear();
     }
 }

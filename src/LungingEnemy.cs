@@ -77,7 +77,7 @@ public sealed class LungingEnemy : EffectSprite {
         this.SetAnimation(0);
         clank = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387835903));
         attackTaunt = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387835796));
-        this.SetWaypoint(new Vector2(Width / 20f), new Vector2(0, 32));
+        this.SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
         Stage = 5;
     }
     public override void Activate(GameplayScreen s, TileSprite p) {
@@ -96,7 +96,7 @@ public sealed class LungingEnemy : EffectSprite {
     }
     public override void Update(TimeSpan time) {
         base.Update(time);
-        if(Kind == EffectKind.Alive && IsPaused) {
+        if(Kind == EffectKind.Active && IsPaused) {
             // Play taunt animation
             if(taunted) {
                 tauntTime += time;
@@ -122,8 +122,8 @@ public sealed class LungingEnemy : EffectSprite {
                         blockFreTime = TimeSpan.Zero;
                         // A counter (blockFree) plays the taunt sound; an ordinary bash plays the
                         // clank.
-                        if(blockFree) XNSound.Play(attackTaunt, 1f, 0, Position, GameWorld.GetPlayer().Position);
-                        else XNSound.Play(clank, 1f, -1, Position, GameWorld.GetPlayer().Position);
+                        if(blockFree) XNSound.Play(attackTaunt, 1f, 0, Position, Owner.GetPlayer().Position);
+                        else XNSound.Play(clank, 1f, -1, Position, Owner.GetPlayer().Position);
                     }
                 }
                 else {
@@ -146,7 +146,7 @@ public sealed class LungingEnemy : EffectSprite {
                 // about 112 units.
                 secTime = blockFree ? 0.1f : 0.01f;
                 if(AnimationController.IsFinished && blockFreTime.TotalSeconds < secTime)
-                    this.SetWaypoint(beaconDirection * (attackMove * time.Milliseconds));
+                    this.Move(beaconDirection * (attackMove * time.Milliseconds));
             }
             else {
                 float distFromDel = Microsoft.Xna.Framework.Vector2.Distance(Hero.Instance.Position, Position);
@@ -154,7 +154,7 @@ public sealed class LungingEnemy : EffectSprite {
                 // wanders through LookForTree.
                 if(distFromDel < 300) {
                     beaconDirection = Hero.DirectionToPlayer(this.Position);
-                    this.SetWaypoint(beaconDirection * (moveRate * time.Milliseconds));
+                    this.Move(beaconDirection * (moveRate * time.Milliseconds));
                     if(distFromDel < 50) {
                         this.SetAnimation(1);
                         // The chase-triggered bash runs its frames at 0.1 s instead of the default
@@ -163,7 +163,7 @@ public sealed class LungingEnemy : EffectSprite {
                         blockFreTime = TimeSpan.Zero;
                         armUp = true;
                     }
-                } else LookForTree(time);
+                } else Wander(time);
                 // Both timers grow only while not bashing or taunting. attackTime gates the parry
                 // response, and blockFreTime decides in TakeHit whether a block forces a taunt.
                 blockFreTime += time;
@@ -171,13 +171,13 @@ public sealed class LungingEnemy : EffectSprite {
             }
         }
     }
-    protected override void UpdateMovement(float mT) {
+    protected override void Move(float mT) {
         // Base movement is skipped while bashing or taunting, so it cannot pull the enemy off the
         // lunge or the taunt pose.
-        if(!armUp && !taunted) base.UpdateMovement(mT);
+        if(!armUp && !taunted) base.Move(mT);
     }
-    public override void OnTargetChanged(AttackType attack, bool enabled) {
-        base.OnTargetChanged(attack, enabled);
+    public override void OnStateChanged(AttackType attack, bool enabled) {
+        base.OnStateChanged(attack, enabled);
         // A target change while active cancels any bash or taunt and goes back to walking.
         if(IsActive) {
             armUp = false;
@@ -185,14 +185,14 @@ public sealed class LungingEnemy : EffectSprite {
             this.SetAnimation(0);
         }
     }
-    protected override void OnStatusChanged(CollisionKind bS) {
-        base.OnStatusChanged(bS);
+    protected override void HandleEvent(CollisionKind bS) {
+        base.HandleEvent(bS);
         switch(bS) {
-            case CollisionKind.Parry:
-            case CollisionKind.ShieldDeflect:
-            case CollisionKind.ShieldWall:
+            case CollisionKind.Player:
+            case CollisionKind.Enemy:
+            case CollisionKind.Wall:
             if(!armUp && !taunted) {
-                // The enemy answers a parry or shield collision with a fast bash, but only when
+                // The enemy answers hero, enemy or wall contact with a fast bash, but only when
                 // idle and after 0.5 s without any TakeHit call.
                 if(attackTime.TotalSeconds > 0.5) {
                     this.SetAnimation(1);
@@ -238,14 +238,14 @@ public sealed class LungingEnemy : EffectSprite {
                 // without restarting the taunt.
                 if(taunted) {
                     base.TakeHit(0, direction, speed * 0.5f);
-                    growling = XNSound.PlayIfFinished(growling, StringResolver.ResolveString(-387835840), 1, 0, Position, GameWorld.GetPlayer().Position);
+                    growling = XNSound.PlayIfFinished(growling, StringResolver.ResolveString(-387835840), 1, 0, Position, Owner.GetPlayer().Position);
                 }
                 else if(XNMath.Random.Next(2) == 0 || blockFreTime.TotalSeconds < 2) {
                     this.SetAnimation(2);
                     taunted = true;
                     tauntTime = TimeSpan.Zero;
                     base.TakeHit(0, direction, speed * 0.5f);
-                    growling = XNSound.PlayIfFinished(growling, StringResolver.ResolveString(-387835840), 1, 0, Position, GameWorld.GetPlayer().Position);
+                    growling = XNSound.PlayIfFinished(growling, StringResolver.ResolveString(-387835840), 1, 0, Position, Owner.GetPlayer().Position);
                 }
                 else {
                     // Counter: full knockback, no damage, then the lunge setup below.
@@ -270,7 +270,7 @@ public sealed class LungingEnemy : EffectSprite {
         }
         // The shield sound plays only for damaging hits that landed through the shield check.
         if(dS == DamageResult.Hit && D > 0)
-            shielding = XNSound.PlayIfFinished(shielding, StringResolver.ResolveString(-387835823), 1, XNMath.RandomBetween(0.1f, 0.2f), Position, GameWorld.GetPlayer().Position);
+            shielding = XNSound.PlayIfFinished(shielding, StringResolver.ResolveString(-387835823), 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
         // Every TakeHit call resets attackTime, including zero-damage ones, and so delays the
         // parry-triggered bash.
         attackTime = TimeSpan.Zero;
@@ -304,23 +304,23 @@ public sealed class LungingEnemy : EffectSprite {
                     XNMath.GetDirection(Position, Hero.Instance.Position), true);
         }
         // Check containers
-        foreach(XNPool<ExplosiveContainer>.Node spawn in GameWorld.Containers.ActiveNodes) {
+        foreach(XNPool<ExplosiveContainer>.Node spawn in Owner.Containers.ActiveNodes) {
             ExplosiveContainer sPE = spawn.Item;
-            if(sPE.State == ExplosiveContainer.ContainerState.None && XNMath.CirclesIntersect(
-                sPE.BoundingCircle(), area)) sPE.TakeDamage(1, XNMath.GetDirection(
+            if(sPE.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(
+                sPE.BoundingCircle(), area)) sPE.TakeHit(1, XNMath.GetDirection(
                 Position, sPE.Position), false);
         }
         // Check defending
-        if(GameWorld.IsDefending && GameWorld.Defending.State == DDefending.DefendState.Alive 
-            && XNMath.CirclesIntersect(GameWorld.Defending.BoundingCircle(), area))
-                GameWorld.Defending.TakeDamage(1, XNMath.GetDirection(Position, 
-                    GameWorld.Defending.Position));
+        if(Owner.IsDefending && Owner.Defending.State == DDefending.DefendState.Alive 
+            && XNMath.CirclesIntersect(Owner.Defending.BoundingCircle(), area))
+                Owner.Defending.TakeDamage(1, XNMath.GetDirection(Position, 
+                    Owner.Defending.Position));
         // Check enemies
         for(int i = 0; i < ActiveEffects.Count; i++) {
             EffectSprite e = ActiveEffects[i];
             // Any other effect that is not Parried is struck, whether or not it is Alive. It takes
             // 1 damage with knockback speed 10.
-            if(e != this && e.Kind != EffectKind.Parried && XNMath.CirclesIntersect(e.BoundingCircle(), area)) {
+            if(e != this && e.Kind != EffectKind.Dying && XNMath.CirclesIntersect(e.BoundingCircle(), area)) {
                 e.TakeHit(1, XNMath.GetDirection(Position, e.Position), 10);
             }
         }

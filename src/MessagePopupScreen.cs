@@ -91,10 +91,10 @@ public sealed class MessagePopupScreen : XNScreen
 				{
 					// Clearing the flag opens the tip only once. Returning skips exit this frame;
 					// alpha stays zero, so the next frame exits.
-					if (SettingsStorage.Settings.alr())
+					if (SettingsStorage.Settings.ShowTips)
 					{
 						GameScreen.Instance.ShowTipDialog();
-						SettingsStorage.Settings.alr(false);
+						SettingsStorage.Settings.ShowTips = false;
 						return;
 					}
 					if (base.IsActive)

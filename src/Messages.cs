@@ -74,5 +74,42 @@ public sealed partial class Messages
         private float riseSpeed;
         private float fade;
         public bool IsFinished;
+
+        /// <summary>
+        /// Shows text at position; it then rises and fades (Update). Stretched text grows from
+        /// the flat scale Spawn gives it to its full height.
+        /// </summary>
+        public void Start(string text, Vector2 position, int rotation, Vector2 scale, Color colour, XNTextAlignment alignment, TextStyle style)
+        {
+            Initialise(text, position, rotation, scale, colour, alignment);
+            Style = style;
+            baseColour = colour;
+            elapsed = TimeSpan.Zero;
+            riseSpeed = 30f;
+            fade = 1f;
+            IsFinished = false;
+        }
+
+        /// <summary>
+        /// Rises 30 units a second; after half a second it fades out over the next half and is
+        /// finished, for UpdateTexts to return it to the pool.
+        /// </summary>
+        public void Update(TimeSpan deltaTime)
+        {
+            float seconds = (float)deltaTime.TotalSeconds;
+            elapsed += deltaTime;
+            Position.Y -= riseSpeed * seconds;
+            if (Style == TextStyle.Stretched)
+            {
+                // A quarter of a second takes the height from a tenth to the full width scale.
+                Scale.Y = MathHelper.Min(Scale.Y + Scale.X * 3.6f * seconds, Scale.X);
+            }
+            if (elapsed.TotalSeconds > 0.5)
+            {
+                fade = MathHelper.Max(fade - 2f * seconds, 0f);
+            }
+            Colour = baseColour * fade;
+            IsFinished = fade <= 0f;
+        }
     }
 }

@@ -64,14 +64,14 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         bossLeap = Content.Load<SoundEffect>("Sound/bossLeap");
         bossHit = Content.Load<SoundEffect>("Sound/bossHit");
 
-        SetCollisionRectangleOffset(new Vector2(Width / 20f, Width / 20f), new Vector2(0, 32));
+        SetCollisionBox(new Vector2(Width / 20f, Width / 20f), new Vector2(0, 32));
 
         Stage = 5;
     }
 
-    public override void Start(GameplayScreen level, TileSprite tile)
+    public override void Activate(GameplayScreen level, TileSprite tile)
     {
-        base.Start(level, tile);
+        base.Activate(level, tile);
         speed = 0.1f;
         rotationSpeed = 1f;
         Variant = 12;
@@ -129,7 +129,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 // Offset * 16.
                 if(AnimationController.IsFinished && spinTime.TotalSeconds < 0.01f)
                 {
-                    AddVelocity(Offset * (rotationSpeed * elapsedTime.Milliseconds));
+                    Move(Offset * (rotationSpeed * elapsedTime.Milliseconds));
                 }
             }
             else if(charging)
@@ -175,7 +175,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                                 XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
 
                            // At speed 0.1 a 16 ms frame adds Offset * 1.6.
-                           AddVelocity(Offset * speed * elapsedTime.Milliseconds);
+                           Move(Offset * speed * elapsedTime.Milliseconds);
 
                             // A new random heading is picked every 0.5 s of patrolTime, both while
                             // searching and when the AI reports Idle.
@@ -189,7 +189,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 }
                 else
                 {
-                    Patrol(elapsedTime);
+                    Wander(elapsedTime);
                     // chargeTime grows only while plain patrolling. It acts as a cooldown: AI
                     // contact needs more than 1 s of it and a hit needs more than 0.5 s before
                     // searching starts.
@@ -207,19 +207,19 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         }
     }
 
-    protected override void Patrol(float time)
+    protected override void Move(float time)
     {
         // Base patrol movement is suppressed while spinning or charging so it does not fight the
         // leap or retreat.
         if (!spinning && !charging)
         {
-            base.Patrol(time);
+            base.Move(time);
         }
     }
 
-    public override void OnWall(AttackType direction, bool mapCheck)
+    public override void OnStateChanged(AttackType direction, bool mapCheck)
     {
-        base.OnWall(direction, mapCheck);
+        base.OnStateChanged(direction, mapCheck);
         if (IsActive)
         {
             // Hitting a wall cancels every mode and returns to the idle animation.
@@ -230,11 +230,11 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         }
     }
 
-    protected override void AIActions(CollisionKind ai)
+    protected override void HandleEvent(CollisionKind ai)
     {
-        base.AIActions(ai);
+        base.HandleEvent(ai);
 
-        if (ai != CollisionKind.Idle)
+        if (ai != CollisionKind.Wall)
         {
             if (!searching && chargeTime.TotalSeconds > 1d)
             {
@@ -253,13 +253,13 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         }
     }
 
-    public override DamageResult ActivateDamage(int damage, Vector2 direction, float force)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float force)
     {
-        DamageResult result = DamageResult.Fired;
+        DamageResult result = DamageResult.None;
 
-        result = base.ActivateDamage(damage, direction, force);
+        result = base.TakeHit(damage, direction, force);
 
-        if (result == DamageResult.Normal)
+        if (result == DamageResult.Hit)
         {
             if (damage > 0)
             {
@@ -292,7 +292,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         {
             // Each leg flies off within ±1 rad of the death direction.
             float floatAngle = XNMath.AngleFromDirection(direction);
-            leg.Activate(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+            leg.Launch(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
         }
 
         XNSound.Play(bossHit, 1, 0, Position, Owner.GetPlayer().Position);
@@ -321,7 +321,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         }
 
         // A dodging hero is never hit. The hero takes 2 damage, while helpers and enemies take 1.
-        if (Hero.Instance.State != Hero.PlayerState.Dodging)
+        if (Hero.Instance.State != Hero.PlayerState.Dead)
         {
             //Damage Player
             if (XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), attackArea))
@@ -333,11 +333,11 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         foreach (var n in Owner.Minions.ActiveNodes)
         {
             ExplosiveContainer m = n.Item;
-            if (m.State == MinionState.Following)
+            if (m.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
             {
                 if (XNMath.CirclesIntersect(m.BoundingCircle(), attackArea))
                 {
-                    m.Hurt(1, XNMath.GetDirection(Position, m.Position), false);
+                    m.TakeHit(1, XNMath.GetDirection(Position, m.Position), false);
                 }
             }
         }
@@ -364,7 +364,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 {
                     if (XNMath.CirclesIntersect(e.BoundingCircle(), attackArea))
                     {
-                        e.ActivateDamage(1, XNMath.GetDirection(Position, e.Position), 10);
+                        e.TakeHit(1, XNMath.GetDirection(Position, e.Position), 10);
                     }
                 }
             }
@@ -404,6 +404,39 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         public EffectSprite( Texture2D texture) : base(texture)
         {
             SortLevel = 7;
+        }
+
+        /// <summary>
+        /// Throws the fragment from position along direction at 2 to 10 units a step, spinning.
+        /// </summary>
+        public void Launch(Vector2 position, Vector2 direction, GameplayScreen screen, TileSprite tile)
+        {
+            level = screen;
+            content = tile;
+            Position = position;
+            speed = direction * XNMath.RandomBetween(2f, 10f);
+            rotationSpeed = XNMath.RandomBetween(-0.3f, 0.3f);
+            isKilling = true;
+        }
+
+        /// <summary>
+        /// Flies over the floor, kept out of walls by its collision move, and slows by 10
+        /// units a step each second until it lies still.
+        /// </summary>
+        public void Update(TimeSpan elapsed)
+        {
+            if (isKilling)
+            {
+                float step = speed.Length();
+                Vector2 heading = speed / step;
+                Vector2 position = Position;
+                level.MoveWithCollision(ref content, ref position, ref heading, step);
+                Position = position;
+                Rotation += rotationSpeed;
+                step -= 0.01f * elapsed.Milliseconds;
+                isKilling = step > 0f;
+                speed = heading * step;
+            }
         }
     }
 

@@ -255,7 +255,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
                 // At most one shot is spawned per call. A delta over 2000 leaves the timer
                 // negative, and the remaining shots come on later calls.
                 timeUntilMuzzle += 1000;
-                PooledUnitSprite.SpawnAt(BeamKind.Muzzle, Position, 0.0f, MathHelper.TwoPi, world, Hero.Instance.Arena);
+                PooledUnitSprite.SpawnAt(BeamKind.Star, Position, 0.0f, MathHelper.TwoPi, world, Hero.Instance.Arena);
             }
         }
 
@@ -264,4 +264,13 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
     #endregion
 
+    /// <summary>
+    /// The value is also the animation set shown (SetAnimation((int)state)), and the alternate
+    /// set is 4 above it.
+    /// </summary>
+    public enum CharacterState
+    {
+        Idle,
+        Dead
+    }
 }

@@ -115,6 +115,6 @@ public sealed partial class PlayerSprite : EffectSprite
 
         // Runs after Scale is set. Both components of the first vector come from Width; for
         // example, a Width of 40 gives 2 on each axis. The second vector is vertical only.
-        SetVelocity(new Vector2(Width / 20.0f), new Vector2(0.0f, 20.0f));
+        SetCollisionBox(new Vector2(Width / 20.0f), new Vector2(0.0f, 20.0f));
     }
 }

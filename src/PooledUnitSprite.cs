@@ -61,36 +61,36 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
     public static void ResetEnabledKinds()
     {
-        // The eight logo and finger kinds are added first because random picks skip the first
-        // eight entries. stoneTwo is absent until stoneZero is spawned.
+        // The eight pickup kinds are added first because random picks skip the first
+        // eight entries. DashStrikeItem is absent until DashItem is spawned.
         EnabledKinds = new XNHashSet<BeamKind>(24);
-        EnabledKinds.Add(BeamKind.logoLetterZero);
-        EnabledKinds.Add(BeamKind.logoLetterOne);
-        EnabledKinds.Add(BeamKind.logoLetterTwo);
-        EnabledKinds.Add(BeamKind.logoLetterThree);
-        EnabledKinds.Add(BeamKind.fingerZero);
-        EnabledKinds.Add(BeamKind.fingerOne);
-        EnabledKinds.Add(BeamKind.fingerTwo);
-        EnabledKinds.Add(BeamKind.fingerThree);
-        EnabledKinds.Add(BeamKind.stoneNine);
-        EnabledKinds.Add(BeamKind.stoneFourteen);
-        EnabledKinds.Add(BeamKind.stoneOne);
-        EnabledKinds.Add(BeamKind.stoneZero);
-        EnabledKinds.Add(BeamKind.stoneTen);
-        EnabledKinds.Add(BeamKind.stoneSeven);
-        EnabledKinds.Add(BeamKind.stoneTwelve);
-        EnabledKinds.Add(BeamKind.stoneFifteen);
-        EnabledKinds.Add(BeamKind.stoneEleven);
-        EnabledKinds.Add(BeamKind.stoneThree);
-        EnabledKinds.Add(BeamKind.stoneEight);
-        EnabledKinds.Add(BeamKind.stoneFive);
-        EnabledKinds.Add(BeamKind.stoneSix);
-        EnabledKinds.Add(BeamKind.stoneFour);
-        EnabledKinds.Add(BeamKind.stoneThirteen);
-        EnabledKinds.Add(BeamKind.stoneSixteen);
-        EnabledKinds.Add(BeamKind.stoneSeventeen);
-        EnabledKinds.Add(BeamKind.stoneEighteen);
-        EnabledKinds.Add(BeamKind.stoneNineteen);
+        EnabledKinds.Add(BeamKind.Star);
+        EnabledKinds.Add(BeamKind.Note);
+        EnabledKinds.Add(BeamKind.Token);
+        EnabledKinds.Add(BeamKind.Heart);
+        EnabledKinds.Add(BeamKind.Clock);
+        EnabledKinds.Add(BeamKind.Speed);
+        EnabledKinds.Add(BeamKind.MaxHeart);
+        EnabledKinds.Add(BeamKind.Gem);
+        EnabledKinds.Add(BeamKind.SteadyItem);
+        EnabledKinds.Add(BeamKind.ResilienceItem);
+        EnabledKinds.Add(BeamKind.FortuneItem);
+        EnabledKinds.Add(BeamKind.DashItem);
+        EnabledKinds.Add(BeamKind.GripItem);
+        EnabledKinds.Add(BeamKind.EchoShotItem);
+        EnabledKinds.Add(BeamKind.SwiftnessItem);
+        EnabledKinds.Add(BeamKind.ThriftItem);
+        EnabledKinds.Add(BeamKind.SlowImmunityItem);
+        EnabledKinds.Add(BeamKind.ShockwaveItem);
+        EnabledKinds.Add(BeamKind.BombItem);
+        EnabledKinds.Add(BeamKind.MagnetItem);
+        EnabledKinds.Add(BeamKind.InsightItem);
+        EnabledKinds.Add(BeamKind.ArmorItem);
+        EnabledKinds.Add(BeamKind.RapidShotItem);
+        EnabledKinds.Add(BeamKind.PowerShotItem);
+        EnabledKinds.Add(BeamKind.SpreadShotItem);
+        EnabledKinds.Add(BeamKind.AfterimageItem);
+        EnabledKinds.Add(BeamKind.StunImmunityItem);
     } // ResetEnabledKinds()
 
     void Initialize(BeamKind kind, TileSprite tile)
@@ -103,10 +103,10 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         Texture2D currentTexture = details[(int)kind];
 
-        // logoLetterThree is cut into 32x32 frames. Every other kind uses its whole texture as one
+        // Heart is cut into 32x32 frames. Every other kind uses its whole texture as one
         // frame.
         CurrentAnimation.Initialise(currentTexture,
-                                    Kind == BeamKind.logoLetterThree ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
+                                    Kind == BeamKind.Heart ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
                                     StringResolver.ResolveString(-387827867),
                                     0.05f,
                                     XNAnimationFrameDirection.Forward,
@@ -124,7 +124,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         HasSettled = true;
 
-        // Stone kinds pulse smaller than logo and finger kinds.
+        // Item kinds pulse smaller than pickup kinds.
         if ((int)Kind > 7)
         {
             minPulseScale = 0.4f;
@@ -148,7 +148,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         Texture2D currentTexture = details[(int)kind];
 
         CurrentAnimation.Initialise(currentTexture,
-                                    Kind == BeamKind.logoLetterThree ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
+                                    Kind == BeamKind.Heart ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
                                     StringResolver.ResolveString(-387827867),
                                     0.05f,
                                     XNAnimationFrameDirection.Forward,
@@ -192,24 +192,24 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         {
             ActivePool.Get().Item.Initialize(kind, tile);
 
-            // One-shot rules: stoneZero unlocks stoneTwo, and stoneThirteen and stoneSeventeen
+            // One-shot rules: DashItem unlocks DashStrikeItem, and RapidShotItem and SpreadShotItem
             // exclude each other. SpawnAt and DisableKind apply the same rules, and
             // ReturnAllActive undoes them.
             if ((int)kind > 7)
             {
                 EnabledKinds.Remove(kind);
 
-                if (kind == BeamKind.stoneZero)
+                if (kind == BeamKind.DashItem)
                 {
-                    EnabledKinds.Add(BeamKind.stoneTwo);
+                    EnabledKinds.Add(BeamKind.DashStrikeItem);
                 }
-                else if (kind == BeamKind.stoneThirteen)
+                else if (kind == BeamKind.RapidShotItem)
                 {
-                    EnabledKinds.Remove(BeamKind.stoneSeventeen);
+                    EnabledKinds.Remove(BeamKind.SpreadShotItem);
                 }
-                else if (kind == BeamKind.stoneSeventeen)
+                else if (kind == BeamKind.SpreadShotItem)
                 {
-                    EnabledKinds.Remove(BeamKind.stoneThirteen);
+                    EnabledKinds.Remove(BeamKind.RapidShotItem);
                 } // if kind statement
             } // if kind > 7 statement
         } // if spawn statement
@@ -226,17 +226,17 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             {
                 EnabledKinds.Remove(kind);
 
-                if (kind == BeamKind.stoneZero)
+                if (kind == BeamKind.DashItem)
                 {
-                    EnabledKinds.Add(BeamKind.stoneTwo);
+                    EnabledKinds.Add(BeamKind.DashStrikeItem);
                 }
-                else if (kind == BeamKind.stoneThirteen)
+                else if (kind == BeamKind.RapidShotItem)
                 {
-                    EnabledKinds.Remove(BeamKind.stoneSeventeen);
+                    EnabledKinds.Remove(BeamKind.SpreadShotItem);
                 }
-                else if (kind == BeamKind.stoneSeventeen)
+                else if (kind == BeamKind.SpreadShotItem)
                 {
-                    EnabledKinds.Remove(BeamKind.stoneThirteen);
+                    EnabledKinds.Remove(BeamKind.RapidShotItem);
                 } // if kind statement
             } // if kind > 7 statement
         } // if spawn statement
@@ -244,8 +244,8 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
     public static void SpawnRandom(TileSprite tile)
     {
-        // More than eight entries means at least one stone kind remains. Next's upper bound is
-        // exclusive, so a Count of 10 picks index 8 or 9. Otherwise logoLetterThree is spawned
+        // More than eight entries means at least one item kind remains. Next's upper bound is
+        // exclusive, so a Count of 10 picks index 8 or 9. Otherwise Heart is spawned
         // instead.
         if (EnabledKinds.Count > 8)
         {
@@ -253,7 +253,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         }
         else
         {
-            Spawn(BeamKind.logoLetterThree, tile);
+            Spawn(BeamKind.Heart, tile);
         }
     } // SpawnRandom()
 
@@ -265,7 +265,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         }
         else
         {
-            Spawn(BeamKind.logoLetterThree, tile);
+            Spawn(BeamKind.Heart, tile);
         }
     } // SpawnRandomAt()
 
@@ -277,7 +277,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         }
         else
         {
-            return BeamKind.logoLetterThree;
+            return BeamKind.Heart;
         }
     } // PickRandomKind()
 
@@ -295,45 +295,45 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
     public static void DisableKind(BeamKind kind)
     {
-        // Logo and finger kinds (0 to 7) are never disabled here.
+        // Pickup kinds (0 to 7) are never disabled here.
         if (EnabledKinds.Contains(kind) && (int)kind > 7)
         {
             EnabledKinds.Remove(kind);
 
-            if (kind == BeamKind.stoneZero)
+            if (kind == BeamKind.DashItem)
             {
-                EnabledKinds.Add(BeamKind.stoneTwo);
+                EnabledKinds.Add(BeamKind.DashStrikeItem);
             }
-            else if (kind == BeamKind.stoneThirteen)
+            else if (kind == BeamKind.RapidShotItem)
             {
-                EnabledKinds.Remove(BeamKind.stoneSeventeen);
+                EnabledKinds.Remove(BeamKind.SpreadShotItem);
             }
-            else if (kind == BeamKind.stoneSeventeen)
+            else if (kind == BeamKind.SpreadShotItem)
             {
-                EnabledKinds.Remove(BeamKind.stoneThirteen);
+                EnabledKinds.Remove(BeamKind.RapidShotItem);
             } // if kind statement
         } // if statement
     } // DisableKind()
 
     public static void ReturnAllActive()
     {
-        // Reverses each active sprite's spawn effects. It drops stoneTwo if stoneZero was out,
+        // Reverses each active sprite's spawn effects. It drops DashStrikeItem if DashItem was out,
         // restores the excluded partner and re-enables the kind itself.
         for (int i = 0; i < ActivePool.ActiveCount; i++)
         {
             BeamKind kind = ActivePool.ActiveNodes[i].Item.Kind;
 
-            if (kind == BeamKind.stoneZero && EnabledKinds.Contains(BeamKind.stoneTwo))
+            if (kind == BeamKind.DashItem && EnabledKinds.Contains(BeamKind.DashStrikeItem))
             {
-                EnabledKinds.Remove(BeamKind.stoneTwo);
+                EnabledKinds.Remove(BeamKind.DashStrikeItem);
             }
-            else if (kind == BeamKind.stoneThirteen)
+            else if (kind == BeamKind.RapidShotItem)
             {
-                EnabledKinds.Add(BeamKind.stoneSeventeen);
+                EnabledKinds.Add(BeamKind.SpreadShotItem);
             }
-            else if (kind == BeamKind.stoneSeventeen)
+            else if (kind == BeamKind.SpreadShotItem)
             {
-                EnabledKinds.Add(BeamKind.stoneThirteen);
+                EnabledKinds.Add(BeamKind.RapidShotItem);
             }
 
             if (!EnabledKinds.Contains(kind))

@@ -102,7 +102,7 @@ public sealed partial class Projectile : XNSprite
             lifetime -= deltaTime;
             if (lifetime.TotalSeconds <= 0)
             {
-                Phase = BallPhase.Expired;
+                Phase = BallPhase.Dead;
             }
         }
 
@@ -270,7 +270,7 @@ public sealed partial class Projectile : XNSprite
         // Lobbed balls keep bouncing; a direct ball is finished by its first wall.
         if (State == BallState.Direct)
         {
-            Phase = BallPhase.Hit;
+            Phase = BallPhase.Dead;
         }
     }
 
@@ -301,5 +301,28 @@ public sealed partial class Projectile : XNSprite
         {
             return base.BoundingCircle();
         }
+    }
+
+    /// <summary>
+    /// How the ball flies: Direct goes straight and ends at its first wall, Lobbed hops. Hero
+    /// draws a marker on Marked balls.
+    /// </summary>
+    public enum BallState
+    {
+        Direct,
+        Lobbed,
+        Marked
+    }
+
+    /// <summary>
+    /// Moving balls fly; a lobbed ball that has run out of speed is Resting; Dead balls are
+    /// finished (hit something, bounced off a wall as a direct ball, or expired) and their owner
+    /// returns them to its pool.
+    /// </summary>
+    public enum BallPhase
+    {
+        Moving,
+        Resting,
+        Dead
     }
 }

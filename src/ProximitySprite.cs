@@ -131,7 +131,7 @@ public sealed class ProximitySprite : XNSprite
                 {
                     // Stone barriers never press the marker, and an effect counts only when its
                     // Options is this marker's anchor.
-                    if (entity.Kind != EffectSprite.EffectKind.StoneBarrier && entity.Options == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
+                    if (entity.Kind != EffectSprite.EffectKind.Dying && entity.Options == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
                     {
                         if (!IsTriggered)
                             buttonArrow();

@@ -145,13 +145,13 @@ public sealed partial class Pursuer : XN4DirectionSprite {
                     case Pursuer.PursuerKind.Frost:
                         this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.LightSkyBlue);
                         this.gameplay.SpawnSmoke(this.targetTile.Position, Vector2.One, Color.LightSkyBlue);
-                        this.gameplay.SpawnCharge(ChargeOrb.ChargeKind.Frost, this.targetTile.Position, this.targetTile);
+                        this.gameplay.SpawnCharge(ChargeOrb.ChargeKind.Linear, this.targetTile.Position, this.targetTile);
                         break;
 
                     case Pursuer.PursuerKind.Flame:
                         this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.Red);
                         this.gameplay.SpawnSmoke(this.targetTile.Position, Vector2.One, Color.Red);
-                        this.gameplay.SpawnCharge(ChargeOrb.ChargeKind.Fire, this.targetTile.Position, this.targetTile);
+                        this.gameplay.SpawnCharge(ChargeOrb.ChargeKind.Swirling, this.targetTile.Position, this.targetTile);
                         break;
 
                     case Pursuer.PursuerKind.Hunter:
@@ -369,5 +369,14 @@ public sealed partial class Pursuer : XN4DirectionSprite {
             }
             this.label.Draw(spriteBatch);
         }
+    }
+
+    /// <summary>
+    /// A Hunter strikes the tile it targets; Frost and Flame leave a charge orb there.
+    /// </summary>
+    public enum PursuerKind {
+        Hunter,
+        Frost,
+        Flame
     }
 }

@@ -71,7 +71,7 @@ public sealed class ShooterEnemy : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        if (this.Kind == EffectSprite.EffectKind.Alive && this.IsPaused)
+        if (this.Kind == EffectSprite.EffectKind.Active && this.IsPaused)
         {
             float num = Vector2.Distance(Hero.Instance.Position, this.Position);
             if (this.isShooting)
@@ -167,11 +167,11 @@ public sealed class ShooterEnemy : EffectSprite
         this.bolts.ReturnAllFlagged();
     }
 
-    protected override void UpdateMotion(float amount)
+    protected override void Move(float amount)
     {
         if (!this.isShooting)
         {
-            base.UpdateMotion(amount);
+            base.Move(amount);
         }
     }
 
@@ -186,7 +186,7 @@ public sealed class ShooterEnemy : EffectSprite
         }
     }
 
-    public override DamageResult TryMove(int damage, Vector2 direction, float force)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float force)
     {
         if (damage > 0)
         {
@@ -194,7 +194,7 @@ public sealed class ShooterEnemy : EffectSprite
             this.hurtSound = XNSound.PlayIfFinished(this.hurtSound, StringResolver.ResolveString(-387835823), 1f, XNMath.RandomBetween(0.1f, 0.2f), base.Position, this.Owner.GetListener().Position);
         }
 
-        return base.TryMove(damage, direction, force);
+        return base.TakeHit(damage, direction, force);
     }
 
     public override void Draw(TimeSpan elapsed, SpriteBatch spriteBatch)

@@ -70,7 +70,7 @@ public sealed class ShooterEnemy2 : EffectSprite
         blobBoundingTexture = Content.Load<Texture2D>(@"Projectiles/Acid/AcidBlobCircle");
         acidTrail = new MuzzleFlash(Content.Load<Texture2D>(@"Particles/AcidParticle2"), 100);
         acidTrail.SortLevel = 6;
-        SetBoundingCircle(new Vector2(Width / 20f), new Vector2(0f, 25f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, 25f));
         spitSound = Content.Load<SoundEffect>(@"SFX/AcidSplash");
 
         IsRunning = false;
@@ -86,22 +86,22 @@ public sealed class ShooterEnemy2 : EffectSprite
     /// </summary>
     /// <param name="gameplay"></param>
     /// <param name="tile"></param>
-    public override void Reset(GameplayScreen gameplay, TileSprite tile)
+    public override void Activate(GameplayScreen gameplay, TileSprite tile)
     {
-        base.Reset(gameplay, tile);
+        base.Activate(gameplay, tile);
 
         Position = tile.Position;
 
         Variant = 24;
 
-        SetColour(Color.Olive, 0.4f, 1.2f, 2f, 5f, true);
+        SetGlow(Color.Olive, 0.4f, 1.2f, 2f, 5f, true);
 
         Settings.SetExcluded(new AttackType[]
         {
-            AttackType.Up,
-            AttackType.Right,
-            AttackType.Down,
-            AttackType.Left
+            AttackType.Marked,
+            AttackType.Blasted,
+            AttackType.Stunned,
+            AttackType.Slowed
         });
 
         // Clears all firing and wobble state so a reused enemy starts again in the moving state.
@@ -138,7 +138,7 @@ public sealed class ShooterEnemy2 : EffectSprite
                     {
                         if (acidBlobs.AvailableCount > 0)
                         {
-                            acidBlobs.Get().Item.OnFire(Owner, Options, blobTexture, blobBoundingTexture,
+                            acidBlobs.Get().Item.Initialize(Owner, Options, blobTexture, blobBoundingTexture,
                                 1, Position, Hero.DirectionToPlayer(Position), 0.15f, 10f);
                             XNSound.Play(spitSound, 1f, 0f, Position, Owner.GetCurrentArea().Position);
                         }
@@ -197,7 +197,7 @@ public sealed class ShooterEnemy2 : EffectSprite
                 }
                 else
                 {
-                    RandomArse(timeSpan);
+                    Wander(timeSpan);
                 }
 
                 // Frame 0 uses an origin 3 pixels below the texture's vertical centre. Every other
@@ -236,8 +236,8 @@ public sealed class ShooterEnemy2 : EffectSprite
             blob.Update(timeSpan);
 
             // Check a blob collision with the protagonist character
-            if (blob.Phase != Projectile.BallPhase.Inactive &&
-                Hero.Instance.State == Hero.PlayerState.Active &&
+            if (blob.Phase != Projectile.BallPhase.Dead &&
+                Hero.Instance.State == Hero.PlayerState.Alive &&
                 !Hero.Instance.IsDashing &&
                 XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), blob.BoundingCircle()))
             {
@@ -245,11 +245,11 @@ public sealed class ShooterEnemy2 : EffectSprite
                 Hero.Instance.TakeHit(
                     1, blob.Velocity, true);
                 // A dashing or inactive player is passed through, and the blob keeps flying.
-                blob.Phase = Projectile.BallPhase.Inactive;
+                blob.Phase = Projectile.BallPhase.Dead;
             }
 
             // Check a blob collision with the enemy characters
-            if (blob.Phase != Projectile.BallPhase.Inactive)
+            if (blob.Phase != Projectile.BallPhase.Dead)
             {
                 EffectSprite entity;
                 // The inner loop does not stop after a hit. One blob can damage every overlapping
@@ -263,41 +263,41 @@ public sealed class ShooterEnemy2 : EffectSprite
                         // Take damage and deactivate the blob
                         entity.TakeHit(
                             blob.Damage, blob.Velocity, 5f);
-                        blob.Phase = Projectile.BallPhase.Inactive;
+                        blob.Phase = Projectile.BallPhase.Dead;
                     }
                 }
             }
 
             // Check a blob collision with the containers
-            if (blob.Phase != Projectile.BallPhase.Inactive)
+            if (blob.Phase != Projectile.BallPhase.Dead)
             {
                 foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
                 {
                     ExplosiveContainer container = node.Item;
-                    if (container.State == ExplosiveContainer.ContainerState.Active &&
+                    if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED &&
                         XNMath.CirclesIntersect(container.BoundingCircle(), blob.BoundingCircle()))
                     {
                         // Take damage and deactivate the blob
-                        container.TakeDamage(
+                        container.TakeHit(
                             1, blob.Velocity, false);
-                        blob.Phase = Projectile.BallPhase.Inactive;
+                        blob.Phase = Projectile.BallPhase.Dead;
                     }
                 }
             }
 
             // Check a blob collision with the enemy boss
-            if (blob.Phase != Projectile.BallPhase.Inactive &&
+            if (blob.Phase != Projectile.BallPhase.Dead &&
                 Owner.BossActive && Owner.Boss.CurrentState == BasicBoss.BossState.Active &&
                 XNMath.CirclesIntersect(Owner.Boss.BoundingCircle(), blob.BoundingCircle()))
             {
                 // Take damage and deactivate the blob
                 Owner.Boss.TakeDamage(
                     1, blob.Velocity);
-                blob.Phase = Projectile.BallPhase.Inactive;
+                blob.Phase = Projectile.BallPhase.Dead;
             }
 
             // Flag the blob for return if it should be deactivated
-            if (blob.Phase == Projectile.BallPhase.Inactive)
+            if (blob.Phase == Projectile.BallPhase.Dead)
             {
                 // The trail particle below is still added this frame at the blob's last position.
                 acidBlobs.FlagForReturn(acidBlobs.ActiveNodes[i]);

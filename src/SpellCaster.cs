@@ -41,16 +41,16 @@ public sealed class SpellCaster : EffectSprite
         Stage = 5;
     }
 
-    public override void OnEnter(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.OnEnter(screen, tile);
+        base.Activate(screen, tile);
         ang = 0.02f;
         Variant = 30;
         SetView(SpriteView.Down);
         SetAnimation(0);
         this.Play(true);
-        SetFlash(Color.Red, 0.4f, 1.2f, 2, 4, true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Melee, AttackType.Bow, AttackType.Holy, AttackType.Fire });
+        SetGlow(Color.Red, 0.4f, 1.2f, 2, 4, true);
+        Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
         this.Scale = new Vector2(2.5f);
         smallerBeamActive = TimeSpan.Zero;
 
@@ -60,7 +60,7 @@ public sealed class SpellCaster : EffectSprite
         flash.Clear();
         explosion.Clear();
 
-        Orb.OnEnter(screen, tile);
+        Orb.Activate(screen, tile);
         // The orb sits 50 units above the caster, and each update reapplies this offset.
         Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50);
     }
@@ -83,7 +83,7 @@ public sealed class SpellCaster : EffectSprite
                 }
                 else
                 {
-                    Idle(gameTime);
+                    Wander(gameTime);
                 }
                 Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50);
                 Orb.SetView(View);
@@ -91,16 +91,16 @@ public sealed class SpellCaster : EffectSprite
             else
             {
                 // While firing, Idle runs at three times the frame time.
-                Idle(new TimeSpan(gameTime.Ticks * 3));
+                Wander(new TimeSpan(gameTime.Ticks * 3));
                 // A flash burst is added every frame while the orb is out.
                 flash.Add(new Vector2(this.Position.X, this.Position.Y - 30));
-                if (Orb.Kind == EffectKind.Attacking) { Orb.Attack(Owner, Options); Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50); }
-                // Every 0.5 s of firing the caster calls its own ComputeHit. Resetting to zero
+                if (Orb.Kind == EffectKind.Active) { Orb.Activate(Owner, Options); Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50); }
+                // Every 0.5 s of firing the caster calls its own TakeHit. Resetting to zero
                 // drops any overshoot: with 16 ms frames it fires on the 32nd frame, at 0.512 s.
                 smallerBeamActive += gameTime;
                 if (smallerBeamActive.TotalSeconds >= 0.5)
                 {
-                    ComputeHit(1, Vector2.Zero, 0);
+                    TakeHit(1, Vector2.Zero, 0);
                     smallerBeamActive = TimeSpan.Zero;
                 }
 
@@ -116,11 +116,11 @@ public sealed class SpellCaster : EffectSprite
     /// Before the orb arrives, the damage type becomes 0 and knockback 30%; afterward the type
     /// passes through and knockback is halved.
     /// </summary>
-    public override DamageResult ComputeHit(int _DMGType, Vector2 dir, float kb)
+    public override DamageResult TakeHit(int _DMGType, Vector2 dir, float kb)
     {
-        if (Orb.HasArrived) return base.ComputeHit(_DMGType, dir, kb * 0.5f);
+        if (Orb.HasArrived) return base.TakeHit(_DMGType, dir, kb * 0.5f);
 
-        return base.ComputeHit(0, dir, kb * 0.3f);
+        return base.TakeHit(0, dir, kb * 0.3f);
     }
 
     public override void Die(Vector2 hitpos)

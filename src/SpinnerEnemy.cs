@@ -216,10 +216,10 @@ public sealed class SpinnerEnemy : XNSprite
             if (shockwaveTimer.TotalSeconds > 0.5f && shockwavePool.AvailableCount > 1)
             {
                 Projectile shockwaveOne = shockwavePool.Get().Item;
-                shockwaveOne.Activate(screen, target, shockwaveTexture, shockwaveParticleTexture, 1, Position, XNMath.DirectionFromAngle(Rotation), 0.5f, 0);
+                shockwaveOne.Initialize(screen, target, shockwaveTexture, shockwaveParticleTexture, 1, Position, XNMath.DirectionFromAngle(Rotation), 0.5f, 0);
 
                 Projectile shockwaveTwo = shockwavePool.Get().Item;
-                shockwaveTwo.Activate(screen, target, shockwaveTexture, shockwaveParticleTexture, 1, Position, XNMath.DirectionFromAngle(Rotation + MathHelper.Pi), 0.5f, 0);
+                shockwaveTwo.Initialize(screen, target, shockwaveTexture, shockwaveParticleTexture, 1, Position, XNMath.DirectionFromAngle(Rotation + MathHelper.Pi), 0.5f, 0);
                 shockwaveTimer = TimeSpan.Zero;
             }
         }
@@ -250,7 +250,7 @@ public sealed class SpinnerEnemy : XNSprite
         for (int i = 0; i < EffectSprite.ActiveEffects.Count; i++)
         {
             EffectSprite enemy = EffectSprite.ActiveEffects[i];
-            if (enemy.Kind == EffectSprite.EffectKind.Normal && XNMath.CirclesIntersect(enemy.BoundingCircle(), BoundingCircle()))
+            if (enemy.Kind == EffectSprite.EffectKind.Active && XNMath.CirclesIntersect(enemy.BoundingCircle(), BoundingCircle()))
             {
                 enemy.TakeHit(1, XNMath.GetDirection(Position, enemy.Position), 10);
             }
@@ -260,15 +260,15 @@ public sealed class SpinnerEnemy : XNSprite
         foreach (var node in screen.ExplosiveContainers.ActiveNodes)
         {
             ExplosiveContainer barrel = node.Item;
-            if (barrel.State == ExplosiveContainer.ContainerState.Normal && XNMath.CirclesIntersect(barrel.BoundingCircle(), BoundingCircle()))
+            if (barrel.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(barrel.BoundingCircle(), BoundingCircle()))
             {
                 // Barrels are pushed along the ball's travel direction, not away from the ball's
                 // centre.
-                barrel.Hit(1, direction, false);
+                barrel.TakeHit(1, direction, false);
             }
         }
 
-        if (screen.HasCrate && screen.Crate.State == ExplosiveContainer.ContainerState.Normal && XNMath.CirclesIntersect(screen.Crate.BoundingCircle(), BoundingCircle()))
+        if (screen.HasCrate && screen.Crate.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(screen.Crate.BoundingCircle(), BoundingCircle()))
         {
             screen.Crate.Hit(1, direction);
         }
@@ -283,45 +283,45 @@ public sealed class SpinnerEnemy : XNSprite
                 shockwave.Update(elapsed);
 
                 // Player collides with shockwave.
-                if (shockwave.Phase != Projectile.BallPhase.Move && Hero.Instance.State == Hero.PlayerState.Normal && !Hero.Instance.IsDashing && XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), shockwave.BoundingCircle()))
+                if (shockwave.Phase != Projectile.BallPhase.Dead && Hero.Instance.State == Hero.PlayerState.Alive && !Hero.Instance.IsDashing && XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), shockwave.BoundingCircle()))
                 {
                     Hero.Instance.TakeHit(1, shockwave.Velocity, true);
                     // The Move phase marks a shockwave as spent. Every later check skips it, and
                     // it is returned to the pool below.
-                    shockwave.Phase = Projectile.BallPhase.Move;
+                    shockwave.Phase = Projectile.BallPhase.Dead;
                 }
 
                 // Enemies collide with shockwave.
-                if (shockwave.Phase != Projectile.BallPhase.Move)
+                if (shockwave.Phase != Projectile.BallPhase.Dead)
                 {
                     // The loop does not stop after the first hit, so one shockwave can hit several
                     // enemies in the same update.
                     for (int i = 0; i < EffectSprite.ActiveEffects.Count; i++)
                     {
                         EffectSprite enemy = EffectSprite.ActiveEffects[i];
-                        if (enemy.Kind == EffectSprite.EffectKind.Normal && XNMath.CirclesIntersect(enemy.BoundingCircle(), shockwave.BoundingCircle()))
+                        if (enemy.Kind == EffectSprite.EffectKind.Active && XNMath.CirclesIntersect(enemy.BoundingCircle(), shockwave.BoundingCircle()))
                         {
                             enemy.TakeHit(shockwave.Damage, shockwave.Velocity, 5);
-                            shockwave.Phase = Projectile.BallPhase.Move;
+                            shockwave.Phase = Projectile.BallPhase.Dead;
                         }
                     }
                 }
                 
                 // Barrels collide with shockwave.
-                if (shockwave.Phase != Projectile.BallPhase.Move)
+                if (shockwave.Phase != Projectile.BallPhase.Dead)
                 {
                     foreach (var barrelNode in screen.ExplosiveContainers.ActiveNodes)
                     {
                         ExplosiveContainer barrel = barrelNode.Item;
-                        if (barrel.State == ExplosiveContainer.ContainerState.Normal && XNMath.CirclesIntersect(barrel.BoundingCircle(), shockwave.BoundingCircle()))
+                        if (barrel.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(barrel.BoundingCircle(), shockwave.BoundingCircle()))
                         {
-                            barrel.Hit(1, shockwave.Velocity, false);
-                            shockwave.Phase = Projectile.BallPhase.Move;
+                            barrel.TakeHit(1, shockwave.Velocity, false);
+                            shockwave.Phase = Projectile.BallPhase.Dead;
                         }
                     }
                 }
 
-                if (shockwave.Phase == Projectile.BallPhase.Move)
+                if (shockwave.Phase == Projectile.BallPhase.Dead)
                 {
                     // Spent nodes are only flagged during the enumeration. They are returned after
                     // the loop, so ActiveNodes is not changed while it is being iterated.

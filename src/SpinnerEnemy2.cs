@@ -66,7 +66,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         this.hammerLanded = false;
         this.Play(true);
         // These attack types are excluded from this enemy's settings.
-        this.Settings.SetExcluded(new AttackType[] { AttackType.Fire, AttackType.Ice, AttackType.Poison, AttackType.Shock });
+        this.Settings.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Slowed, AttackType.Marked, AttackType.Stunned });
         this.idleTime = TimeSpan.Zero;
         this.moveDirection = Hero.DirectionToPlayer(base.Position);
         this.speed = 0f;
@@ -81,7 +81,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        if (this.Kind == EffectSprite.EffectKind.Alive && this.IsPaused)
+        if (this.Kind == EffectSprite.EffectKind.Active && this.IsPaused)
         {
             this.speed = MathHelper.Min(this.speed + (float)elapsed.TotalSeconds * 0.2f, this.maxSpeed);
             // A new charge starts only once the glow is gone. It re-aims at the player and
@@ -107,7 +107,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         }
         else
         {
-            if (this.Kind == EffectSprite.EffectKind.Dead && !this.hammerLanded)
+            if (this.Kind == EffectSprite.EffectKind.Dying && !this.hammerLanded)
             {
                 // The hammer carries its own tile through MoveProjectile, starting from the tile
                 // this enemy was on at the throw.
@@ -131,7 +131,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
     {
         base.HandleEvent(kind);
         // Each event kind damages a different target, and only where the base rectangles overlap.
-        if (kind == CollisionKind.Vertical)
+        if (kind == CollisionKind.Player)
         {
             if (Hero.Instance.State != Hero.PlayerState.Dead)
             {
@@ -143,22 +143,22 @@ public sealed class SpinnerEnemy2 : EffectSprite
                 }
             }
         }
-        else if (kind == CollisionKind.Hammer)
+        else if (kind == CollisionKind.Container)
         {
             foreach (XNPool<ExplosiveContainer>.Node current in this.Owner.Containers.ActiveNodes)
             {
                 ExplosiveContainer container = current.Item;
-                if (container.State == ExplosiveContainer.ContainerState.Intact)
+                if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {
                     RectangleF rectangleF2 = this.BaseRectangle();
                     if (rectangleF2.Intersects(container.BaseRectangle()))
                     {
-                        container.Hit(10, XNMath.GetDirection(this.Position, container.Position), false);
+                        container.TakeHit(10, XNMath.GetDirection(this.Position, container.Position), false);
                     }
                 }
             }
         }
-        else if (kind == CollisionKind.RangedAttackHitbox)
+        else if (kind == CollisionKind.Boss)
         {
             if (this.Owner.Guardian.State == Guardian.GuardianState.Idle)
             {
@@ -170,20 +170,20 @@ public sealed class SpinnerEnemy2 : EffectSprite
                 }
             }
         }
-        else if (kind == CollisionKind.Ground)
+        else if (kind == CollisionKind.Enemy)
         {
             for (int i = 0; i < EffectSprite.ActiveEffects.Count; i++)
             {
                 EffectSprite other = EffectSprite.ActiveEffects[i];
                 if (other != this)
                 {
-                    if (other.Kind != EffectSprite.EffectKind.Dead)
+                    if (other.Kind != EffectSprite.EffectKind.Dying)
                     {
                         RectangleF rectangleF4 = this.BaseRectangle();
                         if (rectangleF4.Intersects(other.BaseRectangle()))
                         {
                             // Other live effects are pushed away with 1 damage and no force.
-                            other.TryMove(1, XNMath.GetDirection(this.Position, other.Position), 0f);
+                            other.TakeHit(1, XNMath.GetDirection(this.Position, other.Position), 0f);
                         }
                     }
                 }
@@ -191,7 +191,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         }
     }
 
-    public override DamageResult TryMove(int damage, Vector2 direction, float force)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float force)
     {
         DamageResult result = DamageResult.None;
         // Damage lands only if the hit direction has the sign listed for the current view.
@@ -231,18 +231,18 @@ public sealed class SpinnerEnemy2 : EffectSprite
         if (result == DamageResult.Hit)
         {
             // Knockback is cut to three quarters whether or not the hit is blocked.
-            base.TryMove(damage, direction, force * 0.75f);
+            base.TakeHit(damage, direction, force * 0.75f);
             this.isCharging = false;
         }
         else
         {
-            base.TryMove(0, direction, force * 0.75f);
+            base.TakeHit(0, direction, force * 0.75f);
             result = DamageResult.Blocked;
         }
 
-        // This is checked after base.TryMove, so the killing hit itself throws the hammer along
+        // This is checked after base.TakeHit, so the killing hit itself throws the hammer along
         // its own direction.
-        if (this.Kind == EffectSprite.EffectKind.Dead)
+        if (this.Kind == EffectSprite.EffectKind.Dying)
         {
             this.ThrowHammer(direction, force);
         }
@@ -264,11 +264,11 @@ public sealed class SpinnerEnemy2 : EffectSprite
         return result;
     }
 
-    protected override void UpdateMotion(float amount)
+    protected override void Move(float amount)
     {
         if (!this.HasGlow)
         {
-            base.UpdateMotion(amount);
+            base.Move(amount);
         }
     }
 
@@ -288,7 +288,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
     public override void Draw(TimeSpan elapsed, SpriteBatch spriteBatch)
     {
         base.Draw(elapsed, spriteBatch);
-        if (this.Kind == EffectSprite.EffectKind.Dead)
+        if (this.Kind == EffectSprite.EffectKind.Dying)
         {
             this.hammer.Draw(spriteBatch);
         }

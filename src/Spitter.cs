@@ -49,7 +49,7 @@ public sealed class Spitter : EffectSprite
 
         SetCollisionBox(new Vector2(4f),
             new Vector2(0, Height / 2f - 10));
-        SetMass(1f, 2f);
+        Configure(1f, 2f);
 
         barkSound = Content.Load<SoundEffect>("Sounds/Enemies/Button_Press");
         shotSound = Content.Load<SoundEffect>("Sounds/Enemies/Tackle_Dash");
@@ -65,12 +65,12 @@ public sealed class Spitter : EffectSprite
 
         SetAnimation(0);
         Variant = 60;
-        SetHitFlash(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
+        SetGlow(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
         speed = 0f;
         // The speed cap varies per activation between 0.15 and 0.25.
         maxSpeed = XNMath.RandomBetween(0.15f, 0.25f);
         Play(true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Down, AttackType.Up, AttackType.Left, AttackType.Right });
+        Settings.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
 
         idleTimer = TimeSpan.Zero;
         direction = Hero.DirectionToPlayer(Position);
@@ -139,7 +139,7 @@ public sealed class Spitter : EffectSprite
         base.HandleEvent(type);
         if (type == CollisionKind.Player)
         {
-            if (Hero.Instance.State != Hero.PlayerState.Rolling)
+            if (Hero.Instance.State != Hero.PlayerState.Dead)
             {
                 RectangleF rect = BaseRectangle();
                 if (rect.Intersects(Hero.Instance.BaseRectangle()))
@@ -151,17 +151,17 @@ public sealed class Spitter : EffectSprite
                 }
             }
         }
-        else if (type == CollisionKind.Tower)
+        else if (type == CollisionKind.Container)
         {
             foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
             {
                 ExplosiveContainer tower = node.Item;
-                if (tower.State == ExplosiveContainer.ContainerState.Active)
+                if (tower.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {
                     RectangleF rect = BaseRectangle();
                     if (rect.Intersects(tower.BaseRectangle()))
                     {
-                        tower.TakeDamage(10, XNMath.GetDirection(Position, tower.Position),
+                        tower.TakeHit(10, XNMath.GetDirection(Position, tower.Position),
                             false);
                     }
                 }
@@ -178,16 +178,16 @@ public sealed class Spitter : EffectSprite
                 }
             }
         }
-        else if (type == CollisionKind.Minion)
+        else if (type == CollisionKind.Enemy)
         {
             for (int i = 0; i < ActiveEffects.Count; i++)
             {
                 EffectSprite minion = ActiveEffects[i];
-                if (minion != this && minion.Kind != EffectKind.Exploding)
+                if (minion != this && minion.Kind != EffectKind.Dying)
                 {
                     if (BaseRectangle().Intersects(minion.BaseRectangle()))
                     {
-                        minion.ReceiveHit(1, XNMath.GetDirection(Position, minion.Position),
+                        minion.TakeHit(1, XNMath.GetDirection(Position, minion.Position),
                             0f);
                     }
                 }
@@ -200,7 +200,7 @@ public sealed class Spitter : EffectSprite
         return new RectangleF(Position.X - 34, Position.Y, 68, Height / 2);
     }
 
-    public override DamageResult ReceiveHit(int damage, Vector2 dir, float knockback)
+    public override DamageResult TakeHit(int damage, Vector2 dir, float knockback)
     {
         if (damage > 0)
         {
@@ -208,7 +208,7 @@ public sealed class Spitter : EffectSprite
                 "Sounds/Enemies/Takes_Damage", 1f, 0f, Position, Owner.GetCamera().Position);
         }
         // Knockback is always halved, for example 20 becomes 10.
-        return base.ReceiveHit(damage, dir, knockback * 0.5f);
+        return base.TakeHit(damage, dir, knockback * 0.5f);
     }
 
     public override void Die(Vector2 goTo)

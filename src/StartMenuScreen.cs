@@ -124,6 +124,18 @@ sealed class StartMenuScreen : XNScreen
     XNSprite ally;
     XNSprite secondAlly;
 
+    /// <summary>
+    /// Readies the screen for another visit (GameScreen.ShowSummary): the branch taken last time
+    /// becomes previousMove, nothing is chosen yet, and input counts again.
+    /// </summary>
+    public void Refresh()
+    {
+        previousMove = chosenMove;
+        chosenMove = 0;
+        hasSelected = true;
+        firstFrame = true;
+    }
+
     public override void HandleInput()
     {
         base.HandleInput();

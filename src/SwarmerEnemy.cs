@@ -55,7 +55,7 @@ public sealed class SwarmerEnemy : EffectSprite
         SetView(SpriteView.Up);
         SetAnimation(0);
 
-        SetBoundingRectOrigin(new Vector2(Width / 20f),
+        SetCollisionBox(new Vector2(Width / 20f),
             new Vector2(0, Height / 2f));
 
         buzzSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387828651));
@@ -93,7 +93,7 @@ public sealed class SwarmerEnemy : EffectSprite
     {
         base.Update(gameTime);
 
-        if (Kind == EffectKind.FlyIn && IsPaused)
+        if (Kind == EffectKind.Active && IsPaused)
         {
             // Speed grows by 0.2 per second of frame time and is capped at maxSpeed, so a maxSpeed
             // of 0.2 is reached after one second.
@@ -111,7 +111,7 @@ public sealed class SwarmerEnemy : EffectSprite
             {
                 Vector2 dir = Hero.DirectionToPlayer(Position);
 
-                Movement(Offset * (currentSpeed * gameTime.Milliseconds));
+                Move(Offset * (currentSpeed * gameTime.Milliseconds));
 
                 // Steers by closing turnRate of the gap each update. At 0.03, about 3% of the
                 // difference between heading and player direction is removed per frame.
@@ -123,7 +123,7 @@ public sealed class SwarmerEnemy : EffectSprite
             if (buzzTimer.TotalSeconds <= 0)
             {
                 XNSound.Play(buzzSound, 1, 1, Position,
-                    GameWorld.GetPlayer().Position);
+                    Owner.GetPlayer().Position);
 
                 // Later buzzes come every 3 to 5 whole seconds, since the upper bound is
                 // exclusive.
@@ -132,19 +132,19 @@ public sealed class SwarmerEnemy : EffectSprite
         }
     }
 
-    protected override void KnockbackNeighbors(CollisionKind kind)
+    protected override void HandleEvent(CollisionKind kind)
     {
-        base.KnockbackNeighbors(kind);
+        base.HandleEvent(kind);
 
-        if (kind == CollisionKind.Blast)
+        if (kind == CollisionKind.Container)
         {
-            foreach (var item in GameWorld.ExplosiveContainers.ActiveNodes)
+            foreach (var item in Owner.ExplosiveContainers.ActiveNodes)
             {
-                if (item.Item.State == ExplosiveContainerState.Intact)
+                if (item.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {
                     if (BaseRectangle().Intersects(item.Item.BaseRectangle()))
                     {
-                        item.Item.Push(10, XNMath.GetDirection(
+                        item.Item.TakeHit(10, XNMath.GetDirection(
                             Position, item.Item.Position), false);
                     }
                 }
@@ -152,12 +152,12 @@ public sealed class SwarmerEnemy : EffectSprite
         }
     }
 
-    protected override void TickUnlessStunned(float totalSeconds)
+    protected override void Move(float totalSeconds)
     {
         // The base tick is skipped entirely while glowing.
         if (!HasGlow)
         {
-            base.TickUnlessStunned(totalSeconds);
+            base.Move(totalSeconds);
         }
     }
 
@@ -167,18 +167,18 @@ public sealed class SwarmerEnemy : EffectSprite
             Position.Y, 40, Height / 2f);
     }
 
-    public override DamageResult Launch(int damage, Vector2 pos, float magnitude)
+    public override DamageResult TakeHit(int damage, Vector2 pos, float magnitude)
     {
         // Only damaging hits play the hurt sound. The returned instance is kept so the next hit
         // can pass it back in.
         if (damage > 0)
             hurtSoundInstance = XNSound.PlayIfFinished(hurtSoundInstance, StringResolver.ResolveString(-387828598),
-                1, 1, Position, GameWorld.GetPlayer().Position);
+                1, 1, Position, Owner.GetPlayer().Position);
 
         hasLaunched = false;
 
         // Knockback is scaled to 90% of the incoming magnitude.
-        return base.Launch(damage, pos, magnitude * 0.9f);
+        return base.TakeHit(damage, pos, magnitude * 0.9f);
     }
 
     #endregion

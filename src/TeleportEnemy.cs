@@ -75,7 +75,7 @@ public sealed class TeleportEnemy : EffectSprite
         _explodeParticles.SortLevel = 6;
         _landParticles = new LongBurstParticles(Content.Load<Texture2D>(@"Sprites/Shockwave"), 5);
         _landParticles.SortLevel = 6;
-        SetIndicatorPositioning(new Vector2(Width / 20f), new Vector2(0f, 22f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, 22f));
         _teleportSound = Content.Load<SoundEffect>(@"Sounds/Teleport");
         _explodeSound = Content.Load<SoundEffect>(@"Sounds/E6S2");
         _landSound = Content.Load<SoundEffect>(@"Sounds/Earthquake");
@@ -90,7 +90,7 @@ public sealed class TeleportEnemy : EffectSprite
         Position = Target.Position + direction;
         _speed = 0.1f;
         Variant = 9;
-        SetIndicatorProperties(Color.Purple,
+        SetGlow(Color.Purple,
             0.4f, 1.2f, 2f, 5f, false);
         _teleporting = false;
         _teleportTimer = TimeSpan.Zero;
@@ -99,10 +99,10 @@ public sealed class TeleportEnemy : EffectSprite
         _chaseTimer = TimeSpan.Zero;
         Settings.SetExcluded(new AttackType[]
         {
-            AttackType.Melee,
-            AttackType.Ranged,
-            AttackType.Bomb,
-            AttackType.Blast
+            AttackType.Marked,
+            AttackType.Stunned,
+            AttackType.Slowed,
+            AttackType.Blasted
         });
         IsHidden = false;
         Kind = EffectKind.Active;
@@ -143,14 +143,14 @@ public sealed class TeleportEnemy : EffectSprite
                     {
                         // Landing within 100 units hits the hero for 3. The last argument is false
                         // only on Easy.
-                        Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), Owner.Difficulty == DifficultyMode.Easy ? false : true);
+                        Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), Owner.Difficulty == GameplayScreen.DamageType.Easy ? false : true);
                     }
                     for (int count = 0; count < ActiveEffects.Count; count++)
                     {
                         EffectSprite enemy = ActiveEffects[count];
                         if (enemy != this && enemy.Kind == EffectKind.Active && Vector2.Distance(Position, enemy.Position) <= 100f)
                         {
-                            enemy.ApplyDamage(1, XNMath.GetDirection(Position, enemy.Position), 15f);
+                            enemy.TakeHit(1, XNMath.GetDirection(Position, enemy.Position), 15f);
                         }
                     }
                     _landParticles.Add(Position);
@@ -162,7 +162,7 @@ public sealed class TeleportEnemy : EffectSprite
                     // Dies on the third landing.
                     if (_teleportCount == 3)
                     {
-                        Died(Vector2.Zero);
+                        Die(Vector2.Zero);
                     }
                 }
             }
@@ -177,26 +177,26 @@ public sealed class TeleportEnemy : EffectSprite
                 {
                     if (Vector2.Distance(Position, Hero.Instance.Position) <= 175f)
                     {
-                        Hero.Instance.ActivateModeAt(AttackType.Blast, XNMath.GetDirection(Position, Hero.Instance.Position));
+                        Hero.Instance.ActivateModeAt(AttackType.Blasted, XNMath.GetDirection(Position, Hero.Instance.Position));
                     }
                     foreach (EffectSprite enemy in ActiveEffects)
                     {
                         if (enemy != this && enemy.Kind == EffectKind.Active && Vector2.Distance(Position, enemy.Position) <= 175f)
                         {
-                            enemy.ApplyDamage(0, XNMath.GetDirection(Position, enemy.Position), 15f);
+                            enemy.TakeHit(0, XNMath.GetDirection(Position, enemy.Position), 15f);
                         }
                     }
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 5f, TimeSpan.FromMilliseconds(50));
                     XNSound.Play(_explodeSound, 1f, 0f, Position, Owner.GetListener().Position);
                     _explodeParticles.Add(Position);
-                    Died(-_direction);
+                    Die(-_direction);
                 }
             }
         }
         _explodeParticles.Update(GameTime);
         _landParticles.Update(GameTime);
     }
-    public override DamageResult ApplyDamage(int Mod, Vector2 Direction, float Knockback)
+    public override DamageResult TakeHit(int Mod, Vector2 Direction, float Knockback)
     {
         // The first hit only starts the chase, and every later hit sets teleporting. A blast can
         // only start the chase.
@@ -211,12 +211,12 @@ public sealed class TeleportEnemy : EffectSprite
         // The returned instance is kept so the next hit can check whether it has finished.
         _damageSound = XNSound.PlayIfFinished(_damageSound, @"Sounds/EnemyDamage", 1f,
             XNMath.RandomBetween(0.9f, 1f), Position, Owner.GetListener().Position);
-        return base.ApplyDamage(Mod, Direction, Knockback);
+        return base.TakeHit(Mod, Direction, Knockback);
     }
-    protected override void HandleCollision(CollisionKind Collision)
+    protected override void HandleEvent(CollisionKind Collision)
     {
-        base.HandleCollision(Collision);
-        if (Collision == CollisionKind.Blast)
+        base.HandleEvent(Collision);
+        if (Collision == CollisionKind.Container)
         {
             if (!_chasing)
             {
@@ -224,9 +224,9 @@ public sealed class TeleportEnemy : EffectSprite
             }
         }
     }
-    public override void Died(Vector2 DeathDirection)
+    public override void Die(Vector2 DeathDirection)
     {
-        base.Died(DeathDirection);
+        base.Die(DeathDirection);
         // Reset so a dead helper never draws a stale marker.
         _markerShown = false;
     }

@@ -38,7 +38,7 @@ public sealed partial class ThirdBoss
 	private bool isHardMode;
 	public ThirdBoss()
 	{
-		State = EffectState.Left;
+		State = EffectState.Boss;
 
 		base.AddAnimation(SpriteView.Left, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829373)), new Vector2(25f, 35f), StringResolver.ResolveString(-387826395), 0.1f, XNAnimationFrameDirection.Forward, true));
 		base.AddAnimation(SpriteView.Right, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387829280)), new Vector2(30f, 30f), StringResolver.ResolveString(-387826371), 0.1f, XNAnimationFrameDirection.Forward, true));
@@ -78,9 +78,9 @@ public sealed partial class ThirdBoss
 
 		Stage = 100;
 	}
-	public override void OnActivate(GameplayScreen level, TileSprite block)
+	public override void Activate(GameplayScreen level, TileSprite block)
 	{
-		base.OnActivate(level, block);
+		base.Activate(level, block);
 
 		// Every choice other than Easy takes the hard values and counts toward the hard
 		// achievement.
@@ -102,8 +102,8 @@ public sealed partial class ThirdBoss
 		base.SetView(SpriteView.Left);
 		base.SetAnimation(0);
 		base.Play(true);
-		sm(Color.IndianRed, 0.4f, 1.2f, 2f, 8f, false);
-		Settings.SetExcluded(new AttackType[] { AttackType.Slow, AttackType.Stunned, AttackType.Paralyzed, AttackType.Invincible });
+		SetGlow(Color.IndianRed, 0.4f, 1.2f, 2f, 8f, false);
+		Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
 
 		Scale = new Vector2(2f);
 
@@ -118,7 +118,7 @@ public sealed partial class ThirdBoss
 		Position = block.Position;
 		pendingFinish = false;
 
-		sm(new Vector2(2.5f), new Vector2(0f, 32f));
+		SetCollisionBox(new Vector2(2.5f), new Vector2(0f, 32f));
 	}
 	public override void OnUpdate(TimeSpan gameTime)
 	{
@@ -162,7 +162,7 @@ public sealed partial class ThirdBoss
 						// Milliseconds is the 0–999 part of the TimeSpan, so it matches elapsed
 						// time only for frames under a second. On Easy, 0.06 × 3 × 16 ms is about
 						// 2.9 units a frame.
-						sm(moveDirection * moveSpeed * 3f * (float)gameTime.Milliseconds);
+						Move(moveDirection * moveSpeed * 3f * (float)gameTime.Milliseconds);
 
 						turnTimer += gameTime;
 						if (turnTimer.TotalSeconds >= 1.0)
@@ -198,7 +198,7 @@ public sealed partial class ThirdBoss
 									{
 										// The spread is −45°, 0° and +45° around the line to the
 										// hero.
-										projectiles.Get().Item.__nbab9f429ca22a49850866aaa(Owner, Options, projectileTexture, projectileOverlayTexture, 1, Position, XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + i * MathHelper.PiOver4), 0.2f, 10f);
+										projectiles.Get().Item.Initialize(Owner, Options, projectileTexture, projectileOverlayTexture, 1, Position, XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + i * MathHelper.PiOver4), 0.2f, 10f);
 									}
 
 									throwTimer = TimeSpan.Zero;
@@ -210,7 +210,7 @@ public sealed partial class ThirdBoss
 							// While waiting to throw, the boss walks straight at the hero at a
 							// third of its roaming speed.
 							moveDirection = Hero.DirectionToPlayer(Position);
-							sm(moveDirection * (moveSpeed * gameTime.Milliseconds));
+							Move(moveDirection * (moveSpeed * gameTime.Milliseconds));
 							break;
 
 						case (AttackMode.Crow):
@@ -279,13 +279,13 @@ public sealed partial class ThirdBoss
 		foreach (XNPool<Projectile>.Node node in projectiles.ActiveNodes)
 		{
 			Projectile projectile = node.Item;
-			projectile.__nbab9f429ca22a49850866aaa(gameTime);
+			projectile.Update(gameTime);
 
 			// Checks run hero, then other enemies, then explosive containers, and each is skipped
 			// once the projectile is Dead. A dashing hero is never hit.
 			if (projectile.Phase != Projectile.BallPhase.Dead)
 			{
-				if (Hero.Instance.State == Hero.PlayerState.Player && !Hero.Instance.IsDashing)
+				if (Hero.Instance.State == Hero.PlayerState.Alive && !Hero.Instance.IsDashing)
 				{
 					if (XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), projectile.BoundingCircle()))
 					{
@@ -305,7 +305,7 @@ public sealed partial class ThirdBoss
 					{
 						if (XNMath.CirclesIntersect(enemy.BoundingCircle(), projectile.BoundingCircle()))
 						{
-							enemy.ApplyHit(projectile.Damage, projectile.Velocity, 5f);
+							enemy.TakeHit(projectile.Damage, projectile.Velocity, 5f);
 							projectile.Phase = Projectile.BallPhase.Dead;
 						}
 					}
@@ -317,11 +317,11 @@ public sealed partial class ThirdBoss
 				foreach (XNPool<ExplosiveContainer>.Node node2 in Owner.jw.ActiveNodes)
 				{
 					ExplosiveContainer ammo = node2.Item;
-					if (ammo.State == ExplosiveContainer.wg.Normal)
+					if (ammo.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 					{
 						if (XNMath.CirclesIntersect(ammo.BoundingCircle(), projectile.BoundingCircle()))
 						{
-							ammo.wh(1, projectile.Velocity, false);
+							ammo.TakeHit(1, projectile.Velocity, false);
 
 							projectile.Phase = Projectile.BallPhase.Dead;
 						}
@@ -345,18 +345,18 @@ public sealed partial class ThirdBoss
 		projectileParticles.Update(gameTime);
 		impactParticles.Update(gameTime);
 	}
-	public override DamageResult ApplyHit(int damage, Vector2 origin, float knock)
+	public override DamageResult TakeHit(int damage, Vector2 origin, float knock)
 	{
 		// Hits of 2 or less keep their damage but get a tenth of the knockback, e.g. 5 becomes
 		// 0.5.
 		if (damage > 2)
-			return base.ApplyHit(damage, origin, knock);
+			return base.TakeHit(damage, origin, knock);
 		else
-			return base.ApplyHit(damage, origin, knock * 0.1f);
+			return base.TakeHit(damage, origin, knock * 0.1f);
 	}
-	public override void __n2b3fa65b07b0e9623dedbdf0(Vector2 loot)
+	public override void Die(Vector2 loot)
 	{
-		base.__n2b3fa65b07b0e9623dedbdf0(loot);
+		base.Die(loot);
 
 		explosionParticles.Add(Position);
 
@@ -366,7 +366,7 @@ public sealed partial class ThirdBoss
 		foreach (XNPool<LightSprite>.Node node in Owner.jz.ActiveNodes)
 		{
 			LightSprite enemy = node.Item;
-			if (enemy.State != EffectSprite.EffectKind.Inactive)
+			if (enemy.State != LightState.NONE)
 			{
 				if (enemy.HasFlashed == false)
 				{
@@ -379,8 +379,8 @@ public sealed partial class ThirdBoss
 		}
 
 		//loot
-		ParticleSystem2.Spawn(Particle.ParticleKind.Star, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-		ParticleSystem2.Spawn(Particle.ParticleKind.Heart, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
 
 		// Clearing the pool stops live projectiles from hitting the hero after defeat; clearing
 		// isTargeting hides the marker in Draw.
@@ -412,5 +412,14 @@ public sealed partial class ThirdBoss
 
 		foreach (XNPool<Projectile>.Node node in projectiles.ActiveNodes)
 			node.Item.Draw(spriteBatch);
+	}
+
+	/// <summary>
+	/// The boss's current attack.
+	/// </summary>
+	public enum AttackMode
+	{
+		Crow,
+		Throw
 	}
 }

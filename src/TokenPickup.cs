@@ -88,28 +88,28 @@ public sealed class TokenPickup : XNSprite
             switch (roll)
             {
                 case 0:
-                    PooledUnitSprite.SpawnAt(BeamKind.CoinSmall, Position, 0f, MathHelper.TwoPi, owner, Target);
+                    PooledUnitSprite.SpawnAt(BeamKind.Token, Position, 0f, MathHelper.TwoPi, owner, Target);
                     break;
                 case 1:
-                    PooledUnitSprite.SpawnAt(BeamKind.CoinMedium, Position, 0f, MathHelper.TwoPi, owner, Target);
+                    PooledUnitSprite.SpawnAt(BeamKind.Token, Position, 0f, MathHelper.TwoPi, owner, Target);
                     break;
                 case 2:
-                    PooledUnitSprite.SpawnAt(BeamKind.CoinLarge, Position, 0f, MathHelper.TwoPi, owner, Target);
+                    PooledUnitSprite.SpawnAt(BeamKind.Token, Position, 0f, MathHelper.TwoPi, owner, Target);
                     break;
                 case 3:
-                    PooledUnitSprite.SpawnAt(BeamKind.CoinHuge, Position, 0f, MathHelper.TwoPi, owner, Target);
+                    PooledUnitSprite.SpawnAt(BeamKind.Token, Position, 0f, MathHelper.TwoPi, owner, Target);
                     break;
             }
         }
         else if (roll == 1)
         {
-            ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 10, Position, 0f, MathHelper.TwoPi, owner, Target);
+            ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 10, Position, 0f, MathHelper.TwoPi, owner, Target);
         }
         else if (roll == 2)
         {
             if (XNMath.Random.Next(2) == 1)
             {
-                PooledUnitSprite.SpawnAt(XNMath.Random.Next(2) == 1 ? BeamKind.Heart : BeamKind.Bomb,
+                PooledUnitSprite.SpawnAt(XNMath.Random.Next(2) == 1 ? BeamKind.Heart : BeamKind.BombItem,
                     Position, 0f, MathHelper.TwoPi, owner, Target);
             }
             else

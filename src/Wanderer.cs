@@ -27,26 +27,26 @@ public sealed class Wanderer : EffectSprite
         base.SetAnimation(0);
         base.Scale = new Vector2(2f);
         this.landSound = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387836359));
-        this.sm(Color.Red, 0.3f, 0.8f, 1f, 3f, true);
-        this.sm(new Vector2(base.Width / 20f), new Vector2(0f, base.Height / 2f));
-        this.sm(0.5f, 1f);
+        this.SetGlow(Color.Red, 0.3f, 0.8f, 1f, 3f, true);
+        this.SetCollisionBox(new Vector2(base.Width / 20f), new Vector2(0f, base.Height / 2f));
+        this.Configure(0.5f, 1f);
     }
 
-    public override void Initialize(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Initialize(screen, tile);
+        base.Activate(screen, tile);
         this.speed = 0.2f;
         this.Variant = 1;
         this.IsHidden = false;
         this.Frame = 1;
     }
 
-    public override void __n2b3fa65b07b0e9623dedbdf0(Vector2 position)
+    public override void Die(Vector2 position)
     {
         // Plays at half volume with the pitch varied by up to 0.1 either way, then the base
         // handling runs.
         XNSound.Play(this.landSound, 0.5f, XNMath.RandomBetween(-0.1f, 0.1f), base.Position, this.Owner.cjl().Position);
-        base.__n2b3fa65b07b0e9623dedbdf0(position);
+        base.Die(position);
     }
 
     public override void Update(TimeSpan elapsed)
@@ -54,7 +54,7 @@ public sealed class Wanderer : EffectSprite
         base.Update(elapsed);
         // Movement runs only while Kind is Alerted and IsPaused is true. In any other state the
         // heading and timer stay as they are.
-        if (this.Kind != EffectSprite.EffectKind.Alerted || !this.IsPaused)
+        if (this.Kind != EffectSprite.EffectKind.Active || !this.IsPaused)
         {
             return;
         }
@@ -62,7 +62,7 @@ public sealed class Wanderer : EffectSprite
         // instead of running straight.
         this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(this.direction) + XNMath.RandomBetween(-0.3f, 0.3f));
         // The step is speed times the frame's milliseconds, e.g. 0.2 × 16 ms = 3.2 units.
-        this.sm(this.direction * this.speed * (float)elapsed.Milliseconds);
+        this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
         this.directionTimer += elapsed;
         // A new heading is picked only once strictly more than 2 seconds have built up.
         if (this.directionTimer.TotalSeconds <= 2.0)

@@ -114,9 +114,9 @@ public sealed partial class WanderingBoss : EffectSprite
         burnEmitter = new ShortBurstParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 1);
         burnEmitter.SortLevel = 2;
 
-        SelectBerserk(Color.Red, 0.3f, 0.8f, 1f, 3f, true);
+        SetGlow(Color.Red, 0.3f, 0.8f, 1f, 3f, true);
 
-        SetSpeed(0.75f, 1.2f);
+        Configure(0.75f, 1.2f);
 
         gemExplosionSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387836359));
         gemDefendSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387834332));
@@ -162,7 +162,7 @@ public sealed partial class WanderingBoss : EffectSprite
 
         // Set after Scale so the box matches this form's size; TakeDamage recomputes it when the
         // scale doubles.
-        SetBoundingBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
         // Zero hits and no shards: Update and Draw skip the shards until the next burst or boss
         // kill.
         numberShots = 0;
@@ -170,7 +170,7 @@ public sealed partial class WanderingBoss : EffectSprite
         Variant = 1;
         // All four attack types are excluded from the start. Only the normal form's burst clears
         // the list.
-        Settings.SetExcluded(new AttackType[] { AttackType.Melee, AttackType.Ranged, AttackType.Magic, AttackType.Bomb });
+        Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Blasted, AttackType.Slowed });
         IsHidden = false;
 
         // The instance is reused, so particles from its previous life are cleared.
@@ -195,7 +195,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     bossTimer += elapsedTime;
                     if (bossTimer.TotalSeconds >= 5)
                     {
-                        Kill(Vector2.Zero);
+                        Die(Vector2.Zero);
                     }
 
                     // Both emitters add particles 30 units below Position every frame while the
@@ -208,7 +208,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
                     // Milliseconds is only the 0–999 part of the TimeSpan. On a 16 ms frame the
                     // boss moves 0.3 × 16 = 4.8 units.
-                    SetDirection(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
+                    Move(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
 
                     wanderTimer += elapsedTime;
                     // The boss picks a new random heading every second; the other branches wait
@@ -224,7 +224,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     // After its first hit the normal form moves at full bossSpeed: 0.1 × 16 = 1.6
                     // units per 16 ms frame, or 3.2 after the burst sets 0.2.
                     currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
-                    SetDirection(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
+                    Move(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
 
                     wanderTimer += elapsedTime;
                     if (wanderTimer.TotalSeconds > 2)
@@ -239,7 +239,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
                 // The unhit crawl is a fifth of bossSpeed. On a 16 ms frame that is 0.1 × 0.2 × 16
                 // = 0.32 units, or 0.96 for the boss.
-                SetDirection(currentDirection * bossSpeed * 0.2f * (float)elapsedTime.Milliseconds);
+                Move(currentDirection * bossSpeed * 0.2f * (float)elapsedTime.Milliseconds);
 
                 wanderTimer += elapsedTime;
                 if (wanderTimer.TotalSeconds > 2)
@@ -269,7 +269,7 @@ public sealed partial class WanderingBoss : EffectSprite
     /// The first two positive hits only change form and pass 0 damage to the base. Real damage
     /// reaches the base only from the third hit on. Zero or negative damage never counts as a hit.
     /// </summary>
-    public override DamageResult TakeDamage(int inflictsDamage, Vector2 targetReference, float angle)
+    public override DamageResult TakeHit(int inflictsDamage, Vector2 targetReference, float angle)
     {
         if (inflictsDamage > 0)
         {
@@ -299,7 +299,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 // Second hit: the boss dies at once; the normal form bursts.
                 if (gemBoss)
                 {
-                    Kill(Vector2.Zero);
+                    Die(Vector2.Zero);
                 }
                 else
                 {
@@ -308,7 +308,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     Scale = new Vector2(2 * 1f);
                     bossSpeed = 0.2f;
                     // Recomputed because Width and Height follow the new scale.
-                    SetBoundingBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
+                    SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
 
                     // Clearing the exclusions lets later hits of any attack type through, so they
                     // can reach the base from the third hit on.
@@ -327,29 +327,29 @@ public sealed partial class WanderingBoss : EffectSprite
                     if (XNMath.Random.Next(2) == 1)
                     {
                         float number = XNMath.AngleFromDirection(targetReference);
-                        ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, Position, number - 0.5f, number + 0.5f, Owner, Options);
+                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, number - 0.5f, number + 0.5f, Owner, Options);
                     }
                 }
             }
             else
             {
-                return base.TakeDamage(inflictsDamage, targetReference, angle);
+                return base.TakeHit(inflictsDamage, targetReference, angle);
             }
         }
 
-        return base.TakeDamage(0, targetReference, angle);
+        return base.TakeHit(0, targetReference, angle);
     }
 
     /// <summary>
     /// Contact can stand in for the first hit. For the boss only hero contact counts, which also
     /// starts the 5 s countdown. For the normal form any collision kind counts, walls included.
     /// </summary>
-    protected override void HandleHitKind(CollisionKind state)
+    protected override void HandleEvent(CollisionKind state)
     {
-        base.HandleHitKind(state);
+        base.HandleEvent(state);
         if (numberShots == 0)
         {
-            if (state == CollisionKind.Hero && gemBoss)
+            if (state == CollisionKind.Player && gemBoss)
             {
                 // Because contact raises the count, the next damaging hit in TakeDamage is already
                 // the second one.
@@ -377,12 +377,12 @@ public sealed partial class WanderingBoss : EffectSprite
         }
     }
 
-    public override void Kill(Vector2 direction)
+    public override void Die(Vector2 direction)
     {
         // Plays for both forms. Only the boss gets the shards and area damage below.
         XNSound.Play(gemExplosionSound, 1f, 0f, Position, Owner.GetPlayer().Position);
 
-        base.Kill(direction);
+        base.Die(direction);
 
         if (gemBoss)
         {
@@ -416,7 +416,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 // Effects that are already dying are skipped; the others take 10.
                 if (effect.Kind != EffectKind.Dying && XNMath.CirclesIntersect(effect.BoundingCircle(), circle))
                 {
-                    effect.TakeDamage(10, XNMath.GetDirection(Position, effect.Position), 15f);
+                    effect.TakeHit(10, XNMath.GetDirection(Position, effect.Position), 15f);
                 }
             }
 
@@ -424,9 +424,9 @@ public sealed partial class WanderingBoss : EffectSprite
             {
                 ExplosiveContainer container = containerNode.Item;
                 // Only intact containers are hit.
-                if (container.State == ContainerState.Intact && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
+                if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
                 {
-                    container.Hit(10, XNMath.GetDirection(Position, container.Position), false);
+                    container.TakeHit(10, XNMath.GetDirection(Position, container.Position), false);
                 }
             }
 
@@ -440,7 +440,7 @@ public sealed partial class WanderingBoss : EffectSprite
             {
                 LightSprite light = lightNode.Item;
                 // Lights that are off or have already flashed are left alone.
-                if (light.State != LightState.Off && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))
+                if (light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))
                 {
                     light.TakeDamage(1, XNMath.GetDirection(light.BoundingCircle().Center, circle.Center));
                 }
@@ -480,6 +480,39 @@ public sealed partial class WanderingBoss : EffectSprite
             : base(texture)
         {
             SortLevel = 7;
+        }
+
+        /// <summary>
+        /// Throws the fragment from position along direction at 2 to 10 units a step, spinning.
+        /// </summary>
+        public void Launch(Vector2 position, Vector2 direction, GameplayScreen screen, TileSprite tile)
+        {
+            this.screen = screen;
+            target = tile;
+            Position = position;
+            this.direction = direction * XNMath.RandomBetween(2f, 10f);
+            angle = XNMath.RandomBetween(-0.3f, 0.3f);
+            hasFired = true;
+        }
+
+        /// <summary>
+        /// Flies over the floor, kept out of walls by its collision move, and slows by 10
+        /// units a step each second until it lies still.
+        /// </summary>
+        public void Update(TimeSpan elapsed)
+        {
+            if (hasFired)
+            {
+                float speed = this.direction.Length();
+                Vector2 heading = this.direction / speed;
+                Vector2 position = Position;
+                screen.MoveWithCollision(ref target, ref position, ref heading, speed);
+                Position = position;
+                Rotation += angle;
+                speed -= 0.01f * elapsed.Milliseconds;
+                hasFired = speed > 0f;
+                this.direction = heading * speed;
+            }
         }
     }
 }

@@ -55,15 +55,15 @@ public sealed partial class WanderingChaser : EffectSprite
         thrustSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387840929));
         pulseSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387816641));
 
-        SetOrigin(new Vector2(Width / 20f), new Vector2(0f, 27f));
+        SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, 27f));
 
         Phase = EffectPhase.Spear;
         Stage = 10;
     }
 
-    public override void Respawn(GameplayScreen screen, TileSprite tile)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Respawn(screen, tile);
+        base.Activate(screen, tile);
 
         // Random offset of up to a third of the tile size either way, upper bound exclusive. A
         // 90-wide tile gives -30 to 29.
@@ -74,14 +74,14 @@ public sealed partial class WanderingChaser : EffectSprite
         Scale = new Vector2(1.5f);
         speed = 0.15f;
         Variant = 3;
-        SetSpriteColourChange(Color.White, 0.3f, 0.8f, 1f, 3f, true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Slash, AttackType.Thrust, AttackType.Stun, AttackType.Stab });
+        SetGlow(Color.White, 0.3f, 0.8f, 1f, 3f, true);
+        Settings.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Marked, AttackType.Stunned, AttackType.Slowed });
         IsHidden = false;
         Play(true);
 
         arrowMode = false;
         phase = ColourState.SlowTrail;
-        Kind = EffectKind.Alive;
+        Kind = EffectKind.Active;
 
         // Respawn resets all per-life state: trails, timers, colour phase and spiral, so a reused
         // instance starts fresh.
@@ -98,7 +98,7 @@ public sealed partial class WanderingChaser : EffectSprite
         if (screen.Type != GameplayScreen.DamageType.Empty)
         {
             // Next(4) returns 0 to 3, so Flame has a 1 in 4 chance.
-            SetSprite(XNMath.Random.Next(4) == 1 ? BeamKind.Flame : BeamKind.Default);
+            SetSprite(XNMath.Random.Next(4) == 1 ? BeamKind.Heart : BeamKind.Token);
         }
     }
 
@@ -108,7 +108,7 @@ public sealed partial class WanderingChaser : EffectSprite
 
         // Movement and trail spawning run only while alive and IsPaused holds. Particle update and
         // draw stay outside so existing bursts finish.
-        if (Kind == EffectKind.Alive && IsPaused)
+        if (Kind == EffectKind.Active && IsPaused)
         {
             float distance = Vector2.Distance(Hero.Instance.Position, Position);
             if (arrowMode)
@@ -117,7 +117,7 @@ public sealed partial class WanderingChaser : EffectSprite
                 direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(direction) + XNMath.RandomBetween(-0.5f, 0.5f));
                 // Speed is per millisecond and doubled while fleeing. At 16 ms this is 0.15 * 2 *
                 // 16 = 4.8 units.
-                MoveInDirection(direction * (speed * 2f * gameTime.Milliseconds));
+                Move(direction * (speed * 2f * gameTime.Milliseconds));
 
                 timer += gameTime;
                 // A flee leg lasts 2 seconds before deciding whether to resume spiralling.
@@ -171,7 +171,7 @@ public sealed partial class WanderingChaser : EffectSprite
                     direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(direction) + spiralDirection);
                     // Turns by spiralDirection each update while moving at base speed, which
                     // traces the spiral.
-                    MoveInDirection(direction * (speed * gameTime.Milliseconds));
+                    Move(direction * (speed * gameTime.Milliseconds));
 
                     cornerTimer += gameTime;
                     if (cornerTimer.TotalSeconds > 1.0f)
@@ -211,11 +211,11 @@ public sealed partial class WanderingChaser : EffectSprite
         AttackType type = AttackType.None;
         if (phase == ColourState.GreenTrail)
         {
-            type = AttackType.Stun;
+            type = AttackType.Stunned;
         }
         else if (phase == ColourState.PurpleEmpty)
         {
-            type = AttackType.Thrust;
+            type = AttackType.Marked;
         }
 
         if (Vector2.Distance(Position, Hero.Instance.Position) <= 170)
@@ -228,11 +228,11 @@ public sealed partial class WanderingChaser : EffectSprite
         {
             EffectSprite currentEnemy = ActiveEffects[i];
             // Skips itself and any effect that is not alive.
-            if (currentEnemy != this && currentEnemy.Kind == EffectKind.Alive)
+            if (currentEnemy != this && currentEnemy.Kind == EffectKind.Active)
             {
                 if (Vector2.Distance(Position, currentEnemy.Position) <= 170)
                 {
-                    currentEnemy.TakeHit(type, false);
+                    currentEnemy.OnStateChanged(type, false);
                 }
             }
         }
@@ -250,7 +250,7 @@ public sealed partial class WanderingChaser : EffectSprite
     public override DamageResult TakeHit(int damage, Vector2 causeOfDamageDirection, float knockBackAmount)
     {
         XNSound.Play(thrustSound, 1f, 0.7f, Position, Owner.GetPlayer().Position);
-        ParticleSystem2.Spawn(Particle.ParticleKind.Explosion, 10, Position, 0f, MathHelper.TwoPi, Owner, Options);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 10, Position, 0f, MathHelper.TwoPi, Owner, Options);
 
         if (phase == ColourState.SlowTrail || phase == ColourState.PurpleEmpty)
         {
@@ -279,5 +279,16 @@ public sealed partial class WanderingChaser : EffectSprite
         base.Draw(gameTime, spriteBatch);
         particles.Draw(spriteBatch);
         pulseParticles.Draw(spriteBatch);
+    }
+
+    /// <summary>
+    /// The colour phase: each hit or pulse turns SlowTrail or PurpleEmpty to GreenTrail and
+    /// GreenTrail to PurpleEmpty.
+    /// </summary>
+    public enum ColourState
+    {
+        SlowTrail,
+        GreenTrail,
+        PurpleEmpty
     }
 }

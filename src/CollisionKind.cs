@@ -1,0 +1,12 @@
+/// <summary>
+/// What an enemy touched, as EffectSprite.Update hands it to the collision slot: the hero, an
+/// explosive container, the boss, another enemy, or a wall its movement ran into.
+/// </summary>
+public enum CollisionKind
+{
+    Player,
+    Container,
+    Boss,
+    Enemy,
+    Wall
+}
