@@ -408,7 +408,7 @@ public sealed class Boss5Enemy : EffectSprite
     protected override void HandleEvent(CollisionKind Collision)
     {
         base.HandleEvent(Collision);
-        // On a Dash collision, every other active effect whose base rectangle overlaps the boss
+        // On contact with another enemy, every other active effect whose base rectangle overlaps the boss
         // takes 1 damage with knockback 10 away from it.
         if (Collision == CollisionKind.Enemy)
         {

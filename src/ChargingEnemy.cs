@@ -67,7 +67,7 @@ public sealed class ChargingEnemy : EffectSprite {
     }
     public override void Update(TimeSpan time) {
         base.Update(time);
-        // All behaviour runs only while Alive and IsPaused. ps.Update at the end runs regardless,
+        // All behaviour runs only while Active and IsPaused. ps.Update at the end runs regardless,
         // so particles already emitted keep animating after this branch stops.
         if(Kind == EffectKind.Active && IsPaused) {
             if(armUp) {

@@ -358,7 +358,7 @@ public sealed class ChaseEnemy : EffectSprite
                     break;
             }
 
-            // The base result is not used here; ds stays Damaged.
+            // The base result is not used here; ds stays Hit.
             if (ds == DamageResult.Hit)
             {
                 base.TakeHit(damage, direction, knockbackDistance);
@@ -436,7 +436,7 @@ public sealed class ChaseEnemy : EffectSprite
             XNSound.Play(lungeSound, 1, 0, Position, Owner.GetActivePlayer().Position);
         }
 
-        // Breathing plays only for a Damaged result with real damage; the returned instance is
+        // Breathing plays only for a Hit result with real damage; the returned instance is
         // kept and handed back on the next call.
         if (ds == DamageResult.Hit && damage > 0)
         {
@@ -499,7 +499,7 @@ public sealed class ChaseEnemy : EffectSprite
         if (Hero.Instance.State != Hero.PlayerState.Dead && XNMath.CirclesIntersect(Hero.Instance.GetPickupCircle(), area))
         {
             // The hero takes 2 damage; containers and the boulder take 1. A dead hero and targets
-            // that are not Alive are skipped.
+            // that are not intact are skipped.
             Hero.Instance.TakeHit(2, XNMath.GetDirection(Position, Hero.Instance.Position), true);
         }
 

@@ -80,6 +80,9 @@ public sealed partial class ChestSprite : XNSprite
         base.Draw(spriteBatch);
     }
 
+    /// <summary>
+    /// Closed until the hero opens the chest.
+    /// </summary>
     public enum ChestState
     {
         Closed,

@@ -159,7 +159,7 @@ public sealed class Crawler : EffectSprite
             {
                 bool allChasersDead;
                 allChasersDead = true;
-                // Any chaser not of the Dead kind counts as remaining.
+                // Any chaser not of the Dying kind counts as remaining.
                 foreach (XNPool<Chaser>.Node chaserNode in Owner.Chasers.ActiveNodes)
                 {
                     if (chaserNode.Item.Kind != EffectSprite.EffectKind.Dying)

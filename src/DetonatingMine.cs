@@ -183,7 +183,7 @@ public sealed class DetonatingMine : EffectSprite
     {
         base.OnUpdate(gameTime);
 
-        // Movement, the fuse and new smoke happen only while Alive. The particle updates at the
+        // Movement, the fuse and new smoke happen only while Active. The particle updates at the
         // end run in every state.
         if (this.Kind == EffectKind.Active)
         {

@@ -505,7 +505,7 @@ public sealed partial class ExplosiveContainer : XNSprite
             Hero.Instance.ActivateModeAt(explosionAttack, XNMath.GetDirection(explosive.Position, Hero.Instance.Position));
         }
 
-        // This is a plain index loop over the shared list of active effects. Only VULNERABLE
+        // This is a plain index loop over the shared list of active effects. Only Active
         // effects within 150 of the explosive take the attack.
         for (int i = 0; i < EffectSprite.ActiveEffects.Count; ++i)
         {

@@ -318,7 +318,7 @@ public sealed class LungingEnemy : EffectSprite {
         // Check enemies
         for(int i = 0; i < ActiveEffects.Count; i++) {
             EffectSprite e = ActiveEffects[i];
-            // Any other effect that is not Parried is struck, whether or not it is Alive. It takes
+            // Any other effect that is not Dying is struck, whether or not it is Active. It takes
             // 1 damage with knockback speed 10.
             if(e != this && e.Kind != EffectKind.Dying && XNMath.CirclesIntersect(e.BoundingCircle(), area)) {
                 e.TakeHit(1, XNMath.GetDirection(Position, e.Position), 10);

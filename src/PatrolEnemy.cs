@@ -178,7 +178,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                            Move(Offset * speed * elapsedTime.Milliseconds);
 
                             // A new random heading is picked every 0.5 s of patrolTime, both while
-                            // searching and when the AI reports Idle.
+                            // searching and when the enemy meets a wall.
                             if (patrolTime.TotalSeconds > 0.5f)
                             {
                                 Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
