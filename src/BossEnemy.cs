@@ -118,7 +118,7 @@ public sealed class BossEnemy : EffectSprite
 		if ( screen.Difficulty == 0 )
 		{
 			// Both difficulties share the same speeds. Only Variant differs, plus m_hardMode,
-			// which picks the achievement in Kill.
+			// which picks the achievement in Die.
 			Variant = 150;
 			m_chargeSpeed = 0.02f;
 			m_dashSpeed = 0.4f;
@@ -275,7 +275,7 @@ public sealed class BossEnemy : EffectSprite
 				// set animation
 				CurrentAnimation.FrameTime = 0.1f;
 				// Re-aimed every frame while following. Speed climbs 0.2 per second up to 0.2;
-				// from 0.02 it caps after 0.9 s. Only Spawn resets it, so later cycles follow at
+				// from 0.02 it caps after 0.9 s. Only Activate resets it, so later cycles follow at
 				// full speed.
 				m_chargeDir = Hero.DirectionToPlayer( Position );
 

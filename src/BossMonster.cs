@@ -35,7 +35,7 @@ public sealed class BossMonster : EffectSprite
 	private bool slashing;
 	/// <summary>
 	/// Set while a strike winds up, fires and recovers; it also makes every incoming hit land in
-	/// full (see OnHit).
+	/// full (see TakeHit).
 	/// </summary>
 	private bool waitTime;
 	private bool lastLaserShoot;
@@ -723,7 +723,7 @@ public sealed class BossMonster : EffectSprite
 
 						timeShootTime += gameTime;
 
-						// timeWalk is cleared by every hit in OnHit; OnStatusChanged needs it
+						// timeWalk is cleared by every hit in TakeHit; HandleEvent needs it
 						// above 0.5 s.
 						timeWalk += gameTime;
 					}
@@ -862,7 +862,7 @@ public sealed class BossMonster : EffectSprite
 					counterAttack = true;
 				}
 
-				// All blocked paths report Blocked even though base OnHit was called.
+				// All blocked paths report Blocked even though base TakeHit was called.
 				confusionType = DamageResult.Blocked;
 			}
 		}

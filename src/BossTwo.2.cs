@@ -37,7 +37,7 @@ public sealed partial class BossTwo {
 			AddAnimation(global::Core.XN4DirectionSprite.SpriteView.Down, new global::Core.XNAnimation(global::EffectSprite.Content.Load<global::Microsoft.Xna.Framework.Graphics.Texture2D>(global::StringResolver.ResolveString(-387829652)), new global::Microsoft.Xna.Framework.Vector2(36f, 36f), global::StringResolver.ResolveString(-387829605), 0.1f, global::Core.XNAnimationFrameDirection.Forward, true));
 			GetAnimation(global::Core.XN4DirectionSprite.SpriteView.Right, 2).SpriteEffect = global::Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally;
 			// Up view and set 0 are selected at construction so the sprite has a valid animation
-			// before its first Spawn.
+			// before its first Activate.
 			SetView(global::Core.XN4DirectionSprite.SpriteView.Up);
 			SetAnimation(0);
 			SortLevel = 4;

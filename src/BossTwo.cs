@@ -87,7 +87,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 	public override void Update(global::System.TimeSpan elapsedtime) {
 		base.Update(elapsedtime);
 		if(Kind == global::EffectSprite.EffectKind.Active) {
-			// Runs once after Spawn: after 0.5 s it shows item pick 1, then clears showIntro.
+			// Runs once after Activate: after 0.5 s it shows item pick 1, then clears showIntro.
 			if(showIntro) {
 				stateTimer += elapsedtime;
 				if(stateTimer.TotalSeconds >= 0.5) {

@@ -296,7 +296,7 @@ public sealed class ChargeOrb : XNSprite
                 {
                     EffectSprite effect = EffectSprite.ActiveEffects[i];
 
-                    // Dying effects are skipped. Every other effect in range gets ArmOnHit for 10,
+                    // Dying effects are skipped. Every other effect in range gets TakeHit for 10,
                     // with the direction from the orb.
                     if (effect.Kind == EffectSprite.EffectKind.Dying || !XNMath.CirclesIntersect(effect.BoundingCircle(), circle)) continue;
 

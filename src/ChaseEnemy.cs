@@ -257,7 +257,7 @@ public sealed class ChaseEnemy : EffectSprite
     protected override void Move(float amount)
     {
         // While lunging, in the stance, charging or glowing, base movement is not applied, so only
-        // the Move calls in UpdateBehaviour shift the sprite.
+        // the Move calls in OnUpdate shift the sprite.
         if (!lunging && !attacking && !retreating && !HasGlow)
         {
             base.Move(amount);
@@ -444,7 +444,7 @@ public sealed class ChaseEnemy : EffectSprite
             lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetActivePlayer().Position);
         }
 
-        // Every call, blocked or not, restarts the 0.5 s wait that OnStimulus needs before a
+        // Every call, blocked or not, restarts the 0.5 s wait that HandleEvent needs before a
         // contact lunge.
         attackCooldown = TimeSpan.Zero;
 
@@ -523,7 +523,7 @@ public sealed class ChaseEnemy : EffectSprite
         for (int i = 0; i < ActiveEffects.Count; i++)
         {
             EffectSprite enemy = ActiveEffects[i];
-            // Skipping this sprite keeps its own attack from reaching its own ChooseAction.
+            // Skipping this sprite keeps its own attack from reaching its own TakeHit.
             if (enemy != this && enemy.Kind != EffectKind.Dying && XNMath.CirclesIntersect(enemy.BoundingCircle(), area))
             {
                 // Knockback enemies

@@ -199,7 +199,7 @@ public sealed class DetonatingMine : EffectSprite
                     // Die off
                     if (this.armedTime.TotalSeconds >= 2)
                     {
-                        // Goes through Kill, which produces the blast.
+                        // Goes through Die, which produces the blast.
                         this.Die(Vector2.Zero);
                     }
                 }

@@ -100,7 +100,7 @@ public sealed class LungingEnemy : EffectSprite {
             // Play taunt animation
             if(taunted) {
                 tauntTime += time;
-                // A taunt lasts 0.5 s. Since UpdateMovement is suppressed while taunted, the enemy
+                // A taunt lasts 0.5 s. Since Move is suppressed while taunted, the enemy
                 // stands still for that time.
                 if(tauntTime.TotalSeconds > 0.5) {
                     tauntTime = TimeSpan.Zero;
@@ -151,7 +151,7 @@ public sealed class LungingEnemy : EffectSprite {
             else {
                 float distFromDel = Microsoft.Xna.Framework.Vector2.Distance(Hero.Instance.Position, Position);
                 // The enemy chases within 300 units and starts a bash inside 50. Farther away, it
-                // wanders through LookForTree.
+                // wanders through Wander.
                 if(distFromDel < 300) {
                     beaconDirection = Hero.DirectionToPlayer(this.Position);
                     this.Move(beaconDirection * (moveRate * time.Milliseconds));

@@ -78,7 +78,7 @@ public sealed class ShooterEnemy : EffectSprite
             {
                 this.shootAnimationTimer += elapsed;
                 // The shoot pose holds for 0.3 s. During it there is no movement, fleeing or
-                // shooting, and UpdateMotion is skipped.
+                // shooting, and Move is skipped.
                 if (this.shootAnimationTimer.TotalSeconds > 0.30000001192092896)
                 {
                     this.SetAnimation(0);

@@ -10,7 +10,7 @@ using Core;
 #endregion
 
 /// <summary>
-/// Chases the player when within 300 units and otherwise moves by RandomArse. After 2 seconds of
+/// Chases the player when within 300 units and otherwise moves by Wander. After 2 seconds of
 /// moving it fires a burst of three acid blobs at the player. It wobbles when struck.
 /// </summary>
 public sealed class ShooterEnemy2 : EffectSprite
@@ -188,7 +188,7 @@ public sealed class ShooterEnemy2 : EffectSprite
             else
             {
                 // Within 300 units the enemy steps straight towards the player. Farther away it
-                // falls back to RandomArse.
+                // falls back to Wander.
                 float dist = Vector2.Distance(Hero.Instance.Position, Position);
                 if (dist <= 300f)
                 {

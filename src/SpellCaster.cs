@@ -90,7 +90,7 @@ public sealed class SpellCaster : EffectSprite
             }
             else
             {
-                // While firing, Idle runs at three times the frame time.
+                // While firing, Wander runs at three times the frame time.
                 Wander(new TimeSpan(gameTime.Ticks * 3));
                 // A flash burst is added every frame while the orb is out.
                 flash.Add(new Vector2(this.Position.X, this.Position.Y - 30));

@@ -100,7 +100,7 @@ public sealed class SwarmerEnemy : EffectSprite
             currentSpeed = MathHelper.Min(currentSpeed + (float)gameTime.TotalSeconds * 0.2f, maxSpeed);
 
             // The first update after the glow ends aims at the player once and restarts from zero
-            // speed. Launch clears hasLaunched, so each hit leads to a fresh re-aim.
+            // speed. TakeHit clears hasLaunched, so each hit leads to a fresh re-aim.
             if (!HasGlow && !hasLaunched)
             {
                 Offset = Hero.DirectionToPlayer(Position);

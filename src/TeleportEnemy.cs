@@ -81,7 +81,7 @@ public sealed class TeleportEnemy : EffectSprite
         _landSound = Content.Load<SoundEffect>(@"Sounds/Earthquake");
         Stage = 5;
     }
-    public void Respawn(GameplayScreen Level, TileSprite Target)
+    public override void Activate(GameplayScreen Level, TileSprite Target)
     {
         base.Activate(Level, Target);
         // Placed at a random offset of up to a third of the target's width and height around its

@@ -26,7 +26,7 @@ public sealed partial class WanderingBoss : EffectSprite
     {
         // Picks one of two texture sets with equal chance. Both branches add the same three sets
         // in the same order, with matching frame sizes and frame names, so the animation indices
-        // used in Respawn and TakeDamage refer to the same form in either variant.
+        // used in Activate and TakeHit refer to the same form in either variant.
         if (XNMath.Random.Next(2) == 1)
         {
             AddAnimation(XN4DirectionSprite.SpriteView.Up, new XNAnimation(Content.Load<Texture2D>(StringResolver.ResolveString(-387836252)), new Vector2(48f, 46f), StringResolver.ResolveString(-387826395), 0.1f, XNAnimationFrameDirection.Forward, true));
@@ -103,7 +103,7 @@ public sealed partial class WanderingBoss : EffectSprite
         // Sets 4 and 5 are the boss forms; as above, Right mirrors the Left texture.
         GetAnimation(XN4DirectionSprite.SpriteView.Right, 5).SpriteEffect = SpriteEffects.FlipHorizontally;
 
-        // Placeholder view and set; Respawn chooses the real starting set.
+        // Placeholder view and set; Activate chooses the real starting set.
         SetView(XN4DirectionSprite.SpriteView.Up);
         SetAnimation(0);
 
@@ -127,7 +127,7 @@ public sealed partial class WanderingBoss : EffectSprite
     /// Puts this instance back into play in its unhit state. isLocked selects the boss form, which
     /// blows up on its second hit or on a timer. The normal form bursts into shards instead.
     /// </summary>
-    public void Respawn(GameplayScreen screen, TileSprite target, bool isLocked)
+    public void Activate(GameplayScreen screen, TileSprite target, bool isLocked)
     {
         base.Activate(screen, target);
 
@@ -160,7 +160,7 @@ public sealed partial class WanderingBoss : EffectSprite
             Stage = 3;
         }
 
-        // Set after Scale so the box matches this form's size; TakeDamage recomputes it when the
+        // Set after Scale so the box matches this form's size; TakeHit recomputes it when the
         // scale doubles.
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
         // Zero hits and no shards: Update and Draw skip the shards until the next burst or boss
@@ -190,7 +190,7 @@ public sealed partial class WanderingBoss : EffectSprite
             {
                 if (gemBoss)
                 {
-                    // Once hit or touched by the hero, the boss counts down and calls Kill after 5
+                    // Once hit or touched by the hero, the boss counts down and calls Die after 5
                     // s.
                     bossTimer += elapsedTime;
                     if (bossTimer.TotalSeconds >= 5)
@@ -351,7 +351,7 @@ public sealed partial class WanderingBoss : EffectSprite
         {
             if (state == CollisionKind.Player && gemBoss)
             {
-                // Because contact raises the count, the next damaging hit in TakeDamage is already
+                // Because contact raises the count, the next damaging hit in TakeHit is already
                 // the second one.
                 numberShots++;
                 SetAnimation(5);

@@ -83,7 +83,7 @@ public sealed partial class WanderingChaser : EffectSprite
         phase = ColourState.SlowTrail;
         Kind = EffectKind.Active;
 
-        // Respawn resets all per-life state: trails, timers, colour phase and spiral, so a reused
+        // Activate resets all per-life state: trails, timers, colour phase and spiral, so a reused
         // instance starts fresh.
         Frame = 50;
         particles.Clear();
