@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Core;
 
@@ -183,6 +184,217 @@ internal sealed class MainMenuScreen : MenuScreen
 		ScreenManager.CursorVisible = true;
 
 		base.Initialise ();
+	}
+
+	/// <summary>
+	/// Loads the scene, the title and the pieces it breaks into, the snowflakes and the sounds.
+	/// </summary>
+	public override void LoadContent ()
+	{
+		ContentManager content = ScreenManager.Game.Content;
+
+		// Two copies of one texture per layer, so each wraps round and scrolls without end; the
+		// floor is drawn first and the wall over it.
+		floorLayer = new XNScrollingLayer (ScreenManager.Viewport);
+		floorLayer.AddSprite (new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Floor")), false, false);
+		floorLayer.AddSprite (new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Floor")), true, false);
+		floorLayer.Initialise (XNScrollingLayer.ScrollDirection.Left, true);
+		wallLayer = new XNScrollingLayer (ScreenManager.Viewport);
+		wallLayer.AddSprite (new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Wall")), false, false);
+		wallLayer.AddSprite (new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Wall")), true, false);
+		wallLayer.Initialise (XNScrollingLayer.ScrollDirection.Left, true);
+
+		// The animated title hangs above the entries; its pieces start where they sit in it.
+		animatedSprite = new XNAnimatedSprite ();
+		animatedSprite.CurrentAnimation.Initialise (content.Load<Texture2D> ("Images/MainMenu/Title"), new Vector2 (600, 200), "Title", 0.1f, XNAnimationFrameDirection.Forward);
+		animatedSprite.Position = new Vector2 (ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Top + 160);
+		diehardPosition = animatedSprite.Position + new Vector2 (0, -50);
+		dungeonPosition = animatedSprite.Position + new Vector2 (0, 30);
+		ribbonPosition = animatedSprite.Position + new Vector2 (0, 80);
+		diehard = new XNSprite (content.Load<Texture2D> ("Images/MainMenu/DieHard"), diehardPosition);
+		dungeon = new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Dungeon"), dungeonPosition);
+		ribbon = new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Ribbon"), ribbonPosition);
+
+		// Logo, windows and foreground are drawn over the exit and footer texts, so they keep
+		// clear of the bottom right and the bottom centre.
+		logo = new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Logo"), new Vector2 (ScreenManager.SafeArea.Left + 160, ScreenManager.SafeArea.Bottom - 80));
+		windows = new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Windows"), new Vector2 (ScreenManager.SafeArea.Left + 160, ScreenManager.SafeArea.Center.Y - 40));
+		foreground = new XNSprite (content.Load<Texture2D> ("Images/MainMenu/Foreground"), new Vector2 (ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Top + 24));
+
+		snowflakeTextures = new List<Texture2D> ();
+		for (int i = 0; i < 3; i++)
+		{
+			snowflakeTextures.Add (content.Load<Texture2D> ("Images/MainMenu/Snowflake" + i.ToString ()));
+		}
+		snowflakePool = new XNPool<DecorativeSprite> (60);
+
+		chainsParticleSystem = new SparkBurstSystem (content.Load<Texture2D> ("Images/MainMenu/ChainSpark"), 80);
+
+		// The full-screen texture the new game fades through, from clear to black.
+		battery = content.Load<Texture2D> ("LevelTransition");
+		startColour = Color.Transparent;
+		endColour = Color.Black;
+
+		// A shake factor of 5 moves the view evenly either way (see Draw); the camera then zooms
+		// in on the floor below the title.
+		originalNewGameShakeAmount = 5f;
+		originalPosition = camera.Position;
+		targetPosition = new Vector2 (ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Bottom - 160);
+		zoomSpeed = 0.8f;
+
+		switchOffSound = content.Load<SoundEffect> ("Sounds/MainMenu/SwitchOff");
+		revealSound = content.Load<SoundEffect> ("Sounds/MainMenu/Reveal");
+		newGameSound = content.Load<SoundEffect> ("Sounds/MainMenu/NewGame");
+		clickSound = content.Load<SoundEffect> ("Sounds/MainMenu/Click");
+
+		base.LoadContent ();
+	}
+	#endregion
+
+	#region Update
+
+	/// <summary>
+	/// Runs the scene, the switch-on that starts the menu and the new-game sequence.
+	/// </summary>
+	public override void Update (GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+	{
+		base.Update (gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+		float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+		floorLayer.Update (gameTime, 60f, -1f);
+		wallLayer.Update (gameTime, 30f, -1f);
+		chainsParticleSystem.Update (gameTime.ElapsedGameTime);
+		UpdateSnowflakes (gameTime);
+
+		if (switchedOff)
+		{
+			// The scene stays dark for a second; then, with a click, the power comes up over a
+			// second and a half, flickering less as it fills. Full power switches the menu on.
+			timeElapsedSwitchedOff += gameTime.ElapsedGameTime;
+			if (timeElapsedSwitchedOff.TotalSeconds >= 1.0)
+			{
+				if (powerLevel == 0f)
+				{
+					XNSound.Play (clickSound);
+					flickerSpeed = 15f;
+				}
+				powerLevel = MathHelper.Min (powerLevel + elapsed / 1.5f, 1f);
+
+				// flickerSpeed is the number of new flicker depths per second.
+				flickerTimer += elapsed * flickerSpeed;
+				if (flickerTimer >= 1f)
+				{
+					flickerTimer = 0f;
+					flickerAmount = XNMath.RandomBetween (0f, 1f - powerLevel);
+				}
+				if (powerLevel >= 1f)
+				{
+					switchedOff = false;
+					flickerAmount = 0f;
+					XNSound.Play (revealSound);
+				}
+			}
+		}
+
+		if (startingNewGame)
+		{
+			UpdateNewGame (gameTime);
+		}
+
+		// Opaque shades of grey, so the dark scene stays solid over the cleared back buffer.
+		Color tint = new Color (new Vector3 (powerLevel * (1f - flickerAmount)));
+		floorLayer.Colour = tint;
+		wallLayer.Colour = tint;
+		animatedSprite.Colour = tint;
+		logo.Colour = tint;
+		windows.Colour = tint;
+		foreground.Colour = tint;
+	}
+
+	/// <summary>
+	/// Snowflakes drift down over the whole scene, a new one every 0.15 s while the pool has room.
+	/// </summary>
+	void UpdateSnowflakes (GameTime gameTime)
+	{
+		timeElapsedSinceBgInitiated += gameTime.ElapsedGameTime;
+		if (timeElapsedSinceBgInitiated.TotalSeconds >= 0.15 && snowflakePool.AvailableCount > 0)
+		{
+			timeElapsedSinceBgInitiated = TimeSpan.Zero;
+			Texture2D texture = snowflakeTextures [XNMath.Random.Next (snowflakeTextures.Count)];
+			snowflakePool.Get ().Item.Spawn (texture, new Vector2 (XNMath.RandomBetween (0f, ScreenManager.SafeArea.Width), -20f));
+		}
+
+		foreach (XNPool<DecorativeSprite>.Node node in snowflakePool.ActiveNodes)
+		{
+			node.Item.Update (gameTime, ScreenManager.SafeArea.Height);
+			if (!node.Item.IsActive)
+			{
+				snowflakePool.FlagForReturn (node);
+			}
+		}
+		snowflakePool.ReturnAllFlagged ();
+	}
+
+	/// <summary>
+	/// After a new game is chosen the title breaks apart in a burst of sparks from its chains and
+	/// the view shakes; after a second the lights go out and the camera zooms in on the floor while
+	/// the screen fades to black.
+	/// </summary>
+	void UpdateNewGame (GameTime gameTime)
+	{
+		float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+		if (!smashedLogo)
+		{
+			smashedLogo = true;
+			diehardVelocity = new Vector2 (XNMath.RandomBetween (-200f, -80f), -350f);
+			dungeonVelocity = new Vector2 (XNMath.RandomBetween (80f, 200f), -300f);
+			ribbonVelocity = new Vector2 (XNMath.RandomBetween (-60f, 60f), -200f);
+			chainsParticleSystem.Add (animatedSprite.Position);
+			newGameShake = true;
+			newGameShakeTimer = TimeSpan.FromSeconds (0.6);
+			newGameShakeFactor = originalNewGameShakeAmount;
+		}
+
+		// The pieces fly apart and fall out of view.
+		droppedTimeElapsed += gameTime.ElapsedGameTime;
+		diehardVelocity.Y += 900f * elapsed;
+		dungeonVelocity.Y += 900f * elapsed;
+		ribbonVelocity.Y += 900f * elapsed;
+		diehardPosition += diehardVelocity * elapsed;
+		dungeonPosition += dungeonVelocity * elapsed;
+		ribbonPosition += ribbonVelocity * elapsed;
+		diehard.Position = diehardPosition;
+		dungeon.Position = dungeonPosition;
+		ribbon.Position = ribbonPosition;
+
+		if (newGameShake)
+		{
+			// The shake settles as its time runs out.
+			newGameShakeTimer -= gameTime.ElapsedGameTime;
+			newGameShakeFactor = originalNewGameShakeAmount * (float)Math.Max (newGameShakeTimer.TotalSeconds / 0.6, 0.0);
+			newGameShake = newGameShakeTimer > TimeSpan.Zero;
+		}
+
+		if (droppedTimeElapsed.TotalSeconds >= 1.0)
+		{
+			if (!zoomingIn)
+			{
+				zoomingIn = true;
+				newGameFade = true;
+				XNSound.Play (switchOffSound);
+			}
+
+			// zoomFactor runs from 0 to 1 in 1.25 s; the zoom speeds up towards its end.
+			zoomFactor = MathHelper.Min (zoomFactor + zoomSpeed * elapsed, 1f);
+			camera.Zoom = 1f + zoomFactor * zoomFactor;
+			camera.Position = Vector2.Lerp (originalPosition, targetPosition, zoomFactor);
+
+			newGameFadeFactor = zoomFactor;
+			newGameFadeColour = Color.Lerp (startColour, endColour, newGameFadeFactor);
+			// Once the fade is full the run starts here, when the gameplay screen joins the build.
+		}
 	}
 	#endregion
 
@@ -396,5 +608,34 @@ internal sealed class MainMenuScreen : MenuScreen
 		/// Indicates whether the sprite is active.
 		/// </summary>
 		public bool IsActive;
+
+		/// <summary>
+		/// Starts the flake at the position with a random size, fall speed and sway.
+		/// </summary>
+		public void Spawn (Texture2D texture, Vector2 position)
+		{
+			Initialise (texture);
+			Position = position;
+			Scale = new Vector2 (XNMath.RandomBetween (0.5f, 1f));
+			velocity = new Vector2 (0f, XNMath.RandomBetween (40f, 90f));
+			velocityXFactor = XNMath.RandomBetween (10f, 40f);
+			IsActive = true;
+		}
+
+		/// <summary>
+		/// Falls and sways from side to side; goes inactive once below the bottom.
+		/// </summary>
+		public void Update (GameTime gameTime, float bottom)
+		{
+			float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+			// The sway factor also shifts the phase, so flakes do not sway in step.
+			velocity.X = (float)Math.Sin (gameTime.TotalGameTime.TotalSeconds + velocityXFactor) * velocityXFactor;
+			Position += velocity * elapsed;
+			Rotation += elapsed;
+			if (Position.Y > bottom + Height)
+			{
+				IsActive = false;
+			}
+		}
 	}
 }

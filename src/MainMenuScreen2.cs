@@ -204,6 +204,53 @@ sealed class MainMenuScreen2 : MenuScreen
         base.LoadContent();
     }
 
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+        background.Update(gameTime, 50f, -1f);
+
+        if (flipping)
+        {
+            // The title flips up from below the screen into place over half a second, easing in
+            // and out; the entries and the prompt appear once it has landed.
+            if (transitionTimer == 0f)
+            {
+                XNSound.Play(menuFlip);
+            }
+            transitionTimer = MathHelper.Min(transitionTimer + (float)gameTime.ElapsedGameTime.TotalSeconds / 0.5f, 1f);
+            title.Position = Vector2.Lerp(titleStartPos, titleEndPos, MathHelper.SmoothStep(0f, 1f, transitionTimer));
+            if (transitionTimer >= 1f)
+            {
+                flipping = false;
+            }
+        }
+
+        if (selected)
+        {
+            // The flash fades from white to clear in a quarter of a second and the shake dies
+            // down with it.
+            if (doFlashing)
+            {
+                flashTime += gameTime.ElapsedGameTime;
+                float flash = MathHelper.Clamp(1f - (float)(flashTime.TotalSeconds / 0.25), 0f, 1f);
+                selectColour = Color.White * flash;
+                screenShake = 10 * flash;
+                doFlashing = flash > 0f;
+                shaking = doFlashing;
+            }
+            else if (transitionToMenuTime > TimeSpan.Zero)
+            {
+                transitionToMenuTime -= gameTime.ElapsedGameTime;
+                if (transitionToMenuTime <= TimeSpan.Zero)
+                {
+                    XNSound.Play(menuSend);
+                    // The run starts here, when the gameplay screen joins the build.
+                }
+            }
+        }
+    }
+
     void startButton_Selected(object sender, PlayerIndexEventArgs e)
     {
         // Kept for CancelMenu. Until Start Game is selected it holds the default value,

@@ -27,6 +27,9 @@ public sealed class PressStartScreen : XNScreen {
         this.logo.Initialise(this.ScreenManager.Game.Content.Load<Texture2D>(StringResolver.ResolveString(-387828221)));
         // The logo is centred in the safe area rather than in the full viewport.
         this.logo.Position = new Vector2((float) this.ScreenManager.SafeArea.Center.X, (float) this.ScreenManager.SafeArea.Center.Y);
+        // The left-aligned prompt is centred under the logo by its own width, 120 above the
+        // bottom of the safe area.
+        this.prompt.Position = new Vector2((float) this.ScreenManager.SafeArea.Center.X - this.prompt.BoundingRectangle.Width / 2f, (float) (this.ScreenManager.SafeArea.Bottom - 120));
         this.scale = 1f;
         this.alpha = 0f;
         this.minScale = 0.9f;
@@ -47,6 +50,27 @@ public sealed class PressStartScreen : XNScreen {
                         new MainMenuScreen()
                     });
         }
+    }
+
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen) {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+        this.elapsed += gameTime.ElapsedGameTime;
+        if (this.introPlaying) {
+            // The logo fades in over the first second while the sound Initialise started plays;
+            // then the prompt shows and input is taken.
+            this.alpha = MathHelper.Min(this.alpha + (float) gameTime.ElapsedGameTime.TotalSeconds, 1f);
+            if (this.alpha >= 1f) {
+                this.introPlaying = false;
+                this.elapsed = TimeSpan.Zero;
+            }
+        }
+        else {
+            // The logo then breathes between its smallest and largest scale, starting from 1, the
+            // middle of the range, and taking about three seconds a breath.
+            this.scale = MathHelper.Lerp(this.minScale, this.maxScale, ((float) Math.Sin(this.elapsed.TotalSeconds * 2.0) + 1f) / 2f);
+        }
+        this.logo.Scale = new Vector2(this.scale);
+        this.logo.Colour = Color.White * this.alpha;
     }
 
     public override void Draw(GameTime gameTime) {

@@ -53,6 +53,26 @@ sealed class SplashScreen2 : XNScreen
         base.LoadContent();
     }
 
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+        // The time runs once the shield has faded in, so it stays in full view for two seconds
+        // before its last-second fade in Draw.
+        if (ScreenState == XNScreenState.Active && !dead)
+        {
+            timeLeft -= gameTime.ElapsedGameTime;
+            if (timeLeft <= TimeSpan.Zero)
+            {
+                // Handed over once to the title splash, which covers the backdrop; the backdrop
+                // stays beneath it until the splash's loading screen clears the stack.
+                dead = true;
+                ExitScreen();
+                ScreenManager.AddScreen(new SplashScreen(0), ControllingPlayer);
+            }
+        }
+    }
+
     public override void Draw(GameTime gameTime)
     {
         SpriteBatch spriteBatch = ScreenManager.SpriteBatch;

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 // One MainGame owns the SDL window at a time, so the tests run one after another.
@@ -24,6 +28,10 @@ internal sealed class GameHarness
         Directory.CreateDirectory(SaveDirectory);
         Environment.SetEnvironmentVariable("GAME_SAVE_DIR", SaveDirectory);
         Game = new MainGame();
+        Started.Add(Game);
+        // The pointer starts in the middle of the window, where it would hover a menu entry and
+        // hold the selection there, so it is parked in the top-left corner.
+        Mouse.SetPosition(0, 0);
     }
 
     public XNScreenManager ScreenManager
@@ -43,12 +51,49 @@ internal sealed class GameHarness
     {
         for (int i = 0; i < maxFrames; i++)
         {
-            Game.RunOneFrame();
+            Step();
             if (condition())
             {
                 return true;
             }
         }
         return false;
+    }
+
+    /// <summary>
+    /// One frame as MonoGame's own run loop steps it: a tick, then the work other threads have
+    /// queued for this one (the loading screen's worker creates its screens' textures that way).
+    /// </summary>
+    public void Step()
+    {
+        Game.RunOneFrame();
+        RunUiThreadQueue.Invoke(null, null);
+    }
+
+    /// <summary>
+    /// Presses a key for one frame through MonoGame's keyboard state, which XNInput reads: a
+    /// frame with it up first, so the press counts as new. It is released without another frame,
+    /// as a press that exits the game must be its last frame.
+    /// </summary>
+    public void Press(Keys key)
+    {
+        Step();
+        PressedKeys.Add(key);
+        Step();
+        PressedKeys.Remove(key);
+    }
+
+    /// <summary>
+    /// Every game stays referenced to the end of the run: a collected one finalises its window and
+    /// graphics device under the game running then, which crashes the process in X.
+    /// </summary>
+    private static readonly List<MainGame> Started = new List<MainGame>();
+
+    private static readonly MethodInfo RunUiThreadQueue = typeof(Game).Assembly
+        .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
+
+    private static List<Keys> PressedKeys
+    {
+        get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
     }
 }
