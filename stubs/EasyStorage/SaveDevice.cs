@@ -61,22 +61,14 @@ namespace EasyStorage
         }
 
         /// <summary>
-        /// Runs the action on the file opened for reading. Returns false when the file cannot be
-        /// opened or the action throws, as the library did, so a caller that ignores the result
-        /// keeps whatever the action had read.
+        /// Runs the action on the file opened for reading. As with the library's synchronous Load,
+        /// an exception from opening the file or from the action reaches the caller: the game's
+        /// settings loader catches it to fall back to its defaults.
         /// </summary>
         public bool Load(string containerName, string fileName, FileAction loadAction)
         {
-            string path = GetPath(containerName, fileName);
-            try
-            {
-                loadAction(File.OpenRead(path));
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            loadAction(File.OpenRead(GetPath(containerName, fileName)));
+            return true;
         }
 
         /// <summary>
