@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Core;
@@ -15,6 +16,12 @@ using Xunit;
 /// </summary>
 internal sealed class GameHarness
 {
+    /// <summary>
+    /// Every game started stays referenced: a collected game's finalizers tear down its window and
+    /// device while the next game draws, and the process dies with an X error.
+    /// </summary>
+    private static readonly List<GameHarness> Started = new List<GameHarness>();
+
     public readonly string SaveDirectory;
     public readonly MainGame Game;
 
@@ -24,6 +31,7 @@ internal sealed class GameHarness
         Directory.CreateDirectory(SaveDirectory);
         Environment.SetEnvironmentVariable("GAME_SAVE_DIR", SaveDirectory);
         Game = new MainGame();
+        Started.Add(this);
     }
 
     public XNScreenManager ScreenManager
