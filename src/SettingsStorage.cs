@@ -46,7 +46,7 @@ public sealed partial class SettingsStorage
 						// No file yet: apply defaults and write them so the file exists on the
 						// next start. Keep this list the same as the one in the catch.
 						Settings.MusicVolume = 0.5f;
-						Settings.MusicVolumeSaved = 0.6f;
+						Settings.SfxVolume = 0.6f;
 						Settings.ReturnToTitle = true;
 						Settings.GamepadVibration = false;
 						Settings.AutoReload = true;
@@ -62,7 +62,7 @@ public sealed partial class SettingsStorage
 			} catch {
 				// Any exception falls back to the same defaults and tries to save them.
 				Settings.MusicVolume = 0.5f;
-				Settings.MusicVolumeSaved = 0.6f;
+				Settings.SfxVolume = 0.6f;
 				Settings.ReturnToTitle = true;
 				Settings.GamepadVibration = false;
 				Settings.AutoReload = true;
@@ -104,7 +104,7 @@ public sealed partial class SettingsStorage
 		using (var reader = new StreamReader(stream)) {
 			// load options
 			Settings.MusicVolume = float.Parse( reader.ReadLine() );
-			Settings.MusicVolumeSaved = float.Parse(reader.ReadLine());
+			Settings.SfxVolume = float.Parse(reader.ReadLine());
 			Settings.ReturnToTitle = bool.Parse(reader.ReadLine());
 			Settings.GamepadVibration = bool.Parse(reader.ReadLine());
 			Settings.AutoReload = bool.Parse(reader.ReadLine());
@@ -130,7 +130,7 @@ public sealed partial class SettingsStorage
 		using ( var writer = new StreamWriter(stream) ) {
 			// save options
 			writer.WriteLine( Settings.MusicVolume );
-			writer.WriteLine( Settings.MusicVolumeSaved );
+			writer.WriteLine( Settings.SfxVolume );
 			writer.WriteLine( Settings.ReturnToTitle );
 			writer.WriteLine( Settings.GamepadVibration );
 			writer.WriteLine( Settings.AutoReload );
@@ -170,7 +170,11 @@ public sealed partial class SettingsStorage
 
 		public float MusicVolume { get { return m_musicVolume; } set { m_musicVolume = value; } }
 
-		public float MusicVolumeSaved { get { return m_musicVolumeSaved; } set { m_musicVolumeSaved = value; } }
+		/// <summary>
+		/// The effects volume the settings screen edits, stored on the second line. The screen's
+		/// defaults give it 0.6 as Load2's give this field, and it is the only other float saved.
+		/// </summary>
+		public float SfxVolume { get { return m_musicVolumeSaved; } set { m_musicVolumeSaved = value; } }
 
 		public bool GamepadVibration { get { return m_gamepadVibration; } set { m_gamepadVibration = value; } }
 
@@ -191,8 +195,6 @@ public sealed partial class SettingsStorage
 		public bool ShowFrameRate { get { return m_showFrameRate; } set { m_showFrameRate = value; } }
 
 		// Edited by the settings screen but not part of the saved file, so they last for the run.
-		public float SfxVolume { get; set; }
-
 		public bool ShowHud { get; set; }
 
 		public int Difficulty { get; set; }
