@@ -304,12 +304,14 @@ internal sealed class SettingsScreen : MenuScreen
 
     /// <summary>
     /// Saving on unload persists every change however the menu closes, including via CancelMenu.
+    /// Full screen and resolution take effect then too, not at every step through the values.
     /// </summary>
     public override void UnloadContent()
     {
         base.UnloadContent();
 
         SettingsStorage.Save2();
+        SettingsStorage.Apply();
     }
 
     protected void OnMusicVolumeActivated(object o, PlayerIndexEventArgs v)

@@ -75,7 +75,17 @@ public sealed partial class SettingsStorage
 				Save2();
 			}
 
+			Apply();
 		}
+	}
+
+	/// <summary>
+	/// Puts the rumble switch, full screen and resolution into effect, the last two through the
+	/// screen manager Load2 was given. The volumes need no call: XNMusic and XNSound read them.
+	/// </summary>
+	public static void Apply() {
+		XNInput.Vibration = Settings.GamepadVibration;
+		m_parentScreenManager.SetResolution(Settings.Resolution, Settings.FullScreen);
 	}
 
 	/// <summary>

@@ -5,7 +5,8 @@ using Microsoft.Xna.Framework.Audio;
 namespace Core
 {
     /// <summary>
-    /// The music player: songs registered by key, one playing at a time at a shared volume.
+    /// The music player: songs registered by key, one playing at a time at a shared volume, heard
+    /// at that volume times the player's music volume from the settings.
     /// </summary>
     public class XNMusic : GameComponent
     {
@@ -59,8 +60,20 @@ namespace Core
                 volume = MathHelper.Clamp(value, 0f, 1f);
                 if (current != null)
                 {
-                    current.Song.Volume = volume;
+                    current.Song.Volume = volume * SettingsStorage.Settings.MusicVolume;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Applies the player's music volume to the song every frame, so a change in the settings
+        /// screen is heard at once whoever set the shared volume last.
+        /// </summary>
+        public override void Update(GameTime gameTime)
+        {
+            if (current != null)
+            {
+                current.Song.Volume = volume * SettingsStorage.Settings.MusicVolume;
             }
         }
 
@@ -98,7 +111,7 @@ namespace Core
             }
             current = entry;
             entry.Song.Repeat = entry.Loop;
-            entry.Song.Volume = volume;
+            entry.Song.Volume = volume * SettingsStorage.Settings.MusicVolume;
             entry.Song.Play();
         }
 

@@ -91,6 +91,18 @@ namespace Core
             graphics.PreferredBackBufferHeight = area.Height;
         }
 
+        /// <summary>
+        /// Sizes the back buffer and switches full screen on or off at once. The layout keeps its
+        /// size: ScaleMatrix fits it to the new back buffer, so no screen needs laying out again.
+        /// </summary>
+        public void SetResolution(Point resolution, bool fullScreen)
+        {
+            graphics.PreferredBackBufferWidth = resolution.X;
+            graphics.PreferredBackBufferHeight = resolution.Y;
+            graphics.IsFullScreen = fullScreen;
+            graphics.ApplyChanges();
+        }
+
         protected override void LoadContent()
         {
             SpriteBatch = new SpriteBatch(GraphicsDevice);

@@ -72,7 +72,7 @@ namespace Core
 
         public static void Play(SoundEffect sound)
         {
-            sound.Play();
+            sound.Play(ClampVolume(1f), 0f, 0f);
         }
 
         public static void Play(SoundEffect sound, float volume, float pitch, float pan)
@@ -168,9 +168,13 @@ namespace Core
             return ClampVolume(volume) * fade;
         }
 
+        /// <summary>
+        /// Every volume played passes through here, so the player's effects volume from the
+        /// settings scales each sound.
+        /// </summary>
         private static float ClampVolume(float volume)
         {
-            return MathHelper.Clamp(volume, 0f, 1f);
+            return MathHelper.Clamp(volume, 0f, 1f) * SettingsStorage.Settings.SfxVolume;
         }
 
         // MonoGame throws for pitch or pan outside -1..1, and callers add random variations.
