@@ -55,6 +55,12 @@ namespace Steamworks
     /// </summary>
     internal static class CallbackDispatcher
     {
+        /// <summary>
+        /// Guards the registry, the queue and SteamUserStats' boards: screens loaded on a worker
+        /// thread make calls while the game thread runs RunCallbacks, and Steam takes calls from
+        /// any thread.
+        /// </summary>
+        internal static readonly object Sync = new object();
         private static readonly List<object> s_Callbacks = new List<object>();
         private static readonly Dictionary<ulong, object> s_CallResults = new Dictionary<ulong, object>();
         private static readonly List<Action> s_Pending = new List<Action>();
@@ -62,12 +68,18 @@ namespace Steamworks
 
         internal static void Register<T>(Callback<T> callback) where T : struct
         {
-            s_Callbacks.Add(callback);
+            lock (Sync)
+            {
+                s_Callbacks.Add(callback);
+            }
         }
 
         internal static void Register<T>(CallResult<T> callResult, SteamAPICall_t hAPICall) where T : struct
         {
-            s_CallResults[hAPICall.m_SteamAPICall] = callResult;
+            lock (Sync)
+            {
+                s_CallResults[hAPICall.m_SteamAPICall] = callResult;
+            }
         }
 
         /// <summary>
@@ -75,34 +87,53 @@ namespace Steamworks
         /// </summary>
         internal static void Post<T>(T param) where T : struct
         {
-            s_Pending.Add(() =>
+            lock (Sync)
             {
-                // A copy, so a handler that registers another does not break the loop.
-                foreach (object callback in s_Callbacks.ToArray())
+                s_Pending.Add(() =>
                 {
-                    (callback as Callback<T>)?.Dispatch(param);
-                }
-            });
+                    // A copy, so a handler that registers another does not break the loop.
+                    object[] callbacks;
+                    lock (Sync)
+                    {
+                        callbacks = s_Callbacks.ToArray();
+                    }
+                    foreach (object callback in callbacks)
+                    {
+                        (callback as Callback<T>)?.Dispatch(param);
+                    }
+                });
+            }
         }
 
         /// <summary>
         /// Queues the answer to a new asynchronous call and returns its handle. The game registers
-        /// its CallResult after the call returns, so the handler is looked up at delivery; an
-        /// answer nobody registered for is dropped, as Steam drops it. afterDelivery runs once the
-        /// answer is out.
+        /// its CallResult after the call returns, maybe on a worker thread while the game thread
+        /// runs the callbacks, so an answer whose handler is not registered yet waits for a later
+        /// RunCallbacks. afterDelivery runs once the answer is out.
         /// </summary>
         internal static SteamAPICall_t PostResult<T>(T param, Action afterDelivery = null) where T : struct
         {
-            SteamAPICall_t hAPICall = new SteamAPICall_t(++s_LastCall);
-            s_Pending.Add(() =>
+            lock (Sync)
             {
-                if (s_CallResults.Remove(hAPICall.m_SteamAPICall, out object callResult))
+                SteamAPICall_t hAPICall = new SteamAPICall_t(++s_LastCall);
+                Action deliver = null;
+                deliver = () =>
                 {
+                    object callResult;
+                    lock (Sync)
+                    {
+                        if (!s_CallResults.Remove(hAPICall.m_SteamAPICall, out callResult))
+                        {
+                            s_Pending.Add(deliver);
+                            return;
+                        }
+                    }
                     (callResult as CallResult<T>)?.Dispatch(param, false);
-                }
-                afterDelivery?.Invoke();
-            });
-            return hAPICall;
+                    afterDelivery?.Invoke();
+                };
+                s_Pending.Add(deliver);
+                return hAPICall;
+            }
         }
 
         /// <summary>
@@ -112,8 +143,12 @@ namespace Steamworks
         /// </summary>
         internal static void Run()
         {
-            Action[] due = s_Pending.ToArray();
-            s_Pending.Clear();
+            Action[] due;
+            lock (Sync)
+            {
+                due = s_Pending.ToArray();
+                s_Pending.Clear();
+            }
             foreach (Action deliver in due)
             {
                 deliver();
@@ -122,9 +157,12 @@ namespace Steamworks
 
         internal static void Clear()
         {
-            s_Callbacks.Clear();
-            s_CallResults.Clear();
-            s_Pending.Clear();
+            lock (Sync)
+            {
+                s_Callbacks.Clear();
+                s_CallResults.Clear();
+                s_Pending.Clear();
+            }
         }
     }
 }

@@ -13,10 +13,14 @@ namespace Steamworks
         internal static bool Initialised;
 
         /// <summary>
-        /// Always succeeds: there is no client to reach.
+        /// Always succeeds: there is no client to reach. Each start is a run of its own, as for a
+        /// user new to the game: it drops what an earlier game in the same process left behind,
+        /// handlers included, and starts with no stats, achievements or leaderboard entries.
         /// </summary>
         public static bool Init()
         {
+            CallbackDispatcher.Clear();
+            SteamUserStats.Clear();
             Initialised = true;
             return true;
         }
@@ -31,7 +35,7 @@ namespace Steamworks
 
         /// <summary>
         /// Drops every registered handler and undelivered answer. Stats, achievements and
-        /// leaderboards stay for the rest of the run.
+        /// leaderboards stay until the next Init.
         /// </summary>
         public static void Shutdown()
         {

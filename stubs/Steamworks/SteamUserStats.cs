@@ -41,6 +41,21 @@ namespace Steamworks
         private static readonly Dictionary<ulong, LeaderboardEntry_t[]> s_Downloads = new Dictionary<ulong, LeaderboardEntry_t[]>();
         private static ulong s_LastDownload;
 
+        /// <summary>
+        /// Empties the store for a new run.
+        /// </summary>
+        internal static void Clear()
+        {
+            lock (CallbackDispatcher.Sync)
+            {
+                s_Stats.Clear();
+                s_Unlocked.Clear();
+                s_UnstoredUnlocks.Clear();
+                s_Leaderboards.Clear();
+                s_Downloads.Clear();
+            }
+        }
+
         private static ulong GameID
         {
             get { return (ulong)new CGameID(SteamUtils.GetAppID()); }
@@ -124,23 +139,29 @@ namespace Steamworks
         /// </summary>
         public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
         {
-            int index = s_Leaderboards.FindIndex(board => board.Name == pchLeaderboardName);
-            if (index < 0)
+            lock (CallbackDispatcher.Sync)
             {
-                s_Leaderboards.Add(new Leaderboard(pchLeaderboardName));
-                index = s_Leaderboards.Count - 1;
+                int index = s_Leaderboards.FindIndex(board => board.Name == pchLeaderboardName);
+                if (index < 0)
+                {
+                    s_Leaderboards.Add(new Leaderboard(pchLeaderboardName));
+                    index = s_Leaderboards.Count - 1;
+                }
+                return CallbackDispatcher.PostResult(new LeaderboardFindResult_t
+                {
+                    m_hSteamLeaderboard = new SteamLeaderboard_t((ulong)index + 1),
+                    m_bLeaderboardFound = 1,
+                });
             }
-            return CallbackDispatcher.PostResult(new LeaderboardFindResult_t
-            {
-                m_hSteamLeaderboard = new SteamLeaderboard_t((ulong)index + 1),
-                m_bLeaderboardFound = 1,
-            });
         }
 
         public static int GetLeaderboardEntryCount(SteamLeaderboard_t hSteamLeaderboard)
         {
-            Leaderboard board = Find(hSteamLeaderboard);
-            return board == null ? 0 : board.Entries.Count;
+            lock (CallbackDispatcher.Sync)
+            {
+                Leaderboard board = Find(hSteamLeaderboard);
+                return board == null ? 0 : board.Entries.Count;
+            }
         }
 
         /// <summary>
@@ -153,39 +174,48 @@ namespace Steamworks
         /// </summary>
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
-            Leaderboard board = Find(hSteamLeaderboard);
-            List<LeaderboardEntry_t> rows = board == null ? new List<LeaderboardEntry_t>() : board.Entries;
-            int user = IndexOfLocalUser(rows);
-            int first;
-            int count;
-            switch (eLeaderboardDataRequest)
+            lock (CallbackDispatcher.Sync)
             {
-                case ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal:
-                    first = Math.Max(nRangeStart, 1) - 1;
-                    count = nRangeEnd - first;
-                    break;
-                case ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser:
-                    count = user < 0 ? 0 : nRangeEnd - nRangeStart + 1;
-                    first = Math.Max(Math.Min(user + nRangeStart, rows.Count - count), 0);
-                    break;
-                default:
-                    first = Math.Max(user, 0);
-                    count = user < 0 ? 0 : 1;
-                    break;
+                Leaderboard board = Find(hSteamLeaderboard);
+                List<LeaderboardEntry_t> rows = board == null ? new List<LeaderboardEntry_t>() : board.Entries;
+                int user = IndexOfLocalUser(rows);
+                int first;
+                int count;
+                switch (eLeaderboardDataRequest)
+                {
+                    case ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal:
+                        first = Math.Max(nRangeStart, 1) - 1;
+                        count = nRangeEnd - first;
+                        break;
+                    case ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser:
+                        count = user < 0 ? 0 : nRangeEnd - nRangeStart + 1;
+                        first = Math.Max(Math.Min(user + nRangeStart, rows.Count - count), 0);
+                        break;
+                    default:
+                        first = Math.Max(user, 0);
+                        count = user < 0 ? 0 : 1;
+                        break;
+                }
+                LeaderboardEntry_t[] entries = new LeaderboardEntry_t[Math.Max(Math.Min(count, rows.Count - first), 0)];
+                for (int i = 0; i < entries.Length; i++)
+                {
+                    entries[i] = rows[first + i];
+                    entries[i].m_nGlobalRank = first + i + 1;
+                }
+                ulong handle = ++s_LastDownload;
+                s_Downloads[handle] = entries;
+                return CallbackDispatcher.PostResult(new LeaderboardScoresDownloaded_t
+                {
+                    m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t(handle),
+                    m_cEntryCount = entries.Length,
+                }, () =>
+                {
+                    lock (CallbackDispatcher.Sync)
+                    {
+                        s_Downloads.Remove(handle);
+                    }
+                });
             }
-            LeaderboardEntry_t[] entries = new LeaderboardEntry_t[Math.Max(Math.Min(count, rows.Count - first), 0)];
-            for (int i = 0; i < entries.Length; i++)
-            {
-                entries[i] = rows[first + i];
-                entries[i].m_nGlobalRank = first + i + 1;
-            }
-            ulong handle = ++s_LastDownload;
-            s_Downloads[handle] = entries;
-            return CallbackDispatcher.PostResult(new LeaderboardScoresDownloaded_t
-            {
-                m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t(handle),
-                m_cEntryCount = entries.Length,
-            }, () => s_Downloads.Remove(handle));
         }
 
         /// <summary>
@@ -193,14 +223,17 @@ namespace Steamworks
         /// </summary>
         public static bool GetDownloadedLeaderboardEntry(SteamLeaderboardEntries_t hSteamLeaderboardEntries, int index, out LeaderboardEntry_t pLeaderboardEntry, out int pDetails, int cDetailsMax)
         {
-            pDetails = 0;
-            if (!s_Downloads.TryGetValue(hSteamLeaderboardEntries.m_SteamLeaderboardEntries, out LeaderboardEntry_t[] entries) || index < 0 || index >= entries.Length)
+            lock (CallbackDispatcher.Sync)
             {
-                pLeaderboardEntry = default(LeaderboardEntry_t);
-                return false;
+                pDetails = 0;
+                if (!s_Downloads.TryGetValue(hSteamLeaderboardEntries.m_SteamLeaderboardEntries, out LeaderboardEntry_t[] entries) || index < 0 || index >= entries.Length)
+                {
+                    pLeaderboardEntry = default(LeaderboardEntry_t);
+                    return false;
+                }
+                pLeaderboardEntry = entries[index];
+                return true;
             }
-            pLeaderboardEntry = entries[index];
-            return true;
         }
 
         /// <summary>
@@ -209,28 +242,31 @@ namespace Steamworks
         /// </summary>
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
-            Leaderboard board = Find(hSteamLeaderboard);
-            if (board != null)
+            lock (CallbackDispatcher.Sync)
             {
-                int user = IndexOfLocalUser(board.Entries);
-                bool keep = user >= 0
-                    && eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest
-                    && board.Entries[user].m_nScore >= nScore;
-                if (!keep)
+                Leaderboard board = Find(hSteamLeaderboard);
+                if (board != null)
                 {
-                    if (user >= 0)
+                    int user = IndexOfLocalUser(board.Entries);
+                    bool keep = user >= 0
+                        && eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest
+                        && board.Entries[user].m_nScore >= nScore;
+                    if (!keep)
                     {
-                        board.Entries.RemoveAt(user);
+                        if (user >= 0)
+                        {
+                            board.Entries.RemoveAt(user);
+                        }
+                        int place = board.Entries.FindIndex(entry => entry.m_nScore < nScore);
+                        board.Entries.Insert(place < 0 ? board.Entries.Count : place, new LeaderboardEntry_t
+                        {
+                            m_steamIDUser = SteamUser.LocalUser,
+                            m_nScore = nScore,
+                        });
                     }
-                    int place = board.Entries.FindIndex(entry => entry.m_nScore < nScore);
-                    board.Entries.Insert(place < 0 ? board.Entries.Count : place, new LeaderboardEntry_t
-                    {
-                        m_steamIDUser = SteamUser.LocalUser,
-                        m_nScore = nScore,
-                    });
                 }
+                return CallbackDispatcher.PostResult(new LeaderboardScoreUploaded_t { m_bSuccess = (byte)(board == null ? 0 : 1) });
             }
-            return CallbackDispatcher.PostResult(new LeaderboardScoreUploaded_t { m_bSuccess = (byte)(board == null ? 0 : 1) });
         }
 
         private static Leaderboard Find(SteamLeaderboard_t hSteamLeaderboard)
