@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Core;
@@ -134,6 +135,20 @@ sealed class StatisticsScreen : XNScreen {
 		_exit = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387836551) : StringResolver.ResolveString(-387836568), new Vector2(safeArea.Right - 250, safeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
 
 		base.Initialise();
+	}
+
+	/// <summary>
+	/// Makes the four sprites Draw uses. Initialise has run by now, so they are placed by the texts:
+	/// the token icon left of the token count with the map under it, and the info mark left of
+	/// the reset prompt. Draw moves _line itself.
+	/// </summary>
+	public override void LoadContent() {
+		ContentManager content = ScreenManager.Game.Content;
+		_tokens = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Tokens"), new Vector2(_tokenText.Position.X - 30, _tokenText.BoundingRectangle.Y + _tokenText.BoundingRectangle.Height / 2));
+		_map = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Map"), new Vector2(ScreenManager.SafeArea.Right - 150, _tokenText.BoundingRectangle.Bottom + 50));
+		_line = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Line"));
+		_info = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Info"), new Vector2(_continue.Position.X - 25, _continue.BoundingRectangle.Y + _continue.BoundingRectangle.Height / 2));
+		base.LoadContent();
 	}
 
 	public override void HandleInput() {
