@@ -17,48 +17,15 @@ using Xunit;
 public class StatsAndLeaderboardTests
 {
     /// <summary>
-    /// Finished games stay referenced: collected, their finalizers tear down SDL and GL objects
-    /// under the running game.
-    /// </summary>
-    private static readonly List<GameHarness> Games = new List<GameHarness>();
-
-    /// <summary>
     /// A started game whose stats have come from the stand-in; rank is put there first, and seen
     /// in the game once the stats have arrived.
     /// </summary>
     private static GameHarness Start(int rank = 1)
     {
         GameHarness game = new GameHarness();
-        Games.Add(game);
         SteamUserStats.SetStat(PlayerStat.STAT_RANK.ToString(), rank);
         Assert.True(game.RunUntil(() => game.Screens.Length >= 2 && SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) == rank, 300));
         return game;
-    }
-
-    /// <summary>
-    /// Steps frames as the platform's loop does, which also runs the work that threads loading
-    /// screens (TypedTextLoadingScreen) hand to the game thread; RunOneFrame alone does not.
-    /// </summary>
-    private static bool Step(GameHarness game, Func<bool> condition, int maxFrames)
-    {
-        MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-        return game.RunUntil(() =>
-        {
-            runQueued.Invoke(null, null);
-            return condition();
-        }, maxFrames);
-    }
-
-    /// <summary>
-    /// Holds the key down for one frame through MonoGame's own key list, then lets it go.
-    /// </summary>
-    private static void Press(GameHarness game, Keys key)
-    {
-        List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        keys.Add(key);
-        Step(game, () => true, 1);
-        keys.Remove(key);
-        Step(game, () => false, 2);
     }
 
     private static string[] Texts(StatisticsScreen screen)
@@ -77,7 +44,7 @@ public class StatsAndLeaderboardTests
     {
         GameHarness game = Start(4);
         game.ScreenManager.AddScreen(new StatisticsScreen(), null);
-        Step(game, () => false, 3);
+        game.RunUntil(() => false, 3);
 
         string[] texts = Texts(game.Screens.OfType<StatisticsScreen>().Single());
         Assert.Equal("1st Sergeant", texts[2]);
@@ -89,14 +56,14 @@ public class StatsAndLeaderboardTests
     {
         GameHarness game = Start(4);
         game.ScreenManager.AddScreen(new StatisticsScreen(), null);
-        Step(game, () => false, 3);
+        game.RunUntil(() => false, 3);
 
-        Press(game, Keys.F1);
+        game.Press(Keys.F1);
         Assert.IsType<ConfirmExitScreen>(game.Screens.Last());
-        Press(game, Keys.Enter);
+        game.Press(Keys.Enter);
 
         Assert.Equal("Sergeant", Texts(game.Screens.OfType<StatisticsScreen>().Single())[2]);
-        Assert.True(Step(game, () => SteamUserStats.GetStat(PlayerStat.STAT_RANK.ToString(), out int rank) && rank == 3, 10));
+        Assert.True(game.RunUntil(() => SteamUserStats.GetStat(PlayerStat.STAT_RANK.ToString(), out int rank) && rank == 3, 10));
     }
 
     [Fact]
@@ -109,7 +76,7 @@ public class StatsAndLeaderboardTests
         try
         {
             game.ScreenManager.AddScreen(new LeaderboardScreen(), null);
-            Step(game, () => false, 5);
+            game.RunUntil(() => false, 5);
         }
         finally
         {
@@ -128,20 +95,20 @@ public class StatsAndLeaderboardTests
         // What ResultPopupScreen does, which also listens for the answer.
         SteamManager.Manager.Subscribe(() => { });
         SteamManager.Manager.SubmitScore(500);
-        Step(game, () => false, 5);
+        game.RunUntil(() => false, 5);
         game.ScreenManager.AddScreen(new LeaderboardScreen(), null);
-        Assert.True(Step(game, () => Rows().Length == 1, 10));
+        Assert.True(game.RunUntil(() => Rows().Length == 1, 10));
         Assert.Equal(1, Rows()[0].m_nGlobalRank);
 
         // The next page starts ten ranks on, past the only entry; the page above is the top again.
-        Press(game, Keys.Down);
+        game.Press(Keys.Down);
         Assert.Empty(Rows());
-        Press(game, Keys.Up);
+        game.Press(Keys.Up);
         Assert.Equal(500, Rows().Single().m_nScore);
 
         // The other board, the user's friends (only the user here), opens at its top.
-        Press(game, Keys.Down);
-        Press(game, Keys.S);
+        game.Press(Keys.Down);
+        game.Press(Keys.S);
         Assert.Equal(500, Rows().Single().m_nScore);
     }
 
@@ -154,12 +121,12 @@ public class StatsAndLeaderboardTests
         result.SetScore(42, new Texture2D(game.Game.GraphicsDevice, 1280, 720));
 
         // Select is taken once the prompt shows, two seconds in; the loading screen then leads on.
-        Assert.True(Step(game, () =>
+        Assert.True(game.RunUntil(() =>
         {
-            Press(game, Keys.Enter);
+            game.Press(Keys.Enter);
             return !game.Screens.Contains(result);
         }, 100));
-        Assert.True(Step(game, () => game.Screens.Length == 1 && game.Screens[0] is LeaderboardScreen && Rows().Length == 1, 30));
+        Assert.True(game.RunUntil(() => game.Screens.Length == 1 && game.Screens[0] is LeaderboardScreen && Rows().Length == 1, 30));
         Assert.Equal(42, Rows()[0].m_nScore);
         Assert.Equal(SteamFriends.GetPersonaName(), SteamFriends.GetFriendPersonaName(Rows()[0].m_steamIDUser));
     }
@@ -173,7 +140,7 @@ public class StatsAndLeaderboardTests
             // What Chest does for each chest destroyed.
             SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSDESTROYED, 1);
         }
-        Assert.True(Step(game, () => SteamUserStats.GetStat(PlayerStat.STAT_CHESTSDESTROYED.ToString(), out int stored) && stored == 20, 10));
+        Assert.True(game.RunUntil(() => SteamUserStats.GetStat(PlayerStat.STAT_CHESTSDESTROYED.ToString(), out int stored) && stored == 20, 10));
         Assert.True(SteamUserStats.GetAchievement(Achievement.ACH_DESTROY_CHESTS20.ToString(), out bool unlocked) && unlocked);
     }
 }
