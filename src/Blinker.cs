@@ -70,13 +70,13 @@ public sealed class Blinker : XNAnimatedSprite
                 isLit = false;
                 // Both switches play the same sound. Only the third argument differs: -1 here and
                 // 0 when lighting.
-                XNSound.Play(blinkSound, 1f, -1f, this.Position, screen.GetListener().Position);
+                XNSound.Play(blinkSound, 1f, -1f, this.Position, screen.GetPlayer().Position);
             }
             else
             {
                 this.SetAnimation(0);
                 isLit = true;
-                XNSound.Play(blinkSound, 1f, 0f, this.Position, screen.GetListener().Position);
+                XNSound.Play(blinkSound, 1f, 0f, this.Position, screen.GetPlayer().Position);
             }
         }
         // && binds tighter than ||. SortLevel is 7 when unlit on its first frame or lit and

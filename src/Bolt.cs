@@ -94,7 +94,7 @@ public sealed class Bolt
 
             if (ball.Phase != Projectile.BallPhase.Hit)
             {
-                foreach (XNPool<ExplosiveContainer>.Node containerNode in map.Containers.ActiveNodes)
+                foreach (XNPool<ExplosiveContainer>.Node containerNode in map.explosiveContainers.ActiveNodes)
                 {
                     ExplosiveContainer container = containerNode.Item;
                     if (container.State == 0 && XNMath.CirclesIntersect(container.BoundingCircle(), ball.BoundingCircle()))
@@ -107,11 +107,11 @@ public sealed class Bolt
             }
 
             if (ball.Phase != Projectile.BallPhase.Hit &&
-                map.HasBoss &&
-                map.Boss.State == 0 &&
-                XNMath.CirclesIntersect(map.Boss.BoundingCircle(), ball.BoundingCircle()))
+                map.hasChest &&
+                map.chest.State == 0 &&
+                XNMath.CirclesIntersect(map.chest.BoundingCircle(), ball.BoundingCircle()))
             {
-                map.Boss.TakeHit(1, ball.Velocity);
+                map.chest.Hit(1, ball.Velocity);
                 ball.Phase = Projectile.BallPhase.Hit;
                 hitSomething = true;
             }

@@ -97,7 +97,7 @@ public sealed class Boss5Enemy : EffectSprite
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {
         base.Activate(Level, Target);
-        if (Level.Difficulty == DifficultyMode.Easy)
+        if (Level.damageType == DifficultyMode.Easy)
         {
             Variant = 100;
             _speed = 0.06f;
@@ -290,7 +290,7 @@ public sealed class Boss5Enemy : EffectSprite
                 // timer is kept, so a spawn happens as soon as one frees.
                 if (_spawnTimer.TotalSeconds > _spawnInterval)
                 {
-                    spawner = Owner.FindFreeSpawner();
+                    spawner = Owner.GetRandomTile();
                     if (spawner != null)
                     {
                         Owner.SpawnFromSpawner(spawner, 1);
@@ -304,7 +304,7 @@ public sealed class Boss5Enemy : EffectSprite
             _delayTimer += GameTime;
             if (_delayTimer.TotalSeconds >= 1)
             {
-                Owner.ChangeLevel(false);
+                Owner.SetBossMode(false);
                 _levelEndPending = false;
             }
         }
@@ -335,7 +335,7 @@ public sealed class Boss5Enemy : EffectSprite
             }
             if (bullet.Phase != Projectile.BallPhase.Dead)
             {
-                foreach (XNPool<ExplosiveContainer>.Node boxNode in Owner.Containers.ActiveNodes)
+                foreach (XNPool<ExplosiveContainer>.Node boxNode in Owner.explosiveContainers.ActiveNodes)
                 {
                     ExplosiveContainer box = boxNode.Item;
                     if (box.State == BoxState.Closed && XNMath.CirclesIntersect(box.BoundingCircle(), bullet.BoundingCircle()))
@@ -381,7 +381,7 @@ public sealed class Boss5Enemy : EffectSprite
         // Every lit, not-yet-flashed light within 500 units of the boss takes a hit.
         Circle blastArea = new Circle(Position, 500f);
         LightSprite light;
-        foreach (XNPool<LightSprite>.Node node in Owner.Lights.ActiveNodes)
+        foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
         {
             light = node.Item;
             if (light.State != LightState.Off && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), blastArea))

@@ -115,7 +115,7 @@ public sealed class BossEnemy : EffectSprite
 		base.Spawn( screen, tile );
 
 		// dependent on difficulty
-		if ( screen.Difficulty == 0 )
+		if ( screen.damageType == 0 )
 		{
 			// Both difficulties share the same speeds. Only Variant differs, plus m_hardMode,
 			// which picks the achievement in Kill.
@@ -226,7 +226,7 @@ public sealed class BossEnemy : EffectSprite
 					XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position );
 
 					// Every slam adds enemies: 1 on difficulty 0, 3 otherwise.
-					GameWorld.SpawnEnemies( GameWorld.Difficulty == 0 ? 1 : 3 );
+					GameWorld.SpawnFromSpawner( GameWorld.GetRandomTile(), GameWorld.damageType == 0 ? 1 : 3 );
 
 					// reset
 					m_finishSmash			= false;
@@ -325,7 +325,7 @@ public sealed class BossEnemy : EffectSprite
 			if ( m_tick.TotalSeconds >= 1 )
 			{
 				// unlock screen
-				GameWorld.LockMovement( false );
+				GameWorld.SetBossMode( false );
 				m_unlockPending = false;
 			}
 		}
@@ -359,7 +359,7 @@ public sealed class BossEnemy : EffectSprite
 			}
 			else if ( which == CollisionKind.Container )
 			{
-				foreach ( XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes )
+				foreach ( XNPool<ExplosiveContainer>.Node node in GameWorld.explosiveContainers.ActiveNodes )
 				{
 					ExplosiveContainer container = node.Item;
 					if ( container.State == 0 )
@@ -461,7 +461,7 @@ public sealed class BossEnemy : EffectSprite
 		// break all nearby lights
 		Circle blast = new Circle( Position, 500 );
 		// Lights within 500 that are not in state 0 and have not flashed take 1 damage.
-		foreach ( XNPool<LightSprite>.Node node in GameWorld.Lights.ActiveNodes )
+		foreach ( XNPool<LightSprite>.Node node in GameWorld.lights.ActiveNodes )
 		{
 			LightSprite light = node.Item;
 			if ( light.State != 0 

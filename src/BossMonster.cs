@@ -736,19 +736,19 @@ public sealed class BossMonster : EffectSprite
 					// ExitBoss.
 					if (timeStateTime.TotalSeconds >= 5)
 					{
-						GameWorld.ExitBoss(true);
+						GameWorld.SetBossMode(true);
 						timeStateTime = TimeSpan.Zero;
 					}
 				}
 			}
 		}
-		else if (IsReady && !isPassive && !GameWorld.IsTestRoom)
+		else if (IsReady && !isPassive && !GameScreen.Instance.IsTimeAttack)
 		{
 			introTime += gameTime;
 			// Reuses introTime, which OnActivated resets.
 			if (introTime.TotalSeconds >= 1)
 			{
-				GameWorld.EnterBoss(false);
+				GameWorld.SetBossMode(false);
 			}
 		}
 
@@ -923,7 +923,7 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bombs
-		foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.bombs.ActiveNodes)
+		foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.explosiveContainers.ActiveNodes)
 		{
 			ExplosiveContainer bomb = node.Item;
 			if (bomb.State == ExplosiveContainer.BombState.Wait)
@@ -936,11 +936,11 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bomberman
-		if (GameWorld.IsBomberActive && GameWorld.bomber.State == 0)
+		if (GameWorld.hasChest && GameWorld.chest.State == 0)
 		{
-			if (XNMath.CirclesIntersect(GameWorld.bomber.BoundingCircle(), attackZone))
+			if (XNMath.CirclesIntersect(GameWorld.chest.BoundingCircle(), attackZone))
 			{
-				GameWorld.bomber.Bump(1, XNMath.GetDirection(Position, GameWorld.bomber.Position));
+				GameWorld.chest.Hit(1, XNMath.GetDirection(Position, GameWorld.chest.Position));
 			}
 		}
 
@@ -973,7 +973,7 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bombs
-		foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.bombs.ActiveNodes)
+		foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.explosiveContainers.ActiveNodes)
 		{
 			ExplosiveContainer bomb = node.Item;
 			if (bomb.State == ExplosiveContainer.BombState.Wait)
@@ -986,11 +986,11 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bomberman
-		if (GameWorld.IsBomberActive && GameWorld.bomber.State == 0)
+		if (GameWorld.hasChest && GameWorld.chest.State == 0)
 		{
-			if (XNMath.CirclesIntersect(GameWorld.bomber.BoundingCircle(), attackZone))
+			if (XNMath.CirclesIntersect(GameWorld.chest.BoundingCircle(), attackZone))
 			{
-				GameWorld.bomber.Bump(1, XNMath.GetDirection(Position, GameWorld.bomber.Position));
+				GameWorld.chest.Hit(1, XNMath.GetDirection(Position, GameWorld.chest.Position));
 			}
 		}
 
@@ -1011,7 +1011,7 @@ public sealed class BossMonster : EffectSprite
 
 		if (isPassive)
 		{
-			if (GameWorld.map_type == GameplayScreen.DamageType.FinalBossBattle)
+			if (GameWorld.damageType == GameplayScreen.DamageType.FinalBossBattle)
 			{
 				beatBoss++;
 				if (beatBoss == 5)

@@ -54,7 +54,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		base.Spawn(screen, tile);
 		// Difficulty 0 gives Variant 150 and normal mode. Any other value gives 200 and hardMode,
 		// which picks the achievement in Die.
-		if(screen.Difficulty == 0) {
+		if(screen.damageType == 0) {
 			Variant = 150;
 			hardMode = false;
 		} else {
@@ -109,7 +109,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				if(phaseTimer.TotalSeconds >= 5d && !charging) {
 					charging = true;
 					escort.SetAnimation(2);
-					speed = Owner.Difficulty == 0 ? 0.15f : 0.2f;
+					speed = Owner.damageType == 0 ? 0.15f : 0.2f;
 				} else if(phaseTimer.TotalSeconds >= 8d) {
 					escort.Attack();
 					phaseTimer = global::System.TimeSpan.Zero;
@@ -142,7 +142,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				// Volleys come every 2 s on difficulty 0, else every 1 s. They need more than two
 				// free nodes because each takes three. fireTimer keeps growing while the pool is
 				// short, so the volley fires as soon as nodes return.
-				if(fireTimer.TotalSeconds >= (Owner.Difficulty == 0 ? 2 : 1) && bullets.AvailableCount > 2) {
+				if(fireTimer.TotalSeconds >= (Owner.damageType == 0 ? 2 : 1) && bullets.AvailableCount > 2) {
 					float aimAngle = global::Core.XNMath.AngleFromDirection(global::Core.XNMath.GetDirection(Position, global::Hero.Instance.Position));
 					for(int i = 0; i < 3; i++) {
 						// 0.7853982 rad is 45°, so the three shots go at aim −45°, aim and aim
@@ -181,7 +181,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				}
 			}
 			if(bullet.Phase != global::Projectile.BallPhase.Done) {
-				foreach(global::Core.XNPool<global::ExplosiveContainer>.Node containerNode in Owner.Containers.ActiveNodes) {
+				foreach(global::Core.XNPool<global::ExplosiveContainer>.Node containerNode in Owner.explosiveContainers.ActiveNodes) {
 					global::ExplosiveContainer container = containerNode.Item;
 					// Only containers with State 0 are hit. All overlapping ones are damaged in
 					// the same frame.
@@ -225,7 +225,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		// Lights within 500 units that are on and not yet flashed take one hit, pushed away from
 		// the boss.
 		global::Core.Circle blastArea = new global::Core.Circle(Position, 500f);
-		foreach(global::Core.XNPool<global::LightSprite>.Node lightNode in Owner.Lights.ActiveNodes) {
+		foreach(global::Core.XNPool<global::LightSprite>.Node lightNode in Owner.lights.ActiveNodes) {
 			global::LightSprite light = lightNode.Item;
 			if(light.State != 0 && !light.HasFlashed && global::Core.XNMath.CirclesIntersect(light.BoundingCircle(), blastArea)) {
 				light.TakeDamage(1, global::Core.XNMath.GetDirection(Position, light.Position));

@@ -117,7 +117,7 @@ public sealed class BulletTurret : XNSprite
             }
             if (projectile.Phase != Projectile.BallPhase.Dead)
             {
-                foreach (XNPool<ExplosiveContainer>.Node containerNode in screen.Containers.ActiveNodes)
+                foreach (XNPool<ExplosiveContainer>.Node containerNode in screen.explosiveContainers.ActiveNodes)
                 {
                     container = containerNode.Item;
                     if (container.State == 0 && XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
@@ -128,11 +128,11 @@ public sealed class BulletTurret : XNSprite
                 }
             }
             if (projectile.Phase != Projectile.BallPhase.Dead &&
-                screen.HasBoss &&
-                screen.Boss.State == 0 &&
-                XNMath.CirclesIntersect(screen.Boss.BoundingCircle(), projectile.BoundingCircle()))
+                screen.hasChest &&
+                screen.chest.State == 0 &&
+                XNMath.CirclesIntersect(screen.chest.BoundingCircle(), projectile.BoundingCircle()))
             {
-                screen.Boss.TakeHit(1, projectile.Velocity);
+                screen.chest.Hit(1, projectile.Velocity);
                 projectile.Phase = Projectile.BallPhase.Dead;
             }
             if (projectile.Phase == Projectile.BallPhase.Dead)

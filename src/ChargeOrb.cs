@@ -183,7 +183,7 @@ public sealed class ChargeOrb : XNSprite
         this.trailParticles.Clear();
         this.burstParticles.Clear();
 
-        XNSound.Play(this.spawnSound, 1f, 0f, this.Position, screen.GetListener().Position);
+        XNSound.Play(this.spawnSound, 1f, 0f, this.Position, screen.GetPlayer().Position);
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ public sealed class ChargeOrb : XNSprite
                 this.direction = XNMath.DirectionFromAngle(orbit);
 
                 // Move along both X and Y.
-                this.screen.PointTowards(ref this.tile, ref this.Position, ref this.direction, this.speed);
+                this.screen.MoveWithCollision(ref this.tile, ref this.Position, ref this.direction, this.speed);
 
                 // Chance to spawn particles.
                 if (this.Kind == ChargeKind.Directed && XNMath.Random.Next(2) == 1)
@@ -304,7 +304,7 @@ public sealed class ChargeOrb : XNSprite
                 }
 
                 // Affect hostile containers
-                foreach (XNPool<ExplosiveContainer>.Node containerNode in this.screen.Containers.ActiveNodes)
+                foreach (XNPool<ExplosiveContainer>.Node containerNode in this.screen.explosiveContainers.ActiveNodes)
                 {
                     ExplosiveContainer container = containerNode.Item;
 
@@ -314,13 +314,13 @@ public sealed class ChargeOrb : XNSprite
                     container.TakeDamage(10, XNMath.GetDirection(this.Position, container.Position), false);
                 }
 
-                if (this.screen.HasKeeper && this.screen.Keeper.State == Faction.Hostile && XNMath.CirclesIntersect(this.screen.Keeper.BoundingCircle(), circle))
+                if (this.screen.hasChest && this.screen.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(this.screen.chest.BoundingCircle(), circle))
                 {
-                    this.screen.Keeper.TakeDamage(10, XNMath.GetDirection(this.Position, this.screen.Keeper.Position));
+                    this.screen.chest.Hit(10, XNMath.GetDirection(this.Position, this.screen.chest.Position));
                 }
 
                 // Affect lights
-                foreach (XNPool<LightSprite>.Node lightNode in this.screen.Lights.ActiveNodes)
+                foreach (XNPool<LightSprite>.Node lightNode in this.screen.lights.ActiveNodes)
                 {
                     LightSprite light = lightNode.Item;
 
@@ -331,7 +331,7 @@ public sealed class ChargeOrb : XNSprite
                 }
 
                 // Affect spinners
-                foreach (XNPool<SpinnerEnemy>.Node spinnerNode in this.screen.Spinners.ActiveNodes)
+                foreach (XNPool<SpinnerEnemy>.Node spinnerNode in this.screen.spinners.ActiveNodes)
                 {
                     SpinnerEnemy spinner = spinnerNode.Item;
 
@@ -356,19 +356,19 @@ public sealed class ChargeOrb : XNSprite
                 // least one candidate.
                 this.affectedTiles.Add(this.tile);
 
-                if (!this.screen.IsBlocked(point.X - 1, point.Y)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X - 1, point.Y]]);
+                if (!this.screen.IsBlocked(point.X - 1, point.Y)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X - 1, point.Y]]);
 
-                if (!this.screen.IsBlocked(point.X - 1, point.Y - 1)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X - 1, point.Y - 1]]);
+                if (!this.screen.IsBlocked(point.X - 1, point.Y - 1)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X - 1, point.Y - 1]]);
 
-                if (!this.screen.IsBlocked(point.X, point.Y - 1)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X, point.Y - 1]]);
-                if (!this.screen.IsBlocked(point.X + 1, point.Y - 1)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X + 1, point.Y - 1]]);
+                if (!this.screen.IsBlocked(point.X, point.Y - 1)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X, point.Y - 1]]);
+                if (!this.screen.IsBlocked(point.X + 1, point.Y - 1)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X + 1, point.Y - 1]]);
 
-                if (!this.screen.IsBlocked(point.X + 1, point.Y)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X + 1, point.Y]]);
+                if (!this.screen.IsBlocked(point.X + 1, point.Y)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X + 1, point.Y]]);
 
-                if (!this.screen.IsBlocked(point.X + 1, point.Y + 1)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X + 1, point.Y + 1]]);
+                if (!this.screen.IsBlocked(point.X + 1, point.Y + 1)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X + 1, point.Y + 1]]);
 
-                if (!this.screen.IsBlocked(point.X, point.Y + 1)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X, point.Y + 1]]);
-                if (!this.screen.IsBlocked(point.X - 1, point.Y + 1)) this.affectedTiles.Add(this.screen.Tiles[this.screen.TileIndices[point.X - 1, point.Y + 1]]);
+                if (!this.screen.IsBlocked(point.X, point.Y + 1)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X, point.Y + 1]]);
+                if (!this.screen.IsBlocked(point.X - 1, point.Y + 1)) this.affectedTiles.Add(this.screen.tiles[this.screen.map[point.X - 1, point.Y + 1]]);
 
                 // Nine hits drawn with replacement, so a tile can be hit more than once or not at
                 // all. If only the orb's own tile is open, it takes all nine.
@@ -381,7 +381,7 @@ public sealed class ChargeOrb : XNSprite
                     // A null entry is skipped without a redraw, so it lowers the hit total.
                     if (tile == null) continue;
 
-                    this.screen.DamageTile(tile, 1);
+                    this.screen.StrikeTile(tile, 1);
                 }
 
                 GameScreen.Instance.StartFlash(Color.White);
@@ -430,7 +430,7 @@ public sealed class ChargeOrb : XNSprite
                 break;
         }
 
-        XNSound.Play(this.fireSound, 1f, 0f, this.Position, this.screen.GetListener().Position);
+        XNSound.Play(this.fireSound, 1f, 0f, this.Position, this.screen.GetPlayer().Position);
 
         // Release fires without calling Explode, so it never applies the blast effects.
         this.hasFired = true;

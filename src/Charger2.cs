@@ -170,11 +170,11 @@ public sealed class Charger2 : EffectSprite
                         rangeAfter = TimeSpan.Zero;
                         if (isRange)
                         {
-                            XNSound.Play(swordSound2, 1, -0.2f, Position, GameWorld.GetListener().Position);
+                            XNSound.Play(swordSound2, 1, -0.2f, Position, GameWorld.GetPlayer().Position);
                         }
                         else
                         {
-                            XNSound.Play(swordSound, 1, -1f, Position, GameWorld.GetListener().Position);
+                            XNSound.Play(swordSound, 1, -1f, Position, GameWorld.GetPlayer().Position);
                         }
 
                     }
@@ -260,7 +260,7 @@ public sealed class Charger2 : EffectSprite
         {
             // ReflectLaser takes the rune's grid, position and direction by ref, and the rune is
             // drawn at whatever launchLastPos ends up as.
-            GameWorld.ReflectLaser(ref launchLastGrid, ref launchLastPos, ref circlePos, launchAngle);
+            GameWorld.MoveWithCollision(ref launchLastGrid, ref launchLastPos, ref circlePos, launchAngle);
             Rune.Rotation += launchAngle * 0.1f;
             Rune.Position = launchLastPos;
             // The spin decays by 0.1 per millisecond. Launch seeds launchAngle with the hit force,
@@ -373,7 +373,7 @@ public sealed class Charger2 : EffectSprite
                 if (isRecoiling)
                 {
                     base.ResolveHit(0, direction, force * 0.5f);
-                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, GameWorld.GetListener().Position);
+                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, GameWorld.GetPlayer().Position);
                 }
                 else
                 {
@@ -386,7 +386,7 @@ public sealed class Charger2 : EffectSprite
                     isRecoiling = true;
                     afterHit = TimeSpan.Zero;
                     base.ResolveHit(0, direction, force * 0.5f);
-                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, GameWorld.GetListener().Position);
+                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, GameWorld.GetPlayer().Position);
                     }
                     else
                     {
@@ -431,7 +431,7 @@ public sealed class Charger2 : EffectSprite
                         }
                     }
                 }
-                xilip = XNSound.PlayIfFinished(xilip, "Sound/XilipLaser", 1f, -1, Position, GameWorld.GetListener().Position);
+                xilip = XNSound.PlayIfFinished(xilip, "Sound/XilipLaser", 1f, -1, Position, GameWorld.GetPlayer().Position);
                 launchAttack = DamageResult.Deflected;
             }
         }
@@ -466,7 +466,7 @@ public sealed class Charger2 : EffectSprite
 
         if (launchAttack == DamageResult.Hit && damage>0)
         {
-            runeInst = XNSound.PlayIfFinished(runeInst, "Sound/RuneHit", 1f, XNMath.RandomBetween(-0.1f,-0.2f), Position, GameWorld.GetListener().Position);
+            runeInst = XNSound.PlayIfFinished(runeInst, "Sound/RuneHit", 1f, XNMath.RandomBetween(-0.1f,-0.2f), Position, GameWorld.GetPlayer().Position);
         }
 
         farTime = TimeSpan.Zero;
@@ -529,7 +529,7 @@ public sealed class Charger2 : EffectSprite
                 Hero.Instance.TakeHit(2,XNMath.GetDirection(Position, Hero.Instance.Position),true);
             }
         }
-        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.explosiveContainers.ActiveNodes)
         {
             ExplosiveContainer container = node.Item;
             if (container.State == ExplosiveContainer.ContainerState.Intact && XNMath.CirclesIntersect(container.BoundingCircle(), c))
@@ -537,9 +537,9 @@ public sealed class Charger2 : EffectSprite
                 container.Hit(3, XNMath.GetDirection(Position, container.Position), false);
             }
         }
-        if (GameWorld.HasBoss && GameWorld.Boss.State == BossState.Idle && XNMath.CirclesIntersect(GameWorld.Boss.BoundingCircle(), c))
+        if (GameWorld.hasChest && GameWorld.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(GameWorld.chest.BoundingCircle(), c))
         {
-            GameWorld.Boss.Hit(3, XNMath.GetDirection(Position, GameWorld.Boss.Position));
+            GameWorld.chest.Hit(3, XNMath.GetDirection(Position, GameWorld.chest.Position));
         }
         for (int i = 0; i < ActiveEffects.Count; i++)
         {

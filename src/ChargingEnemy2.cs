@@ -94,7 +94,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                 {
                     if (!spinSoundPlayed)
                     {
-                        XNSound.Play(shootSound, 1f, 0, Position, GameWorld.GetListener().Position);
+                        XNSound.Play(shootSound, 1f, 0, Position, GameWorld.GetPlayer().Position);
                         spinSoundPlayed = true;
                     }
 
@@ -217,7 +217,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                 SparkEffects.EmitSpark(new Vector2(Position.X, Position.Y + (Height / 3f)), 2f);
             }
 
-            spinInstance = XNSound.PlayIfFinished(spinInstance, "Sounds/enemySpinning", 1f, 0, Position, GameWorld.GetListener().Position);
+            spinInstance = XNSound.PlayIfFinished(spinInstance, "Sounds/enemySpinning", 1f, 0, Position, GameWorld.GetPlayer().Position);
 
             return base.TakeHit(type, direction, newSpeed * 0.5f);
         }

@@ -155,11 +155,11 @@ public sealed class ChaseEnemy : EffectSprite
 
                         if (lungingBack)
                         {
-                            XNSound.Play(lungeSound, 1, 0, Position, GameWorld.GetActivePlayer().Position);
+                            XNSound.Play(lungeSound, 1, 0, Position, GameWorld.GetPlayer().Position);
                         }
                         else
                         {
-                            XNSound.Play(lungeHitSound, 1, -1, Position, GameWorld.GetActivePlayer().Position);
+                            XNSound.Play(lungeHitSound, 1, -1, Position, GameWorld.GetPlayer().Position);
                         }
                     }
                 }
@@ -373,7 +373,7 @@ public sealed class ChaseEnemy : EffectSprite
                     base.ChooseAction(0, direction, knockbackDistance * 0.5f);
 
                     // Play growling sound
-                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, GameWorld.GetActivePlayer().Position);
+                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, GameWorld.GetPlayer().Position);
                 }
                 else if (XNMath.Random.Next(3) == 0 || startLungeTime.TotalSeconds < 0.5)
                 {
@@ -385,7 +385,7 @@ public sealed class ChaseEnemy : EffectSprite
                     base.ChooseAction(0, direction, knockbackDistance * 0.5f);
 
                     // Play growling sound
-                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, GameWorld.GetActivePlayer().Position);
+                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, GameWorld.GetPlayer().Position);
                 }
                 else
                 {
@@ -433,7 +433,7 @@ public sealed class ChaseEnemy : EffectSprite
             retreatingTime = TimeSpan.Zero;
 
             direction = Hero.DirectionToPlayer(Position);
-            XNSound.Play(lungeSound, 1, 0, Position, GameWorld.GetActivePlayer().Position);
+            XNSound.Play(lungeSound, 1, 0, Position, GameWorld.GetPlayer().Position);
         }
 
         // Breathing plays only for a Damaged result with real damage; the returned instance is
@@ -441,7 +441,7 @@ public sealed class ChaseEnemy : EffectSprite
         if (ds == DamageResult.Damaged && damage > 0)
         {
             // Play breathing sound
-            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, GameWorld.GetActivePlayer().Position);
+            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, GameWorld.GetPlayer().Position);
         }
 
         // Every call, blocked or not, restarts the 0.5 s wait that OnStimulus needs before a
@@ -504,7 +504,7 @@ public sealed class ChaseEnemy : EffectSprite
         }
 
         // Hit containers
-        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.explosiveContainers.ActiveNodes)
         {
             ExplosiveContainer container = node.Item;
             if (container.State == RockCS.Alive && XNMath.CirclesIntersect(container.BoundingCircle(), area))
@@ -514,9 +514,9 @@ public sealed class ChaseEnemy : EffectSprite
         }
 
         // Hit the boulder
-        if (GameWorld.HasBoulder && GameWorld.Boulder.CollisionState == RockCS.Alive && XNMath.CirclesIntersect(GameWorld.Boulder.BoundingCircle(), area))
+        if (GameWorld.hasChest && GameWorld.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(GameWorld.chest.BoundingCircle(), area))
         {
-            GameWorld.Boulder.OnCollide(1, XNMath.GetDirection(Position, GameWorld.Boulder.Position));
+            GameWorld.chest.Hit(1, XNMath.GetDirection(Position, GameWorld.chest.Position));
         }
 
         // Hit enemies

@@ -73,30 +73,30 @@ public sealed class Chaser : EffectSprite
         {
             // Heads for the item of ActiveNodes[0] with up to 0.5 radians of jitter. ActiveNodes
             // must hold at least one entry.
-            this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, ((XNSpriteBase)this.Owner.ls.ActiveNodes[0].Item).Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
+            this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, ((XNSpriteBase)this.Owner.crawlers.ActiveNodes[0].Item).Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
             this.sm(this.direction * this.speed * (float)elapsed.Milliseconds);
         }
         // The timer counts down in every state, including while fleeing.
         this.teleportTimer -= elapsed;
         // No teleport while Options already matches the target's. The timer then stays at or below
         // zero, so the teleport fires on the first frame they differ.
-        if (this.teleportTimer.TotalSeconds > 0.0 || (object)this.Options == (object)this.Owner.ls.ActiveNodes[0].Item.Options)
+        if (this.teleportTimer.TotalSeconds > 0.0 || (object)this.Options == (object)this.Owner.crawlers.ActiveNodes[0].Item.Options)
         {
             return;
         }
         // This effect call runs before Position changes, so the two calls mark the old spot and
         // then the new one.
-        this.Owner.nq(base.Position, new Vector2(0.5f), Color.White);
-        this.Options = this.Owner.ls.ActiveNodes[0].Item.Options;
+        this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
+        this.Options = this.Owner.crawlers.ActiveNodes[0].Item.Options;
         base.Position = ((XNSpriteBase)this.Options).Position;
-        this.Owner.nq(base.Position, new Vector2(0.5f), Color.White);
+        this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
         this.teleportTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(3f, 6f));
     }
 
     public override void __n2b3fa65b07b0e9623dedbdf0(Vector2 position)
     {
         // Full volume and no pitch variation, unlike Wanderer.
-        XNSound.Play(this.landSound, 1f, 0f, base.Position, this.Owner.cjl().Position);
+        XNSound.Play(this.landSound, 1f, 0f, base.Position, this.Owner.GetPlayer().Position);
         base.__n2b3fa65b07b0e9623dedbdf0(position);
     }
 }

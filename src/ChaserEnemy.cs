@@ -104,7 +104,7 @@ public sealed class ChaserEnemy : EffectSprite
 			case CollisionKind.Fireball:
 			{
 				// Only containers in the Player state are damaged.
-				foreach (var fireball in GameWorld.Containers.ActiveNodes)
+				foreach (var fireball in GameWorld.explosiveContainers.ActiveNodes)
 				{
 					if (fireball.Item.State == ContainerState.Player)
 					{
@@ -152,7 +152,7 @@ public sealed class ChaserEnemy : EffectSprite
 		{
 			// Plays only for positive damage. PlayIfFinished reuses the instance, so hit sounds do
 			// not overlap.
-			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, GameWorld.GetListener().Position);
+			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position);
 		}
 		// This enemy takes only half of any stun time.
 		return base.TakeDamage(damage, direction, sleepTime * 0.5f);

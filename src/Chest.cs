@@ -114,7 +114,7 @@ public sealed partial class Chest : XNSprite
         // Open only sets the flag. The score is shown on the next Update and the flag is cleared,
         // so it appears once per opening.
         if (this.queueHighScore) {
-            this.dungeon.HighScore(this.Position, Vector2.One, Color.White);
+            this.dungeon.SpawnSmoke(this.Position, Vector2.One, Color.White);
             this.queueHighScore = false;
         }
     }
@@ -216,7 +216,7 @@ public sealed partial class Chest : XNSprite
         }
 
         // In these three dungeons every active piece is greyed to 100,100,100.
-        if (this.dungeon.DungeonType == GameplayScreen.GameState.Snow || this.dungeon.DungeonType == GameplayScreen.GameState.Candy || this.dungeon.DungeonType == GameplayScreen.GameState.Dark)
+        if (this.dungeon.gameState == GameplayScreen.GameState.Snow || this.dungeon.gameState == GameplayScreen.GameState.Candy || this.dungeon.gameState == GameplayScreen.GameState.Dark)
         {
             foreach (XNPool<Spark>.Node node in Effects.ActiveNodes)
             {

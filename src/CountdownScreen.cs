@@ -141,9 +141,9 @@ internal sealed class CountdownScreen : XNScreen
 		leftTarget = new Vector2(300f, 300f);
 		middleTarget = new Vector2(620f, 300f);
 		rightTarget = new Vector2(940f, 300f);
-		leftCollector.ResetState(world.Hero.HasGuaranteedReward);
-		middleCollector.ResetState(world.Hero.HasGuaranteedReward);
-		rightCollector.ResetState(world.Hero.HasGuaranteedReward);
+		leftCollector.ResetState(world.GetPlayer().HasGuaranteedReward);
+		middleCollector.ResetState(world.GetPlayer().HasGuaranteedReward);
+		rightCollector.ResetState(world.GetPlayer().HasGuaranteedReward);
 		leftCollector.SetPosition(leftStart);
 		middleCollector.SetPosition(middleStart);
 		rightCollector.SetPosition(rightStart);
@@ -273,7 +273,7 @@ internal sealed class CountdownScreen : XNScreen
 			{
 				isSliding = false;
 				// A guaranteed reward skips the chooser and plays exactly one round.
-				if (world.Hero.HasGuaranteedReward)
+				if (world.GetPlayer().HasGuaranteedReward)
 				{
 					roundsLeft = 1;
 					isStarting = true;
@@ -339,7 +339,7 @@ internal sealed class CountdownScreen : XNScreen
 		}
 		else
 		{
-			if (!world.Hero.HasGuaranteedReward)
+			if (!world.GetPlayer().HasGuaranteedReward)
 			{
 				leftCollector.UpdateMovement(gameTime);
 				rightCollector.UpdateMovement(gameTime);
@@ -379,7 +379,7 @@ internal sealed class CountdownScreen : XNScreen
 					// On the first round the middle reel always takes the left item, unless the
 					// reward is guaranteed. Later rounds use odds of 1 in 4.
 					int middleRoll = (firstRound ? 1 : XNMath.Random.Next(4));
-					if (middleRoll == 1 && !world.Hero.HasGuaranteedReward)
+					if (middleRoll == 1 && !world.GetPlayer().HasGuaranteedReward)
 					{
 						middleCollector.GrabItem(leftCollector.carriedItem);
 					}
@@ -390,37 +390,37 @@ internal sealed class CountdownScreen : XNScreen
 				}
 			}
 			// With a guaranteed reward only the middle reel is spun, so only it has to finish.
-			if ((leftCollector.isDone && middleCollector.isDone && rightCollector.isDone) || (world.Hero.HasGuaranteedReward && middleCollector.isDone))
+			if ((leftCollector.isDone && middleCollector.isDone && rightCollector.isDone) || (world.GetPlayer().HasGuaranteedReward && middleCollector.isDone))
 			{
 				if (!rewardHandled)
 				{
 					// && binds tighter than ||, so a guaranteed reward pays out whatever the reels
 					// hold. The middle item picks the reward.
-					if (leftCollector.carriedItem == middleCollector.carriedItem && middleCollector.carriedItem == rightCollector.carriedItem || world.Hero.HasGuaranteedReward)
+					if (leftCollector.carriedItem == middleCollector.carriedItem && middleCollector.carriedItem == rightCollector.carriedItem || world.GetPlayer().HasGuaranteedReward)
 					{
 						switch (middleCollector.carriedItem)
 						{
 						case ItemKind.SpriteType0:
-							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType2:
-							ParticleSystem2.Spawn(Particle.ParticleKind.Mana, 1, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							ParticleSystem2.Spawn(Particle.ParticleKind.Mana, 1, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType1:
-							ParticleSystem2.Spawn(Particle.ParticleKind.Health, 1, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							ParticleSystem2.Spawn(Particle.ParticleKind.Health, 1, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType3:
-							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
-							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItemSprite, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType4:
-							PooledUnitSprite.SpawnAt(BeamKind.SlimeItemSprite, world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.SlimeItemSprite, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						default:
 							// Relies on each remaining ItemKind value being exactly 3 below its
 							// BeamKind counterpart. Reordering either enum changes what spawns.
 							// The pool is rebuilt afterwards against the current EnabledKinds.
-							PooledUnitSprite.SpawnAt((BeamKind)(middleCollector.carriedItem + 3), world.Hero.Position, 0f, (float)Math.PI * 2f, world, world.Hero.CurrentTile);
+							PooledUnitSprite.SpawnAt((BeamKind)(middleCollector.carriedItem + 3), world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							RefreshAvailableItems();
 							break;
 						}
@@ -507,7 +507,7 @@ internal sealed class CountdownScreen : XNScreen
 		leftDelay = TimeSpan.FromSeconds(0.5);
 		middleDelay = TimeSpan.FromSeconds(1.0);
 		rightDelay = TimeSpan.FromSeconds(1.5);
-		if (!world.Hero.HasGuaranteedReward)
+		if (!world.GetPlayer().HasGuaranteedReward)
 		{
 			leftCollector.Release();
 			rightCollector.Release();
@@ -522,7 +522,7 @@ internal sealed class CountdownScreen : XNScreen
 		// Immediate mode draws in call order, so the flash covers the reels. The camera works in
 		// 1280x720 virtual space before ScaleMatrix maps it to the screen.
 		spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, camera.GetTransformation() * ScreenManager.ScaleMatrix);
-		if (!world.Hero.HasGuaranteedReward)
+		if (!world.GetPlayer().HasGuaranteedReward)
 		{
 			leftCollector.DrawContents(gameTime.ElapsedGameTime, spriteBatch);
 			middleCollector.DrawContents(gameTime.ElapsedGameTime, spriteBatch);

@@ -99,7 +99,7 @@ public sealed class Crawler : EffectSprite
         dormantTimer = TimeSpan.Zero;
         // Update returns before any movement on Easy and Medium. This speed therefore only takes
         // effect on Hard (0.1) or on any other difficulty (0.4).
-        if (screen.Difficulty != GameplayScreen.DamageType.Hard)
+        if (screen.damageType != GameplayScreen.DamageType.Hard)
         {
             speed = 0.4f;
         }
@@ -115,7 +115,7 @@ public sealed class Crawler : EffectSprite
         {
             // Returning here also skips the smoke and burst updates at the end, so their particles
             // freeze on these difficulties.
-            if (Owner.Difficulty == GameplayScreen.DamageType.Easy || Owner.Difficulty == GameplayScreen.DamageType.Medium)
+            if (Owner.damageType == GameplayScreen.DamageType.Easy || Owner.damageType == GameplayScreen.DamageType.Medium)
             {
                 return;
             }
@@ -149,8 +149,8 @@ public sealed class Crawler : EffectSprite
                     if (Vector2.Distance(this.Position, Hero.Instance.Position) > 300f)
                     {
                         // Leaving dormancy by distance activates and highlights the Options tile.
-                        Owner.ActivateTile(Options);
-                        Owner.SetHighlight(Options.Position, Vector2.One, Color.White);
+                        Owner.StrikeTile(Options, 0);
+                        Owner.SpawnSmoke(Options.Position, Vector2.One, Color.White);
                         isDormant = false;
                     }
                 }
@@ -160,7 +160,7 @@ public sealed class Crawler : EffectSprite
                 bool allChasersDead;
                 allChasersDead = true;
                 // Any chaser not of the Dead kind counts as remaining.
-                foreach (XNPool<Chaser>.Node chaserNode in Owner.Chasers.ActiveNodes)
+                foreach (XNPool<Chaser>.Node chaserNode in Owner.chasers.ActiveNodes)
                 {
                     if (chaserNode.Item.Kind != EffectSprite.EffectKind.Dead)
                     {
@@ -177,7 +177,7 @@ public sealed class Crawler : EffectSprite
                     // On Hard the weapon comes back 1.5 seconds after the last chaser dies,
                     // together with the sound dialog and the weapon drawn. On other difficulties
                     // it comes back at once.
-                    if (Owner.Difficulty == GameplayScreen.DamageType.Hard)
+                    if (Owner.damageType == GameplayScreen.DamageType.Hard)
                     {
                         finishTimer += gameTime;
                         if (finishTimer.TotalSeconds >= 1.5)
@@ -199,7 +199,7 @@ public sealed class Crawler : EffectSprite
                 }
                 else
                 {
-                    if (Owner.Difficulty == GameplayScreen.DamageType.Hard)
+                    if (Owner.damageType == GameplayScreen.DamageType.Hard)
                     {
                         retargetTimer += gameTime;
                         // Every 2 seconds on Hard it jumps to a random tile and highlights both
@@ -210,13 +210,13 @@ public sealed class Crawler : EffectSprite
                             newTarget = Owner.GetRandomTile();
                             if (newTarget != null)
                             {
-                                Owner.SetHighlight(this.Position, new Vector2(this.Scale.X), Color.White);
+                                Owner.SpawnSmoke(this.Position, new Vector2(this.Scale.X), Color.White);
                                 Options = newTarget;
                                 // Integer division bounds the jitter to a third of the tile size
                                 // each way, e.g. -30 to 29 for a 90-unit width.
                                 targetOffset = new Vector2((float)XNMath.Random.Next(-newTarget.Width / 3, newTarget.Width / 3), (float)XNMath.Random.Next(-newTarget.Height / 3, newTarget.Height / 3));
                                 this.Position = newTarget.Position + targetOffset;
-                                Owner.SetHighlight(this.Position, new Vector2(this.Scale.X), Color.White);
+                                Owner.SpawnSmoke(this.Position, new Vector2(this.Scale.X), Color.White);
                             }
                             retargetTimer = TimeSpan.Zero;
                         }
@@ -233,7 +233,7 @@ public sealed class Crawler : EffectSprite
                         turnTimer = TimeSpan.Zero;
                         if (XNMath.Random.Next(2) == 1)
                         {
-                            XNSound.Play(chargeSounds[XNMath.Random.Next(3)], 1f, XNMath.RandomBetween(0f, 0.5f), this.Position, Owner.GetListener().Position);
+                            XNSound.Play(chargeSounds[XNMath.Random.Next(3)], 1f, XNMath.RandomBetween(0f, 0.5f), this.Position, Owner.GetPlayer().Position);
                         }
                     }
                     // With shot mode 0 it shows a message every 3 seconds instead of pulsing.

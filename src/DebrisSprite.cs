@@ -43,7 +43,7 @@ public sealed class DebrisSprite : XNSprite
         if (!IsFinished)
         {
             // MoveDebris may change the tile, position and heading through the refs.
-            screen.MoveDebris(ref Context, ref position, ref direction, speed);
+            screen.MoveWithCollision(ref Context, ref position, ref direction, speed);
 
             Rotation += speed * 0.1f;
             Position = position;

@@ -265,7 +265,7 @@ public sealed class DetonatingMine : EffectSprite
 
         this.explosionParticles.Add(this.Position);
 
-        XNSound.Play(this.explodeSound, 1f, 0f, this.Position, this.Owner.GetListener().Position);
+        XNSound.Play(this.explodeSound, 1f, 0f, this.Position, this.Owner.GetPlayer().Position);
 
         // Bump enemies
         Circle circle = new Circle(this.Position, 150f);
@@ -290,7 +290,7 @@ public sealed class DetonatingMine : EffectSprite
         }
 
         // Affect containers
-        foreach (XNPool<ExplosiveContainer>.Node containerNode in this.Owner.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node containerNode in this.Owner.explosiveContainers.ActiveNodes)
         {
             ExplosiveContainer container = containerNode.Item;
 
@@ -301,13 +301,13 @@ public sealed class DetonatingMine : EffectSprite
         }
 
         // Affect the keeper
-        if (this.Owner.HasKeeper && this.Owner.Keeper.State == Faction.Hostile && XNMath.CirclesIntersect(this.Owner.Keeper.BoundingCircle(), circle))
+        if (this.Owner.hasChest && this.Owner.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(this.Owner.chest.BoundingCircle(), circle))
         {
-            this.Owner.Keeper.TakeDamage(10, XNMath.GetDirection(this.Position, this.Owner.Keeper.Position));
+            this.Owner.chest.Hit(10, XNMath.GetDirection(this.Position, this.Owner.chest.Position));
         }
 
         // Affect lights
-        foreach (XNPool<LightSprite>.Node lightNode in this.Owner.Lights.ActiveNodes)
+        foreach (XNPool<LightSprite>.Node lightNode in this.Owner.lights.ActiveNodes)
         {
             LightSprite light = lightNode.Item;
 

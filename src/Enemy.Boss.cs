@@ -167,8 +167,8 @@ public sealed class BladeEnemy : EffectSprite
                     }
                     blowUpParticles.Add(centerOfBoss, Color.White, Color.Black);
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
-                    XNSound.Play(explosionSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
-                    XNSound.Play(flameTanSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+                    XNSound.Play(explosionSound, 1f, 0, Position, GameWorld.GetPlayer().Position);
+                    XNSound.Play(flameTanSound, 1f, 0, Position, GameWorld.GetPlayer().Position);
                     SetAnimation(1);
                     Play(true);
                     // elapsed restarts here so the 3-second spin is timed from the burst.
@@ -203,7 +203,7 @@ public sealed class BladeEnemy : EffectSprite
         }
 
         ExplosiveContainer container;
-        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in GameWorld.explosiveContainers.ActiveNodes)
         {
             container = node.Item;
             // Only intact crates are struck.
@@ -214,11 +214,11 @@ public sealed class BladeEnemy : EffectSprite
             }
         }
 
-        if (GameWorld.HasTarget
-            && GameWorld.Target.State == TargetState.Ready
-            && XNMath.CirclesIntersect(GameWorld.Target.BoundingCircle(), area))
+        if (GameWorld.hasChest
+            && GameWorld.chest.State == Chest.ChestState.Initalise
+            && XNMath.CirclesIntersect(GameWorld.chest.BoundingCircle(), area))
         {
-            GameWorld.Target.TakeDamage(1, XNMath.GetDirection(Position, GameWorld.Target.Position));
+            GameWorld.chest.Hit(1, XNMath.GetDirection(Position, GameWorld.chest.Position));
         }
 
         EffectSprite effect;
@@ -265,7 +265,7 @@ public sealed class BladeEnemy : EffectSprite
 
             damageSoundInstance = XNSound.PlayIfFinished(
                 damageSoundInstance,
-                "Swap-02", 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+                "Swap-02", 1f, 0, Position, GameWorld.GetPlayer().Position);
 
         }
         else
@@ -281,7 +281,7 @@ public sealed class BladeEnemy : EffectSprite
             {
                 blowUpSoundInstance = XNSound.PlayIfFinished(
                     blowUpSoundInstance,
-                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, GameWorld.GetClosestPlayer().Position);
+                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, GameWorld.GetPlayer().Position);
             }
         }
 
@@ -301,7 +301,7 @@ public sealed class BladeEnemy : EffectSprite
             f.Play(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
         }
 
-        XNSound.Play(fireDamageSound, 1f, 0, Position, GameWorld.GetClosestPlayer().Position);
+        XNSound.Play(fireDamageSound, 1f, 0, Position, GameWorld.GetPlayer().Position);
     }
 
     public override RectangleF BaseRectangle()

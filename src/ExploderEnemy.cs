@@ -99,7 +99,7 @@ public sealed class ExploderEnemy : EffectSprite
 			spawnTime += elapsedTime;
 			if (spawnTime.TotalSeconds >= 1.0)
 			{
-				TileSprite spawnPosition = GameWorld.GetRandomSpawn();
+				TileSprite spawnPosition = GameWorld.GetRandomTile();
 				// If no spawn point is free, the enemy reuses the last one. Options is stored so
 				// the next fallback has it.
 				if (spawnPosition == null)
@@ -132,7 +132,7 @@ public sealed class ExploderEnemy : EffectSprite
 				canAttack = true;
 				explosion.SetAnimation(0);
 				spawnTime = TimeSpan.Zero;
-				XNSound.Play(explodeSound, 1.0f, 0.0f, Position, GameWorld.GetListener().Position);
+				XNSound.Play(explodeSound, 1.0f, 0.0f, Position, GameWorld.GetPlayer().Position);
 				spawnEffect.Add(Position, 0.0f, MathHelper.TwoPi);
 			}
 
@@ -195,7 +195,7 @@ public sealed class ExploderEnemy : EffectSprite
 					canAttack = false;
 					// This second explosion sound uses a pitch of -1, so it sounds lower than the
 					// first.
-					XNSound.Play(explodeSound, 1.0f, -1.0f, Position, GameWorld.GetListener().Position);
+					XNSound.Play(explodeSound, 1.0f, -1.0f, Position, GameWorld.GetPlayer().Position);
 				}
 
 				// The check runs on every update while canAttack is set, not just once.
@@ -237,7 +237,7 @@ public sealed class ExploderEnemy : EffectSprite
 		// No hit sound while the skull is flashing, but the damage is still passed on.
 		if (!spawning)
 		{
-			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, XNMath.RandomBetween(0.5f, 0.6f), Position, GameWorld.GetListener().Position);
+			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, XNMath.RandomBetween(0.5f, 0.6f), Position, GameWorld.GetPlayer().Position);
 		}
 		return base.TakeDamage(damage, direction, sleepTime);
 	}

@@ -686,7 +686,7 @@ public sealed partial class ExplosiveContainer : XNSprite
             ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), base.Position,
                 0.0f, MathHelper.TwoPi, 5.0f, 30.0f, screen, target);
         }
-        else if (XNMath.Random.Next(4) == 1 || this.screen.LevelType == GameplayScreen.DamageType.LEVEL_15)
+        else if (XNMath.Random.Next(4) == 1 || this.screen.damageType == GameplayScreen.DamageType.LEVEL_15)
         {
             if (Hero.Instance.IsDrawnWeapon || GameScreen.Instance.IsTimeAttack)
             {

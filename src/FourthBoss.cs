@@ -47,7 +47,7 @@ public sealed class FourthBoss
 	{
 		base.OnActivate(level, block);
 
-		if (level.hm == GameplayScreen.MenuChoice.Easy)
+		if (level.menuChoice == GameplayScreen.MenuChoice.Easy)
 		{
 			Variant = 100;
 			isHardMode = false;
@@ -137,7 +137,7 @@ public sealed class FourthBoss
 			stateTimer += gameTime;
 			if (stateTimer.TotalSeconds >= 1.0)
 			{
-				Owner.nr(false);
+				Owner.SetBossMode(false);
 
 				pendingFinish = false;
 			}
@@ -163,10 +163,10 @@ public sealed class FourthBoss
 		{
 			// This compares with Hard exactly, while isHardMode is true for any choice but Easy.
 			// On Hard, about one hit in three takes this branch.
-			if (Owner.hm == GameplayScreen.MenuChoice.Hard && XNMath.Random.Next(3) == 1)
-				Owner.nr(Options, (damage > 1) ? 2 : 1);
+			if (Owner.menuChoice == GameplayScreen.MenuChoice.Hard && XNMath.Random.Next(3) == 1)
+				Owner.StrikeTile(Options, (damage > 1) ? 2 : 1);
 			else
-				Owner.nq(Options, (damage > 1) ? 3 : 2);
+				Owner.StrikeTile(Options, (damage > 1) ? 3 : 2);
 		}
 
 		return result;
@@ -205,7 +205,7 @@ public sealed class FourthBoss
 		// Every LightSprite within 500 units that is not inactive and has not flashed takes 1
 		// damage.
 		Circle circle = new Circle(Position, 500f);
-		foreach (XNPool<LightSprite>.Node node in Owner.jz.ActiveNodes)
+		foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
 		{
 			LightSprite enemy = node.Item;
 			if (enemy.State != EffectSprite.EffectKind.Inactive)
@@ -226,7 +226,7 @@ public sealed class FourthBoss
 
 		XNMusic.Instance.Stop(true);
 
-		// OnUpdate calls Owner.nr(false) a second after IsReady.
+		// OnUpdate calls Owner.SetBossMode(false) a second after IsReady.
 		pendingFinish = true;
 
 		if (isHardMode)

@@ -137,6 +137,107 @@ sealed class GameScreen : XNScreen
         base.Initialise();
     }
 
+    /// <summary>
+    /// Builds the run: the gameplay board, the popups it opens, the HUD and the render targets the
+    /// three draw passes use. The board needs Instance and the screen manager, which are both set
+    /// by now.
+    /// </summary>
+    public override void LoadContent()
+    {
+        content = ScreenManager.Game.Content;
+        Rectangle safeArea = ScreenManager.SafeArea;
+        // The HUD keeps 40 px clear of the safe area's sides and top, and 100 px of its bottom
+        // for the ability icons that hang below boardBounds.Bottom.
+        boardBounds = new Rectangle(safeArea.Left + 40, safeArea.Top + 40, safeArea.Width - 80, safeArea.Height - 100);
+
+        logicEnumerator = new GameplayScreen(content, false);
+
+        Viewport viewport = ScreenManager.Viewport;
+        FBOSprites = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        FBOMenus = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        FBOFill = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+
+        whitePixel = new Texture2D(ScreenManager.GraphicsDevice, 1, 1);
+        whitePixel.SetData(new[] { Color.White });
+
+        greyBox = content.Load<Texture2D>("Images/Game/GreyBox");
+        redBox = content.Load<Texture2D>("Images/Game/RedBox");
+        iconHeroUsed = content.Load<Texture2D>("Images/Game/ComboEmpty");
+        iconHeroRolled = content.Load<Texture2D>("Images/Game/ComboFull");
+        iconAbilityEmpty = content.Load<Texture2D>("Images/Game/AbilityEmpty");
+        // One icon per Hero.Ability value, drawn by the value's index.
+        iconAbility = new Texture2D[Enum.GetValues(typeof(Hero.Ability)).Length];
+        for (int i = 0; i < iconAbility.Length; i++)
+        {
+            iconAbility[i] = content.Load<Texture2D>("Images/Game/Ability" + i.ToString(CultureInfo.InvariantCulture));
+        }
+
+        gemSprite = new XNSprite(content.Load<Texture2D>("Images/Game/Gem"), new Vector2(boardBounds.Right - 120, boardBounds.Top));
+        gemAmountText = new XNTextE(string.Empty, new Vector2(boardBounds.Right - 90, boardBounds.Top - 12), new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        fullscreenMessage = new XNTextE();
+
+        // The time-attack clock: minutes and seconds side by side at the top centre.
+        orbText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Right);
+        orbQuestionText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Left);
+        orbTime = TimeSpan.FromSeconds(60);
+        TimerRunning = IsTimeAttack;
+        sampleNum = new XNText();
+        sampleNum.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        sampleText = new XNText();
+        sampleText.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        sampleNum2 = new XNText();
+        sampleNum2.Initialise(string.Empty, new Vector2(boardBounds.Left + 30, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+
+        bagGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Bag");
+        healthGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Health");
+        soundGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Sound");
+        specialGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Special");
+        rewardGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Reward");
+        trapGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Trap");
+        enemyGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Enemy");
+        noteGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Note");
+        extraGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Extra");
+        choiceYesGraphic = content.Load<Texture2D>("Images/Game/Dialogs/ChoiceYes");
+        choiceNoGraphic = content.Load<Texture2D>("Images/Game/Dialogs/ChoiceNo");
+        shopGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Shop");
+        tipGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Tip");
+        mapGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Map");
+        coinGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Coin");
+        keyGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Key");
+        exitGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Exit");
+        chestItemGraphic = content.Load<Texture2D>("Images/Game/Dialogs/ChestItem");
+        // ShowItemDialog numbers the twenty ability items from 1; ShowItemPick numbers the six
+        // boss rewards from 0.
+        itemGraphics = new Texture2D[20];
+        for (int i = 0; i < itemGraphics.Length; i++)
+        {
+            itemGraphics[i] = content.Load<Texture2D>("Images/Game/Items/Item" + i.ToString(CultureInfo.InvariantCulture));
+        }
+        itemPickGraphics = new Texture2D[6];
+        itemPickAltGraphics = new Texture2D[6];
+        for (int i = 0; i < itemPickGraphics.Length; i++)
+        {
+            itemPickGraphics[i] = content.Load<Texture2D>("Images/Game/Items/Pick" + i.ToString(CultureInfo.InvariantCulture));
+            itemPickAltGraphics[i] = content.Load<Texture2D>("Images/Game/Items/PickAlt" + i.ToString(CultureInfo.InvariantCulture));
+        }
+        choiceSoundEffect = content.Load<SoundEffect>("Sounds/Game/Choice");
+        soundDialogSoundEffect = content.Load<SoundEffect>("Sounds/Game/SoundDialog");
+
+        ItemDialog = new PromptScreen();
+        ResultsView = new StartMenuScreen(content);
+        introScreen = new IntroScreen2();
+        backdropScreen = new AnimatedBackdropScreen(content);
+        helpScreen = new CountdownScreen(logicEnumerator, content);
+        levelIntroScreen = new LevelIntroScreen();
+        continueScreen = new ContinuePromptScreen();
+        chestScreen = new ChoicePopupScreen(content);
+        confirmScreen = new TimedSpriteScreen(extraGraphic, TimeSpan.FromSeconds(2));
+        resultScreen = new ResultPopupScreen();
+        messageScreen = new MessagePopupScreen();
+
+        base.LoadContent();
+    }
+
     public override void UnloadContent()
     {
         MediaPlayer.Stop();
@@ -304,7 +405,7 @@ sealed class GameScreen : XNScreen
     {
         // The item number is 1-based: item 1 shows itemGraphics[0] and unlocks achievement value
         // 16.
-        ItemDialog.SetDisplayGraphic(itemGraphics[item - 1], false);
+        ItemDialog.InitialiseBackground(itemGraphics[item - 1], false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
         SteamManager.Manager.UnlockAchievement((Achievement)(16 + (item - 1)));
     }
@@ -326,19 +427,19 @@ sealed class GameScreen : XNScreen
 
     public void ShowBagDialog()
     {
-        ItemDialog.SetDisplayGraphic(bagGraphic, false);
+        ItemDialog.InitialiseBackground(bagGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
     public void ShowHealthDialog()
     {
-        ItemDialog.SetDisplayGraphic(healthGraphic, false);
+        ItemDialog.InitialiseBackground(healthGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
     public void ShowChoiceDialog(bool yes)
     {
-        ItemDialog.SetDisplayGraphic(yes ? choiceYesGraphic : choiceNoGraphic, false);
+        ItemDialog.InitialiseBackground(yes ? choiceYesGraphic : choiceNoGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
         XNSound.Play(choiceSoundEffect);
     }
@@ -350,7 +451,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(soundGraphic, false);
+        ItemDialog.InitialiseBackground(soundGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
         XNSound.Play(soundDialogSoundEffect);
     }
@@ -361,7 +462,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(specialGraphic, false);
+        ItemDialog.InitialiseBackground(specialGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -371,7 +472,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(rewardGraphic, false);
+        ItemDialog.InitialiseBackground(rewardGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -381,7 +482,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(trapGraphic, false);
+        ItemDialog.InitialiseBackground(trapGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -391,7 +492,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(enemyGraphic, false);
+        ItemDialog.InitialiseBackground(enemyGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -415,7 +516,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(noteGraphic, false);
+        ItemDialog.InitialiseBackground(noteGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -439,7 +540,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowItemPick(int item)
     {
-        if (logicEnumerator.Choice == GameplayScreen.MenuChoice.Alternate)
+        if (logicEnumerator.menuChoice == GameplayScreen.MenuChoice.Alternate)
         {
             // Unlike ShowItemDialog, this item index is 0-based.
             introScreen.ShowWithBackdrop(itemPickAltGraphics[item]);
@@ -481,7 +582,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(shopGraphic, false);
+        ItemDialog.InitialiseBackground(shopGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -491,7 +592,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(tipGraphic, false);
+        ItemDialog.InitialiseBackground(tipGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -501,7 +602,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(mapGraphic, false);
+        ItemDialog.InitialiseBackground(mapGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -511,7 +612,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(coinGraphic, false);
+        ItemDialog.InitialiseBackground(coinGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -521,7 +622,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(keyGraphic, false);
+        ItemDialog.InitialiseBackground(keyGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
@@ -531,7 +632,7 @@ sealed class GameScreen : XNScreen
         {
             return;
         }
-        ItemDialog.SetDisplayGraphic(exitGraphic, false);
+        ItemDialog.InitialiseBackground(exitGraphic, false);
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 

@@ -931,7 +931,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 // Each flag is cleared so the same press cannot trigger it twice.
                 if (nearNpc)
                 {
-                    screen.kd.bxu();
+                    screen.boss.ResetPassive();
                     nearNpc = false;
                     if (!enemyDialogShown)
                     {
@@ -942,7 +942,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
                 else if (nearShop)
                 {
-                    screen.ke.bxm();
+                    screen.token.Use();
                     GameScreen.Instance.HideHint();
                     GameScreen.Instance.ShowTokens = false;
                     nearShop = false;
@@ -950,19 +950,19 @@ public sealed partial class Hero : XN4DirectionSprite
                 else if (nearSwitch)
                 {
                     nearSwitch = false;
-                    screen.kb.apb();
+                    screen.stackSprite.Commit();
                     GameScreen.Instance.HideHint();
                 }
                 else if (nearChest)
                 {
                     nearChest = false;
-                    screen.kh.bfb();
+                    screen.chestSprite.Open();
                     GameScreen.Instance.HideHint();
 
                     // A chest gives five tokens scattered over the full circle.
                     for (int i = 0; i < 5; i++)
                     {
-                        PooledUnitSprite.SpawnAt(BeamKind.Token, screen.kh.Position, 0f, MathHelper.TwoPi, screen, screen.kh.bey);
+                        PooledUnitSprite.SpawnAt(BeamKind.Token, screen.chestSprite.Position, 0f, MathHelper.TwoPi, screen, screen.chestSprite.Anchor);
                     }
 
                     GameScreen.Instance.ShowChest();
@@ -1061,19 +1061,19 @@ public sealed partial class Hero : XN4DirectionSprite
                         GameScreen.Instance.ShowRewardDialog();
                         rewardDialogShown = true;
                     }
-                    XNSound.Play(markedSound, 1f, 0f, Position, screen.cjl().Position);
+                    XNSound.Play(markedSound, 1f, 0f, Position, screen.GetPlayer().Position);
                     break;
                 case AttackType.Stunned:
                     isStunned = true;
                     stunTime = TimeSpan.FromSeconds(2);
                     stunSprite.Position = new Vector2(Position.X, Position.Y - 40);
                     fadeParticles.Clear();
-                    XNSound.Play(stunSound, 0.7f, 0f, Position, screen.cjl().Position);
+                    XNSound.Play(stunSound, 0.7f, 0f, Position, screen.GetPlayer().Position);
                     break;
                 case AttackType.Slowed:
                     slowTime = TimeSpan.FromSeconds(5);
                     fountainSparks.Clear();
-                    XNSound.Play(slowSound, 0.7f, 0f, Position, screen.cjl().Position);
+                    XNSound.Play(slowSound, 0.7f, 0f, Position, screen.GetPlayer().Position);
                     break;
                 case AttackType.Blasted:
                     isStunned = true;
@@ -1095,7 +1095,7 @@ public sealed partial class Hero : XN4DirectionSprite
         // the early return).
         if (type == AttackType.Blasted)
         {
-            screen.nq(Arena, true);
+            screen.StrikeTile(Arena, 0);
         }
     }
 
@@ -1146,7 +1146,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 {
                     Lives = MaxLives;
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
-                    screen.nq(spot, new Vector2(1f), Color.White);
+                    screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
                     ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
@@ -1189,7 +1189,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 {
                     MaxLives = 20;
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
-                    screen.nq(spot, new Vector2(1f), Color.White);
+                    screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
                     ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
@@ -1208,7 +1208,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) == 9)
                 {
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
-                    screen.nq(spot, new Vector2(1f), Color.White);
+                    screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
                     ParticleSystem2.Spawn(Particle.ParticleKind.Sparkle, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
@@ -1455,7 +1455,7 @@ public sealed partial class Hero : XN4DirectionSprite
             {
                 // In the arena a hit lowers screen.lq (never below 0) and resets the indicator,
                 // and no lives are lost.
-                screen.lq = (int)MathHelper.Max(screen.lq - 1, 0f);
+                screen.TutorialStep = (int)MathHelper.Max(screen.TutorialStep - 1, 0f);
                 indicatorTime = TimeSpan.Zero;
                 indicatorState = -1;
                 indicatorAngle = 0f;
@@ -1521,9 +1521,9 @@ public sealed partial class Hero : XN4DirectionSprite
                 rightWeapon.Launch(Position, minAngle, maxAngle, screen, Arena);
                 RightActive = false;
                 isAiming = false;
-                if (screen.ih)
+                if (!screen.bossActive)
                 {
-                    screen.ot();
+                    screen.SetBossMode(true);
                 }
                 if (!specialDialogShown && State != PlayerState.Dead)
                 {
@@ -1540,9 +1540,9 @@ public sealed partial class Hero : XN4DirectionSprite
             isSwinging = false;
             swingActive = false;
 
-            if (screen.ih)
+            if (!screen.bossActive)
             {
-                screen.ot();
+                screen.SetBossMode(true);
             }
             if (!specialDialogShown && State != PlayerState.Dead)
             {
@@ -1574,7 +1574,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
             if (CanSwingBoth())
             {
-                screen.nr(false);
+                screen.SetBossMode(false);
             }
         }
     }
@@ -1600,7 +1600,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
             if (CanSwingBoth())
             {
-                screen.nr(false);
+                screen.SetBossMode(false);
             }
         }
     }
@@ -1774,7 +1774,7 @@ public sealed partial class Hero : XN4DirectionSprite
             }
         }
 
-        if (this.screen.ho == GameplayScreen.DamageType.Interact && !IsInCutscene)
+        if (this.screen.damageType == GameplayScreen.DamageType.Interact && !IsInCutscene)
         {
             this.interactPrompt.Draw(spriteBatch);
         }

@@ -374,7 +374,7 @@ public sealed class LightSprite : XNAnimatedSprite
 
                 // The final hit plays the victory sound. Every other charge hit plays the seppuku
                 // sound.
-                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
+                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
                 seppukuParticles.Add(Position, Color.White, Color.White, minAngle, maxAngle);
             }
         }
@@ -384,7 +384,7 @@ public sealed class LightSprite : XNAnimatedSprite
             if (IsBright)
             {
                 particles.Add(Position, Color.White, Color.LightBlue, minAngle, maxAngle);
-                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
                 HasFlashed = true;
             }
             else
@@ -395,7 +395,7 @@ public sealed class LightSprite : XNAnimatedSprite
                 minAngle = angle - 2.0f;
                 maxAngle = angle + 2.0f;
                 ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, minAngle, maxAngle, 2.0f, 20.0f, player, Arena);
-                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
                 HasFlashed = true;
             }
             // Time-attack runs are not counted. SteamManager.Manager is only non-null between a
@@ -422,7 +422,7 @@ public sealed class LightSprite : XNAnimatedSprite
             //Create the texture sparkle particles
             particles.Add(Position, Color.White, Color.LightGreen, 0.0f, MathHelper.TwoPi);
             // Next(2) returns 0 or 1, so this is a 50% chance. Next(3) + 1 adds 1 to 3 objects.
-            if (player.CharacterType == 0 && XNMath.Random.Next(2) == 1)
+            if (!GameScreen.Instance.IsTimeAttack && XNMath.Random.Next(2) == 1)
             {
                 player.AddObjects(XNMath.Random.Next(3) + 1);
             }
@@ -436,7 +436,7 @@ public sealed class LightSprite : XNAnimatedSprite
             particles.Add(Position, Color.White, Color.Purple, 0.0f, MathHelper.TwoPi);
             player.DominateRandomStat();
         }
-        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetHead().Position);
+        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
         IsHit = true;
     }
 

@@ -304,17 +304,17 @@ public sealed class LungingEnemy : EffectSprite {
                     XNMath.GetDirection(Position, Hero.Instance.Position), true);
         }
         // Check containers
-        foreach(XNPool<ExplosiveContainer>.Node spawn in GameWorld.Containers.ActiveNodes) {
+        foreach(XNPool<ExplosiveContainer>.Node spawn in GameWorld.explosiveContainers.ActiveNodes) {
             ExplosiveContainer sPE = spawn.Item;
             if(sPE.State == ExplosiveContainer.ContainerState.None && XNMath.CirclesIntersect(
                 sPE.BoundingCircle(), area)) sPE.TakeDamage(1, XNMath.GetDirection(
                 Position, sPE.Position), false);
         }
         // Check defending
-        if(GameWorld.IsDefending && GameWorld.Defending.State == DDefending.DefendState.Alive 
-            && XNMath.CirclesIntersect(GameWorld.Defending.BoundingCircle(), area))
-                GameWorld.Defending.TakeDamage(1, XNMath.GetDirection(Position, 
-                    GameWorld.Defending.Position));
+        if(GameWorld.hasChest && GameWorld.chest.State == Chest.ChestState.Initalise 
+            && XNMath.CirclesIntersect(GameWorld.chest.BoundingCircle(), area))
+                GameWorld.chest.Hit(1, XNMath.GetDirection(Position, 
+                    GameWorld.chest.Position));
         // Check enemies
         for(int i = 0; i < ActiveEffects.Count; i++) {
             EffectSprite e = ActiveEffects[i];

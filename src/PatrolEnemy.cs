@@ -330,7 +330,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
             }
         }
 
-        foreach (var n in Owner.Minions.ActiveNodes)
+        foreach (var n in Owner.explosiveContainers.ActiveNodes)
         {
             ExplosiveContainer m = n.Item;
             if (m.State == MinionState.Following)
@@ -342,14 +342,14 @@ public sealed partial class PatrolEnemy : global::EffectSprite
             }
         }
 
-        if (Owner.Companion_Active)
+        if (Owner.hasChest)
         {
-            if (Owner.Companion.Status == MinionState.Following)
+            if (Owner.chest.State == Chest.ChestState.Initalise)
             {
-                var c = Owner.Companion;
+                var c = Owner.chest;
                 if (XNMath.CirclesIntersect(c.BoundingCircle(), attackArea))
                 {
-                    c.Hurt(1, XNMath.GetDirection(Position, c.Position));
+                    c.Hit(1, XNMath.GetDirection(Position, c.Position));
                 }
             }
         }

@@ -374,7 +374,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             if (speed > 0)
             {
                 // Movement relies on gameplay, which only the angled Initialize sets.
-                gameplay.MoveAcrossTiles(ref target, ref where, ref direction, speed);
+                gameplay.MoveWithCollision(ref target, ref where, ref direction, speed);
 
                 Rotation += speed * 0.05f;
 

@@ -242,12 +242,12 @@ public sealed partial class Projectile : XNSprite
 
     private bool TryEnter(int x, int y)
     {
-        if (Map.IsWall(x, y))
+        if (Map.IsBlocked(x, y))
         {
             return false;
         }
 
-        CurrentTile = Map.Tiles[Map.TileIndices[x, y]];
+        CurrentTile = Map.tiles[Map.map[x, y]];
         return true;
     }
 

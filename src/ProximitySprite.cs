@@ -163,9 +163,9 @@ public sealed class ProximitySprite : XNSprite
         Position = Anchor.Position + offsetToDoorway;
         Scale = new Vector2(3f);
         if(isArrowWhite)
-            XNSound.Play(arrowSound, 1f, 0, Position, screen.Camera.Position);
+            XNSound.Play(arrowSound, 1f, 0, Position, screen.GetCamera().Position);
         else
-            XNSound.Play(arrowSoundOther, 1f, 0, Position, screen.Camera.Position);
+            XNSound.Play(arrowSoundOther, 1f, 0, Position, screen.GetCamera().Position);
     }
     private void resetArrow()
     {

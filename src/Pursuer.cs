@@ -122,7 +122,7 @@ public sealed partial class Pursuer : XN4DirectionSprite {
     /// check comes first, so a Hunter in a boss fight vanishes even mid-wait or mid-attack.
     /// </summary>
     public void Step(TimeSpan elapsed) {
-        if (this.kind == Pursuer.PursuerKind.Hunter && this.gameplay.DamageMode == GameplayScreen.DamageType.Boss && this.gameplay.BossDefeated) {
+        if (this.kind == Pursuer.PursuerKind.Hunter && this.gameplay.damageType == GameplayScreen.DamageType.Boss && this.gameplay.bossDefeated) {
             this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.White);
             this.Finished = true;
             return;
@@ -156,13 +156,13 @@ public sealed partial class Pursuer : XN4DirectionSprite {
 
                     case Pursuer.PursuerKind.Hunter:
                         this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.Red);
-                        this.gameplay.SpawnSmoke(this.targetTile.Position, Vector2.One, this.gameplay.Effect.IsActive ? Color.SkyBlue : Color.Red);
-                        this.gameplay.StrikeTile(this.targetTile);
+                        this.gameplay.SpawnSmoke(this.targetTile.Position, Vector2.One, this.gameplay.currentEffect.IsActive ? Color.SkyBlue : Color.Red);
+                        this.gameplay.StrikeTile(this.targetTile, 1);
                         break;
                 }
                 // In boss mode a Hunter goes back to walking after each strike instead of
                 // finishing. The timer reset starts a fresh wind-up for its next attack.
-                if (this.kind == Pursuer.PursuerKind.Hunter && this.gameplay.DamageMode == GameplayScreen.DamageType.Boss) {
+                if (this.kind == Pursuer.PursuerKind.Hunter && this.gameplay.damageType == GameplayScreen.DamageType.Boss) {
                     this.attacking = false;
                 }
                 else {
@@ -188,16 +188,16 @@ public sealed partial class Pursuer : XN4DirectionSprite {
             }
             // While no effect is active, a Hunter never chases the hero. After 1 second of walking
             // it strikes a random tile and finishes.
-            if (this.kind == Pursuer.PursuerKind.Hunter && !this.gameplay.Effect.IsActive) {
+            if (this.kind == Pursuer.PursuerKind.Hunter && !this.gameplay.currentEffect.IsActive) {
                 this.timer += elapsed;
                 if (this.timer.TotalSeconds >= 1.0) {
                     this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.White);
-                    this.gameplay.StrikeTile(this.gameplay.RandomTile());
+                    this.gameplay.StrikeTile(this.gameplay.GetRandomTile(), 1);
                     this.Finished = true;
                 }
             }
             else if (Vector2.Distance(this.Position, Hero.Instance.Position) < 200f) {
-                if (this.kind != Pursuer.PursuerKind.Hunter || this.gameplay.Effect.Kind != EffectSprite.EffectKind.Stealth) {
+                if (this.kind != Pursuer.PursuerKind.Hunter || this.gameplay.currentEffect.Kind != EffectSprite.EffectKind.Stealth) {
                     this.attacking = true;
                     this.FaceHero();
                     // The target is fixed when the attack starts. If the hero moves during the
@@ -238,28 +238,28 @@ public sealed partial class Pursuer : XN4DirectionSprite {
         Point cell = Hero.Instance.Arena.Cell;
         this.targetTiles.Add(Hero.Instance.Arena);
         if (!this.gameplay.IsBlocked(cell.X - 1, cell.Y)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X - 1, cell.Y]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X - 1, cell.Y]]);
         }
         if (!this.gameplay.IsBlocked(cell.X - 1, cell.Y - 1)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X - 1, cell.Y - 1]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X - 1, cell.Y - 1]]);
         }
         if (!this.gameplay.IsBlocked(cell.X, cell.Y - 1)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X, cell.Y - 1]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X, cell.Y - 1]]);
         }
         if (!this.gameplay.IsBlocked(cell.X + 1, cell.Y - 1)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X + 1, cell.Y - 1]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X + 1, cell.Y - 1]]);
         }
         if (!this.gameplay.IsBlocked(cell.X + 1, cell.Y)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X + 1, cell.Y]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X + 1, cell.Y]]);
         }
         if (!this.gameplay.IsBlocked(cell.X + 1, cell.Y + 1)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X + 1, cell.Y + 1]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X + 1, cell.Y + 1]]);
         }
         if (!this.gameplay.IsBlocked(cell.X, cell.Y + 1)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X, cell.Y + 1]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X, cell.Y + 1]]);
         }
         if (!this.gameplay.IsBlocked(cell.X - 1, cell.Y + 1)) {
-            this.targetTiles.Add(this.gameplay.Tiles[this.gameplay.TileMap[cell.X - 1, cell.Y + 1]]);
+            this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X - 1, cell.Y + 1]]);
         }
         return this.targetTiles[XNMath.Random.Next(this.targetTiles.Count)];
     }
@@ -293,28 +293,28 @@ public sealed partial class Pursuer : XN4DirectionSprite {
         this.candidates.Clear();
         Point key;
         key = new Point();
-        if (this.gameplay.IsPath(this.currentCell.X, this.currentCell.Y - 1)) {
+        if (!this.gameplay.IsBlocked(this.currentCell.X, this.currentCell.Y - 1)) {
             key.X = this.currentCell.X;
             key.Y = this.currentCell.Y - 1;
             if (key != this.previousCell) {
                 this.candidates.Add(new KeyValuePair<Point, Vector2>(key, new Vector2(this.currentPosition.X, this.currentPosition.Y - 160f)));
             }
         }
-        if (this.gameplay.IsPath(this.currentCell.X, this.currentCell.Y + 1)) {
+        if (!this.gameplay.IsBlocked(this.currentCell.X, this.currentCell.Y + 1)) {
             key.X = this.currentCell.X;
             key.Y = this.currentCell.Y + 1;
             if (key != this.previousCell) {
                 this.candidates.Add(new KeyValuePair<Point, Vector2>(key, new Vector2(this.currentPosition.X, this.currentPosition.Y + 160f)));
             }
         }
-        if (this.gameplay.IsPath(this.currentCell.X - 1, this.currentCell.Y)) {
+        if (!this.gameplay.IsBlocked(this.currentCell.X - 1, this.currentCell.Y)) {
             key.X = this.currentCell.X - 1;
             key.Y = this.currentCell.Y;
             if (key != this.previousCell) {
                 this.candidates.Add(new KeyValuePair<Point, Vector2>(key, new Vector2(this.currentPosition.X - 160f, this.currentPosition.Y)));
             }
         }
-        if (this.gameplay.IsPath(this.currentCell.X + 1, this.currentCell.Y)) {
+        if (!this.gameplay.IsBlocked(this.currentCell.X + 1, this.currentCell.Y)) {
             key.X = this.currentCell.X + 1;
             key.Y = this.currentCell.Y;
             if (key != this.previousCell) {

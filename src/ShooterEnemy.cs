@@ -99,13 +99,13 @@ public sealed class ShooterEnemy : EffectSprite
                     TileSprite d = this.Owner.GetRandomTile();
                     if (d != null)
                     {
-                        this.Owner.SpawnPuff(this.Position, new Vector2(base.Scale.X), Color.White);
+                        this.Owner.SpawnSmoke(this.Position, new Vector2(base.Scale.X), Color.White);
                         this.Options = d;
                         // The offset stays within a third of the tile size; the upper bound is
                         // exclusive. A 96-wide tile gives -32 to 31.
                         Vector2 offset = new Vector2((float)(XNMath.Random.Next(-d.Width / 3, d.Width / 3)), (float)(XNMath.Random.Next(-d.Height / 3, d.Height / 3)));
                         this.Position = d.Position + offset;
-                        this.Owner.SpawnPuff(this.Position, new Vector2(base.Scale.X), Color.White);
+                        this.Owner.SpawnSmoke(this.Position, new Vector2(base.Scale.X), Color.White);
                     }
 
                     this.fleeTimer = TimeSpan.Zero;
@@ -143,7 +143,7 @@ public sealed class ShooterEnemy : EffectSprite
                         this.shotTimer = TimeSpan.Zero;
                         this.isShooting = true;
                         this.SetAnimation(1);
-                        XNSound.Play(this.shotSound, 0.5f, 0.5f, base.Position, this.Owner.GetListener().Position);
+                        XNSound.Play(this.shotSound, 0.5f, 0.5f, base.Position, this.Owner.GetPlayer().Position);
                     }
                 }
                 else if (num > 300f)
@@ -191,7 +191,7 @@ public sealed class ShooterEnemy : EffectSprite
         if (damage > 0)
         {
             // This uses the same sound key as the heavy enemy, pitched up instead of down.
-            this.hurtSound = XNSound.PlayIfFinished(this.hurtSound, StringResolver.ResolveString(-387835823), 1f, XNMath.RandomBetween(0.1f, 0.2f), base.Position, this.Owner.GetListener().Position);
+            this.hurtSound = XNSound.PlayIfFinished(this.hurtSound, StringResolver.ResolveString(-387835823), 1f, XNMath.RandomBetween(0.1f, 0.2f), base.Position, this.Owner.GetPlayer().Position);
         }
 
         return base.TryMove(damage, direction, force);

@@ -140,7 +140,7 @@ public sealed class ShooterEnemy2 : EffectSprite
                         {
                             acidBlobs.Get().Item.OnFire(Owner, Options, blobTexture, blobBoundingTexture,
                                 1, Position, Hero.DirectionToPlayer(Position), 0.15f, 10f);
-                            XNSound.Play(spitSound, 1f, 0f, Position, Owner.GetCurrentArea().Position);
+                            XNSound.Play(spitSound, 1f, 0f, Position, Owner.GetPlayer().Position);
                         }
                         // Counted even when no blob was available, so the burst always ends after
                         // three passes through frame 1.
@@ -271,7 +271,7 @@ public sealed class ShooterEnemy2 : EffectSprite
             // Check a blob collision with the containers
             if (blob.Phase != Projectile.BallPhase.Inactive)
             {
-                foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
+                foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
                 {
                     ExplosiveContainer container = node.Item;
                     if (container.State == ExplosiveContainer.ContainerState.Active &&
@@ -287,11 +287,11 @@ public sealed class ShooterEnemy2 : EffectSprite
 
             // Check a blob collision with the enemy boss
             if (blob.Phase != Projectile.BallPhase.Inactive &&
-                Owner.BossActive && Owner.Boss.CurrentState == BasicBoss.BossState.Active &&
-                XNMath.CirclesIntersect(Owner.Boss.BoundingCircle(), blob.BoundingCircle()))
+                Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise &&
+                XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), blob.BoundingCircle()))
             {
                 // Take damage and deactivate the blob
-                Owner.Boss.TakeDamage(
+                Owner.chest.Hit(
                     1, blob.Velocity);
                 blob.Phase = Projectile.BallPhase.Inactive;
             }
@@ -340,7 +340,7 @@ public sealed class ShooterEnemy2 : EffectSprite
 
             // Play sound effect
             wobbleSound = XNSound.PlayIfFinished(wobbleSound, @"SFX/Acid", 1f, 0f,
-                Position, Owner.GetCurrentArea().Position);
+                Position, Owner.GetPlayer().Position);
 
             return base.TakeHit(damage, attackDirection, stunTime * 0.5f);
         }

@@ -257,7 +257,7 @@ public sealed class SpinnerEnemy : XNSprite
         }
 
         // Barrels collide with ball.
-        foreach (var node in screen.ExplosiveContainers.ActiveNodes)
+        foreach (var node in screen.explosiveContainers.ActiveNodes)
         {
             ExplosiveContainer barrel = node.Item;
             if (barrel.State == ExplosiveContainer.ContainerState.Normal && XNMath.CirclesIntersect(barrel.BoundingCircle(), BoundingCircle()))
@@ -268,9 +268,9 @@ public sealed class SpinnerEnemy : XNSprite
             }
         }
 
-        if (screen.HasCrate && screen.Crate.State == ExplosiveContainer.ContainerState.Normal && XNMath.CirclesIntersect(screen.Crate.BoundingCircle(), BoundingCircle()))
+        if (screen.hasChest && screen.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(screen.chest.BoundingCircle(), BoundingCircle()))
         {
-            screen.Crate.Hit(1, direction);
+            screen.chest.Hit(1, direction);
         }
 
         // Big ball shockwaves.
@@ -310,7 +310,7 @@ public sealed class SpinnerEnemy : XNSprite
                 // Barrels collide with shockwave.
                 if (shockwave.Phase != Projectile.BallPhase.Move)
                 {
-                    foreach (var barrelNode in screen.ExplosiveContainers.ActiveNodes)
+                    foreach (var barrelNode in screen.explosiveContainers.ActiveNodes)
                     {
                         ExplosiveContainer barrel = barrelNode.Item;
                         if (barrel.State == ExplosiveContainer.ContainerState.Normal && XNMath.CirclesIntersect(barrel.BoundingCircle(), shockwave.BoundingCircle()))

@@ -111,7 +111,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
             {
                 // The hammer carries its own tile through MoveProjectile, starting from the tile
                 // this enemy was on at the throw.
-                this.Owner.MoveProjectile(ref this.hammerTile, ref this.hammerPosition, ref this.hammerDirection, this.hammerSpeed);
+                this.Owner.MoveWithCollision(ref this.hammerTile, ref this.hammerPosition, ref this.hammerDirection, this.hammerSpeed);
                 this.hammer.Rotation += this.hammerSpeed * 0.1f;
                 this.hammer.Position = this.hammerPosition;
                 // Speed drops 0.1 per millisecond, so a throw with force 30 stops after about 300
@@ -145,7 +145,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         }
         else if (kind == CollisionKind.Hammer)
         {
-            foreach (XNPool<ExplosiveContainer>.Node current in this.Owner.Containers.ActiveNodes)
+            foreach (XNPool<ExplosiveContainer>.Node current in this.Owner.explosiveContainers.ActiveNodes)
             {
                 ExplosiveContainer container = current.Item;
                 if (container.State == ExplosiveContainer.ContainerState.Intact)
@@ -160,12 +160,12 @@ public sealed class SpinnerEnemy2 : EffectSprite
         }
         else if (kind == CollisionKind.RangedAttackHitbox)
         {
-            if (this.Owner.Guardian.State == Guardian.GuardianState.Idle)
+            if (this.Owner.chest.State == Chest.ChestState.Initalise)
             {
                 RectangleF rectangleF3 = this.BaseRectangle();
-                if (rectangleF3.Intersects(this.Owner.Guardian.BaseRectangle()))
+                if (rectangleF3.Intersects(this.Owner.chest.BaseRectangle()))
                 {
-                    this.Owner.Guardian.Hit(10, XNMath.GetDirection(this.Position, this.Owner.Guardian.Position));
+                    this.Owner.chest.Hit(10, XNMath.GetDirection(this.Position, this.Owner.chest.Position));
                     return;
                 }
             }
@@ -253,11 +253,11 @@ public sealed class SpinnerEnemy2 : EffectSprite
         {
             if (result == DamageResult.Hit)
             {
-                this.hurtSound = XNSound.PlayIfFinished(this.hurtSound, StringResolver.ResolveString(-387835823), 1f, XNMath.RandomBetween(-0.1f, -0.2f), base.Position, this.Owner.GetListener().Position);
+                this.hurtSound = XNSound.PlayIfFinished(this.hurtSound, StringResolver.ResolveString(-387835823), 1f, XNMath.RandomBetween(-0.1f, -0.2f), base.Position, this.Owner.GetPlayer().Position);
             }
             else
             {
-                this.blockSound = XNSound.PlayIfFinished(this.blockSound, StringResolver.ResolveString(-387827943), 1f, -1f, base.Position, this.Owner.GetListener().Position);
+                this.blockSound = XNSound.PlayIfFinished(this.blockSound, StringResolver.ResolveString(-387827943), 1f, -1f, base.Position, this.Owner.GetPlayer().Position);
             }
         }
 

@@ -153,7 +153,7 @@ public sealed class Spitter : EffectSprite
         }
         else if (type == CollisionKind.Tower)
         {
-            foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
+            foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
             {
                 ExplosiveContainer tower = node.Item;
                 if (tower.State == ExplosiveContainer.ContainerState.Active)
@@ -169,12 +169,12 @@ public sealed class Spitter : EffectSprite
         }
         else if (type == CollisionKind.Boss)
         {
-            if (Owner.Boss.State == BossState.Alive)
+            if (Owner.chest.State == Chest.ChestState.Initalise)
             {
                 RectangleF rect = BaseRectangle();
-                if (rect.Intersects(Owner.Boss.BaseRectangle()))
+                if (rect.Intersects(Owner.chest.BaseRectangle()))
                 {
-                    Owner.Boss.TakeDamage(10, XNMath.GetDirection(Position, Owner.Boss.Position));
+                    Owner.chest.Hit(10, XNMath.GetDirection(Position, Owner.chest.Position));
                 }
             }
         }
@@ -215,7 +215,7 @@ public sealed class Spitter : EffectSprite
     {
         base.Die(goTo);
         // Death spawns debris and counts one kill.
-        Owner.SpawnDebris(Position, Vector2.One, Color.White);
+        Owner.SpawnSmoke(Position, Vector2.One, Color.White);
         Owner.RegisterKill(1);
     }
 

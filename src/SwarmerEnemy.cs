@@ -138,7 +138,7 @@ public sealed class SwarmerEnemy : EffectSprite
 
         if (kind == CollisionKind.Blast)
         {
-            foreach (var item in GameWorld.ExplosiveContainers.ActiveNodes)
+            foreach (var item in GameWorld.explosiveContainers.ActiveNodes)
             {
                 if (item.Item.State == ExplosiveContainerState.Intact)
                 {

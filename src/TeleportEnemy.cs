@@ -123,7 +123,7 @@ public sealed class TeleportEnemy : EffectSprite
                 {
                     // Even odds of landing on the hero's arena or on a random spawner. A null pick
                     // falls back to Options.
-                    _target = XNMath.Random.Next(2) == 1 ? Hero.Instance.Arena : Owner.Spawners[XNMath.Random.Next(Owner.SpawnerCount)];
+                    _target = XNMath.Random.Next(2) == 1 ? Hero.Instance.Arena : Owner.GetRandomTile();
                     if (_target == null)
                     {
                         _target = Options;
@@ -136,14 +136,14 @@ public sealed class TeleportEnemy : EffectSprite
                 _teleportTimer += GameTime;
                 if (_teleportTimer.TotalSeconds >= 1)
                 {
-                    Owner.SpawnOverSpawnBox(Position, Vector2.One, Color.White);
+                    Owner.SpawnSmoke(Position, Vector2.One, Color.White);
                     Options = _target;
                     Position = _target.Position;
                     if (Vector2.Distance(Position, Hero.Instance.Position) <= 100f)
                     {
                         // Landing within 100 units hits the hero for 3. The last argument is false
                         // only on Easy.
-                        Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), Owner.Difficulty == DifficultyMode.Easy ? false : true);
+                        Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), Owner.damageType == DifficultyMode.Easy ? false : true);
                     }
                     for (int count = 0; count < ActiveEffects.Count; count++)
                     {
@@ -187,7 +187,7 @@ public sealed class TeleportEnemy : EffectSprite
                         }
                     }
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 5f, TimeSpan.FromMilliseconds(50));
-                    XNSound.Play(_explodeSound, 1f, 0f, Position, Owner.GetListener().Position);
+                    XNSound.Play(_explodeSound, 1f, 0f, Position, Owner.GetPlayer().Position);
                     _explodeParticles.Add(Position);
                     Died(-_direction);
                 }
@@ -210,7 +210,7 @@ public sealed class TeleportEnemy : EffectSprite
         }
         // The returned instance is kept so the next hit can check whether it has finished.
         _damageSound = XNSound.PlayIfFinished(_damageSound, @"Sounds/EnemyDamage", 1f,
-            XNMath.RandomBetween(0.9f, 1f), Position, Owner.GetListener().Position);
+            XNMath.RandomBetween(0.9f, 1f), Position, Owner.GetPlayer().Position);
         return base.ApplyDamage(Mod, Direction, Knockback);
     }
     protected override void HandleCollision(CollisionKind Collision)
@@ -237,7 +237,7 @@ public sealed class TeleportEnemy : EffectSprite
         SetAnimation(1);
         // The helper hides and switches to its second animation set while chasing.
         IsHidden = true;
-        XNSound.Play(_teleportSound, 1f, 0f, Position, Owner.GetListener().Position);
+        XNSound.Play(_teleportSound, 1f, 0f, Position, Owner.GetPlayer().Position);
     }
     public override void Draw(TimeSpan GameTime, SpriteBatch SpriteBatch)
     {

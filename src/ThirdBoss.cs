@@ -84,7 +84,7 @@ public sealed partial class ThirdBoss
 
 		// Every choice other than Easy takes the hard values and counts toward the hard
 		// achievement.
-		if (level.hm == GameplayScreen.MenuChoice.Easy)
+		if (level.menuChoice == GameplayScreen.MenuChoice.Easy)
 		{
 			Variant = 100;
 			moveSpeed = 0.06f;
@@ -150,7 +150,7 @@ public sealed partial class ThirdBoss
 							// This sets repeats, not the total. The first attack runs at once and
 							// each return to roaming spends one, so Easy gives 2–3 attacks in a
 							// row and other modes 2–5.
-							attacksLeft = (Owner.hm == GameplayScreen.MenuChoice.Easy) ? XNMath.Random.Next(2) + 1 : XNMath.Random.Next(4) + 1;
+							attacksLeft = (Owner.menuChoice == GameplayScreen.MenuChoice.Easy) ? XNMath.Random.Next(2) + 1 : XNMath.Random.Next(4) + 1;
 							isRoaming = false;
 
 							idleTimer = TimeSpan.Zero;
@@ -219,7 +219,7 @@ public sealed partial class ThirdBoss
 								// One time in three the target is the hero's Arena tile; otherwise
 								// Owner.cjk() picks it, with Options as the fallback when that
 								// gives null.
-								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.Arena : Owner.cjk();
+								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.Arena : Owner.GetRandomTile();
 								if (targetTile == null)
 									targetTile = Options;
 
@@ -234,7 +234,7 @@ public sealed partial class ThirdBoss
 							teleportTimer += gameTime;
 							if (teleportTimer.TotalSeconds >= 1.0)
 							{
-								Owner.nq(Position, Vector2.One, Color.White);
+								Owner.SpawnSmoke(Position, Vector2.One, Color.White);
 								// Options moves with the boss, so later uses of Options, such as
 								// the loot spawn, take the landing tile.
 								Options = targetTile;
@@ -244,7 +244,7 @@ public sealed partial class ThirdBoss
 								// is false only on Easy.
 								if (Vector2.Distance(Position, Hero.Instance.Position) <= 175f)
 								{
-									Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), (Owner.hm == GameplayScreen.MenuChoice.Easy) ? false : true);
+									Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), (Owner.menuChoice == GameplayScreen.MenuChoice.Easy) ? false : true);
 								}
 								impactParticles.Add(Position);
 								teleportTimer = TimeSpan.Zero;
@@ -269,7 +269,7 @@ public sealed partial class ThirdBoss
 				stateTimer += gameTime;
 				if (stateTimer.TotalSeconds >= 1.0)
 				{
-					Owner.nr(false);
+					Owner.SetBossMode(false);
 
 					pendingFinish = false;
 				}
@@ -314,7 +314,7 @@ public sealed partial class ThirdBoss
 
 			if (projectile.Phase != Projectile.BallPhase.Dead)
 			{
-				foreach (XNPool<ExplosiveContainer>.Node node2 in Owner.jw.ActiveNodes)
+				foreach (XNPool<ExplosiveContainer>.Node node2 in Owner.explosiveContainers.ActiveNodes)
 				{
 					ExplosiveContainer ammo = node2.Item;
 					if (ammo.State == ExplosiveContainer.wg.Normal)
@@ -363,7 +363,7 @@ public sealed partial class ThirdBoss
 		// Every LightSprite within 500 units that is not inactive and has not flashed takes 1
 		// damage.
 		Circle circle = new Circle(Position, 500f);
-		foreach (XNPool<LightSprite>.Node node in Owner.jz.ActiveNodes)
+		foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
 		{
 			LightSprite enemy = node.Item;
 			if (enemy.State != EffectSprite.EffectKind.Inactive)
@@ -389,7 +389,7 @@ public sealed partial class ThirdBoss
 
 		isTargeting = false;
 
-		// OnUpdate waits a further second once IsReady before calling Owner.nr(false).
+		// OnUpdate waits a further second once IsReady before calling Owner.SetBossMode(false).
 		pendingFinish = true;
 
 		if (isHardMode)

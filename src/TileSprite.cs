@@ -142,7 +142,7 @@ public sealed class TileSprite
 
     public void SelectFrame()
     {
-        List<Texture2D> variants = textures[(int)screen.hl, (int)Kind];
+        List<Texture2D> variants = textures[(int)screen.gameState, (int)Kind];
         Texture2D frame = variants[0];
         if (Kind == StateKind.Wall)
         {
@@ -386,9 +386,9 @@ public sealed class TileSprite
         // The flag is worked out again on every call, so it always reflects the current Kind and
         // screen.hl. In Stage1, Stage2 and Stage6, pits and walls are flagged. In every other
         // state, pits and liquid are flagged instead.
-        if (this.screen.hl == GameplayScreen.GameState.Stage1 ||
-            this.screen.hl == GameplayScreen.GameState.Stage2 ||
-            this.screen.hl == GameplayScreen.GameState.Stage6)
+        if (this.screen.gameState == GameplayScreen.GameState.Stage1 ||
+            this.screen.gameState == GameplayScreen.GameState.Stage2 ||
+            this.screen.gameState == GameplayScreen.GameState.Stage6)
         {
             if (this.Kind == StateKind.Pit ||
                 this.Kind == StateKind.Wall)
@@ -417,7 +417,7 @@ public sealed class TileSprite
         {
             return false;
         }
-        return this.screen.hr[this.screen.jp[cell.X, cell.Y]].Kind == kind;
+        return this.screen.tiles[this.screen.map[cell.X, cell.Y]].Kind == kind;
     }
 
     public float Left()

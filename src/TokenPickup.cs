@@ -119,7 +119,7 @@ public sealed class TokenPickup : XNSprite
         }
 
         // The reward sound plays whatever was rolled.
-        XNSound.Play(rewardSound, 1f, 0f, Position, owner.GetCurrentArea().Position);
+        XNSound.Play(rewardSound, 1f, 0f, Position, owner.GetPlayer().Position);
     }
 
     #endregion

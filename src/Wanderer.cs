@@ -45,7 +45,7 @@ public sealed class Wanderer : EffectSprite
     {
         // Plays at half volume with the pitch varied by up to 0.1 either way, then the base
         // handling runs.
-        XNSound.Play(this.landSound, 0.5f, XNMath.RandomBetween(-0.1f, 0.1f), base.Position, this.Owner.cjl().Position);
+        XNSound.Play(this.landSound, 0.5f, XNMath.RandomBetween(-0.1f, 0.1f), base.Position, this.Owner.GetPlayer().Position);
         base.__n2b3fa65b07b0e9623dedbdf0(position);
     }
 

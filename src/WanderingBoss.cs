@@ -420,7 +420,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 }
             }
 
-            foreach (XNPool<ExplosiveContainer>.Node containerNode in Owner.Containers.ActiveNodes)
+            foreach (XNPool<ExplosiveContainer>.Node containerNode in Owner.explosiveContainers.ActiveNodes)
             {
                 ExplosiveContainer container = containerNode.Item;
                 // Only intact containers are hit.
@@ -431,12 +431,12 @@ public sealed partial class WanderingBoss : EffectSprite
             }
 
             // The king is hit only while active and idle.
-            if (Owner.KingActive && Owner.King.State == KingState.Idle && XNMath.CirclesIntersect(Owner.King.BoundingCircle(), circle))
+            if (Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), circle))
             {
-                Owner.King.Hit(10, XNMath.GetDirection(Position, Owner.King.Position));
+                Owner.chest.Hit(10, XNMath.GetDirection(Position, Owner.chest.Position));
             }
 
-            foreach (XNPool<LightSprite>.Node lightNode in Owner.Lights.ActiveNodes)
+            foreach (XNPool<LightSprite>.Node lightNode in Owner.lights.ActiveNodes)
             {
                 LightSprite light = lightNode.Item;
                 // Lights that are off or have already flashed are left alone.

@@ -95,7 +95,7 @@ public sealed partial class WanderingChaser : EffectSprite
 
         // Play spawn sound
         XNSound.Play(hitSound, 1f, 0.7f, Position, Owner.GetPlayer().Position);
-        if (screen.Type != GameplayScreen.DamageType.Empty)
+        if (screen.damageType != GameplayScreen.DamageType.Empty)
         {
             // Next(4) returns 0 to 3, so Flame has a 1 in 4 chance.
             SetSprite(XNMath.Random.Next(4) == 1 ? BeamKind.Flame : BeamKind.Default);

@@ -1,0 +1,173 @@
+using System;
+using Microsoft.Xna.Framework;
+using Core;
+
+/// <summary>
+/// The hero's part of a floor: being placed on it, and the timers, shots and reach that run every
+/// frame besides the input in HandleInput.
+/// </summary>
+public sealed partial class Hero
+{
+    /// <summary>
+    /// Puts the hero on a floor's start tile. On the first floor the two weapons lie beside him,
+    /// to be picked up.
+    /// </summary>
+    public void EnterFloor(GameplayScreen screen, TileSprite tile, bool dropWeapons)
+    {
+        this.screen = screen;
+        Arena = tile;
+        Position = tile.Position;
+        knockback = 0f;
+        projectiles.Clear();
+        if (dropWeapons)
+        {
+            leftWeapon.Launch(tile.Position + new Vector2(-50f, 50f), 0f, 0f, screen, tile);
+            rightWeapon.Launch(tile.Position + new Vector2(50f, 50f), 0f, 0f, screen, tile);
+        }
+    }
+
+    /// <summary>
+    /// Runs the hero's timers, picks up a weapon within reach, moves the shots and lets them hit,
+    /// and notes what is near enough to use.
+    /// </summary>
+    public void Update(TimeSpan elapsed)
+    {
+        // HandleInput scales movement by this frame's time.
+        frameTime = elapsed;
+
+        if (!canShoot)
+        {
+            shotCooldown -= elapsed;
+            if (shotCooldown <= TimeSpan.Zero)
+            {
+                canShoot = true;
+            }
+        }
+
+        if (isInvulnerable)
+        {
+            // The body blinks every tenth of a second until the two seconds are up.
+            invulnerableTime -= elapsed;
+            flashTime += elapsed;
+            if (flashTime.TotalSeconds >= 0.1)
+            {
+                isFlashing = !isFlashing;
+                flashTime = TimeSpan.Zero;
+            }
+            if (invulnerableTime <= TimeSpan.Zero)
+            {
+                isInvulnerable = false;
+                isFlashing = false;
+            }
+        }
+
+        // A knock holds the facing until it wears off.
+        knockback = MathHelper.Max(knockback - (float)elapsed.TotalSeconds * 2f, 0f);
+
+        if (IsSpeedBoosted)
+        {
+            speedBoostTime -= elapsed;
+            if (speedBoostTime <= TimeSpan.Zero)
+            {
+                speedBoostTime = TimeSpan.Zero;
+                IsSpeedBoosted = false;
+            }
+        }
+        if (IsTimeWarped)
+        {
+            timeWarpTime -= elapsed;
+            if (timeWarpTime <= TimeSpan.Zero)
+            {
+                timeWarpTime = TimeSpan.Zero;
+                IsTimeWarped = false;
+            }
+        }
+
+        if (State == PlayerState.Alive)
+        {
+            Circle grab = GetGrabCircle();
+            if (leftWeapon.isVisible && XNMath.CirclesIntersect(grab, leftWeapon.BoundingCircle()))
+            {
+                GrabLeft();
+            }
+            if (rightWeapon.isVisible && XNMath.CirclesIntersect(grab, rightWeapon.BoundingCircle()))
+            {
+                GrabRight();
+            }
+
+            nearChest = screen.chestSprite.Anchor != null && screen.chestSprite.State == ChestSprite.ChestState.Closed && XNMath.CirclesIntersect(grab, screen.chestSprite.BoundingCircle());
+            nearShop = screen.hasToken && screen.token.IsReady && XNMath.CirclesIntersect(grab, screen.token.BoundingCircle());
+            nearSwitch = screen.stackSprite.Target != null && !screen.stackSprite.IsCommitted && XNMath.CirclesIntersect(grab, screen.stackSprite.BoundingCircle());
+        }
+
+        UpdateShots(elapsed);
+
+        redSparks.Update(elapsed);
+        longBurst.Update(elapsed);
+        shortBurst.Update(elapsed);
+        smoke.Update(elapsed);
+        embers.Update(elapsed);
+        glow.Update(elapsed);
+        fountainSparks.Update(elapsed);
+        fadeParticles.Update(elapsed);
+        redExplosion.Update(elapsed);
+        sparkles.Update(elapsed);
+        dustPuffs.Update(elapsed);
+    }
+
+    /// <summary>
+    /// Moves every shot. A shot stops at the first enemy, container, light or chest it meets; a
+    /// wall is handled by the shot itself. Stopped and landed shots go back to the pool.
+    /// </summary>
+    private void UpdateShots(TimeSpan elapsed)
+    {
+        foreach (XNPool<Projectile>.Node node in projectiles.ActiveNodes)
+        {
+            Projectile shot = node.Item;
+            shot.Update(elapsed);
+
+            if (shot.Phase == Projectile.BallPhase.Moving)
+            {
+                Circle circle = shot.BoundingCircle();
+                for (int i = 0; i < EffectSprite.ActiveEffects.Count && shot.Phase == Projectile.BallPhase.Moving; i++)
+                {
+                    EffectSprite effect = EffectSprite.ActiveEffects[i];
+                    if (effect.Kind != EffectSprite.EffectKind.Dead && XNMath.CirclesIntersect(effect.BoundingCircle(), circle))
+                    {
+                        effect.TakeHit(shot.Damage, shot.Velocity, 5f);
+                        shot.Phase = Projectile.BallPhase.Hit;
+                    }
+                }
+                foreach (XNPool<ExplosiveContainer>.Node containerNode in screen.explosiveContainers.ActiveNodes)
+                {
+                    ExplosiveContainer container = containerNode.Item;
+                    if (shot.Phase == Projectile.BallPhase.Moving && container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
+                    {
+                        container.TakeHit(shot.Damage, shot.Velocity, false);
+                        shot.Phase = Projectile.BallPhase.Hit;
+                    }
+                }
+                foreach (XNPool<LightSprite>.Node lightNode in screen.lights.ActiveNodes)
+                {
+                    LightSprite light = lightNode.Item;
+                    if (shot.Phase == Projectile.BallPhase.Moving && light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.GetBounds(), circle))
+                    {
+                        light.TakeDamage(shot.Damage, shot.Velocity);
+                        shot.Phase = Projectile.BallPhase.Hit;
+                    }
+                }
+                if (shot.Phase == Projectile.BallPhase.Moving && screen.hasChest && screen.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(screen.chest.BoundingCircle(), circle))
+                {
+                    screen.chest.Hit(shot.Damage, shot.Velocity);
+                    shot.Phase = Projectile.BallPhase.Hit;
+                }
+            }
+
+            if (shot.Phase != Projectile.BallPhase.Moving)
+            {
+                projectiles.FlagForReturn(node);
+            }
+        }
+        projectiles.ReturnAllFlagged();
+    }
+}
