@@ -908,11 +908,11 @@ public sealed partial class GameplayScreen
     }
 
     /// <summary>
-    /// What a metal container always gives besides: a coin on its tile.
+    /// What a metal container always gives besides: a token on its tile.
     /// </summary>
     public void SpawnMetalDrop(TileSprite tile)
     {
-        PooledUnitSprite.Spawn(BeamKind.Coin, tile);
+        PooledUnitSprite.Spawn(BeamKind.Token, tile);
     }
 
     /// <summary>

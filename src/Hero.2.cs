@@ -132,10 +132,10 @@ public sealed partial class Hero
                 for (int i = 0; i < EffectSprite.ActiveEffects.Count && shot.Phase == Projectile.BallPhase.Moving; i++)
                 {
                     EffectSprite effect = EffectSprite.ActiveEffects[i];
-                    if (effect.Kind != EffectSprite.EffectKind.Dead && XNMath.CirclesIntersect(effect.BoundingCircle(), circle))
+                    if (effect.Kind == EffectSprite.EffectKind.Active && XNMath.CirclesIntersect(effect.BoundingCircle(), circle))
                     {
                         effect.TakeHit(shot.Damage, shot.Velocity, 5f);
-                        shot.Phase = Projectile.BallPhase.Hit;
+                        shot.Phase = Projectile.BallPhase.Dead;
                     }
                 }
                 foreach (XNPool<ExplosiveContainer>.Node containerNode in screen.explosiveContainers.ActiveNodes)
@@ -144,7 +144,7 @@ public sealed partial class Hero
                     if (shot.Phase == Projectile.BallPhase.Moving && container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), circle))
                     {
                         container.TakeHit(shot.Damage, shot.Velocity, false);
-                        shot.Phase = Projectile.BallPhase.Hit;
+                        shot.Phase = Projectile.BallPhase.Dead;
                     }
                 }
                 foreach (XNPool<LightSprite>.Node lightNode in screen.lights.ActiveNodes)
@@ -153,13 +153,13 @@ public sealed partial class Hero
                     if (shot.Phase == Projectile.BallPhase.Moving && light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.GetBounds(), circle))
                     {
                         light.TakeDamage(shot.Damage, shot.Velocity);
-                        shot.Phase = Projectile.BallPhase.Hit;
+                        shot.Phase = Projectile.BallPhase.Dead;
                     }
                 }
                 if (shot.Phase == Projectile.BallPhase.Moving && screen.hasChest && screen.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(screen.chest.BoundingCircle(), circle))
                 {
                     screen.chest.Hit(shot.Damage, shot.Velocity);
-                    shot.Phase = Projectile.BallPhase.Hit;
+                    shot.Phase = Projectile.BallPhase.Dead;
                 }
             }
 
