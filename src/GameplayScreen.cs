@@ -557,9 +557,9 @@ public sealed partial class GameplayScreen
     /// </summary>
     private void BuildFloor()
     {
-        // Row 0 of TileSprite's table, the None theme, has no wall pieces, so its floors are
-        // bordered by pits instead.
-        StateKind border = gameState == GameState.None ? StateKind.Pit : StateKind.Wall;
+        // Row 0 of TileSprite's table, the None theme, has no wall pieces: its floors run to the
+        // map's edge, which blocks as a wall does.
+        StateKind border = gameState == GameState.None ? StateKind.Dead : StateKind.Wall;
         StateKind[] hazards = { StateKind.Pit, StateKind.Liquid, StateKind.Fire };
         stateKind = hazards[XNMath.Random.Next(hazards.Length)];
 
@@ -572,6 +572,8 @@ public sealed partial class GameplayScreen
                 bool edge = x == 0 || y == 0 || x == mapSize - 1 || y == mapSize - 1;
                 tiles[index].Initialize(this, edge ? border : StateKind.Dead, new Point(x, y));
                 tiles[index].Position = new Vector2(x * tileSize + tileSize / 2, y * tileSize + tileSize / 2);
+                // The floor is the back layer, under the shadows, debris and markers of 7 and 8.
+                tiles[index].SortLevel = 9;
             }
         }
 

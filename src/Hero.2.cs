@@ -19,10 +19,12 @@ public sealed partial class Hero
         Position = tile.Position;
         knockback = 0f;
         projectiles.Clear();
+        // The first aim on a floor puts the reticle in front of the hero again.
+        reticleNeedsReset = true;
         if (dropWeapons)
         {
-            leftWeapon.Launch(tile.Position + new Vector2(-50f, 50f), 0f, 0f, screen, tile);
-            rightWeapon.Launch(tile.Position + new Vector2(50f, 50f), 0f, 0f, screen, tile);
+            leftWeapon.Launch(tile.Position + new Vector2(-60f, 60f), 0f, 0f, screen, tile);
+            rightWeapon.Launch(tile.Position + new Vector2(60f, 60f), 0f, 0f, screen, tile);
         }
     }
 

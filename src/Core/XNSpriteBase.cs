@@ -36,7 +36,8 @@ namespace Core
         public Color Colour = Color.White;
 
         /// <summary>
-        /// Draw layer while sorted drawing is on; higher levels are drawn in front.
+        /// Draw layer while sorted drawing is on; lower levels are drawn in front: the game keeps 0
+        /// for reticles and rings over everything, 5 for bodies and 7 to 9 for shadows and the floor.
         /// </summary>
         public int SortLevel;
 
@@ -77,15 +78,15 @@ namespace Core
 
         /// <summary>
         /// The BackToFront layer depth (0 = front, 1 = back) for a sort level. Each level owns a
-        /// band of its own, so any sprite of a higher level is in front of every sprite of a
-        /// lower one. In its band a depth-sorted sprite is placed by Y, and one without depth
+        /// band of its own, so any sprite of a lower level is in front of every sprite of a
+        /// higher one. In its band a depth-sorted sprite is placed by Y, and one without depth
         /// sorting sits at the back, behind the depth-sorted sprites of its level. The bands keep
         /// a margin at both ends, so a second pass drawn 1e-7 in front stays inside the band.
         /// </summary>
         internal static float LayerDepth(int sortLevel, bool depthSort, float y)
         {
             int level = MathHelper.Clamp(sortLevel, 0, LevelCount - 1);
-            float bandStart = (LevelCount - 1 - level) * LevelBand;
+            float bandStart = level * LevelBand;
             if (!depthSort)
             {
                 return bandStart + LevelBand * 0.95f;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Core;
@@ -18,12 +19,19 @@ internal sealed class GameHarness
     public readonly string SaveDirectory;
     public readonly MainGame Game;
 
+    /// <summary>
+    /// Every game started, so none is ever collected: finalizing an old game's graphics and sound
+    /// objects while a newer game runs crashes the process.
+    /// </summary>
+    private static readonly List<MainGame> startedGames = new List<MainGame>();
+
     public GameHarness(string saveDirectory = null)
     {
         SaveDirectory = saveDirectory ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(SaveDirectory);
         Environment.SetEnvironmentVariable("GAME_SAVE_DIR", SaveDirectory);
         Game = new MainGame();
+        startedGames.Add(Game);
     }
 
     public XNScreenManager ScreenManager

@@ -1,0 +1,140 @@
+using System.Linq;
+using System.Reflection;
+using Core;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+public class FloorTests : IClassFixture<FloorTests.Game>
+{
+    /// <summary>
+    /// One game for all the floor tests: each new MainGame in the process risks a crash in the
+    /// native layer, so the tests start their runs in the same one.
+    /// </summary>
+    public sealed class Game
+    {
+        internal readonly GameHarness Harness = new GameHarness();
+    }
+
+    private readonly GameHarness game;
+
+    public FloorTests(Game shared)
+    {
+        game = shared.Harness;
+    }
+
+    /// <summary>
+    /// Starts a run the way the menus do, by adding a GameScreen in place of the last one, and
+    /// steps the real game until the run's board is built.
+    /// </summary>
+    private GameplayScreen StartRun()
+    {
+        Assert.True(game.RunUntil(() => game.Screens.Length >= 2, 120));
+        foreach (GameScreen old in game.Screens.OfType<GameScreen>())
+        {
+            game.ScreenManager.RemoveScreen(old);
+        }
+        GameScreen run = new GameScreen(false);
+        game.ScreenManager.AddScreen(run, null);
+        FieldInfo board = typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(game.RunUntil(() => board.GetValue(run) != null && run.IsActive, 60));
+        return (GameplayScreen)board.GetValue(run);
+    }
+
+    [Fact]
+    public void NewGameBuildsTheFirstFloorWithTheHeroOnItsStart()
+    {
+        GameplayScreen floor = StartRun();
+
+        Assert.Equal(GameplayScreen.DamageType.Empty, floor.damageType);
+        Assert.Same(floor.startTile, floor.GetPlayer().Arena);
+        Assert.Equal(floor.startTile.Position, floor.GetPlayer().Position);
+        Assert.Equal(5, floor.GetPlayer().Lives);
+        Assert.True(floor.explosiveContainers.ActiveCount > 0);
+        Assert.True(floor.lights.ActiveCount > 0);
+        // Nothing passes the map's edge; the exit is open.
+        Assert.True(floor.IsBlocked(-1, 4) && floor.IsBlocked(floor.mapSize, 4));
+        Assert.False(floor.IsBlocked(floor.exitTile.Cell.X, floor.exitTile.Cell.Y));
+        // Thirty frames of the real board: the hero stays alive on his start.
+        Assert.False(game.RunUntil(() => floor.GetPlayer().State != Hero.PlayerState.Alive, 30));
+    }
+
+    [Fact]
+    public void WallsTurnMoversBackAndEndDirectShots()
+    {
+        GameplayScreen floor = StartRun();
+
+        // A mover heading left along row 4 is turned back at the border and never enters a blocked
+        // cell.
+        TileSprite tile = floor.tiles[floor.map[1, 4]];
+        Vector2 position = tile.Position;
+        Vector2 direction = new Vector2(-1f, 0f);
+        for (int i = 0; i < 40; i++)
+        {
+            floor.MoveWithCollision(ref tile, ref position, ref direction, 10f);
+            Assert.False(floor.IsBlocked(tile.Cell.X, tile.Cell.Y));
+        }
+        Assert.Equal(1f, direction.X);
+        Assert.True(position.X >= 0f);
+
+        // A direct shot ends at the first blocked cell it meets.
+        Projectile shot = new Projectile();
+        TileSprite start = floor.tiles[floor.map[1, 4]];
+        shot.Initialize(floor, start, floor.tiles[0].CurrentAnimation.Texture, floor.tiles[0].CurrentAnimation.Texture, 1, start.Position, new Vector2(-1f, 0f), 0.9f, 0f);
+        for (int i = 0; i < 60 && shot.Phase == Projectile.BallPhase.Moving; i++)
+        {
+            shot.Update(System.TimeSpan.FromMilliseconds(16));
+        }
+        Assert.Equal(Projectile.BallPhase.Dead, shot.Phase);
+        Assert.False(floor.IsBlocked(shot.CurrentTile.Cell.X, shot.CurrentTile.Cell.Y));
+    }
+
+    [Fact]
+    public void PitsHurtAndPutTheHeroBack()
+    {
+        GameplayScreen floor = StartRun();
+        Hero hero = floor.GetPlayer();
+        Vector2 safe = hero.Position;
+
+        TileSprite pit = floor.tiles.First(t => t.Kind == StateKind.Dead && t != floor.startTile && t != floor.exitTile);
+        pit.Kind = StateKind.Pit;
+        hero.Position = pit.Position;
+        game.Game.RunOneFrame();
+
+        Assert.Equal(4, hero.Lives);
+        Assert.Equal(safe, hero.Position);
+    }
+
+    [Fact]
+    public void PickupsReachTheHeroAndTheHud()
+    {
+        GameplayScreen floor = StartRun();
+        Hero hero = floor.GetPlayer();
+        int tokens = SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS);
+
+        hero.Lives = 3;
+        PooledUnitSprite.Spawn(BeamKind.Heart, hero.Arena);
+        game.Game.RunOneFrame();
+        Assert.Equal(4, hero.Lives);
+        Assert.Equal(0, PooledUnitSprite.ActivePool.ActiveCount);
+
+        PooledUnitSprite.Spawn(BeamKind.Token, hero.Arena);
+        game.Game.RunOneFrame();
+        Assert.Equal(tokens + 1, SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS));
+    }
+
+    [Fact]
+    public void ContainersBreakUnderHitsAndReleaseWhatTheyHold()
+    {
+        GameplayScreen floor = StartRun();
+        ExplosiveContainer container = floor.explosiveContainers.ActiveNodes
+            .Select(n => n.Item).First(c => c.Kind != ExplosiveContainer.ContainerKind.PX_CONTAINER_FIRE);
+        container.AddBeam(BeamKind.Heart);
+        PooledUnitSprite.ReturnAllActive();
+
+        floor.StrikeTile(container.target, 1);
+        Assert.Equal(ExplosiveContainer.ContainerState.NOT_DESTROYED, container.State);
+        floor.StrikeTile(container.target, 5);
+        Assert.Equal(ExplosiveContainer.ContainerState.DESTROYED, container.State);
+        Assert.Contains(PooledUnitSprite.ActivePool.ActiveNodes, node => node.Item.Kind == BeamKind.Heart);
+    }
+}
