@@ -1053,9 +1053,10 @@ public sealed partial class GameplayScreen
         {
             node.Item.UpdateCharge(elapsed);
         }
-        for (int i = 0; i < EffectSprite.ActiveEffects.Count; i++)
+        // An enemy's update may take it, or others, out of the list, so a copy is walked.
+        foreach (EffectSprite effect in EffectSprite.ActiveEffects.ToArray())
         {
-            EffectSprite.ActiveEffects[i].Update(elapsed);
+            effect.Update(elapsed);
         }
 
         PooledUnitSprite.UpdateAll(elapsed);
