@@ -115,7 +115,7 @@ public sealed class BossEnemy : EffectSprite
 		base.Activate( screen, tile );
 
 		// dependent on difficulty
-		if ( screen.Difficulty == 0 )
+		if ( screen.damageType == 0 )
 		{
 			// Both difficulties share the same speeds. Only Variant differs, plus m_hardMode,
 			// which picks the achievement in Die.
@@ -226,7 +226,7 @@ public sealed class BossEnemy : EffectSprite
 					XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, Owner.GetPlayer().Position );
 
 					// Every slam adds enemies: 1 on difficulty 0, 3 otherwise.
-					Owner.SpawnEnemies( Owner.Difficulty == 0 ? 1 : 3 );
+					Owner.SpawnFromSpawner( Owner.GetRandomTile(), Owner.damageType == 0 ? 1 : 3 );
 
 					// reset
 					m_finishSmash			= false;
@@ -325,7 +325,7 @@ public sealed class BossEnemy : EffectSprite
 			if ( m_tick.TotalSeconds >= 1 )
 			{
 				// unlock screen
-				Owner.LockMovement( false );
+				Owner.SetBossMode( false );
 				m_unlockPending = false;
 			}
 		}
@@ -359,7 +359,7 @@ public sealed class BossEnemy : EffectSprite
 			}
 			else if ( which == CollisionKind.Container )
 			{
-				foreach ( XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes )
+				foreach ( XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes )
 				{
 					ExplosiveContainer container = node.Item;
 					if ( container.State == 0 )
@@ -461,7 +461,7 @@ public sealed class BossEnemy : EffectSprite
 		// break all nearby lights
 		Circle blast = new Circle( Position, 500 );
 		// Lights within 500 that are not in state 0 and have not flashed take 1 damage.
-		foreach ( XNPool<LightSprite>.Node node in Owner.Lights.ActiveNodes )
+		foreach ( XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes )
 		{
 			LightSprite light = node.Item;
 			if ( light.State != 0 

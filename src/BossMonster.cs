@@ -736,19 +736,19 @@ public sealed class BossMonster : EffectSprite
 					// ExitBoss.
 					if (timeStateTime.TotalSeconds >= 5)
 					{
-						Owner.ExitBoss(true);
+						Owner.SetBossMode(true);
 						timeStateTime = TimeSpan.Zero;
 					}
 				}
 			}
 		}
-		else if (IsReady && !isPassive && !Owner.IsTestRoom)
+		else if (IsReady && !isPassive && !GameScreen.Instance.IsTimeAttack)
 		{
 			introTime += gameTime;
 			// Reuses introTime, which OnActivated resets.
 			if (introTime.TotalSeconds >= 1)
 			{
-				Owner.EnterBoss(false);
+				Owner.SetBossMode(false);
 			}
 		}
 
@@ -923,7 +923,7 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bombs
-		foreach (XNPool<ExplosiveContainer>.Node node in Owner.bombs.ActiveNodes)
+		foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
 		{
 			ExplosiveContainer bomb = node.Item;
 			if (bomb.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
@@ -936,11 +936,11 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bomberman
-		if (Owner.IsBomberActive && Owner.bomber.State == 0)
+		if (Owner.hasChest && Owner.chest.State == 0)
 		{
-			if (XNMath.CirclesIntersect(Owner.bomber.BoundingCircle(), attackZone))
+			if (XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), attackZone))
 			{
-				Owner.bomber.Bump(1, XNMath.GetDirection(Position, Owner.bomber.Position));
+				Owner.chest.Hit(1, XNMath.GetDirection(Position, Owner.chest.Position));
 			}
 		}
 
@@ -973,7 +973,7 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bombs
-		foreach (XNPool<ExplosiveContainer>.Node node in Owner.bombs.ActiveNodes)
+		foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
 		{
 			ExplosiveContainer bomb = node.Item;
 			if (bomb.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
@@ -986,11 +986,11 @@ public sealed class BossMonster : EffectSprite
 		}
 
 		// Bomberman
-		if (Owner.IsBomberActive && Owner.bomber.State == 0)
+		if (Owner.hasChest && Owner.chest.State == 0)
 		{
-			if (XNMath.CirclesIntersect(Owner.bomber.BoundingCircle(), attackZone))
+			if (XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), attackZone))
 			{
-				Owner.bomber.Bump(1, XNMath.GetDirection(Position, Owner.bomber.Position));
+				Owner.chest.Hit(1, XNMath.GetDirection(Position, Owner.chest.Position));
 			}
 		}
 
@@ -1011,7 +1011,7 @@ public sealed class BossMonster : EffectSprite
 
 		if (isPassive)
 		{
-			if (Owner.map_type == GameplayScreen.DamageType.FinalBossBattle)
+			if (Owner.damageType == GameplayScreen.DamageType.FinalBossBattle)
 			{
 				beatBoss++;
 				if (beatBoss == 5)

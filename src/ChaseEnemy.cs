@@ -155,11 +155,11 @@ public sealed class ChaseEnemy : EffectSprite
 
                         if (lungingBack)
                         {
-                            XNSound.Play(lungeSound, 1, 0, Position, Owner.GetActivePlayer().Position);
+                            XNSound.Play(lungeSound, 1, 0, Position, Owner.GetPlayer().Position);
                         }
                         else
                         {
-                            XNSound.Play(lungeHitSound, 1, -1, Position, Owner.GetActivePlayer().Position);
+                            XNSound.Play(lungeHitSound, 1, -1, Position, Owner.GetPlayer().Position);
                         }
                     }
                 }
@@ -373,7 +373,7 @@ public sealed class ChaseEnemy : EffectSprite
                     base.TakeHit(0, direction, knockbackDistance * 0.5f);
 
                     // Play growling sound
-                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, Owner.GetActivePlayer().Position);
+                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, Owner.GetPlayer().Position);
                 }
                 else if (XNMath.Random.Next(3) == 0 || startLungeTime.TotalSeconds < 0.5)
                 {
@@ -385,7 +385,7 @@ public sealed class ChaseEnemy : EffectSprite
                     base.TakeHit(0, direction, knockbackDistance * 0.5f);
 
                     // Play growling sound
-                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, Owner.GetActivePlayer().Position);
+                    growlSound = XNSound.PlayIfFinished(growlSound, "growl", 1, 0, Position, Owner.GetPlayer().Position);
                 }
                 else
                 {
@@ -433,7 +433,7 @@ public sealed class ChaseEnemy : EffectSprite
             retreatingTime = TimeSpan.Zero;
 
             direction = Hero.DirectionToPlayer(Position);
-            XNSound.Play(lungeSound, 1, 0, Position, Owner.GetActivePlayer().Position);
+            XNSound.Play(lungeSound, 1, 0, Position, Owner.GetPlayer().Position);
         }
 
         // Breathing plays only for a Hit result with real damage; the returned instance is
@@ -441,7 +441,7 @@ public sealed class ChaseEnemy : EffectSprite
         if (ds == DamageResult.Hit && damage > 0)
         {
             // Play breathing sound
-            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetActivePlayer().Position);
+            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
         }
 
         // Every call, blocked or not, restarts the 0.5 s wait that HandleEvent needs before a
@@ -504,7 +504,7 @@ public sealed class ChaseEnemy : EffectSprite
         }
 
         // Hit containers
-        foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
         {
             ExplosiveContainer container = node.Item;
             if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), area))
@@ -514,9 +514,9 @@ public sealed class ChaseEnemy : EffectSprite
         }
 
         // Hit the boulder
-        if (Owner.HasBoulder && Owner.Boulder.CollisionState == RockCS.Alive && XNMath.CirclesIntersect(Owner.Boulder.BoundingCircle(), area))
+        if (Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), area))
         {
-            Owner.Boulder.OnCollide(1, XNMath.GetDirection(Position, Owner.Boulder.Position));
+            Owner.chest.Hit(1, XNMath.GetDirection(Position, Owner.chest.Position));
         }
 
         // Hit enemies

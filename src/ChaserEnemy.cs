@@ -104,7 +104,7 @@ public sealed class ChaserEnemy : EffectSprite
 			case CollisionKind.Container:
 			{
 				// Only containers in the Player state are damaged.
-				foreach (var fireball in Owner.Containers.ActiveNodes)
+				foreach (var fireball in Owner.explosiveContainers.ActiveNodes)
 				{
 					if (fireball.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 					{
@@ -152,7 +152,7 @@ public sealed class ChaserEnemy : EffectSprite
 		{
 			// Plays only for positive damage. PlayIfFinished reuses the instance, so hit sounds do
 			// not overlap.
-			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, Owner.GetListener().Position);
+			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, Owner.GetPlayer().Position);
 		}
 		// This enemy takes only half of any stun time.
 		return base.TakeHit(damage, direction, sleepTime * 0.5f);

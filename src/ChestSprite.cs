@@ -67,7 +67,7 @@ public sealed partial class ChestSprite : XNSprite
         // not checked here, so every call pays out.
         XNSound.Play(coinPickupSound);
         SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSOPENED, 1);
-        SteamManager.Manager.AddCurrency(50);
+        SteamManager.Manager.AddToStat(PlayerStat.STAT_TREASURECOLLECTED, 50);
     }
 
     public override void Draw(SpriteBatch spriteBatch)

@@ -145,7 +145,7 @@ public sealed class ChoicePopupScreen : XNScreen
                         // The last digit carries the pick, 1 for left and 2 for right. The rest is
                         // random. Next's upper bound is exclusive, so the value is 1001–9992, e.g.
                         // 437 with right gives 4372.
-                        SteamManager.Manager.OpenDungeonDoor(XNMath.Random.Next(100, 1000) * 10 + selected);
+                        SteamManager.Manager.UploadRandomScore(XNMath.Random.Next(100, 1000) * 10 + selected);
 
                         ScreenManager.CursorVisible = false;
 
@@ -169,7 +169,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
                         XNSound.Play(menuSelectSound);
 
-                        SteamManager.Manager.OpenDungeonDoor(XNMath.Random.Next(100, 1000) * 10 + selected);
+                        SteamManager.Manager.UploadRandomScore(XNMath.Random.Next(100, 1000) * 10 + selected);
 
                         ScreenManager.CursorVisible = false;
 
@@ -207,7 +207,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
                 XNSound.Play(menuSelectSound);
 
-                SteamManager.Manager.OpenDungeonDoor(XNMath.Random.Next(100, 1000) * 10 + selected);
+                SteamManager.Manager.UploadRandomScore(XNMath.Random.Next(100, 1000) * 10 + selected);
 
                 ScreenManager.CursorVisible = false;
 

@@ -47,12 +47,12 @@ internal sealed class ContinuePromptScreen : XNScreen
             ScreenManager.CursorVisible = true;
         // 0 shows no score. 1 selects the 60-second rankings, and any other nonzero value selects
         // the 90-second ones.
-        int highScore = SteamManager.Manager.GetHighScore();
+        int highScore = SteamManager.Manager.ConsumeRankChange();
         if (highScore != 0)
         {
-             GameScreen.Instance.ShowScore(highScore == 1 ? "60Seconds_Rankings" : "90Seconds_Rankings", SteamManager.Manager.GetScore(), highScore == 1);
+             GameScreen.Instance.ShowScore(highScore == 1 ? "60Seconds_Rankings" : "90Seconds_Rankings", SteamManager.Manager.GetRankName(), highScore == 1);
         }
-        SteamManager.Manager.LevelOver = true;
+        SteamManager.Manager.statsDirty = true;
     }
 
     public override void LoadContent()

@@ -167,8 +167,8 @@ public sealed class BladeEnemy : EffectSprite
                     }
                     blowUpParticles.Add(centerOfBoss, Color.White, Color.Black);
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
-                    XNSound.Play(explosionSound, 1f, 0, Position, Owner.GetClosestPlayer().Position);
-                    XNSound.Play(flameTanSound, 1f, 0, Position, Owner.GetClosestPlayer().Position);
+                    XNSound.Play(explosionSound, 1f, 0, Position, Owner.GetPlayer().Position);
+                    XNSound.Play(flameTanSound, 1f, 0, Position, Owner.GetPlayer().Position);
                     SetAnimation(1);
                     Play(true);
                     // elapsed restarts here so the 3-second spin is timed from the burst.
@@ -203,7 +203,7 @@ public sealed class BladeEnemy : EffectSprite
         }
 
         ExplosiveContainer container;
-        foreach (XNPool<ExplosiveContainer>.Node node in Owner.Containers.ActiveNodes)
+        foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
         {
             container = node.Item;
             // Only intact crates are struck.
@@ -214,11 +214,11 @@ public sealed class BladeEnemy : EffectSprite
             }
         }
 
-        if (Owner.HasTarget
-            && Owner.Target.State == TargetState.Ready
-            && XNMath.CirclesIntersect(Owner.Target.BoundingCircle(), area))
+        if (Owner.hasChest
+            && Owner.chest.State == Chest.ChestState.Initalise
+            && XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), area))
         {
-            Owner.Target.TakeDamage(1, XNMath.GetDirection(Position, Owner.Target.Position));
+            Owner.chest.Hit(1, XNMath.GetDirection(Position, Owner.chest.Position));
         }
 
         EffectSprite effect;
@@ -265,7 +265,7 @@ public sealed class BladeEnemy : EffectSprite
 
             damageSoundInstance = XNSound.PlayIfFinished(
                 damageSoundInstance,
-                "Swap-02", 1f, 0, Position, Owner.GetClosestPlayer().Position);
+                "Swap-02", 1f, 0, Position, Owner.GetPlayer().Position);
 
         }
         else
@@ -281,7 +281,7 @@ public sealed class BladeEnemy : EffectSprite
             {
                 blowUpSoundInstance = XNSound.PlayIfFinished(
                     blowUpSoundInstance,
-                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, Owner.GetClosestPlayer().Position);
+                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, Owner.GetPlayer().Position);
             }
         }
 
@@ -301,7 +301,7 @@ public sealed class BladeEnemy : EffectSprite
             f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
         }
 
-        XNSound.Play(fireDamageSound, 1f, 0, Position, Owner.GetClosestPlayer().Position);
+        XNSound.Play(fireDamageSound, 1f, 0, Position, Owner.GetPlayer().Position);
     }
 
     public override RectangleF BaseRectangle()

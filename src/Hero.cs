@@ -269,7 +269,7 @@ public sealed partial class Hero : XN4DirectionSprite
         UsesKeyboard = usesKeyboard;
         // The close camera uses the tighter follow zoom (1.35 instead of 1.45). This applies only
         // outside the arena.
-        closeCamera = !SettingsStorage.Settings.aln();
+        closeCamera = !SettingsStorage.Settings.ShowHud;
         if (!arena)
         {
             maxZoom = 1.65f;
@@ -935,7 +935,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 // Each flag is cleared so the same press cannot trigger it twice.
                 if (nearNpc)
                 {
-                    screen.kd.bxu();
+                    screen.boss.ResetPassive();
                     nearNpc = false;
                     if (!enemyDialogShown)
                     {
@@ -946,7 +946,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
                 else if (nearShop)
                 {
-                    screen.ke.bxm();
+                    screen.token.Use();
                     GameScreen.Instance.HideHint();
                     GameScreen.Instance.ShowTokens = false;
                     nearShop = false;
@@ -954,19 +954,19 @@ public sealed partial class Hero : XN4DirectionSprite
                 else if (nearSwitch)
                 {
                     nearSwitch = false;
-                    screen.kb.apb();
+                    screen.stackSprite.Commit();
                     GameScreen.Instance.HideHint();
                 }
                 else if (nearChest)
                 {
                     nearChest = false;
-                    screen.kh.bfb();
+                    screen.chestSprite.Open();
                     GameScreen.Instance.HideHint();
 
                     // A chest gives five tokens scattered over the full circle.
                     for (int i = 0; i < 5; i++)
                     {
-                        PooledUnitSprite.SpawnAt(BeamKind.Token, screen.kh.Position, 0f, MathHelper.TwoPi, screen, screen.kh.bey);
+                        PooledUnitSprite.SpawnAt(BeamKind.Token, screen.chestSprite.Position, 0f, MathHelper.TwoPi, screen, screen.chestSprite.Anchor);
                     }
 
                     GameScreen.Instance.ShowChest();
@@ -1079,19 +1079,19 @@ public sealed partial class Hero : XN4DirectionSprite
                         GameScreen.Instance.ShowRewardDialog();
                         rewardDialogShown = true;
                     }
-                    XNSound.Play(markedSound, 1f, 0f, Position, screen.cjl().Position);
+                    XNSound.Play(markedSound, 1f, 0f, Position, screen.GetPlayer().Position);
                     break;
                 case AttackType.Stunned:
                     isStunned = true;
                     stunTime = TimeSpan.FromSeconds(2);
                     stunSprite.Position = new Vector2(Position.X, Position.Y - 40);
                     fadeParticles.Clear();
-                    XNSound.Play(stunSound, 0.7f, 0f, Position, screen.cjl().Position);
+                    XNSound.Play(stunSound, 0.7f, 0f, Position, screen.GetPlayer().Position);
                     break;
                 case AttackType.Slowed:
                     slowTime = TimeSpan.FromSeconds(5);
                     fountainSparks.Clear();
-                    XNSound.Play(slowSound, 0.7f, 0f, Position, screen.cjl().Position);
+                    XNSound.Play(slowSound, 0.7f, 0f, Position, screen.GetPlayer().Position);
                     break;
                 case AttackType.Blasted:
                     isStunned = true;
@@ -1113,7 +1113,7 @@ public sealed partial class Hero : XN4DirectionSprite
         // the early return).
         if (type == AttackType.Blasted)
         {
-            screen.nq(Arena, true);
+            screen.StrikeTile(Arena, 0);
         }
     }
 
@@ -1164,7 +1164,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 {
                     Lives = MaxLives;
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
-                    screen.nq(spot, new Vector2(1f), Color.White);
+                    screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
                     ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
@@ -1207,7 +1207,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 {
                     MaxLives = 20;
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
-                    screen.nq(spot, new Vector2(1f), Color.White);
+                    screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
                     ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
@@ -1226,7 +1226,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) == 9)
                 {
                     Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
-                    screen.nq(spot, new Vector2(1f), Color.White);
+                    screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
                     ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
                     AwardBonus(0);
                 }
@@ -1473,7 +1473,7 @@ public sealed partial class Hero : XN4DirectionSprite
             {
                 // In the arena a hit lowers screen.lq (never below 0) and resets the indicator,
                 // and no lives are lost.
-                screen.lq = (int)MathHelper.Max(screen.lq - 1, 0f);
+                screen.TutorialStep = (int)MathHelper.Max(screen.TutorialStep - 1, 0f);
                 indicatorTime = TimeSpan.Zero;
                 indicatorState = -1;
                 indicatorAngle = 0f;
@@ -1539,9 +1539,9 @@ public sealed partial class Hero : XN4DirectionSprite
                 rightWeapon.Launch(Position, minAngle, maxAngle, screen, Arena);
                 RightActive = false;
                 isAiming = false;
-                if (screen.ih)
+                if (!screen.bossActive)
                 {
-                    screen.ot();
+                    screen.SetBossMode(true);
                 }
                 if (!specialDialogShown && State != PlayerState.Dead)
                 {
@@ -1558,9 +1558,9 @@ public sealed partial class Hero : XN4DirectionSprite
             isSwinging = false;
             swingActive = false;
 
-            if (screen.ih)
+            if (!screen.bossActive)
             {
-                screen.ot();
+                screen.SetBossMode(true);
             }
             if (!specialDialogShown && State != PlayerState.Dead)
             {
@@ -1592,7 +1592,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
             if (CanSwingBoth())
             {
-                screen.nr(false);
+                screen.SetBossMode(false);
             }
         }
     }
@@ -1618,7 +1618,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
             if (CanSwingBoth())
             {
-                screen.nr(false);
+                screen.SetBossMode(false);
             }
         }
     }
@@ -1792,7 +1792,7 @@ public sealed partial class Hero : XN4DirectionSprite
             }
         }
 
-        if (this.screen.ho == GameplayScreen.DamageType.Interact && !IsInCutscene)
+        if (this.screen.damageType == GameplayScreen.DamageType.Interact && !IsInCutscene)
         {
             this.interactPrompt.Draw(spriteBatch);
         }

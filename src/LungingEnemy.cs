@@ -304,17 +304,17 @@ public sealed class LungingEnemy : EffectSprite {
                     XNMath.GetDirection(Position, Hero.Instance.Position), true);
         }
         // Check containers
-        foreach(XNPool<ExplosiveContainer>.Node spawn in Owner.Containers.ActiveNodes) {
+        foreach(XNPool<ExplosiveContainer>.Node spawn in Owner.explosiveContainers.ActiveNodes) {
             ExplosiveContainer sPE = spawn.Item;
             if(sPE.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(
                 sPE.BoundingCircle(), area)) sPE.TakeHit(1, XNMath.GetDirection(
                 Position, sPE.Position), false);
         }
         // Check defending
-        if(Owner.IsDefending && Owner.Defending.State == DDefending.DefendState.Alive 
-            && XNMath.CirclesIntersect(Owner.Defending.BoundingCircle(), area))
-                Owner.Defending.TakeDamage(1, XNMath.GetDirection(Position, 
-                    Owner.Defending.Position));
+        if(Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise 
+            && XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), area))
+                Owner.chest.Hit(1, XNMath.GetDirection(Position, 
+                    Owner.chest.Position));
         // Check enemies
         for(int i = 0; i < ActiveEffects.Count; i++) {
             EffectSprite e = ActiveEffects[i];

@@ -393,7 +393,13 @@ internal sealed class MainMenuScreen : MenuScreen
 
 			newGameFadeFactor = zoomFactor;
 			newGameFadeColour = Color.Lerp (startColour, endColour, newGameFadeFactor);
-			// Once the fade is full the run starts here, when the gameplay screen joins the build.
+			// Once the fade is full the run starts; clearing the flag stops this running again
+			// while the screen leaves.
+			if (zoomFactor >= 1f)
+			{
+				startingNewGame = false;
+				TypedTextLoadingScreen.TransitionTo (ScreenManager, playerIndex, new XNScreen[] { new GameScreen (false) });
+			}
 		}
 	}
 	#endregion

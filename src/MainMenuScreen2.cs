@@ -245,7 +245,7 @@ sealed class MainMenuScreen2 : MenuScreen
                 if (transitionToMenuTime <= TimeSpan.Zero)
                 {
                     XNSound.Play(menuSend);
-                    // The run starts here, when the gameplay screen joins the build.
+                    TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new XNScreen[] { new GameScreen(false) });
                 }
             }
         }

@@ -152,7 +152,7 @@ sealed class StartMenuScreen : XNScreen
                 // In the GESTALT game type, the direction taken last time cannot be picked again.
                 // Returning here leaves hasSelected set, so the menu keeps waiting for the other
                 // direction.
-                if (SteamManager.Manager.GetGameType() == GameType.GAMETYPE_GESTALT && previousMove == -1)
+                if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == -1)
                     return;
 
                 // currentChoice 0 to 2 maps to First, Second or Third. Any other value leaves
@@ -179,7 +179,7 @@ sealed class StartMenuScreen : XNScreen
             else if(XNInput.IsMenuDown(ControllingPlayer) ||
                 XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.S), ControllingPlayer, out _))
             {
-                if (SteamManager.Manager.GetGameType() == GameType.GAMETYPE_GESTALT && previousMove == 1)
+                if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == 1)
                     return;
 
                 switch (currentChoice)
@@ -205,7 +205,7 @@ sealed class StartMenuScreen : XNScreen
 
                 if (XNMath.PointInRectangle(mousePos, text1Player.BoundingRectangle) || XNMath.PointInRectangle(mousePos, upArrow.BoundingRectangle()))
                 {
-                    if (SteamManager.Manager.GetGameType() == GameType.GAMETYPE_GESTALT && previousMove == -1)
+                    if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == -1)
                         return;
                     
                     switch (currentChoice)
@@ -227,7 +227,7 @@ sealed class StartMenuScreen : XNScreen
                 }
                 else if (XNMath.PointInRectangle(mousePos, text2Player.BoundingRectangle) || XNMath.PointInRectangle(mousePos, downArrow.BoundingRectangle()))
                 {
-                    if (SteamManager.Manager.GetGameType() == GameType.GAMETYPE_GESTALT && previousMove == 1)
+                    if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == 1)
                         return;
                     
                     switch (currentChoice)
@@ -295,11 +295,11 @@ sealed class StartMenuScreen : XNScreen
             {
                 // Each hidden arrow is the direction that HandleInput refuses in GESTALT mode, so
                 // the player is never shown an arrow that does nothing.
-                if (!(SteamManager.Manager.GetGameType() == GameType.GAMETYPE_GESTALT && previousMove == 1))
+                if (!(SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == 1))
                 {
                     downArrow.Draw(sb);
                 }
-                if (!(SteamManager.Manager.GetGameType() == GameType.GAMETYPE_GESTALT && previousMove == -1))
+                if (!(SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == -1))
                 {
                     upArrow.Draw(sb);
                 }

@@ -138,7 +138,7 @@ public sealed class SwarmerEnemy : EffectSprite
 
         if (kind == CollisionKind.Container)
         {
-            foreach (var item in Owner.ExplosiveContainers.ActiveNodes)
+            foreach (var item in Owner.explosiveContainers.ActiveNodes)
             {
                 if (item.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {

@@ -27,6 +27,12 @@ internal sealed class GameHarness
         SaveDirectory = saveDirectory ?? Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(SaveDirectory);
         Environment.SetEnvironmentVariable("GAME_SAVE_DIR", SaveDirectory);
+        // Each game opens its fifteen songs as streaming voices; the previous game's are closed so
+        // a long run does not use up the sound device's voices.
+        if (XNMusic.Instance != null)
+        {
+            XNMusic.Instance.Dispose();
+        }
         Game = new MainGame();
         Started.Add(Game);
         // The pointer starts in the middle of the window, where it would hover a menu entry and

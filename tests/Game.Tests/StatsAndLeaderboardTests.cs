@@ -102,13 +102,15 @@ public class StatsAndLeaderboardTests
 
         // The next page starts ten ranks on, past the only entry; the page above is the top again.
         game.Press(Keys.Down);
-        Assert.Empty(Rows());
+        Assert.True(game.RunUntil(() => Rows().Length == 0, 10));
         game.Press(Keys.Up);
-        Assert.Equal(500, Rows().Single().m_nScore);
+        Assert.True(game.RunUntil(() => Rows().Length == 1, 10));
+        Assert.Equal(500, Rows()[0].m_nScore);
 
         // The other board, the user's friends (only the user here), opens at its top.
         game.Press(Keys.Down);
         game.Press(Keys.S);
+        Assert.True(game.RunUntil(() => Rows().Length == 1, 10));
         Assert.Equal(500, Rows().Single().m_nScore);
     }
 
