@@ -160,7 +160,8 @@ public sealed partial class Chest : XNSprite
         this.healthForward -= dmg;
         if (this.healthForward <= 0) {
             this.CreateChunk(direction);
-            
+            // A broken chest opens: its bonus reels show over the floor.
+            this.Open();
         } else {
             int type = (IsVariant ? 1 : 0);
             // Stage 2 is checked first but needs stage 1, so one blow can advance only one stage.

@@ -245,7 +245,9 @@ sealed class MainMenuScreen2 : MenuScreen
                 if (transitionToMenuTime <= TimeSpan.Zero)
                 {
                     XNSound.Play(menuSend);
-                    TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new XNScreen[] { new GameScreen(false) });
+                    // The second menu is the timed mode's: its leaderboard entry shows the board the
+                    // time-attack result uploads to, and that board leads back here.
+                    TypedTextLoadingScreen.TransitionTo(ScreenManager, playerIndex, new XNScreen[] { new GameScreen(true) });
                 }
             }
         }

@@ -1,0 +1,170 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Steamworks;
+using Xunit;
+
+/// <summary>
+/// The popups a run opens, its pause menu and the timed mode, through the real screens and keys.
+/// </summary>
+public class PopupTests : IClassFixture<PopupTests.Game>
+{
+    public sealed class Game
+    {
+        internal readonly GameHarness Harness = new GameHarness();
+
+        public Game()
+        {
+            Assert.True(Harness.RunUntil(() => Harness.Screens.Length >= 2, 120));
+        }
+    }
+
+    private readonly GameHarness game;
+
+    public PopupTests(Game shared)
+    {
+        game = shared.Harness;
+    }
+
+    private static object Field(object owner, string name)
+    {
+        return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    /// <summary>
+    /// A run started in place of whatever shows, stepped until its first floor takes input.
+    /// </summary>
+    private GameplayScreen StartRun(bool timeAttack = false)
+    {
+        foreach (XNScreen old in game.Screens)
+        {
+            game.ScreenManager.RemoveScreen(old);
+        }
+        GameScreen run = new GameScreen(timeAttack);
+        game.ScreenManager.AddScreen(run, null);
+        Assert.True(game.RunUntil(() => Field(run, "logicEnumerator") != null && run.IsActive, 60));
+        return (GameplayScreen)Field(run, "logicEnumerator");
+    }
+
+    private T Top<T>() where T : XNScreen
+    {
+        return game.Screens.Last() as T;
+    }
+
+    [Fact]
+    public void OpeningAChestOffersTheChoiceAndUploadsThePick()
+    {
+        GameplayScreen floor = StartRun();
+        floor.chestSprite.Bind(floor, floor.GetPlayer().Arena);
+        int opened = SteamManager.Manager.GetStat(PlayerStat.STAT_CHESTSOPENED);
+
+        game.Press(Keys.Space);
+        Assert.NotNull(Top<ChoicePopupScreen>());
+        Assert.Equal(ChestSprite.ChestState.Open, floor.chestSprite.State);
+        Assert.Equal(opened + 1, SteamManager.Manager.GetStat(PlayerStat.STAT_CHESTSOPENED));
+
+        // The pick is taken once the opening pulse settles; the right one ends the score in 2.
+        Assert.True(game.RunUntil(() => !(bool)typeof(ChoicePopupScreen).GetField("IsPulsing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Top<ChoicePopupScreen>()), 120));
+        game.Press(Keys.D);
+        game.Press(Keys.Enter);
+        Assert.True(game.RunUntil(() => !game.Screens.Any(s => s is ChoicePopupScreen), 60));
+        Assert.True(game.RunUntil(() => EndlessScores().Any(score => score % 10 == 2), 30));
+    }
+
+    private static int[] EndlessScores()
+    {
+        SteamManager.Manager.DownloadRandomEntries(0);
+        SteamAPI.RunCallbacks();
+        return SteamManager.Manager.topEntries.Take(SteamManager.Manager.randomEntryCount).Select(e => e.m_nScore).ToArray();
+    }
+
+    [Fact]
+    public void BreakingAChestPlaysTheBonusReelsToTheEnd()
+    {
+        GameplayScreen floor = StartRun();
+        floor.chest.Reset(floor, floor.tiles[floor.map[2, 2]], false);
+        floor.hasChest = true;
+
+        // With Fortune the chooser never lights "0", so whenever Space stops it a round is played.
+        floor.GetPlayer().Abilities.Add(Hero.Ability.Fortune);
+        floor.StrikeTile(floor.chest.Anchor, 18);
+        CountdownScreen reels = Top<CountdownScreen>();
+        Assert.NotNull(reels);
+
+        Assert.True(game.RunUntil(() => (bool)Field(reels, "isChoosing"), 120));
+        game.Press(Keys.Space);
+        Assert.InRange((int)Field(reels, "roundsLeft"), 1, 3);
+        Assert.True(game.RunUntil(() => !game.Screens.Contains(reels), 900));
+        Assert.Equal(Hero.PlayerState.Alive, floor.GetPlayer().State);
+    }
+
+    [Fact]
+    public void PauseResumesOpensStatisticsAndSettingsAndQuitsToTheMainMenu()
+    {
+        StartRun();
+
+        game.Press(Keys.Escape);
+        PauseMenuScreen pause = Top<PauseMenuScreen>();
+        Assert.NotNull(pause);
+        game.Press(Keys.Enter);
+        Assert.True(game.RunUntil(() => !game.Screens.Contains(pause), 30));
+
+        game.Press(Keys.Escape);
+        pause = Top<PauseMenuScreen>();
+        game.Press(Keys.Down);
+        game.Press(Keys.Enter);
+        Assert.NotNull(Top<StatisticsScreen>());
+        game.Press(Keys.Escape);
+        Assert.True(game.RunUntil(() => game.Screens.Last() == pause, 60));
+        game.Press(Keys.Down);
+        game.Press(Keys.Enter);
+        Assert.NotNull(Top<SettingsScreen>());
+        game.Press(Keys.Escape);
+        Assert.True(game.RunUntil(() => game.Screens.Last() == pause, 60));
+
+        // Esc on the question closes it without quitting; Enter quits.
+        game.Press(Keys.Down);
+        game.Press(Keys.Enter);
+        Assert.NotNull(Top<ConfirmExitScreen>());
+        game.Press(Keys.Escape);
+        Assert.True(game.RunUntil(() => game.Screens.Last() == pause, 60));
+        Assert.Contains(game.Screens, s => s is GameScreen);
+        game.Press(Keys.Enter);
+        game.Press(Keys.Enter);
+        Assert.True(game.RunUntil(() => game.Screens.Length == 1 && game.Screens[0] is MainMenuScreen, 300));
+    }
+
+    [Fact]
+    public void TimeAttackFromTheSecondMenuRunsOutAndPutsTheScoreOnTheLeaderboard()
+    {
+        foreach (XNScreen old in game.Screens)
+        {
+            game.ScreenManager.RemoveScreen(old);
+        }
+        game.ScreenManager.AddScreen(new MainMenuScreen2(), null);
+        // Start Game is the first entry; the menu takes input once its title has flipped in.
+        Assert.True(game.RunUntil(() => { game.Press(Keys.Enter); return game.Screens.Any(s => s is GameScreen); }, 600));
+        GameScreen run = game.Screens.OfType<GameScreen>().Single();
+        Assert.True(run.IsTimeAttack);
+        Assert.True(game.RunUntil(() => run.IsActive, 300));
+
+        // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short.
+        FieldInfo left = typeof(GameScreen).GetField("orbTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        left.SetValue(run, TimeSpan.FromSeconds(13));
+        Hero.Instance.ShotController.UpdateEnergy(1234);
+        XNTextE clock = (XNTextE)Field(run, "orbText");
+        game.Step();
+        Assert.NotEqual(Color.Red, clock.Colour);
+        Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 120));
+        left.SetValue(run, TimeSpan.FromSeconds(1));
+        Assert.True(game.RunUntil(() => game.Screens.Last() is ResultPopupScreen, 120));
+        Assert.Equal("00:", clock.Text);
+
+        Assert.True(game.RunUntil(() => { game.Press(Keys.Enter); return game.Screens.Length == 1 && game.Screens[0] is LeaderboardScreen; }, 300));
+        Assert.True(game.RunUntil(() => SteamManager.Manager.downloadedEntryCount > 0, 60));
+        Assert.Contains(SteamManager.Manager.nearbyEntries.Take(SteamManager.Manager.downloadedEntryCount), e => e.m_nScore == 1234);
+    }
+}
