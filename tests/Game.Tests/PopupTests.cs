@@ -37,14 +37,14 @@ public class PopupTests : IClassFixture<PopupTests.Game>
     /// <summary>
     /// A run started in place of whatever shows, stepped until its first floor takes input.
     /// </summary>
-    private GameplayScreen StartRun(bool timeAttack = false)
+    private GameplayScreen StartRun()
     {
         foreach (XNScreen old in game.Screens)
         {
             game.ScreenManager.RemoveScreen(old);
         }
-        GameScreen run = new GameScreen(timeAttack);
-        game.ScreenManager.AddScreen(run, null);
+        GameScreen run = new GameScreen(false);
+        game.ScreenManager.AddScreen(run, PlayerIndex.One);
         Assert.True(game.RunUntil(() => Field(run, "logicEnumerator") != null && run.IsActive, 60));
         return (GameplayScreen)Field(run, "logicEnumerator");
     }
@@ -151,16 +151,17 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         Assert.True(run.IsTimeAttack);
         Assert.True(game.RunUntil(() => run.IsActive, 300));
 
-        // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short.
+        // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short. The
+        // clock is read before the board moves, so the score set here is the one shown.
         FieldInfo left = typeof(GameScreen).GetField("orbTime", BindingFlags.NonPublic | BindingFlags.Instance);
         left.SetValue(run, TimeSpan.FromSeconds(13));
-        Hero.Instance.ShotController.UpdateEnergy(1234);
         XNTextE clock = (XNTextE)Field(run, "orbText");
         game.Step();
         Assert.NotEqual(Color.Red, clock.Colour);
-        Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 120));
-        left.SetValue(run, TimeSpan.FromSeconds(1));
-        Assert.True(game.RunUntil(() => game.Screens.Last() is ResultPopupScreen, 120));
+        Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 300));
+        left.SetValue(run, TimeSpan.FromMilliseconds(1));
+        Hero.Instance.ShotController.UpdateEnergy(1234);
+        Assert.True(game.RunUntil(() => game.Screens.Last() is ResultPopupScreen, 10));
         Assert.Equal("00:", clock.Text);
 
         Assert.True(game.RunUntil(() => { game.Press(Keys.Enter); return game.Screens.Length == 1 && game.Screens[0] is LeaderboardScreen; }, 300));
