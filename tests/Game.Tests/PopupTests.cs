@@ -150,6 +150,12 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         GameScreen run = game.Screens.OfType<GameScreen>().Single();
         Assert.True(run.IsTimeAttack);
         Assert.True(game.RunUntil(() => run.IsActive, 300));
+        // Its pause menu leaves statistics out: up from the first entry wraps round to the third.
+        game.Press(Keys.Escape);
+        game.Press(Keys.Up);
+        Assert.Equal(2, Top<PauseMenuScreen>().GetSelectedIndex());
+        game.Press(Keys.Escape);
+        Assert.True(game.RunUntil(() => run.IsActive, 60));
 
         // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short. The
         // clock is read before the board moves, so the score set here is the one shown.
