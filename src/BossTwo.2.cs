@@ -64,6 +64,15 @@ public sealed partial class BossTwo {
 		}
 
 		/// <summary>
+		/// Once the escort falls, BossTwo can be hurt; it stays so for the rest of the fight, even
+		/// when the escort is called back.
+		/// </summary>
+		public override void Die(global::Microsoft.Xna.Framework.Vector2 hitDirection) {
+			base.Die(hitDirection);
+			IsDefeated = true;
+		}
+
+		/// <summary>
 		/// The reverse of BossTwo.Draw: the explosion goes into the batch before the body.
 		/// </summary>
 		public override void Draw(global::System.TimeSpan elapsedtime, global::Microsoft.Xna.Framework.Graphics.SpriteBatch sb) {

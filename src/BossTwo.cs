@@ -78,6 +78,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 		dying = false;
 		// Shadow radius is Width/20 on both axes, offset half the sprite height downward.
 		SetCollisionBox(new global::Microsoft.Xna.Framework.Vector2(Width / 20f), new global::Microsoft.Xna.Framework.Vector2(0f, Height / 2f));
+		// Each fight starts with the escort standing.
+		escort.IsDefeated = false;
 		escort.Activate(screen, tile);
 		// The escort sits 60 units above the boss. This offset is reapplied every frame and on
 		// every respawn.

@@ -484,6 +484,7 @@ public sealed partial class GameplayScreen
         bossActive = false;
         isLevelComplete = false;
 
+        EnterArea();
         BuildFloor();
         hasStarted = true;
     }
@@ -651,6 +652,7 @@ public sealed partial class GameplayScreen
 
         // The exit marker is pressed by the hero alone.
         proximitySprites.Get().Item.ConfigureWithDefaults(this, exitTile, Vector2.Zero, true, false, false);
+        StartFloor();
     }
 
     /// <summary>
@@ -1084,6 +1086,7 @@ public sealed partial class GameplayScreen
         ParticleSpawner.Tick(elapsed);
         smoke.Update(elapsed);
         Messages.UpdateTexts(elapsed);
+        UpdateRun(elapsed);
 
         foreach (XNPool<ProximitySprite>.Node node in proximitySprites.ActiveNodes)
         {
@@ -1092,7 +1095,7 @@ public sealed partial class GameplayScreen
             if (node.Item.IsTriggered && node.Item.Anchor == exitTile && !bossActive && !isLevelComplete && hero.State == Hero.PlayerState.Alive)
             {
                 isLevelComplete = true;
-                GameScreen.Instance.ShowOptions(true);
+                LeaveFloor();
             }
         }
 

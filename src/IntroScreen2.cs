@@ -40,10 +40,30 @@ public sealed class IntroScreen2 : XNScreen
     public void ShowWithBackdrop(Texture2D Texture)
     {
         _image.Initialise(Texture);
+        // The popup is reused, so each showing waits out its fade again.
+        _isFading = true;
+        _elapsed = TimeSpan.Zero;
         XNMusic.Instance.Play(@"Sounds/BossMusic2", false);
         // Playback starts at position 14, not at the beginning.
         XNMusic.Instance.Song.Position = 14f;
     }
+    /// <summary>
+    /// The reward stays a second before it can be closed, so the press that led here does not
+    /// close it unseen.
+    /// </summary>
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+        if (IsActive && _isFading)
+        {
+            _elapsed += gameTime.ElapsedGameTime;
+            if (_elapsed.TotalSeconds >= 1)
+            {
+                _isFading = false;
+            }
+        }
+    }
+
     public override void HandleInput()
     {
         PlayerIndex playerIndex;

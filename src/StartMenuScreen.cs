@@ -130,10 +130,33 @@ sealed class StartMenuScreen : XNScreen
     /// </summary>
     public void Refresh()
     {
+        // Each visit after a choice is the next of the run's branch points: first, second, third.
+        if (chosenMove != 0)
+        {
+            currentChoice++;
+        }
         previousMove = chosenMove;
         chosenMove = 0;
         hasSelected = true;
         firstFrame = true;
+    }
+
+    /// <summary>
+    /// The logo runs while the screen comes on, then the choice is offered; once a branch is
+    /// chosen the screen gives way to the one below.
+    /// </summary>
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+
+        if (ScreenState == XNScreenState.Active)
+        {
+            firstFrame = false;
+            if (chosenMove != 0)
+            {
+                ExitScreen();
+            }
+        }
     }
 
     public override void HandleInput()
