@@ -29,6 +29,8 @@ public sealed class IntroScreen2 : XNScreen
     {
         // The image is centred in the safe area.
         _image.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
+        // The prompt sits centred under the image, near the safe area's bottom.
+        _prompt.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Bottom - 50);
         _opacity = 1f;
         _fadeAmount = 0f;
         _pulseMin = 0.9f;

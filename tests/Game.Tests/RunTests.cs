@@ -135,10 +135,7 @@ public class RunTests : IClassFixture<RunTests.Run>
     private void BeatBoss()
     {
         EffectSprite boss = run.Floor.currentEffect;
-        Assert.True(Until(() => Top<IntroScreen2>() != null, 120));
-        Until(() => false, 70);
-        game.Press(Keys.Enter);
-        Assert.True(Until(() => Top<GameScreen>() != null, 30));
+        CloseReward();
         Assert.True(run.Floor.bossActive);
         if (boss is BossTwo)
         {
@@ -147,6 +144,17 @@ public class RunTests : IClassFixture<RunTests.Run>
         boss.TakeHit(1000, Vector2.UnitY, 0f);
         Assert.True(Until(() => !run.Floor.bossActive, 150));
         Assert.True(run.Floor.bossDefeated);
+    }
+
+    /// <summary>
+    /// The boss's reward shows over the floor and closes with select once it has been seen.
+    /// </summary>
+    private void CloseReward()
+    {
+        Assert.True(Until(() => Top<IntroScreen2>() != null, 200));
+        Until(() => false, 70);
+        game.Press(Keys.Enter);
+        Assert.True(Until(() => Top<GameScreen>() != null, 30));
     }
 
     private static bool Unlocked(Achievement achievement)
@@ -203,15 +211,29 @@ public class RunTests : IClassFixture<RunTests.Run>
     }
 
     [Fact]
-    public void EscapingTheLastFloorShowsTheStoryThenTheTitle()
+    public void BeatingTheLastBossMakesTheEscapeAChampionsToTheStoryAndTheTitle()
     {
         GoTo(30);
-        Assert.IsType<BossMonster>(run.Floor.currentEffect);
+        BossMonster last = run.Floor.boss;
+        Assert.Same(last, run.Floor.currentEffect);
         Assert.False(run.Floor.bossActive);
+
+        // Passive, it comes back after each defeat; the fifth makes it fight, behind a locked
+        // exit.
+        for (int i = 0; i < 5; i++)
+        {
+            Assert.True(Until(() => last.Kind == EffectSprite.EffectKind.Active, 120));
+            last.TakeHit(100, Vector2.UnitY, 0f);
+        }
+        CloseReward();
+        Assert.True(Until(() => run.Floor.bossActive, 400));
+        last.TakeHit(1000, Vector2.UnitY, 0f);
+        Assert.True(Unlocked(Achievement.ACH_DEFEAT_DM));
+        Assert.True(Until(() => !run.Floor.bossActive, 200));
 
         run.Floor.GetPlayer().Position = run.Floor.exitTile.Position;
         Assert.True(Until(() => game.Screens.OfType<SplashScreen>().Any(), 120));
-        Assert.True(Unlocked(Achievement.ACH_ESCAPE));
+        Assert.True(Unlocked(Achievement.ACH_ESCAPE_CHAMPION));
         Assert.True(Until(() => game.Screens.OfType<PressStartScreen>().Any(), 1200));
     }
 
