@@ -732,8 +732,8 @@ public sealed class BossMonster : EffectSprite
 				if (!isPassive)
 				{
 					timeStateTime += gameTime;
-					// In the active form, every 5 s of Walk updates after the intro calls
-					// ExitBoss.
+					// In the active form, every 5 s of Walk updates after the intro lock the
+					// floor again.
 					if (timeStateTime.TotalSeconds >= 5)
 					{
 						Owner.SetBossMode(true);
