@@ -86,8 +86,11 @@ internal sealed class TypedTextLoadingScreen : XNScreen
         {
             if (!this.loadingStarted)
             {
-                // The thread starts once; every later frame polls the screens' flags instead.
-                new Thread(new ThreadStart(this.LoadScreens)).Start();
+                // The load runs once; every later frame polls the screens' flags instead. It runs
+                // on this thread: under MonoGame's OpenGL every texture made on a worker waits for
+                // the next frame here, so a worker took some 1,300 frames (over 20 s of black
+                // screen) to build a run.
+                this.LoadScreens();
                 this.loadingStarted = true;
             }
             else

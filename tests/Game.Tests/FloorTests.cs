@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Core;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 public class FloorTests : IClassFixture<FloorTests.Game>
@@ -28,16 +29,37 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     /// </summary>
     private GameplayScreen StartRun()
     {
-        Assert.True(game.RunUntil(() => game.Screens.Length >= 2, 120));
+        Assert.True(game.RunUntil(() => game.Screens.Length >= 2 || game.Screens.Any(s => s is GameScreen), 120));
         foreach (GameScreen old in game.Screens.OfType<GameScreen>())
         {
             game.ScreenManager.RemoveScreen(old);
         }
         GameScreen run = new GameScreen(false);
         game.ScreenManager.AddScreen(run, null);
-        FieldInfo board = typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.True(game.RunUntil(() => board.GetValue(run) != null && run.IsActive, 60));
-        return (GameplayScreen)board.GetValue(run);
+        Assert.True(game.RunUntil(() => Board(run) != null && run.IsActive, 60));
+        return Board(run);
+    }
+
+    private static GameplayScreen Board(GameScreen run)
+    {
+        return (GameplayScreen)typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run);
+    }
+
+    [Fact]
+    public void NewGameFromTheMainMenuReachesTheFirstFloor()
+    {
+        Assert.True(game.RunUntil(() => game.Screens.Length >= 2 || game.Screens.Any(s => s is GameScreen), 120));
+        TypedTextLoadingScreen.TransitionTo(game.ScreenManager, null, new XNScreen[] { new MainMenuScreen() });
+        Assert.True(game.RunUntil(() => game.Screens.Any(s => s is MainMenuScreen), 300));
+        // Presses are ignored until the menu is switched on; the first entry is the new game, which
+        // smashes the title, fades and loads the run.
+        Assert.True(game.RunUntil(() => { game.Press(Keys.Enter); return game.Screens.Any(s => s is GameScreen); }, 300));
+
+        GameScreen run = game.Screens.OfType<GameScreen>().Single();
+        GameplayScreen floor = Board(run);
+        Assert.True(game.RunUntil(() => run.IsActive, 60));
+        Assert.Equal(GameplayScreen.DamageType.Empty, floor.damageType);
+        Assert.False(game.RunUntil(() => floor.GetPlayer().State != Hero.PlayerState.Alive, 30));
     }
 
     [Fact]
