@@ -122,7 +122,7 @@ public sealed class ProjectileSprite : XNSprite
     public TileSprite source;
 
     XNSprite markerSprite;
-    bool isLaunched;
+    public bool isLaunched;
     int health;
 
     public bool isHoming;
@@ -182,6 +182,25 @@ public sealed class ProjectileSprite : XNSprite
         isHoming = true;
         isLaunched = true;
         isVisible = true;
+    }
+
+    /// <summary>
+    /// A thrown weapon flies over the floor, kept out of walls by the collision move, and slows
+    /// as the pickups do; once it lies still it is no longer launched and can be grabbed. A
+    /// homing one stays where it was put.
+    /// </summary>
+    public void Update(TimeSpan elapsed)
+    {
+        if (!isVisible || isHoming || !isLaunched)
+        {
+            return;
+        }
+        Vector2 position = Position;
+        parent.MoveWithCollision(ref source, ref position, ref velocity, speed);
+        Position = position;
+        Rotation += speed * 0.05f;
+        speed = MathHelper.Max(speed - 0.01f * elapsed.Milliseconds, 0f);
+        isLaunched = speed > 0f;
     }
 
     public override void Draw(SpriteBatch spriteBatch)

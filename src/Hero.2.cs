@@ -85,14 +85,69 @@ public sealed partial class Hero
             }
         }
 
+        // Stuns and slows wear off on their timers, and the status mode with them; a stun that
+        // came from a mark ends the mark too. The mark counts how long it has been carried.
+        if (isStunned)
+        {
+            stunTime -= elapsed;
+            if (stunTime <= TimeSpan.Zero)
+            {
+                isStunned = false;
+                if (Modes.Current == AttackType.Stunned || Modes.Current == AttackType.Marked)
+                {
+                    Modes.Current = AttackType.None;
+                }
+            }
+        }
+        if (Modes.Current == AttackType.Slowed)
+        {
+            slowTime -= elapsed;
+            if (slowTime <= TimeSpan.Zero)
+            {
+                Modes.Current = AttackType.None;
+            }
+        }
+        if (Modes.Current == AttackType.Blasted)
+        {
+            blastTime -= elapsed;
+            if (blastTime <= TimeSpan.Zero)
+            {
+                Modes.Current = AttackType.None;
+            }
+        }
+        if (isMarked)
+        {
+            markedTime += elapsed;
+        }
+
+        if (isSwinging)
+        {
+            // The swing strikes once, as it starts, what stands in the aura ahead of the hero.
+            if (swingActive)
+            {
+                swingActive = false;
+                Strike(GetAuraCircle(), XNMath.DirectionFromAngle(GetFacingAngle()));
+            }
+            // It lasts as long as the throwing animation, the one that does not loop.
+            if (AnimationController.IsFinished)
+            {
+                isSwinging = false;
+                PlayAnimation(LeftActive ? AnimationKind.Carrying : AnimationKind.Empty);
+            }
+        }
+
+        // A dropped weapon flies off first and can be grabbed again once it lies still.
+        leftWeapon.Update(elapsed);
+        rightWeapon.Update(elapsed);
+
         if (State == PlayerState.Alive)
         {
             Circle grab = GetGrabCircle();
-            if (leftWeapon.isVisible && XNMath.CirclesIntersect(grab, leftWeapon.BoundingCircle()))
+            if (leftWeapon.isVisible && !leftWeapon.isLaunched && XNMath.CirclesIntersect(grab, leftWeapon.BoundingCircle()))
             {
                 GrabLeft();
             }
-            if (rightWeapon.isVisible && XNMath.CirclesIntersect(grab, rightWeapon.BoundingCircle()))
+            if (rightWeapon.isVisible && !rightWeapon.isLaunched && XNMath.CirclesIntersect(grab, rightWeapon.BoundingCircle()))
             {
                 GrabRight();
             }
@@ -115,6 +170,39 @@ public sealed partial class Hero
         redExplosion.Update(elapsed);
         sparkles.Update(elapsed);
         dustPuffs.Update(elapsed);
+    }
+
+    /// <summary>
+    /// The swing's blow: every enemy, container, light and the chest within the circle is hit
+    /// with the swing's damage, away from the hero.
+    /// </summary>
+    private void Strike(Circle reach, Vector2 direction)
+    {
+        foreach (EffectSprite effect in EffectSprite.ActiveEffects.ToArray())
+        {
+            if (effect.Kind == EffectSprite.EffectKind.Active && XNMath.CirclesIntersect(effect.BoundingCircle(), reach))
+            {
+                effect.TakeHit(swingDamage, direction, knockbackStrength);
+            }
+        }
+        foreach (XNPool<ExplosiveContainer>.Node node in screen.explosiveContainers.ActiveNodes)
+        {
+            if (node.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(node.Item.BoundingCircle(), reach))
+            {
+                node.Item.TakeHit(swingDamage, direction, false);
+            }
+        }
+        foreach (XNPool<LightSprite>.Node node in screen.lights.ActiveNodes)
+        {
+            if (node.Item.State != LightState.NONE && !node.Item.HasFlashed && XNMath.CirclesIntersect(node.Item.GetBounds(), reach))
+            {
+                node.Item.TakeDamage(swingDamage, direction);
+            }
+        }
+        if (screen.hasChest && screen.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(screen.chest.BoundingCircle(), reach))
+        {
+            screen.chest.Hit(swingDamage, direction);
+        }
     }
 
     /// <summary>

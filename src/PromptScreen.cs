@@ -41,6 +41,8 @@ public sealed class PromptScreen : XNScreen
         minimumColourChange = 1.1f;
         inputLocked = true;
         timer = TimeSpan.Zero;
+        // Right-aligned, so it is placed by its right end, in the safe area's bottom-right corner.
+        continueMessage.Position = new Vector2(ScreenManager.SafeArea.Right - 40, ScreenManager.SafeArea.Bottom - 40);
     }
 
     /// <summary>
@@ -65,6 +67,32 @@ public sealed class PromptScreen : XNScreen
                 ExitScreen();
             }
         }
+    }
+
+    /// <summary>
+    /// As on the press-start screen: the image fades in over the first second with input locked,
+    /// then the continue message shows, input is taken and the image breathes between its
+    /// smallest and largest scale. counter is the scale and counter2 the opacity.
+    /// </summary>
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+        timer += gameTime.ElapsedGameTime;
+        if (inputLocked)
+        {
+            counter2 = MathHelper.Min(counter2 + (float)gameTime.ElapsedGameTime.TotalSeconds, 1f);
+            if (counter2 >= 1f)
+            {
+                inputLocked = false;
+                timer = TimeSpan.Zero;
+            }
+        }
+        else
+        {
+            counter = MathHelper.Lerp(colourChangeFactor, minimumColourChange, ((float)Math.Sin(timer.TotalSeconds * 2.0) + 1f) / 2f);
+        }
+        iconSprite.Scale = new Vector2(counter);
+        iconSprite.Colour = Color.White * counter2;
     }
 
     public override void Draw(GameTime gameTime)

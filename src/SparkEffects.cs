@@ -52,13 +52,27 @@ public sealed class SparkEffects
         glowParticles.Clear();
     }
 
+    /// <summary>
+    /// Draws the sparks and moves them on by the frame's time, which is zero while a popup holds
+    /// the board: each spark's Value counts its seconds, it fades out over half a second, as long
+    /// as its glow lives, and then goes back to the pool.
+    /// </summary>
     public static void DrawSparks(TimeSpan elapsedTime, SpriteBatch spriteBatch)
     {
         foreach (XNPool<ValueSprite>.Node node in SparkPool.ActiveNodes)
         {
+            node.Item.Value += (float)elapsedTime.TotalSeconds;
+            if (node.Item.Value >= 0.5f)
+            {
+                SparkPool.FlagForReturn(node);
+                continue;
+            }
+            node.Item.Colour = Color.White * (1f - node.Item.Value / 0.5f);
             node.Item.Draw(spriteBatch);
         }
+        SparkPool.ReturnAllFlagged();
 
+        glowParticles.Update(elapsedTime);
         glowParticles.Draw(spriteBatch);
     }
 }
