@@ -1148,6 +1148,9 @@ public sealed partial class Hero : XN4DirectionSprite
                 XNSound.Play(tokenSound, 0.6f, 0f, 0f);
                 SteamManager.Manager.AddToStat(PlayerStat.STAT_TOKENS, 1);
                 SteamManager.Manager.AddToStat(PlayerStat.STAT_TOKENSCOLLECTED, 1);
+                // The HUD shows the token count from a pickup until the tokens are spent at the
+                // shop.
+                GameScreen.Instance.ShowTokens = true;
                 Messages.Spawn(new Vector2(Position.X, Position.Y - 20f), 0.7f, Color.Gold, StringResolver.ResolveString(-387813070), TextStyle.Standard);
                 // The shop dialog shows only when the stat read back equals 1, that is, on the
                 // pickup that brings it to 1.

@@ -81,6 +81,24 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     }
 
     [Fact]
+    public void TheFirstWeaponGrabOpensTheItemDialogWhichClosesOnContinue()
+    {
+        GameplayScreen floor = StartRun();
+        Hero hero = floor.GetPlayer();
+        ProjectileSprite weapon = (ProjectileSprite)typeof(Hero).GetField("leftWeapon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hero);
+
+        // The weapon beside the start slides off and is grabbed once it lies still.
+        Assert.True(game.RunUntil(() => !weapon.isLaunched, 120));
+        hero.Position = weapon.Position;
+        Assert.True(game.RunUntil(() => game.Screens.Contains(GameScreen.Instance.ItemDialog), 5));
+        Assert.True(hero.LeftActive);
+
+        // Input is taken once the dialog has faded in; then a press closes it and the board runs.
+        Assert.True(game.RunUntil(() => { game.Press(Keys.Enter); return !game.Screens.Contains(GameScreen.Instance.ItemDialog); }, 60));
+        Assert.True(GameScreen.Instance.IsActive);
+    }
+
+    [Fact]
     public void WallsTurnMoversBackAndEndDirectShots()
     {
         GameplayScreen floor = StartRun();
@@ -142,6 +160,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
         PooledUnitSprite.Spawn(BeamKind.Token, hero.Arena);
         game.Game.RunOneFrame();
         Assert.Equal(tokens + 1, SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS));
+        Assert.True(GameScreen.Instance.ShowTokens);
     }
 
     [Fact]
