@@ -384,6 +384,7 @@ public sealed partial class GameplayScreen
         LightSprite.LoadTextures(content);
         Projectile.LoadContent(content);
         Bullet.LoadContent(content);
+        Bolt.LoadContent(content);
         Chest.LoadContent(content);
         StackSprite.LoadContent(content);
         ProximitySprite.LoadAssets(content);
@@ -541,6 +542,7 @@ public sealed partial class GameplayScreen
         ParticleSpawner.SparkPool.Clear();
         SparkEffects.ResetSparks();
         Messages.TextPool.Clear();
+        ClearEnemies();
         hero.ResetLevel();
 
         hasChest = false;
@@ -622,6 +624,7 @@ public sealed partial class GameplayScreen
             {
                 waypoints[waypointIndex].Anchor = tiles[i];
                 waypoints[waypointIndex].Position = tiles[i].Position;
+                waypoints[waypointIndex].CellOffset = tiles[i].Cell;
                 waypointIndex++;
             }
         }
@@ -633,6 +636,7 @@ public sealed partial class GameplayScreen
 
         PlaceContainers();
         PlaceLights();
+        PlaceEnemies();
 
         if (damageType != DamageType.Empty && XNMath.Random.Next(2) == 0)
         {
@@ -875,8 +879,8 @@ public sealed partial class GameplayScreen
     }
 
     /// <summary>
-    /// Helpers come out of a spawner tile; a tile of null spawns nothing. Which kinds spawn on
-    /// which floor is the run's schedule; until then the floor's crawlers answer.
+    /// Helpers come out of a spawner tile; a tile of null spawns nothing. They are of this floor's
+    /// kinds (enemyIndices), or of any kind on a floor without its own, such as a boss's.
     /// </summary>
     public void SpawnFromSpawner(TileSprite tile, int count)
     {
@@ -884,9 +888,9 @@ public sealed partial class GameplayScreen
         {
             return;
         }
-        for (int i = 0; i < count && crawlers.AvailableCount > 0; i++)
+        for (int i = 0; i < count; i++)
         {
-            crawlers.Get().Item.Activate(this, tile);
+            SpawnKind(enemyIndices.Count > 0 ? enemyIndices[XNMath.Random.Next(enemyIndices.Count)] : XNMath.Random.Next(EnemyKindCount), tile);
         }
     }
 
@@ -1058,6 +1062,7 @@ public sealed partial class GameplayScreen
         {
             effect.Update(elapsed);
         }
+        UpdateEnemies(elapsed);
 
         PooledUnitSprite.UpdateAll(elapsed);
         Circle reach = hero.GetPickupCircle();
@@ -1148,6 +1153,7 @@ public sealed partial class GameplayScreen
         {
             EffectSprite.ActiveEffects[i].Draw(elapsed, spriteBatch);
         }
+        DrawEnemies(elapsed, spriteBatch);
         foreach (XNPool<PooledUnitSprite>.Node node in PooledUnitSprite.ActivePool.ActiveNodes)
         {
             node.Item.Draw(elapsed, spriteBatch);

@@ -69,7 +69,7 @@ public sealed class SeekerSprite : XNSprite
     /// Runs only while not triggered. Scale is 1.5 while the hero's base rectangle touches the
     /// bounding circle and returns to 1 once it does not.
     /// </summary>
-    void Update()
+    public void Update()
     {
         if (!isTriggered)
         {

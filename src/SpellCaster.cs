@@ -60,6 +60,10 @@ public sealed class SpellCaster : EffectSprite
         flash.Clear();
         explosion.Clear();
 
+        // A reused caster's orb prepares again before it can fire.
+        Orb.HasArrived = false;
+        Orb.SetAnimation(0);
+        Orb.Play(true);
         Orb.Activate(screen, tile);
         // The orb sits 50 units above the caster, and each update reapplies this offset.
         Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50);
@@ -182,6 +186,21 @@ public sealed class SpellCaster : EffectSprite
             this.SetCollisionBox(new Vector2(this.Width / 20f), new Vector2(0, 45));
 
             shootingLoopsoundConst = Content.Load<SoundEffect>("Sounds/FMOD Design/Goruntu/beholder_attack_loop");
+        }
+
+        /// <summary>
+        /// The orb prepares while its one-shot clip plays; once that is done it has arrived and
+        /// loops its attack clip, and the caster fires (and can be hurt).
+        /// </summary>
+        public override void OnUpdate(TimeSpan gameTime)
+        {
+            base.OnUpdate(gameTime);
+            if (Kind == EffectKind.Active && !HasArrived && AnimationController.IsFinished)
+            {
+                HasArrived = true;
+                SetAnimation(1);
+                Play(true);
+            }
         }
 
         public override void Draw(TimeSpan gameTime, SpriteBatch spritebatch)

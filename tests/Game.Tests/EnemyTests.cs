@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Core;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+public class EnemyTests : IClassFixture<FloorTests.Game>
+{
+    private readonly GameHarness game;
+
+    public EnemyTests(FloorTests.Game shared)
+    {
+        game = shared.Harness;
+    }
+
+    /// <summary>
+    /// A run started as the menus start it, on its first floor, which has no enemies of its own.
+    /// </summary>
+    private GameplayScreen StartRun()
+    {
+        Assert.True(game.RunUntil(() => game.Screens.Length >= 2 || game.Screens.OfType<GameScreen>().Any(), 120));
+        // The title's screens go too: a screen over the board freezes its animations.
+        foreach (XNScreen old in game.Screens)
+        {
+            game.ScreenManager.RemoveScreen(old);
+        }
+        GameScreen run = new GameScreen(false);
+        game.ScreenManager.AddScreen(run, null);
+        FieldInfo board = typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(game.RunUntil(() => board.GetValue(run) != null && run.IsActive, 60));
+        return (GameplayScreen)board.GetValue(run);
+    }
+
+    /// <summary>
+    /// One of the hero's own shots, put into his shot pool just short of the target and heading
+    /// at it, so his shot update carries it in on the next frame.
+    /// </summary>
+    private static void Shoot(Hero hero, GameplayScreen floor, Vector2 target, Vector2 direction)
+    {
+        BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        XNPool<Projectile> shots = (XNPool<Projectile>)typeof(Hero).GetField("projectiles", flags).GetValue(hero);
+        Texture2D texture = (Texture2D)typeof(Hero).GetField("shotTexture", flags).GetValue(hero);
+        Texture2D trail = (Texture2D)typeof(Hero).GetField("shotTrailTexture", flags).GetValue(hero);
+        int damage = (int)typeof(Hero).GetField("shotDamage", flags).GetValue(hero);
+        shots.Get().Item.Initialize(floor, hero.Arena, texture, trail, damage, target - direction * 10f, direction, 0.9f, 0f, TimeSpan.FromSeconds(1));
+    }
+
+    [Fact]
+    public void EveryEnemyKindSpawnsOnTheFloorIsHurtAndKilledByShots()
+    {
+        GameplayScreen floor = StartRun();
+        Hero hero = floor.GetPlayer();
+        TileSprite far = floor.tiles.Where(t => t.Kind == StateKind.Dead).OrderBy(t => -Vector2.Distance(t.Position, hero.Position)).First();
+        Vector2[] sides = { Vector2.UnitX, Vector2.UnitY, -Vector2.UnitX, -Vector2.UnitY };
+        // A hero whose shots items have made stronger, so the toughest fall in a few seconds.
+        typeof(Hero).GetField("shotDamage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hero, 5);
+
+        // The traps (26 on) take no shots; the crawler takes none either but leaves once the
+        // chasers it brings are shot.
+        for (int kind = 0; kind < 26; kind++)
+        {
+            EffectSprite[] before = EffectSprite.ActiveEffects.ToArray();
+            floor.SpawnKind(kind, far);
+            EffectSprite[] spawned = EffectSprite.ActiveEffects.Except(before).ToArray();
+            Assert.True(spawned.Length > 0, "kind " + kind);
+            int kills = SteamManager.Manager.GetStat(PlayerStat.STAT_ENEMIESDEFEATED);
+            bool hurt = false;
+            for (int frame = 0; frame < 2000 && spawned.Any(e => !e.IsReady); frame++)
+            {
+                hero.Lives = hero.MaxLives;
+                EffectSprite target = spawned.FirstOrDefault(e => e.Kind == EffectSprite.EffectKind.Active && !(e is Crawler));
+                if (target != null)
+                {
+                    int health = target.Variant;
+                    Shoot(hero, floor, target.Position, sides[frame % 4]);
+                    game.Step();
+                    hurt |= target.Variant < health;
+                }
+                else
+                {
+                    game.Step();
+                }
+            }
+            Assert.True(hurt, "kind " + kind + " hurt");
+            Assert.All(spawned, e => Assert.True(e.IsReady && !EffectSprite.ActiveEffects.Contains(e), "kind " + kind + " dead"));
+            Assert.True(SteamManager.Manager.GetStat(PlayerStat.STAT_ENEMIESDEFEATED) >= kills + spawned.Count(e => !(e is Crawler)));
+        }
+        // The dead went back to their pools.
+        Assert.Equal(0, floor.lungingEnemies.ActiveCount + floor.chasers.ActiveCount + floor.exploders.ActiveCount);
+    }
+
+    [Fact]
+    public void AHitTakesItsDamageAndTheEmptyingHitKillsOnceThenTheBodyFades()
+    {
+        GameplayScreen floor = StartRun();
+        floor.SpawnKind(10, floor.exitTile);
+        SwarmerEnemy swarmer = floor.swarmers.ActiveNodes[0].Item;
+        int kills = SteamManager.Manager.GetStat(PlayerStat.STAT_ENEMIESDEFEATED);
+
+        Assert.Equal(DamageResult.Hit, swarmer.TakeHit(2, Vector2.UnitX, 5f));
+        Assert.Equal(3, swarmer.Variant);
+        Assert.Equal(EffectSprite.EffectKind.Active, swarmer.Kind);
+        swarmer.TakeHit(3, Vector2.UnitX, 5f);
+        Assert.Equal(EffectSprite.EffectKind.Dying, swarmer.Kind);
+        // A dying body takes no more hits, and its death counted once.
+        Assert.Equal(DamageResult.None, swarmer.TakeHit(3, Vector2.UnitX, 5f));
+        Assert.Equal(kills + 1, SteamManager.Manager.GetStat(PlayerStat.STAT_ENEMIESDEFEATED));
+        Assert.True(game.RunUntil(() => floor.swarmers.ActiveCount == 0, 120));
+        Assert.True(swarmer.IsReady);
+    }
+
+    [Fact]
+    public void AShotTheGuardTurnsAsideDoesNoDamage()
+    {
+        GameplayScreen floor = StartRun();
+        floor.SpawnKind(5, floor.exitTile);
+        Charger2 knight = floor.altChargers.ActiveNodes[0].Item;
+        knight.SetView(XN4DirectionSprite.SpriteView.Down);
+        int health = knight.Variant;
+
+        DamageResult result = knight.TakeHit(1, Vector2.UnitY, 5f);
+
+        Assert.True(result == DamageResult.Blocked || result == DamageResult.Deflected);
+        Assert.Equal(health, knight.Variant);
+    }
+}
