@@ -16,6 +16,11 @@ public sealed partial class GameplayScreen
     public const int EnemyKindCount = 32;
 
     /// <summary>
+    /// The kinds before this one fight as enemies (EffectSprites); from it on they are traps.
+    /// </summary>
+    public const int TrapKindStart = 26;
+
+    /// <summary>
     /// Puts one enemy of a kind (see EnemyKindCount) on a tile, if its pool has one free. The
     /// crawler comes with the chasers it leads; the traps (blinkers, turrets, spinners, seekers,
     /// pursuers, charge orbs) take their own set-up.

@@ -880,7 +880,7 @@ public sealed partial class GameplayScreen
 
     /// <summary>
     /// Helpers come out of a spawner tile; a tile of null spawns nothing. They are of this floor's
-    /// kinds (enemyIndices), or of any kind on a floor without its own, such as a boss's.
+    /// kinds (enemyIndices), or of any fighting kind on a floor without its own, such as a boss's.
     /// </summary>
     public void SpawnFromSpawner(TileSprite tile, int count)
     {
@@ -890,7 +890,7 @@ public sealed partial class GameplayScreen
         }
         for (int i = 0; i < count; i++)
         {
-            SpawnKind(enemyIndices.Count > 0 ? enemyIndices[XNMath.Random.Next(enemyIndices.Count)] : XNMath.Random.Next(EnemyKindCount), tile);
+            SpawnKind(enemyIndices.Count > 0 ? enemyIndices[XNMath.Random.Next(enemyIndices.Count)] : XNMath.Random.Next(TrapKindStart), tile);
         }
     }
 

@@ -57,9 +57,9 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         // A hero whose shots items have made stronger, so the toughest fall in a few seconds.
         typeof(Hero).GetField("shotDamage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hero, 5);
 
-        // The traps (26 on) take no shots; the crawler takes none either but leaves once the
-        // chasers it brings are shot.
-        for (int kind = 0; kind < 26; kind++)
+        // The traps take no shots; the crawler takes none either but leaves once the chasers it
+        // brings are shot.
+        for (int kind = 0; kind < GameplayScreen.TrapKindStart; kind++)
         {
             EffectSprite[] before = EffectSprite.ActiveEffects.ToArray();
             floor.SpawnKind(kind, far);
