@@ -384,6 +384,7 @@ public sealed partial class GameplayScreen
         LightSprite.LoadTextures(content);
         Projectile.LoadContent(content);
         Bullet.LoadContent(content);
+        Bolt.LoadContent(content);
         Chest.LoadContent(content);
         StackSprite.LoadContent(content);
         ProximitySprite.LoadAssets(content);
@@ -542,6 +543,7 @@ public sealed partial class GameplayScreen
         ParticleSpawner.SparkPool.Clear();
         SparkEffects.ResetSparks();
         Messages.TextPool.Clear();
+        ClearEnemies();
         hero.ResetLevel();
 
         hasChest = false;
@@ -623,6 +625,7 @@ public sealed partial class GameplayScreen
             {
                 waypoints[waypointIndex].Anchor = tiles[i];
                 waypoints[waypointIndex].Position = tiles[i].Position;
+                waypoints[waypointIndex].CellOffset = tiles[i].Cell;
                 waypointIndex++;
             }
         }
@@ -634,6 +637,7 @@ public sealed partial class GameplayScreen
 
         PlaceContainers();
         PlaceLights();
+        PlaceEnemies();
 
         if (damageType != DamageType.Empty && XNMath.Random.Next(2) == 0)
         {
@@ -877,8 +881,8 @@ public sealed partial class GameplayScreen
     }
 
     /// <summary>
-    /// Helpers come out of a spawner tile; a tile of null spawns nothing. Which kinds spawn on
-    /// which floor is the run's schedule; until then the floor's crawlers answer.
+    /// Helpers come out of a spawner tile; a tile of null spawns nothing. They are of this floor's
+    /// kinds (enemyIndices), or of any fighting kind on a floor without its own, such as a boss's.
     /// </summary>
     public void SpawnFromSpawner(TileSprite tile, int count)
     {
@@ -886,9 +890,9 @@ public sealed partial class GameplayScreen
         {
             return;
         }
-        for (int i = 0; i < count && crawlers.AvailableCount > 0; i++)
+        for (int i = 0; i < count; i++)
         {
-            crawlers.Get().Item.Activate(this, tile);
+            SpawnKind(enemyIndices.Count > 0 ? enemyIndices[XNMath.Random.Next(enemyIndices.Count)] : XNMath.Random.Next(TrapKindStart), tile);
         }
     }
 
@@ -1060,6 +1064,7 @@ public sealed partial class GameplayScreen
         {
             effect.Update(elapsed);
         }
+        UpdateEnemies(elapsed);
 
         PooledUnitSprite.UpdateAll(elapsed);
         Circle reach = hero.GetPickupCircle();
@@ -1151,6 +1156,7 @@ public sealed partial class GameplayScreen
         {
             EffectSprite.ActiveEffects[i].Draw(elapsed, spriteBatch);
         }
+        DrawEnemies(elapsed, spriteBatch);
         foreach (XNPool<PooledUnitSprite>.Node node in PooledUnitSprite.ActivePool.ActiveNodes)
         {
             node.Item.Draw(elapsed, spriteBatch);
