@@ -96,6 +96,8 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     {
         GameplayScreen floor = StartRun();
         Assert.Empty(EffectSprite.ActiveEffects.Where(e => e != floor.boss));
+        // Each area starts with the branch the player picked in the menu the run shows first.
+        GameScreen.Instance.ResultsView.selectedState = GameplayScreen.GameState.FirstUp;
         while (floor.damageType != GameplayScreen.DamageType.Hard)
         {
             floor.NextLogicState();
