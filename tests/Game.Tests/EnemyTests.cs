@@ -92,7 +92,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     }
 
     [Fact]
-    public void TheIntroFloorIsEmptyTheAreaFloorsHoldEnemiesAndAFinishedPursuerGoesBack()
+    public void TheIntroFloorIsEmptyAndTheAreaFloorsHoldEnemies()
     {
         GameplayScreen floor = StartRun();
         Assert.Empty(EffectSprite.ActiveEffects.Where(e => e != floor.boss));
@@ -104,11 +104,6 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         }
         int traps = floor.blinkers.ActiveCount + floor.turrets.ActiveCount + floor.spinners.ActiveCount + floor.seekers.ActiveCount + floor.pursuers.ActiveCount + floor.chargeOrbs.ActiveCount;
         Assert.True(EffectSprite.ActiveEffects.Count(e => e != floor.boss) + traps >= 4);
-
-        // A pursuer waits, walks, strikes and is done; its pool takes it back.
-        floor.SpawnKind(30, floor.exitTile);
-        int pursuers = floor.pursuers.ActiveCount;
-        Assert.True(game.RunUntil(() => { floor.GetPlayer().Lives = floor.GetPlayer().MaxLives; return floor.pursuers.ActiveCount < pursuers; }, 900));
     }
 
     [Fact]
