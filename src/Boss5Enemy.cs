@@ -97,7 +97,7 @@ public sealed class Boss5Enemy : EffectSprite
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {
         base.Activate(Level, Target);
-        if (Level.damageType == GameplayScreen.DamageType.Easy)
+        if (Level.menuChoice == GameplayScreen.MenuChoice.Easy)
         {
             Variant = 100;
             _speed = 0.06f;

@@ -115,7 +115,7 @@ public sealed class BossEnemy : EffectSprite
 		base.Activate( screen, tile );
 
 		// dependent on difficulty
-		if ( screen.damageType == 0 )
+		if ( screen.menuChoice == 0 )
 		{
 			// Both difficulties share the same speeds. Only Variant differs, plus m_hardMode,
 			// which picks the achievement in Die.
@@ -226,7 +226,7 @@ public sealed class BossEnemy : EffectSprite
 					XNSound.Play( m_slamsound, 1.0f, 0.0f, Position, Owner.GetPlayer().Position );
 
 					// Every slam adds enemies: 1 on difficulty 0, 3 otherwise.
-					Owner.SpawnFromSpawner( Owner.GetRandomTile(), Owner.damageType == 0 ? 1 : 3 );
+					Owner.SpawnFromSpawner( Owner.GetRandomTile(), Owner.menuChoice == 0 ? 1 : 3 );
 
 					// reset
 					m_finishSmash			= false;

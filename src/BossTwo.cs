@@ -54,7 +54,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		base.Activate(screen, tile);
 		// Difficulty 0 gives Variant 150 and normal mode. Any other value gives 200 and hardMode,
 		// which picks the achievement in Die.
-		if(screen.damageType == 0) {
+		if(screen.menuChoice == 0) {
 			Variant = 150;
 			hardMode = false;
 		} else {
@@ -111,7 +111,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				if(phaseTimer.TotalSeconds >= 5d && !charging) {
 					charging = true;
 					escort.SetAnimation(2);
-					speed = Owner.damageType == 0 ? 0.15f : 0.2f;
+					speed = Owner.menuChoice == 0 ? 0.15f : 0.2f;
 				} else if(phaseTimer.TotalSeconds >= 8d) {
 					escort.Attack();
 					phaseTimer = global::System.TimeSpan.Zero;
@@ -144,7 +144,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				// Volleys come every 2 s on difficulty 0, else every 1 s. They need more than two
 				// free nodes because each takes three. fireTimer keeps growing while the pool is
 				// short, so the volley fires as soon as nodes return.
-				if(fireTimer.TotalSeconds >= (Owner.damageType == 0 ? 2 : 1) && bullets.AvailableCount > 2) {
+				if(fireTimer.TotalSeconds >= (Owner.menuChoice == 0 ? 2 : 1) && bullets.AvailableCount > 2) {
 					float aimAngle = global::Core.XNMath.AngleFromDirection(global::Core.XNMath.GetDirection(Position, global::Hero.Instance.Position));
 					for(int i = 0; i < 3; i++) {
 						// 0.7853982 rad is 45°, so the three shots go at aim −45°, aim and aim

@@ -48,7 +48,7 @@ public sealed partial class GameplayScreen
 
     /// <summary>
     /// Entering an area reads the branch left in the StartMenuScreen: its stage sets the tiles'
-    /// theme, and the choice (a kept or changed direction) is what the bosses read.
+    /// theme, and the choice (Easy for a kept direction, Hard for a changed one) is the bosses' difficulty.
     /// </summary>
     private void EnterArea()
     {

@@ -287,11 +287,9 @@ public sealed partial class GameplayScreen
     /// </summary>
     public enum MenuChoice
     {
-        Keep,
-        Change,
-        Alternate,
         Easy,
         Hard,
+        Alternate,
     }
 
     /// <summary>

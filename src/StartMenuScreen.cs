@@ -29,7 +29,7 @@ sealed class StartMenuScreen : XNScreen
     private int chosenMove = 0;
     /// <summary>
     /// Uses the same encoding as chosenMove. 0 means there was no earlier choice, which always
-    /// makes selectedChoice Keep.
+    /// makes selectedChoice Easy.
     /// </summary>
     private int previousMove = 0;
 
@@ -65,8 +65,8 @@ sealed class StartMenuScreen : XNScreen
         Content = content;
 
         selectedState = GameplayScreen.GameState.None;
-        // Change is the default until an input overwrites it in HandleInput.
-        selectedChoice = GameplayScreen.MenuChoice.Change;
+        // Hard is the default until an input overwrites it in HandleInput.
+        selectedChoice = GameplayScreen.MenuChoice.Hard;
 
         upArrow = new XNSprite();
         downArrow = new XNSprite();
@@ -195,9 +195,9 @@ sealed class StartMenuScreen : XNScreen
 
                 chosenMove = -1;
                 hasSelected = false;
-                // Change only when the previous choice was the opposite direction. Example:
-                // previousMove 1 with chosenMove -1 gives Change; previousMove 0 or -1 gives Keep.
-                selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Change : GameplayScreen.MenuChoice.Keep;
+                // Hard only when the previous choice was the opposite direction. Example:
+                // previousMove 1 with chosenMove -1 gives Hard; previousMove 0 or -1 gives Easy.
+                selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
             }
             else if(XNInput.IsMenuDown(ControllingPlayer) ||
                 XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.S), ControllingPlayer, out _))
@@ -220,7 +220,7 @@ sealed class StartMenuScreen : XNScreen
 
                 chosenMove = 1;
                 hasSelected = false;
-                selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Change : GameplayScreen.MenuChoice.Keep;
+                selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
             }
             else if (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
             {
@@ -246,7 +246,7 @@ sealed class StartMenuScreen : XNScreen
 
                     chosenMove = -1;
                     hasSelected = false;
-                    selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Change : GameplayScreen.MenuChoice.Keep;
+                    selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
                 }
                 else if (XNMath.PointInRectangle(mousePos, text2Player.BoundingRectangle) || XNMath.PointInRectangle(mousePos, downArrow.BoundingRectangle()))
                 {
@@ -268,7 +268,7 @@ sealed class StartMenuScreen : XNScreen
 
                     chosenMove = 1;
                     hasSelected = false;
-                    selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Change : GameplayScreen.MenuChoice.Keep;
+                    selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
                 }
             }
         }

@@ -143,7 +143,7 @@ public sealed class TeleportEnemy : EffectSprite
                     {
                         // Landing within 100 units hits the hero for 3. The last argument is false
                         // only on Easy.
-                        Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), Owner.damageType == GameplayScreen.DamageType.Easy ? false : true);
+                        Hero.Instance.TakeHit(3, XNMath.GetDirection(Position, Hero.Instance.Position), Owner.menuChoice == GameplayScreen.MenuChoice.Easy ? false : true);
                     }
                     for (int count = 0; count < ActiveEffects.Count; count++)
                     {

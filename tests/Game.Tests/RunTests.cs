@@ -181,7 +181,7 @@ public class RunTests : IClassFixture<RunTests.Run>
 
         // Up before the first area is stage 1: its theme, kept for the area's floors.
         Assert.Equal(GameplayScreen.GameState.Stage1, run.Floor.gameState);
-        Assert.Equal(GameplayScreen.MenuChoice.Keep, run.Floor.menuChoice);
+        Assert.Equal(GameplayScreen.MenuChoice.Easy, run.Floor.menuChoice);
         ClearFloor(Keys.Up, false);
         Assert.Equal(GameplayScreen.GameState.Stage1, run.Floor.gameState);
         Assert.Null(run.Floor.stackSprite.Target);
@@ -205,7 +205,7 @@ public class RunTests : IClassFixture<RunTests.Run>
         Assert.True(run.Floor.bossActive);
 
         BeatBoss();
-        Assert.True(Unlocked(Achievement.ACH_BOSS2_HARD));
+        Assert.True(Unlocked(Achievement.ACH_BOSS2));
         ClearFloor(Keys.Down, false);
         Assert.Equal(14, Number);
     }
@@ -276,6 +276,6 @@ public class RunTests : IClassFixture<RunTests.Run>
         Assert.Equal(new[] { 1, 3, 5, 2, 4, 6 }, new[] { GameplayScreen.GameState.FirstUp, GameplayScreen.GameState.SecondUp, GameplayScreen.GameState.ThirdUp, GameplayScreen.GameState.FirstDown, GameplayScreen.GameState.SecondDown, GameplayScreen.GameState.ThirdDown }.Select(GameplayScreen.StageOf));
         Assert.Equal(6, run.Floor.stage);
         Assert.Equal(GameplayScreen.GameState.Stage6, run.Floor.gameState);
-        Assert.Equal(GameplayScreen.MenuChoice.Keep, run.Floor.menuChoice);
+        Assert.Equal(GameplayScreen.MenuChoice.Easy, run.Floor.menuChoice);
     }
 }
