@@ -265,7 +265,7 @@ sealed class GameScreen : XNScreen
                 if (orbTime.TotalSeconds <= 0)
                 {
                     orbTime = TimeSpan.Zero;
-                    ShowGameOver(Hero.Instance.ShotController.GetPreviousValue());
+                    ShowGameOver(Hero.Instance.ShotController.GetScore());
                 }
                 // Both parts are zero-padded to two digits, e.g. 65 seconds left gives "01:" and
                 // "05".
@@ -871,7 +871,7 @@ sealed class GameScreen : XNScreen
                 }
                 else
                 {
-                    sampleNum.Text = Hero.Instance.ShotController.GetPreviousValue().ToString("#,0", CultureInfo.InvariantCulture);
+                    sampleNum.Text = Hero.Instance.ShotController.GetScore().ToString("#,0", CultureInfo.InvariantCulture);
                     sampleNum.Draw(spriteBatch);
                     sampleText.Draw(spriteBatch);
                     // The step is shown 1-based.

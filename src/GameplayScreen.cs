@@ -1023,6 +1023,9 @@ public sealed partial class GameplayScreen
     public void UpdateBoard(TimeSpan elapsed)
     {
         hero.Update(elapsed);
+        // The shot controller's timers take the run's time so far, in milliseconds.
+        elapsedTime += elapsed;
+        hero.ShotController.UpdateEnergy((int)elapsedTime.TotalMilliseconds);
 
         TileSprite tile = TileAt(hero.Position);
         if (tile != null && hero.State == Hero.PlayerState.Alive)

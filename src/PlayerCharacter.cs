@@ -216,6 +216,15 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     }
 
     /// <summary>
+    /// The score of the run the character is in: the points, bonuses and kills its board has
+    /// counted.
+    /// </summary>
+    public int GetScore()
+    {
+        return world.score;
+    }
+
+    /// <summary>
     /// gameTime is an absolute time, and only its difference from the previous call is used.
     /// previousValue is updated during time attack too, so time spent there is never counted
     /// afterwards.

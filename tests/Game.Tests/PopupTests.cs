@@ -158,7 +158,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         Assert.True(game.RunUntil(() => run.IsActive, 60));
 
         // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short. The
-        // clock is read before the board moves, so the score set here is the one shown.
+        // run's score set here is the one the result shows.
         FieldInfo left = typeof(GameScreen).GetField("orbTime", BindingFlags.NonPublic | BindingFlags.Instance);
         left.SetValue(run, TimeSpan.FromSeconds(13));
         XNTextE clock = (XNTextE)Field(run, "orbText");
@@ -166,7 +166,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         Assert.NotEqual(Color.Red, clock.Colour);
         Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 300));
         left.SetValue(run, TimeSpan.FromMilliseconds(1));
-        Hero.Instance.ShotController.UpdateEnergy(1234);
+        ((GameplayScreen)Field(run, "logicEnumerator")).score = 1234;
         Assert.True(game.RunUntil(() => game.Screens.Last() is ResultPopupScreen, 10));
         Assert.Equal("00:", clock.Text);
 
