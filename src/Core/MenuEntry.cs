@@ -59,7 +59,7 @@ namespace Core
             get
             {
                 Vector2 size = Size() * Scale;
-                return new RectangleF(Position.X - AlignmentFactor() * size.X, Position.Y, size.X, size.Y);
+                return new RectangleF(Position.X - XNTextE.AlignmentFactor(Alignment) * size.X, Position.Y, size.X, size.Y);
             }
         }
 
@@ -98,7 +98,7 @@ namespace Core
             // Drawn about the middle of its left, centre or right edge, so the pulse grows evenly
             // up and down while the unpulsed text keeps its top at Position.
             Vector2 size = Size();
-            Vector2 origin = new Vector2(AlignmentFactor() * size.X, size.Y / 2f);
+            Vector2 origin = new Vector2(XNTextE.AlignmentFactor(Alignment) * size.X, size.Y / 2f);
             Vector2 position = Position + new Vector2(0f, origin.Y * Scale.Y);
 
             screen.ScreenManager.SpriteBatch.DrawString(XNTextE.Font, text, position, colour, 0f,
@@ -108,22 +108,6 @@ namespace Core
         private Vector2 Size()
         {
             return XNTextE.Font.MeasureString(text);
-        }
-
-        /// <summary>
-        /// The share of the width left of Position.
-        /// </summary>
-        private float AlignmentFactor()
-        {
-            switch (Alignment)
-            {
-                case XNTextAlignment.Center:
-                    return 0.5f;
-                case XNTextAlignment.Right:
-                    return 1f;
-                default:
-                    return 0f;
-            }
         }
     }
 }

@@ -122,7 +122,7 @@ namespace Core
             get
             {
                 Vector2 size = Measure() * Scale;
-                return new RectangleF(Position.X - AlignmentFactor * size.X, Position.Y, size.X, size.Y);
+                return new RectangleF(Position.X - AlignmentFactor(alignment) * size.X, Position.Y, size.X, size.Y);
             }
         }
 
@@ -135,23 +135,23 @@ namespace Core
             {
                 return;
             }
-            Vector2 origin = new Vector2(AlignmentFactor * Measure().X, 0f);
+            Vector2 origin = new Vector2(AlignmentFactor(alignment) * Measure().X, 0f);
             spriteBatch.DrawString(Font, Text, Position, Colour, Rotation, origin, Scale, SpriteEffects.None, 0f);
         }
 
-        private float AlignmentFactor
+        /// <summary>
+        /// The share of the width left of Position; menu entries place their text the same way.
+        /// </summary>
+        internal static float AlignmentFactor(XNTextAlignment alignment)
         {
-            get
+            switch (alignment)
             {
-                switch (alignment)
-                {
-                    case XNTextAlignment.Center:
-                        return 0.5f;
-                    case XNTextAlignment.Right:
-                        return 1f;
-                    default:
-                        return 0f;
-                }
+                case XNTextAlignment.Center:
+                    return 0.5f;
+                case XNTextAlignment.Right:
+                    return 1f;
+                default:
+                    return 0f;
             }
         }
 
