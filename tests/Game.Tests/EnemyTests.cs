@@ -16,24 +16,6 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     }
 
     /// <summary>
-    /// A run started as the menus start it, on its first floor, which has no enemies of its own.
-    /// </summary>
-    private GameplayScreen StartRun()
-    {
-        Assert.True(game.RunUntil(() => game.Screens.Length >= 2 || game.Screens.OfType<GameScreen>().Any(), 120));
-        // The title's screens go too: a screen over the board freezes its animations.
-        foreach (XNScreen old in game.Screens)
-        {
-            game.ScreenManager.RemoveScreen(old);
-        }
-        GameScreen run = new GameScreen(false);
-        game.ScreenManager.AddScreen(run, null);
-        FieldInfo board = typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.True(game.RunUntil(() => board.GetValue(run) != null && run.IsActive, 60));
-        return (GameplayScreen)board.GetValue(run);
-    }
-
-    /// <summary>
     /// One of the hero's own shots, put into his shot pool just short of the target and heading
     /// at it, so his shot update carries it in on the next frame.
     /// </summary>
@@ -50,7 +32,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void EveryEnemyKindSpawnsOnTheFloorIsHurtAndKilledByShots()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         Hero hero = floor.GetPlayer();
         TileSprite far = floor.tiles.Where(t => t.Kind == StateKind.Dead).OrderBy(t => -Vector2.Distance(t.Position, hero.Position)).First();
         Vector2[] sides = { Vector2.UnitX, Vector2.UnitY, -Vector2.UnitX, -Vector2.UnitY };
@@ -94,7 +76,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void TheIntroFloorIsEmptyAndTheAreaFloorsHoldEnemies()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         Assert.Empty(EffectSprite.ActiveEffects.Where(e => e != floor.boss));
         // Each area starts with the branch the player picked in the menu the run shows first.
         GameScreen.Instance.ResultsView.selectedState = GameplayScreen.GameState.FirstUp;
@@ -109,7 +91,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void AHitTakesItsDamageAndTheEmptyingHitKillsOnceThenTheBodyFades()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         floor.SpawnKind(10, floor.exitTile);
         SwarmerEnemy swarmer = floor.swarmers.ActiveNodes[0].Item;
         int kills = SteamManager.Manager.GetStat(PlayerStat.STAT_ENEMIESDEFEATED);
@@ -129,7 +111,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void AShotTheGuardTurnsAsideDoesNoDamage()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         floor.SpawnKind(5, floor.exitTile);
         Charger2 knight = floor.altChargers.ActiveNodes[0].Item;
         knight.SetView(XN4DirectionSprite.SpriteView.Down);

@@ -23,28 +23,6 @@ public class FloorTests : IClassFixture<FloorTests.Game>
         game = shared.Harness;
     }
 
-    /// <summary>
-    /// Starts a run the way the menus do, by adding a GameScreen in place of the last one, and
-    /// steps the real game until the run's board is built.
-    /// </summary>
-    private GameplayScreen StartRun()
-    {
-        Assert.True(game.RunUntil(() => game.Screens.Length >= 2 || game.Screens.Any(s => s is GameScreen), 120));
-        foreach (GameScreen old in game.Screens.OfType<GameScreen>())
-        {
-            game.ScreenManager.RemoveScreen(old);
-        }
-        GameScreen run = new GameScreen(false);
-        game.ScreenManager.AddScreen(run, null);
-        Assert.True(game.RunUntil(() => Board(run) != null && run.IsActive, 60));
-        return Board(run);
-    }
-
-    private static GameplayScreen Board(GameScreen run)
-    {
-        return (GameplayScreen)typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run);
-    }
-
     [Fact]
     public void NewGameFromTheMainMenuReachesTheFirstFloor()
     {
@@ -56,7 +34,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
         Assert.True(game.RunUntil(() => { game.Press(Keys.Enter); return game.Screens.Any(s => s is GameScreen); }, 300));
 
         GameScreen run = game.Screens.OfType<GameScreen>().Single();
-        GameplayScreen floor = Board(run);
+        GameplayScreen floor = GameHarness.Board(run);
         Assert.True(game.RunUntil(() => run.IsActive, 60));
         Assert.Equal(GameplayScreen.DamageType.Empty, floor.damageType);
         Assert.False(game.RunUntil(() => floor.GetPlayer().State != Hero.PlayerState.Alive, 30));
@@ -65,7 +43,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void NewGameBuildsTheFirstFloorWithTheHeroOnItsStart()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
 
         Assert.Equal(GameplayScreen.DamageType.Empty, floor.damageType);
         Assert.Same(floor.startTile, floor.GetPlayer().Arena);
@@ -83,7 +61,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void TheFirstWeaponGrabOpensTheItemDialogWhichClosesOnContinue()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         Hero hero = floor.GetPlayer();
         ProjectileSprite weapon = (ProjectileSprite)typeof(Hero).GetField("leftWeapon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hero);
 
@@ -101,7 +79,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void WallsTurnMoversBackAndEndDirectShots()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
 
         // A mover heading left along row 4 is turned back at the border and never enters a blocked
         // cell.
@@ -131,7 +109,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void PitsHurtAndPutTheHeroBack()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         Hero hero = floor.GetPlayer();
         Vector2 safe = hero.Position;
 
@@ -147,7 +125,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void PickupsReachTheHeroAndTheHud()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         Hero hero = floor.GetPlayer();
         int tokens = SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS);
 
@@ -166,7 +144,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
     [Fact]
     public void ContainersBreakUnderHitsAndReleaseWhatTheyHold()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun();
         ExplosiveContainer container = floor.explosiveContainers.ActiveNodes
             .Select(n => n.Item).First(c => c.Kind != ExplosiveContainer.ContainerKind.PX_CONTAINER_FIRE);
         container.AddBeam(BeamKind.Heart);

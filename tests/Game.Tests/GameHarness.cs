@@ -51,6 +51,36 @@ internal sealed class GameHarness
     }
 
     /// <summary>
+    /// Starts a run as the menus do, by adding a GameScreen once the game shows its first screens.
+    /// The screens already there go: a screen over the board freezes its animations.
+    /// </summary>
+    public GameplayScreen StartRun(PlayerIndex? player = null)
+    {
+        Assert.True(RunUntil(() => Screens.Length > 0, 120));
+        foreach (XNScreen old in Screens)
+        {
+            ScreenManager.RemoveScreen(old);
+        }
+        GameScreen run = new GameScreen(false);
+        ScreenManager.AddScreen(run, player);
+        Assert.True(RunUntil(() => Board(run) != null && run.IsActive, 60));
+        return Board(run);
+    }
+
+    public static GameplayScreen Board(GameScreen run)
+    {
+        return (GameplayScreen)typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run);
+    }
+
+    /// <summary>
+    /// The top screen if it is a T, else null.
+    /// </summary>
+    public T Top<T>() where T : XNScreen
+    {
+        return Screens.Last() as T;
+    }
+
+    /// <summary>
     /// Steps frames until the condition holds; false if it still does not after maxFrames.
     /// </summary>
     public bool RunUntil(Func<bool> condition, int maxFrames = 600)

@@ -34,40 +34,20 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
-    /// <summary>
-    /// A run started in place of whatever shows, stepped until its first floor takes input.
-    /// </summary>
-    private GameplayScreen StartRun()
-    {
-        foreach (XNScreen old in game.Screens)
-        {
-            game.ScreenManager.RemoveScreen(old);
-        }
-        GameScreen run = new GameScreen(false);
-        game.ScreenManager.AddScreen(run, PlayerIndex.One);
-        Assert.True(game.RunUntil(() => Field(run, "logicEnumerator") != null && run.IsActive, 60));
-        return (GameplayScreen)Field(run, "logicEnumerator");
-    }
-
-    private T Top<T>() where T : XNScreen
-    {
-        return game.Screens.Last() as T;
-    }
-
     [Fact]
     public void OpeningAChestOffersTheChoiceAndUploadsThePick()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun(PlayerIndex.One);
         floor.chestSprite.Bind(floor, floor.GetPlayer().Arena);
         int opened = SteamManager.Manager.GetStat(PlayerStat.STAT_CHESTSOPENED);
 
         game.Press(Keys.Space);
-        Assert.NotNull(Top<ChoicePopupScreen>());
+        Assert.NotNull(game.Top<ChoicePopupScreen>());
         Assert.Equal(ChestSprite.ChestState.Open, floor.chestSprite.State);
         Assert.Equal(opened + 1, SteamManager.Manager.GetStat(PlayerStat.STAT_CHESTSOPENED));
 
         // The pick is taken once the opening pulse settles; the right one ends the score in 2.
-        Assert.True(game.RunUntil(() => !(bool)typeof(ChoicePopupScreen).GetField("IsPulsing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Top<ChoicePopupScreen>()), 120));
+        Assert.True(game.RunUntil(() => !(bool)typeof(ChoicePopupScreen).GetField("IsPulsing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Top<ChoicePopupScreen>()), 120));
         game.Press(Keys.D);
         game.Press(Keys.Enter);
         Assert.True(game.RunUntil(() => !game.Screens.Any(s => s is ChoicePopupScreen), 60));
@@ -84,14 +64,14 @@ public class PopupTests : IClassFixture<PopupTests.Game>
     [Fact]
     public void BreakingAChestPlaysTheBonusReelsToTheEnd()
     {
-        GameplayScreen floor = StartRun();
+        GameplayScreen floor = game.StartRun(PlayerIndex.One);
         floor.chest.Reset(floor, floor.tiles[floor.map[2, 2]], false);
         floor.hasChest = true;
 
         // With Fortune the chooser never lights "0", so whenever Space stops it a round is played.
         floor.GetPlayer().Abilities.Add(Hero.Ability.Fortune);
         floor.StrikeTile(floor.chest.Anchor, 18);
-        CountdownScreen reels = Top<CountdownScreen>();
+        CountdownScreen reels = game.Top<CountdownScreen>();
         Assert.NotNull(reels);
 
         Assert.True(game.RunUntil(() => (bool)Field(reels, "isChoosing"), 120));
@@ -104,31 +84,31 @@ public class PopupTests : IClassFixture<PopupTests.Game>
     [Fact]
     public void PauseResumesOpensStatisticsAndSettingsAndQuitsToTheMainMenu()
     {
-        StartRun();
+        game.StartRun(PlayerIndex.One);
 
         game.Press(Keys.Escape);
-        PauseMenuScreen pause = Top<PauseMenuScreen>();
+        PauseMenuScreen pause = game.Top<PauseMenuScreen>();
         Assert.NotNull(pause);
         game.Press(Keys.Enter);
         Assert.True(game.RunUntil(() => !game.Screens.Contains(pause), 30));
 
         game.Press(Keys.Escape);
-        pause = Top<PauseMenuScreen>();
+        pause = game.Top<PauseMenuScreen>();
         game.Press(Keys.Down);
         game.Press(Keys.Enter);
-        Assert.NotNull(Top<StatisticsScreen>());
+        Assert.NotNull(game.Top<StatisticsScreen>());
         game.Press(Keys.Escape);
         Assert.True(game.RunUntil(() => game.Screens.Last() == pause, 60));
         game.Press(Keys.Down);
         game.Press(Keys.Enter);
-        Assert.NotNull(Top<SettingsScreen>());
+        Assert.NotNull(game.Top<SettingsScreen>());
         game.Press(Keys.Escape);
         Assert.True(game.RunUntil(() => game.Screens.Last() == pause, 60));
 
         // Esc on the question closes it without quitting; Enter quits.
         game.Press(Keys.Down);
         game.Press(Keys.Enter);
-        Assert.NotNull(Top<ConfirmExitScreen>());
+        Assert.NotNull(game.Top<ConfirmExitScreen>());
         game.Press(Keys.Escape);
         Assert.True(game.RunUntil(() => game.Screens.Last() == pause, 60));
         Assert.Contains(game.Screens, s => s is GameScreen);
@@ -153,7 +133,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         // Its pause menu leaves statistics out: up from the first entry wraps round to the third.
         game.Press(Keys.Escape);
         game.Press(Keys.Up);
-        Assert.Equal(2, Top<PauseMenuScreen>().GetSelectedIndex());
+        Assert.Equal(2, game.Top<PauseMenuScreen>().GetSelectedIndex());
         game.Press(Keys.Escape);
         Assert.True(game.RunUntil(() => run.IsActive, 60));
 

@@ -54,11 +54,6 @@ public class RunTests : IClassFixture<RunTests.Run>
         get { return (int)typeof(GameplayScreen).GetField("currentFloor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Floor); }
     }
 
-    private T Top<T>() where T : XNScreen
-    {
-        return game.Screens.Last() as T;
-    }
-
     /// <summary>
     /// Starts a run the way the menus do, by adding a GameScreen in place of the screens there.
     /// </summary>
@@ -91,7 +86,7 @@ public class RunTests : IClassFixture<RunTests.Run>
         Assert.True(Until(() => game.Screens.OfType<ContinuePromptScreen>().Any(), 30));
         if (run.Floor.IsAreaStart(number + 1))
         {
-            Assert.True(Until(() => Top<StartMenuScreen>() != null && Top<StartMenuScreen>().ScreenState == XNScreenState.Active, 120));
+            Assert.True(Until(() => game.Top<StartMenuScreen>() != null && game.Top<StartMenuScreen>().ScreenState == XNScreenState.Active, 120));
             game.Press(branch);
             Assert.True(Until(() => !game.Screens.OfType<StartMenuScreen>().Any(), 30));
         }
@@ -106,7 +101,7 @@ public class RunTests : IClassFixture<RunTests.Run>
             game.ScreenManager.RemoveScreen(game.Screens.OfType<ContinuePromptScreen>().Single());
             run.Screen.StepBoard();
         }
-        Assert.True(Until(() => Number == number + 1 && Top<GameScreen>() != null, 60));
+        Assert.True(Until(() => Number == number + 1 && game.Top<GameScreen>() != null, 60));
         run.Types[Number] = run.Floor.damageType;
     }
 
@@ -151,10 +146,10 @@ public class RunTests : IClassFixture<RunTests.Run>
     /// </summary>
     private void CloseReward()
     {
-        Assert.True(Until(() => Top<IntroScreen2>() != null, 200));
+        Assert.True(Until(() => game.Top<IntroScreen2>() != null, 200));
         Until(() => false, 70);
         game.Press(Keys.Enter);
-        Assert.True(Until(() => Top<GameScreen>() != null, 30));
+        Assert.True(Until(() => game.Top<GameScreen>() != null, 30));
     }
 
     private static bool Unlocked(Achievement achievement)
@@ -193,8 +188,8 @@ public class RunTests : IClassFixture<RunTests.Run>
         run.Floor.GetPlayer().Position = run.Floor.stackSprite.Position;
         Until(() => false, 2);
         game.Press(Keys.Space);
-        Assert.True(Until(() => Top<LevelIntroScreen>() != null, 10));
-        Assert.True(Until(() => Top<GameScreen>() != null, 300));
+        Assert.True(Until(() => game.Top<LevelIntroScreen>() != null, 10));
+        Assert.True(Until(() => game.Top<GameScreen>() != null, 300));
     }
 
     [Fact]
@@ -245,7 +240,7 @@ public class RunTests : IClassFixture<RunTests.Run>
         hero.Lives = 1;
         hero.TakeHit(1, Vector2.UnitY, true);
 
-        Assert.True(Until(() => Top<ContinuePromptScreen>() != null, 10));
+        Assert.True(Until(() => game.Top<ContinuePromptScreen>() != null, 10));
         Until(() => false, 190);
         game.Press(Keys.Enter);
         Until(() => false, 5);
