@@ -1060,10 +1060,14 @@ public sealed partial class GameplayScreen
         {
             node.Item.UpdateCharge(elapsed);
         }
-        // An enemy's update may take it, or others, out of the list, so a copy is walked.
+        // An enemy's update may take it, or others, out of the list, so a copy is walked. BossTwo
+        // updates its own escort.
         foreach (EffectSprite effect in EffectSprite.ActiveEffects.ToArray())
         {
-            effect.Update(elapsed);
+            if (!(effect is BossTwo.Escort))
+            {
+                effect.Update(elapsed);
+            }
         }
         UpdateEnemies(elapsed);
 

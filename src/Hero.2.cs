@@ -136,6 +136,29 @@ public sealed partial class Hero
             }
         }
 
+        // The dash strike: HandleInput carries the hero along his facing at dashSpeed, which
+        // slows every frame, and each enemy his aura meets is struck once. It ends, and the dash
+        // with it, when its time is up or it has slowed to a stop.
+        if (ShotController.showMarker)
+        {
+            dashStrikeTime -= elapsed;
+            dashSpeed *= 0.9f;
+            foreach (EffectSprite effect in EffectSprite.ActiveEffects.ToArray())
+            {
+                if (effect.Kind == EffectSprite.EffectKind.Active && !struckEffects.Contains(effect) && XNMath.CirclesIntersect(effect.BoundingCircle(), GetAuraCircle()))
+                {
+                    struckEffects.Add(effect);
+                    effect.TakeHit(swingDamage, facing, knockbackStrength);
+                }
+            }
+            if (dashStrikeTime <= TimeSpan.Zero || dashSpeed < 1f)
+            {
+                ShotController.showMarker = false;
+                ShotController.SetAlternate(false);
+                EndDash();
+            }
+        }
+
         // A dropped weapon flies off first and can be grabbed again once it lies still.
         leftWeapon.Update(elapsed);
         rightWeapon.Update(elapsed);
@@ -154,6 +177,8 @@ public sealed partial class Hero
 
             nearChest = screen.chestSprite.Anchor != null && screen.chestSprite.State == ChestSprite.ChestState.Closed && XNMath.CirclesIntersect(grab, screen.chestSprite.BoundingCircle());
             nearShop = screen.hasToken && screen.token.IsReady && XNMath.CirclesIntersect(grab, screen.token.BoundingCircle());
+            // The last boss, while still passive, can be talked to.
+            nearNpc = screen.damageType == GameplayScreen.DamageType.FinalBossBattle && screen.boss.isPassive && !screen.boss.IsReady && XNMath.CirclesIntersect(grab, screen.boss.BoundingCircle());
             nearSwitch = screen.stackSprite.Target != null && !screen.stackSprite.IsCommitted && XNMath.CirclesIntersect(grab, screen.stackSprite.BoundingCircle());
         }
 

@@ -854,6 +854,10 @@ public sealed partial class Hero : XN4DirectionSprite
                     }
                 }
             }
+            else if (ShotController.showMarker)
+            {
+                MoveBy(facing * dashSpeed);
+            }
 
             // The bomb costs a recoil hit. Outside the arena it takes a life, so using it at one
             // life kills the player. While invulnerable the hit is only a small knockback and the

@@ -51,18 +51,19 @@ namespace Core
         {
         }
 
+        // Without an alignment a text is centred on its position, as its callers place it.
         public XNTextE(string text)
-            : this(text, Vector2.Zero, Vector2.One, Color.White, XNTextAlignment.Left)
+            : this(text, Vector2.Zero, Vector2.One, Color.White, XNTextAlignment.Center)
         {
         }
 
         public XNTextE(string text, Vector2 position)
-            : this(text, position, Vector2.One, Color.White, XNTextAlignment.Left)
+            : this(text, position, Vector2.One, Color.White, XNTextAlignment.Center)
         {
         }
 
         public XNTextE(string text, Vector2 position, Color colour)
-            : this(text, position, Vector2.One, colour, XNTextAlignment.Left)
+            : this(text, position, Vector2.One, colour, XNTextAlignment.Center)
         {
         }
 
@@ -72,7 +73,7 @@ namespace Core
         }
 
         public XNTextE(string text, Vector2 position, Vector2 scale, Color colour)
-            : this(text, position, scale, colour, XNTextAlignment.Left)
+            : this(text, position, scale, colour, XNTextAlignment.Center)
         {
         }
 

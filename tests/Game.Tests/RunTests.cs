@@ -213,6 +213,16 @@ public class RunTests : IClassFixture<RunTests.Run>
         Assert.Same(last, run.Floor.currentEffect);
         Assert.False(run.Floor.bossActive);
 
+        // Talked to while passive, it shows its dialog and forgets the defeats so far.
+        Assert.True(Until(() => last.Kind == EffectSprite.EffectKind.Active, 120));
+        last.TakeHit(100, Vector2.UnitY, 0f);
+        Assert.True(Until(() => last.Kind == EffectSprite.EffectKind.Active, 120));
+        last.Position = run.Floor.GetPlayer().GetGrabCircle().Center;
+        Until(() => false, 1);
+        game.Press(Keys.Space);
+        Assert.NotNull(game.Top<PromptScreen>());
+        Assert.True(Until(() => { game.Press(Keys.Enter); return !game.Screens.OfType<PromptScreen>().Any(); }, 200));
+
         // Passive, it comes back after each defeat; the fifth makes it fight, behind a locked
         // exit.
         for (int i = 0; i < 5; i++)
