@@ -98,7 +98,7 @@ public sealed partial class GameplayScreen
         if (stage == 1)
         {
             // No boss class of the game belongs to stage 1: the pair of wandering gems in their
-            // boss form hold that floor, and it opens once both have burst.
+            // boss form hold that floor, and it opens, with ACH_BOSS1, once both have burst.
             wanderingBosses.Clear();
             while (wanderingBosses.AvailableCount > 0)
             {
@@ -186,6 +186,8 @@ public sealed partial class GameplayScreen
                 {
                     bossDefeated = true;
                     SetBossMode(false);
+                    // Like the other stages' bosses, every choice but Easy earns the hard one.
+                    SteamManager.Manager.UnlockAchievement(menuChoice == MenuChoice.Easy ? Achievement.ACH_BOSS1 : Achievement.ACH_BOSS1_HARD);
                 }
             }
             else if (currentEffect.IsReady)
