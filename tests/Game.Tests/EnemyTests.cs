@@ -77,7 +77,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     public void TheIntroFloorIsEmptyAndTheAreaFloorsHoldEnemies()
     {
         GameplayScreen floor = game.StartRun();
-        Assert.Empty(EffectSprite.ActiveEffects.Where(e => e != floor.boss));
+        Assert.DoesNotContain(EffectSprite.ActiveEffects, e => e != floor.boss);
         // Each area starts with the branch the player picked in the menu the run shows first.
         GameScreen.Instance.ResultsView.selectedState = GameplayScreen.GameState.FirstUp;
         while (floor.damageType != GameplayScreen.DamageType.Hard)
