@@ -143,9 +143,10 @@ public sealed partial class Hero
         {
             dashStrikeTime -= elapsed;
             dashSpeed *= 0.9f;
+            Circle aura = GetAuraCircle();
             foreach (EffectSprite effect in EffectSprite.ActiveEffects.ToArray())
             {
-                if (effect.Kind == EffectSprite.EffectKind.Active && !struckEffects.Contains(effect) && XNMath.CirclesIntersect(effect.BoundingCircle(), GetAuraCircle()))
+                if (effect.Kind == EffectSprite.EffectKind.Active && !struckEffects.Contains(effect) && XNMath.CirclesIntersect(effect.BoundingCircle(), aura))
                 {
                     struckEffects.Add(effect);
                     effect.TakeHit(swingDamage, facing, knockbackStrength);
