@@ -167,9 +167,9 @@ public sealed class BossEnemy : EffectSprite
 	{
 		base.Update( gameTime );
 
-		// Phase logic runs only while Active and IsPaused. The branches take priority in order:
+		// Phase logic runs only while Active and not paused. The branches take priority in order:
 		// intro delay, slam wait, charge, follow.
-		if ( Kind == EffectKind.Active && IsPaused )
+		if ( Kind == EffectKind.Active && !IsPaused )
 		{
 			
 			// only allow after delay time

@@ -108,7 +108,7 @@ public sealed class Charger : EffectSprite
 
         // Fuse takes precedence over charge, and charge over seek, so only one phase runs per
         // update.
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             if (isFuseLit)
             {

@@ -129,9 +129,9 @@ public sealed class Charger2 : EffectSprite
         base.Update(elapsedTime);
 
 
-        // Chasing, charging and recoiling run only while Kind is Active and IsPaused is set. The
+        // Chasing, charging and recoiling run only while Kind is Active and IsPaused is not set. The
         // rune spin below runs either way.
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             if (isRecoiling)
             {

@@ -67,9 +67,9 @@ public sealed class ChargingEnemy : EffectSprite {
     }
     public override void Update(TimeSpan time) {
         base.Update(time);
-        // All behaviour runs only while Active and IsPaused. ps.Update at the end runs regardless,
+        // All behaviour runs only while Active and not paused. ps.Update at the end runs regardless,
         // so particles already emitted keep animating after this branch stops.
-        if(Kind == EffectKind.Active && IsPaused) {
+        if(Kind == EffectKind.Active && !IsPaused) {
             if(armUp) {
                 goTime += time;
                 // Wind-up: armUp holds the spell for 0.5 s before the cast animation (set 1)

@@ -82,9 +82,9 @@ public sealed class ChargingEnemy2 : EffectSprite
     public override void OnUpdate(TimeSpan elapsedTime)
     {
         base.OnUpdate(elapsedTime);
-        // Behaviour runs only while Kind is Active and IsPaused is set; particles keep updating
+        // Behaviour runs only while Kind is Active and IsPaused is not set; particles keep updating
         // either way. Modes take priority in this order: shooting, spinning, walking.
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             if (shooting)
             {

@@ -116,7 +116,7 @@ public sealed class ChaseEnemy : EffectSprite
 
         // The state branches are exclusive and checked in this order, so only one advances per
         // frame.
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             // Handle attacking
             if (attacking)

@@ -47,7 +47,7 @@ public sealed class Chaser : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        if (this.Kind != EffectSprite.EffectKind.Active || !this.IsPaused)
+        if (this.Kind != EffectSprite.EffectKind.Active || this.IsPaused)
         {
             return;
         }

@@ -52,7 +52,7 @@ public sealed class ChaserEnemy : EffectSprite
 	public override void Update(TimeSpan elapsedTime)
 	{
 		base.Update(elapsedTime);
-		if (Kind == EffectKind.Active && IsPaused)
+		if (Kind == EffectKind.Active && !IsPaused)
 		{
 			CurrentAnimation.FrameTime = 0.1f;
 			var direction = Hero.DirectionToPlayer(Position);

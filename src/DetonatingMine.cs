@@ -187,7 +187,7 @@ public sealed class DetonatingMine : EffectSprite
         // end run in every state.
         if (this.Kind == EffectKind.Active)
         {
-            if (this.IsPaused)
+            if (!this.IsPaused)
             {
                 // Run toward the target
                 if (this.isArmed)

@@ -129,7 +129,7 @@ public sealed class DozingEnemy : EffectSprite
                 Wander(System.TimeSpan.FromMilliseconds(elapsed.Milliseconds * 3));
             }
         }
-        else if (Kind == EffectSprite.EffectKind.Active && IsPaused == true)
+        else if (Kind == EffectSprite.EffectKind.Active && !IsPaused)
         {
             float distance = Microsoft.Xna.Framework.Vector2.Distance(Hero.Instance.Position, Position);
             direction = Hero.DirectionToPlayer(Position);

@@ -242,9 +242,6 @@ public partial class EffectSprite : XN4DirectionSprite
 		Options = tile;
 		Position = tile.Position;
 		Kind = EffectKind.Active;
-		// The subclasses act only while Kind is Active and IsPaused is set, so an enemy acts from
-		// its first update.
-		IsPaused = true;
 		IsReady = false;
 		IsDead = false;
 		IsSuspended = false;

@@ -96,7 +96,7 @@ public sealed class LungingEnemy : EffectSprite {
     }
     public override void Update(TimeSpan time) {
         base.Update(time);
-        if(Kind == EffectKind.Active && IsPaused) {
+        if(Kind == EffectKind.Active && !IsPaused) {
             // Play taunt animation
             if(taunted) {
                 tauntTime += time;

@@ -97,7 +97,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
     {
         base.Update(elapsedTime);
 
-        if(Kind == EffectKind.Active && IsPaused)
+        if(Kind == EffectKind.Active && !IsPaused)
         {
             if(spinning)
             {

@@ -71,7 +71,7 @@ public sealed class ShooterEnemy : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        if (this.Kind == EffectSprite.EffectKind.Active && this.IsPaused)
+        if (this.Kind == EffectSprite.EffectKind.Active && !this.IsPaused)
         {
             float num = Vector2.Distance(Hero.Instance.Position, this.Position);
             if (this.isShooting)

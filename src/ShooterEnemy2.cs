@@ -126,7 +126,7 @@ public sealed class ShooterEnemy2 : EffectSprite
     {
         base.Update(timeSpan);
 
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             if (startTimer)
             {

@@ -81,7 +81,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        if (this.Kind == EffectSprite.EffectKind.Active && this.IsPaused)
+        if (this.Kind == EffectSprite.EffectKind.Active && !this.IsPaused)
         {
             this.speed = MathHelper.Min(this.speed + (float)elapsed.TotalSeconds * 0.2f, this.maxSpeed);
             // A new charge starts only once the glow is gone. It re-aims at the player and

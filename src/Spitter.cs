@@ -87,7 +87,7 @@ public sealed class Spitter : EffectSprite
     {
         base.Update(elapsedTime);
 
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             // Accelerates by 0.2 per second from 0, so a cap of 0.2 is reached after 1 s.
             speed = MathHelper.Min(speed + ((float)elapsedTime.TotalSeconds * 0.2f),

@@ -93,7 +93,7 @@ public sealed class SwarmerEnemy : EffectSprite
     {
         base.Update(gameTime);
 
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             // Speed grows by 0.2 per second of frame time and is capped at maxSpeed, so a maxSpeed
             // of 0.2 is reached after one second.

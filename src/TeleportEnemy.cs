@@ -112,8 +112,8 @@ public sealed class TeleportEnemy : EffectSprite
     public override void Update(TimeSpan GameTime)
     {
         base.Update(GameTime);
-        // Behaviour runs only while Kind is Active and IsPaused is set.
-        if (Kind == EffectKind.Active && IsPaused)
+        // Behaviour runs only while Kind is Active and IsPaused is not set.
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             // Teleporting is checked first, so once set it stops the chase timer and the chase
             // explosion never fires.

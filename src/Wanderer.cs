@@ -52,9 +52,9 @@ public sealed class Wanderer : EffectSprite
     public override void Update(TimeSpan elapsed)
     {
         base.Update(elapsed);
-        // Movement runs only while Kind is Active and IsPaused is true. In any other state the
+        // Movement runs only while Kind is Active and IsPaused is false. In any other state the
         // heading and timer stay as they are.
-        if (this.Kind != EffectSprite.EffectKind.Active || !this.IsPaused)
+        if (this.Kind != EffectSprite.EffectKind.Active || this.IsPaused)
         {
             return;
         }

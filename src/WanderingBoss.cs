@@ -183,8 +183,8 @@ public sealed partial class WanderingBoss : EffectSprite
     {
         base.Update(elapsedTime);
 
-        // Movement only runs while Kind is Active and IsPaused is set.
-        if (Kind == EffectKind.Active && IsPaused)
+        // Movement only runs while Kind is Active and IsPaused is not set.
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             if (numberShots > 0)
             {

@@ -106,9 +106,9 @@ public sealed partial class WanderingChaser : EffectSprite
     {
         base.Update(gameTime);
 
-        // Movement and trail spawning run only while alive and IsPaused holds. Particle update and
+        // Movement and trail spawning run only while alive and not paused. Particle update and
         // draw stay outside so existing bursts finish.
-        if (Kind == EffectKind.Active && IsPaused)
+        if (Kind == EffectKind.Active && !IsPaused)
         {
             float distance = Vector2.Distance(Hero.Instance.Position, Position);
             if (arrowMode)

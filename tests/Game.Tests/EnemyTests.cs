@@ -122,4 +122,33 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         Assert.True(result == DamageResult.Blocked || result == DamageResult.Deflected);
         Assert.Equal(health, knight.Variant);
     }
+
+    /// <summary>
+    /// Each kind that walks, chases or wanders moves in ordinary play, unpaused, from its first
+    /// updates on the floor.
+    /// </summary>
+    [Fact]
+    public void TheWalkingKindsMoveInPlay()
+    {
+        GameplayScreen floor = game.StartRun();
+        Hero hero = floor.GetPlayer();
+        TileSprite[] tiles = floor.tiles.Where(t => t.Kind == StateKind.Dead).Where(t => Vector2.Distance(t.Position, hero.Position) >= 100f).OrderBy(t => Vector2.Distance(t.Position, hero.Position)).ToArray();
+        int[] kinds = { 1, 2, 4, 6, 9, 11, 15, 16, 17, 22, 23 };
+        EffectSprite[] before = EffectSprite.ActiveEffects.ToArray();
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            floor.SpawnKind(kinds[i], tiles[i]);
+        }
+        EffectSprite[] spawned = EffectSprite.ActiveEffects.Except(before).ToArray();
+        Vector2[] start = spawned.Select(e => e.Position).ToArray();
+
+        for (int frame = 0; frame < 120; frame++)
+        {
+            hero.Lives = hero.MaxLives;
+            game.Step();
+        }
+
+        Assert.Equal(kinds.Length, spawned.Length);
+        Assert.All(spawned.Select((e, i) => new { e, moved = Vector2.Distance(e.Position, start[i]) }), m => Assert.True(m.moved > 5f, m.e.GetType().Name));
+    }
 }
