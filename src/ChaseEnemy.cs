@@ -432,7 +432,7 @@ public sealed class ChaseEnemy : EffectSprite
             SetAnimation(3);
             retreatingTime = TimeSpan.Zero;
 
-            direction = Hero.DirectionToPlayer(Position);
+            velocity = Hero.DirectionToPlayer(Position);
             XNSound.Play(lungeSound, 1, 0, Position, Owner.GetPlayer().Position);
         }
 

@@ -122,4 +122,46 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         Assert.True(result == DamageResult.Blocked || result == DamageResult.Deflected);
         Assert.Equal(health, knight.Variant);
     }
+
+    /// <summary>
+    /// Rolls that take ChaseEnemy's blocking path to its charge: the blow is not let through (4),
+    /// no stance (3), charge rather than lunge back (2).
+    /// </summary>
+    private sealed class ChargeRolls : Random
+    {
+        public override int Next(int maxValue)
+        {
+            return maxValue - 2;
+        }
+    }
+
+    [Fact]
+    public void AGuardThatBlocksAndChargesRunsAtTheHero()
+    {
+        GameplayScreen floor = game.StartRun();
+        Hero hero = floor.GetPlayer();
+        TileSprite tile = floor.tiles.First(t => t.Kind == StateKind.Dead && !floor.IsBlocked(t.Cell.X + 1, t.Cell.Y));
+        floor.SpawnKind(4, tile);
+        ChaseEnemy guard = floor.chaseEnemies.ActiveNodes[0].Item;
+        hero.Position = floor.tiles[floor.map[tile.Cell.X + 1, tile.Cell.Y]].Position;
+        Vector2 toHero = Vector2.Normalize(hero.Position - guard.Position);
+        BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        // Its last heading led away from the hero, and it has stood long enough to charge.
+        typeof(ChaseEnemy).GetField("velocity", flags).SetValue(guard, -toHero);
+        typeof(ChaseEnemy).GetField("startLungeTime", flags).SetValue(guard, TimeSpan.FromSeconds(1));
+        Random rolls = XNMath.Random;
+        XNMath.Random = new ChargeRolls();
+        // The guard faces down, so a blow heading up lands on its shield.
+        DamageResult result = guard.TakeHit(1, -Vector2.UnitY, 0f);
+        XNMath.Random = rolls;
+        Vector2 start = guard.Position;
+
+        for (int frame = 0; frame < 10; frame++)
+        {
+            game.Step();
+        }
+
+        Assert.Equal(DamageResult.Blocked, result);
+        Assert.True(Vector2.Dot(guard.Position - start, toHero) > 20f);
+    }
 }
