@@ -92,6 +92,7 @@ public sealed class Crawler : EffectSprite
         messageTimer = TimeSpan.Zero;
         pulseTimer = TimeSpan.Zero;
         dormantTimer = TimeSpan.Zero;
+        finishTimer = TimeSpan.Zero;
         retargetTimer = TimeSpan.FromSeconds(1d);
         smoke.Clear();
         burst.Clear();
