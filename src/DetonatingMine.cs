@@ -314,7 +314,7 @@ public sealed class DetonatingMine : EffectSprite
             // Lights that are off or have already flashed are skipped.
             if (light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))
             {
-                light.TakeDamage(1, XNMath.GetDirection(light.BoundingCircle().Center, circle.Center));
+                light.TakeDamage(1, XNMath.GetDirection(circle.Center, light.BoundingCircle().Center));
             }
         }
     }
