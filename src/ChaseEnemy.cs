@@ -272,10 +272,12 @@ public sealed class ChaseEnemy : EffectSprite
         base.OnStateChanged(attack, dropsPowerup);
 
         // Lunge, stance and charge are cancelled and walking resumes only while the sprite is
-        // still active.
+        // still active. The strike latch and lunge-back flag go too, so the next lunge strikes.
         if (IsActive)
         {
             lunging = false;
+            lungeCooldown = false;
+            lungingBack = false;
             attacking = false;
             retreating = false;
             SetAnimation(0);

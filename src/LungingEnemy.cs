@@ -178,9 +178,12 @@ public sealed class LungingEnemy : EffectSprite {
     }
     public override void OnStateChanged(AttackType attack, bool enabled) {
         base.OnStateChanged(attack, enabled);
-        // A target change while active cancels any bash or taunt and goes back to walking.
+        // A target change while active cancels any bash or taunt and goes back to walking; the
+        // recovery and counter flags go too, so the next bash strikes with its own timing.
         if(IsActive) {
             armUp = false;
+            canTaunt = false;
+            blockFree = false;
             taunted = false;
             this.SetAnimation(0);
         }
