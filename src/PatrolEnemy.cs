@@ -209,8 +209,8 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
     protected override void Move(float time)
     {
-        // Base patrol movement is suppressed while spinning or charging so it does not fight the
-        // leap or retreat.
+        // The base knockback step is suppressed while spinning or charging so it does not fight
+        // the leap or retreat.
         if (!spinning && !charging)
         {
             base.Move(time);
@@ -222,8 +222,10 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         base.OnStateChanged(direction, mapCheck);
         if (IsActive)
         {
-            // Hitting a wall cancels every mode and returns to the idle animation.
+            // A status mode cancels every mode and returns to the idle animation; the rest after a
+            // spin goes too, so the next spin strikes.
             spinning = false;
+            resting = false;
             charging = false;
             searching = false;
             SetAnimation(0);
