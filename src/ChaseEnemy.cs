@@ -272,10 +272,12 @@ public sealed class ChaseEnemy : EffectSprite
         base.OnStateChanged(attack, dropsPowerup);
 
         // Lunge, stance and charge are cancelled and walking resumes only while the sprite is
-        // still active.
+        // still active. The strike latch and lunge-back flag go too, so the next lunge strikes.
         if (IsActive)
         {
             lunging = false;
+            lungeCooldown = false;
+            lungingBack = false;
             attacking = false;
             retreating = false;
             SetAnimation(0);
@@ -432,7 +434,7 @@ public sealed class ChaseEnemy : EffectSprite
             SetAnimation(3);
             retreatingTime = TimeSpan.Zero;
 
-            direction = Hero.DirectionToPlayer(Position);
+            velocity = Hero.DirectionToPlayer(Position);
             XNSound.Play(lungeSound, 1, 0, Position, Owner.GetPlayer().Position);
         }
 
