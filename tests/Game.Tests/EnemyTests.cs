@@ -109,6 +109,23 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     }
 
     [Fact]
+    public void ASeekerGrowsWhileTheHeroTouchesItInPlay()
+    {
+        GameplayScreen floor = game.StartRun();
+        Hero hero = floor.GetPlayer();
+        floor.SpawnKind(29, floor.tiles.First(t => t.Kind == StateKind.Dead && t != floor.startTile && t != floor.exitTile));
+        SeekerSprite seeker = floor.seekers.ActiveNodes[0].Item;
+        Vector2 start = hero.Position;
+
+        hero.Position = seeker.Position;
+        game.Step();
+        Assert.Equal(new Vector2(1.5f), seeker.Scale);
+        hero.Position = start;
+        game.Step();
+        Assert.Equal(Vector2.One, seeker.Scale);
+    }
+
+    [Fact]
     public void AShotTheGuardTurnsAsideDoesNoDamage()
     {
         GameplayScreen floor = game.StartRun();
