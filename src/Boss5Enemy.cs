@@ -434,6 +434,7 @@ public sealed class Boss5Enemy : EffectSprite
             AnimationController.FrameIndex = 0;
             GameTime = TimeSpan.Zero;
         }
+        _trailParticles.Draw(SpriteBatch);
         _chargeParticles.Draw(SpriteBatch);
         _deathParticles.Draw(SpriteBatch);
         _bulletParticles.Draw(SpriteBatch);

@@ -404,6 +404,7 @@ public sealed partial class ThirdBoss
 		if (isTargeting)
 			targetMarker.Draw(spriteBatch);
 
+		trailParticles.Draw(spriteBatch);
 		explosionParticles.Draw(spriteBatch);
 		projectileParticles.Draw(spriteBatch);
 		impactParticles.Draw(spriteBatch);

@@ -451,10 +451,11 @@ public sealed partial class WanderingBoss : EffectSprite
     public override void Draw(TimeSpan elapsedTime, SpriteBatch spriteBatch)
     {
         base.Draw(elapsedTime, spriteBatch);
-        // Shield and burn particles are drawn for the boss only.
+        // Shield, poison and burn particles are drawn for the boss only.
         if (gemBoss)
         {
             shieldEmitter.Draw(spriteBatch);
+            poisonEmitter.Draw(spriteBatch);
             burnEmitter.Draw(spriteBatch);
         }
 
