@@ -315,7 +315,7 @@ public sealed class Boss5Enemy : EffectSprite
             Projectile bullet = node.Item;
             bullet.Update(GameTime);
             // A dashing or non-alive hero is not hit. A bullet that already hit is skipped by each
-            // later check.
+            // later check, and stops at the first enemy or container it hits.
             if (bullet.Phase != Projectile.BallPhase.Dead && Hero.Instance.State == Hero.PlayerState.Alive && !Hero.Instance.IsDashing && XNMath.CirclesIntersect(Hero.Instance.BoundingCircle(), bullet.BoundingCircle()))
             {
                 Hero.Instance.TakeHit(1, bullet.Velocity, true);
@@ -330,6 +330,7 @@ public sealed class Boss5Enemy : EffectSprite
                     {
                         enemy.TakeHit(bullet.Damage, bullet.Velocity, 5f);
                         bullet.Phase = Projectile.BallPhase.Dead;
+                        break;
                     }
                 }
             }
@@ -342,6 +343,7 @@ public sealed class Boss5Enemy : EffectSprite
                     {
                         box.TakeHit(1, bullet.Velocity, false);
                         bullet.Phase = Projectile.BallPhase.Dead;
+                        break;
                     }
                 }
             }

@@ -172,24 +172,24 @@ public sealed partial class BossTwo : global::EffectSprite {
 				bullet.Phase = global::Projectile.BallPhase.Dead;
 			}
 			if(bullet.Phase != global::Projectile.BallPhase.Dead) {
-				// The loop does not stop at the first hit, so every other overlapping active
-				// effect takes damage this frame.
+				// The loop stops at the first hit, so one bullet damages one effect.
 				for(int i = 0; i < global::EffectSprite.ActiveEffects.Count; i++) {
 					global::EffectSprite effect = global::EffectSprite.ActiveEffects[i];
 					if((object)effect != this && effect.Kind == global::EffectSprite.EffectKind.Active && global::Core.XNMath.CirclesIntersect(effect.BoundingCircle(), bullet.BoundingCircle())) {
 						effect.TakeHit(bullet.Damage, bullet.Velocity, 5f);
 						bullet.Phase = global::Projectile.BallPhase.Dead;
+						break;
 					}
 				}
 			}
 			if(bullet.Phase != global::Projectile.BallPhase.Dead) {
 				foreach(global::Core.XNPool<global::ExplosiveContainer>.Node containerNode in Owner.explosiveContainers.ActiveNodes) {
 					global::ExplosiveContainer container = containerNode.Item;
-					// Only containers with State 0 are hit. All overlapping ones are damaged in
-					// the same frame.
+					// Only containers with State 0 are hit, and only the first one overlapping.
 					if(container.State == 0 && global::Core.XNMath.CirclesIntersect(container.BoundingCircle(), bullet.BoundingCircle())) {
 						container.TakeHit(1, bullet.Velocity, false);
 						bullet.Phase = global::Projectile.BallPhase.Dead;
+						break;
 					}
 				}
 			}

@@ -282,7 +282,7 @@ public sealed partial class ThirdBoss
 			projectile.Update(gameTime);
 
 			// Checks run hero, then other enemies, then explosive containers, and each is skipped
-			// once the projectile is Dead. A dashing hero is never hit.
+			// once the projectile is Dead, so it hits one target. A dashing hero is never hit.
 			if (projectile.Phase != Projectile.BallPhase.Dead)
 			{
 				if (Hero.Instance.State == Hero.PlayerState.Alive && !Hero.Instance.IsDashing)
@@ -307,6 +307,7 @@ public sealed partial class ThirdBoss
 						{
 							enemy.TakeHit(projectile.Damage, projectile.Velocity, 5f);
 							projectile.Phase = Projectile.BallPhase.Dead;
+							break;
 						}
 					}
 				}
@@ -324,6 +325,7 @@ public sealed partial class ThirdBoss
 							ammo.TakeHit(1, projectile.Velocity, false);
 
 							projectile.Phase = Projectile.BallPhase.Dead;
+							break;
 						}
 					}
 				}
