@@ -265,11 +265,12 @@ public sealed class ChargeOrb : XNSprite
     }
 
     /// <summary>
-    /// Checks if this orb's damage circle intersects the player.
+    /// Checks if this orb's damage circle intersects the player. An orb that has already exploded
+    /// this update (its flight time ran out) does not explode again.
     /// </summary>
     private void CheckHit()
     {
-        if (this.isLaunched && XNMath.CircleRectangleIntersect(this.BoundingCircle(), Hero.Instance.BaseRectangle()))
+        if (!this.hasFired && this.isLaunched && XNMath.CircleRectangleIntersect(this.BoundingCircle(), Hero.Instance.BaseRectangle()))
         {
             this.Explode();
         }

@@ -209,10 +209,11 @@ public sealed partial class Chest : XNSprite
         Effects.Get().Item.Launch(Chest.spriteAnimPiece[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
 
-        for (int i = 0; i < Effects.AvailableCount; i++)
+        // Every slot left takes a particle; AvailableCount drops with each Get.
+        while (Effects.AvailableCount > 0)
         {
             Effects.Get().Item.Launch(
-            Chest.spriteAnimParticle[type][XNMath.Random.Next(Chest.spriteAnimParticle[type].Count - 1)],
+            Chest.spriteAnimParticle[type][XNMath.Random.Next(Chest.spriteAnimParticle[type].Count)],
             this.Position, this.Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
         }
 

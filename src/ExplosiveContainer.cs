@@ -435,7 +435,7 @@ public sealed partial class ExplosiveContainer : XNSprite
 
         if (Kind == ContainerKind.PX_CONTAINER_STONE)
         {
-            base.Scale = new Vector2(XNMath.RandomBetween(2.5f, 3.5f));
+            base.Scale = new Vector2(XNMath.RandomBetween(2.5f, 3.0f));
             base.Rotation = XNMath.RandomBetween(-0.05f, 0.05f);
         }
         else if (Kind == ContainerKind.PX_CONTAINER_FAIRY)
@@ -735,7 +735,8 @@ public sealed partial class ExplosiveContainer : XNSprite
             Puffs.Get().Item.Launch(baseDebrisTextures[(int)Kind][XNMath.Random.Next(baseDebrisTextures[(int)Kind].Count)], base.Position, base.Scale, minAngle, maxAngle, this.screen, target);
         }
 
-        for (int i = 0; i < Puffs.AvailableCount; ++i)
+        // Every puff left takes a small piece; AvailableCount drops with each Get.
+        while (Puffs.AvailableCount > 0)
         {
             Puffs.Get().Item.Launch(smallDebrisTextures[(int)Kind][XNMath.Random.Next(smallDebrisTextures[(int)Kind].Count)], base.Position, base.Scale, minAngle, maxAngle, this.screen, target);
         }

@@ -265,7 +265,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         }
         else
         {
-            Spawn(BeamKind.Heart, tile);
+            SpawnAt(BeamKind.Heart, position, minAngle, maxAngle, gameplay, tile);
         }
     } // SpawnRandomAt()
 

@@ -144,6 +144,8 @@ public sealed class TileSprite
     {
         List<Texture2D> variants = textures[(int)screen.gameState, (int)Kind];
         Texture2D frame = variants[0];
+        // Only some wall branches mirror their piece, so a repeated call starts unmirrored.
+        base.CurrentAnimation.SpriteEffect = SpriteEffects.None;
         if (Kind == StateKind.Wall)
         {
             if (IsKindAt(StateKind.Wall, new Point(this.Cell.X - 1, this.Cell.Y - 1)) &&
