@@ -132,15 +132,30 @@ public sealed class AchievementManager
     private bool mbNeedSelfRank;
     private int mTempCheckScore;
     private SteamLeaderboard_t? mLeaderboardEndless;
+    /// <summary>
+    /// Steam's handlers are held here: a Callback or CallResult that nothing references is
+    /// finalised by the garbage collector, which unregisters it, and its answers never arrive. A
+    /// request replaces the held handler of an older one of its kind, whose answer it supersedes.
+    /// </summary>
+    private Callback<UserStatsReceived_t> mStatsReceived;
+    private Callback<UserStatsStored_t> mStatsStored;
+    private Callback<UserAchievementStored_t> mAchievementStored;
+    private CallResult<LeaderboardFindResult_t> mFindGlobal;
+    private CallResult<LeaderboardFindResult_t> mFindEndless;
+    private CallResult<LeaderboardScoresDownloaded_t> mCheckDownload;
+    private CallResult<LeaderboardScoreUploaded_t> mUpload;
+    private CallResult<LeaderboardScoresDownloaded_t> mDownload;
+    private CallResult<LeaderboardScoreUploaded_t> mUploadEndless;
+    private CallResult<LeaderboardScoresDownloaded_t> mDownloadEndless;
 
     public AchievementManager()
     {
         // SteamUtils is called here, so Steam must already be initialised when this object is
         // built.
         m_GameID = new CGameID(SteamUtils.GetAppID());
-        new Callback<UserStatsReceived_t>(new Callback<UserStatsReceived_t>.DispatchDelegate(this.OnUserStatsReceived));
-        new Callback<UserStatsStored_t>(new Callback<UserStatsStored_t>.DispatchDelegate(this.OnUserStatsStored));
-        new Callback<UserAchievementStored_t>(new Callback<UserAchievementStored_t>.DispatchDelegate(this.OnAchievementStored));
+        this.mStatsReceived = new Callback<UserStatsReceived_t>(new Callback<UserStatsReceived_t>.DispatchDelegate(this.OnUserStatsReceived));
+        this.mStatsStored = new Callback<UserStatsStored_t>(new Callback<UserStatsStored_t>.DispatchDelegate(this.OnUserStatsStored));
+        this.mAchievementStored = new Callback<UserAchievementStored_t>(new Callback<UserAchievementStored_t>.DispatchDelegate(this.OnAchievementStored));
         this.nearbyEntries = new LeaderboardEntry_t[10];
         this.topEntries = new LeaderboardEntry_t[100];
     }
@@ -167,9 +182,9 @@ public sealed class AchievementManager
             }
             bool requestCurrentStats = SteamUserStats.RequestCurrentStats();
             SteamAPICall_t handle = SteamUserStats.FindLeaderboard(StringResolver.ResolveString(-387841715));
-            new CallResult<LeaderboardFindResult_t>(new CallResult<LeaderboardFindResult_t>.APIDispatchDelegate(this.OnFindLeaderboard), handle);
+            this.mFindGlobal = new CallResult<LeaderboardFindResult_t>(new CallResult<LeaderboardFindResult_t>.APIDispatchDelegate(this.OnFindLeaderboard), handle);
             SteamAPICall_t endlessHandle = SteamUserStats.FindLeaderboard(StringResolver.ResolveString(-387841193));
-            new CallResult<LeaderboardFindResult_t>(new CallResult<LeaderboardFindResult_t>.APIDispatchDelegate(this.OnFindLeaderboardEndless), endlessHandle);
+            this.mFindEndless = new CallResult<LeaderboardFindResult_t>(new CallResult<LeaderboardFindResult_t>.APIDispatchDelegate(this.OnFindLeaderboardEndless), endlessHandle);
             // A false result leaves the flag clear, so the next call repeats the whole request,
             // including both leaderboard lookups.
             this.mbStatsRequested = requestCurrentStats;
@@ -450,7 +465,7 @@ public sealed class AchievementManager
         this.mTempCheckScore = fnCurrentScore;
         // A range of 0..0 around the user fetches only the user's own entry.
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(this.mLeaderboardGlobal.Value, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, 0, 0);
-        new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnCheckDownloadLeaderboard), handle);
+        this.mCheckDownload = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnCheckDownloadLeaderboard), handle);
         return true;
     }
     private void OnCheckDownloadLeaderboard(LeaderboardScoresDownloaded_t tpRankData, bool bFailure)
@@ -471,16 +486,16 @@ public sealed class AchievementManager
             if (mTempCheckScore > tnOldScore)
             {
                 SteamAPICall_t handle = SteamUserStats.UploadLeaderboardScore(this.mLeaderboardGlobal.Value, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate, this.mTempCheckScore, null, 0);
-                new CallResult<LeaderboardScoreUploaded_t>(new CallResult<LeaderboardScoreUploaded_t>.APIDispatchDelegate(this.OnUploadedLeaderboardScore), handle);
+                this.mUpload = new CallResult<LeaderboardScoreUploaded_t>(new CallResult<LeaderboardScoreUploaded_t>.APIDispatchDelegate(this.OnUploadedLeaderboardScore), handle);
                 return;
             }
             // Subscribers are notified on every path: no upload needed, upload finished, or
             // download failed.
-            this.mScoreDownloaded();
+            this.mScoreDownloaded?.Invoke();
             return;
         }
         Console.WriteLine(StringResolver.ResolveString(-387815985));
-        this.mScoreDownloaded();
+        this.mScoreDownloaded?.Invoke();
     }
     private void OnUploadedLeaderboardScore(LeaderboardScoreUploaded_t recParams, bool bFailure)
     {
@@ -488,7 +503,7 @@ public sealed class AchievementManager
         {
             Console.WriteLine("OnUploadLeaderboardScore failed.");
         }
-        this.mScoreDownloaded();
+        this.mScoreDownloaded?.Invoke();
         return;
     }
     public bool BrowseGlobalEntries(int fnShift)
@@ -502,7 +517,7 @@ public sealed class AchievementManager
         // browsing.
         this.mnTopStart = (fnShift == 0 ? 0 : Math.Max(this.mnTopStart + fnShift * 10, 0));
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(this.mLeaderboardGlobal.Value, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, this.mnTopStart, this.mnTopStart + 10);
-        new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
+        this.mDownload = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
         return true;
     }
     public bool FetchEntriesAroundUser()
@@ -514,7 +529,7 @@ public sealed class AchievementManager
         this.mbNeedSelfRank = true;
         // Four entries above the user, the user, and five below, for ten in all.
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(this.mLeaderboardGlobal.Value, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, -4, 5);
-        new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
+        this.mDownload = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
         return true;
     }
     public bool BrowseFriendEntries(int fnShift)
@@ -527,7 +542,7 @@ public sealed class AchievementManager
         // the old offset.
         this.mnTopStart = (fnShift == 0 ? 0 : Math.Max(this.mnTopStart + fnShift * 10, 0));
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(this.mLeaderboardGlobal.Value, ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends, this.mnTopStart, this.mnTopStart + 10);
-        new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
+        this.mDownload = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
         return true;
     }
     private void OnDownloadLeaderboardScores(LeaderboardScoresDownloaded_t tpBoardFilter, bool bFailure)
@@ -589,7 +604,7 @@ public sealed class AchievementManager
         // ForceUpdate with no comparison, so this board always holds the latest score, not the
         // best. No subscriber is notified.
         SteamAPICall_t handle = SteamUserStats.UploadLeaderboardScore(this.mLeaderboardEndless.Value, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate, score, null, 0);
-        new CallResult<LeaderboardScoreUploaded_t>(new CallResult<LeaderboardScoreUploaded_t>.APIDispatchDelegate(this.OnUploadLeaderboardScoreEA), handle);
+        this.mUploadEndless = new CallResult<LeaderboardScoreUploaded_t>(new CallResult<LeaderboardScoreUploaded_t>.APIDispatchDelegate(this.OnUploadLeaderboardScoreEA), handle);
         return true;
     }
     private void OnUploadLeaderboardScoreEA(LeaderboardScoreUploaded_t recParams, bool bFailure)
@@ -606,7 +621,7 @@ public sealed class AchievementManager
             return false;
         }
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(this.mLeaderboardEndless.Value, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, nFrom, nFrom + 100);
-        new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardEntriesEA), handle);
+        this.mDownloadEndless = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardEntriesEA), handle);
         return true;
     }
     private void OnDownloadLeaderboardEntriesEA(LeaderboardScoresDownloaded_t tpBoardFilter, bool bFailure)

@@ -7,8 +7,8 @@ using System.Collections.Generic;
 namespace Steamworks
 {
     /// <summary>
-    /// A handler for every callback of type T. The game does not keep these objects, so the
-    /// registry holds them until SteamAPI.Shutdown.
+    /// A handler for every callback of type T. The registry holds them until SteamAPI.Shutdown,
+    /// so one the game lets go of still gets its callbacks here.
     /// </summary>
     public sealed class Callback<T> where T : struct
     {
@@ -29,8 +29,8 @@ namespace Steamworks
     }
 
     /// <summary>
-    /// A handler for the answer to one asynchronous call. The game does not keep these objects, so
-    /// the registry holds each until its answer has been delivered.
+    /// A handler for the answer to one asynchronous call. The registry holds each until its answer
+    /// has been delivered, so one the game lets go of still gets its answer here.
     /// </summary>
     public sealed class CallResult<T> where T : struct
     {

@@ -92,8 +92,7 @@ public class StatsAndLeaderboardTests
     public void LeaderboardSwitchesBoardsAndPages()
     {
         GameHarness game = Start();
-        // What ResultPopupScreen does, which also listens for the answer.
-        SteamManager.Manager.Subscribe(() => { });
+        // Submitted with no one listening for the answer, which is then told to no one.
         SteamManager.Manager.SubmitScore(500);
         game.RunUntil(() => false, 5);
         game.ScreenManager.AddScreen(new LeaderboardScreen(), null);
