@@ -95,7 +95,9 @@ internal sealed class SplashScreen : XNScreen {
                 XNMusic.Instance.Stop (true);
                 // Repeat mode is restored for the music of the screens that follow.
                 MediaPlayer.IsRepeating = true;
-                SplashScreen.ReturnToTitle = true;
+                // Set by whoever shows the splash on the way to the title (the launch's
+                // SplashScreen2). Any other splash, such as an escaped run's, leads to the main
+                // menu, for index 5 through the typed intro.
                 if (SplashScreen.ReturnToTitle) {
                     SplashScreen.ReturnToTitle = false;
                     TypedTextLoadingScreen.TransitionTo(this.ScreenManager, this.ControllingPlayer, new XNScreen[] {

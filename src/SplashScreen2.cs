@@ -68,6 +68,8 @@ sealed class SplashScreen2 : XNScreen
                 // stays beneath it until the splash's loading screen clears the stack.
                 dead = true;
                 ExitScreen();
+                // The launch's splash leads on to the title.
+                SplashScreen.ReturnToTitle = true;
                 ScreenManager.AddScreen(new SplashScreen(0), ControllingPlayer);
             }
         }

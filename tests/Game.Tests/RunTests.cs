@@ -65,6 +65,8 @@ public class RunTests : IClassFixture<RunTests.Run>
         {
             game.ScreenManager.RemoveScreen(old);
         }
+        // The title's splash is cut short, so the way to the title it was to take is dropped.
+        SplashScreen.ReturnToTitle = false;
         run.Screen = new GameScreen(false);
         game.ScreenManager.AddScreen(run.Screen, null);
         FieldInfo board = typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -206,7 +208,7 @@ public class RunTests : IClassFixture<RunTests.Run>
     }
 
     [Fact]
-    public void BeatingTheLastBossMakesTheEscapeAChampionsToTheStoryAndTheTitle()
+    public void BeatingTheLastBossMakesTheEscapeAChampionsToTheStoryAndTheMainMenu()
     {
         GoTo(30);
         BossMonster last = run.Floor.boss;
@@ -239,7 +241,7 @@ public class RunTests : IClassFixture<RunTests.Run>
         run.Floor.GetPlayer().Position = run.Floor.exitTile.Position;
         Assert.True(Until(() => game.Screens.OfType<SplashScreen>().Any(), 120));
         Assert.True(Unlocked(Achievement.ACH_ESCAPE_CHAMPION));
-        Assert.True(Until(() => game.Screens.OfType<PressStartScreen>().Any(), 1200));
+        Assert.True(Until(() => game.Screens.OfType<MainMenuScreen>().Any(), 1200));
     }
 
     [Fact]
