@@ -460,6 +460,8 @@ internal sealed class CountdownScreen : XNScreen
 							// Cleared only after the next round is released, so the new result
 							// gets judged.
 							rewardHandled = false;
+							// The rounds after the first use the later odds.
+							firstRound = false;
 						}
 						else
 						{

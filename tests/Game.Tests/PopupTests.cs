@@ -75,8 +75,14 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         Assert.NotNull(reels);
 
         Assert.True(game.RunUntil(() => (bool)Field(reels, "isChoosing"), 120));
-        game.Press(Keys.Space);
-        Assert.InRange((int)Field(reels, "roundsLeft"), 1, 3);
+        // Stopped on "3" (roundsLeft 4), it plays three rounds; the later ones have their own odds.
+        // The press goes straight to the screen: a step may hold more than one update.
+        Assert.True(game.RunUntil(() => (int)Field(reels, "roundsLeft") == 4, 60));
+        XNInput.CurrentKeyboardStates[0] = new KeyboardState(Keys.Space);
+        reels.HandleInput();
+        Assert.Equal(3, (int)Field(reels, "roundsLeft"));
+        Assert.True(game.RunUntil(() => (int)Field(reels, "roundsLeft") == 2, 600));
+        Assert.False((bool)Field(reels, "firstRound"));
         Assert.True(game.RunUntil(() => !game.Screens.Contains(reels), 900));
         Assert.Equal(Hero.PlayerState.Alive, floor.GetPlayer().State);
     }
