@@ -268,9 +268,18 @@ internal sealed class LeaderboardScreen : MenuScreen
                 }
                 if (XNMath.PointInRectangle(mousePos, BackText.BoundingRectangle))
                 {
+                    // The label goes back as its key does; while the speedrun board hides it, a
+                    // click there does nothing.
                     if (SpeedrunMode == false)
                     {
-                        SteamManager.Manager.FetchEntriesAroundUser();
+                        if (ScreenManager.GetScreens().Length > 1)
+                        {
+                            CancelMenu();
+                        }
+                        else
+                        {
+                            TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new XNScreen[] { new MainMenuScreen2() });
+                        }
                     }
                     return;
                 }

@@ -114,6 +114,22 @@ public class StatsAndLeaderboardTests
     }
 
     [Fact]
+    public void ClickingTheBackLabelLeavesTheLeaderboard()
+    {
+        GameHarness game = Start();
+        LeaderboardScreen board = new LeaderboardScreen();
+        game.ScreenManager.AddScreen(board, null);
+        game.RunUntil(() => false, 3);
+
+        // A left click on the label, handed to the screen as the manager would on its frame.
+        RectangleF back = ((XNTextE)typeof(LeaderboardScreen).GetField("BackText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board)).BoundingRectangle;
+        XNInput.SetMousePosition(new Vector2(back.X + back.Width / 2, back.Y + back.Height / 2));
+        typeof(XNInput).GetProperty("CurrentMouseState").SetValue(null, new MouseState(0, 0, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+        board.HandleInput();
+        Assert.True(game.RunUntil(() => !game.Screens.Contains(board), 10));
+    }
+
+    [Fact]
     public void ScoreUploadedThroughTheResultPopupAppearsOnTheLeaderboard()
     {
         GameHarness game = Start();
