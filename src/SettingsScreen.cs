@@ -130,7 +130,8 @@ internal sealed class SettingsScreen : MenuScreen
         }
 
         // The resolution entry is added last and only while unlocked, so index 9 exists only then.
-        // Toggling the lock by activation rebuilds the screen so this check runs again.
+        // Toggling the lock, by activation or left and right, rebuilds the screen so this check
+        // runs again.
         if (!SettingsStorage.Settings.ResolutionLocked)
             this.AddEntry(resolutionEntry);
 
@@ -231,6 +232,9 @@ internal sealed class SettingsScreen : MenuScreen
                 case 8:
                     SettingsStorage.Settings.ResolutionLocked = !SettingsStorage.Settings.ResolutionLocked;
                     this.resolutionLockText.Text = (SettingsStorage.Settings.ResolutionLocked ? StringResolver.ResolveString(-387840055) : StringResolver.ResolveString(-387840004));
+                    // Rebuilt as on activation, to add or drop the resolution entry.
+                    ScreenManager.AddScreen(new SettingsScreen(), this.ControllingPlayer);
+                    ScreenManager.RemoveScreen(this);
                     break;
                 case 9:
                     // Wraps at both ends, for example 4 + 1 gives 0 and 0 - 1 gives 4. This relies

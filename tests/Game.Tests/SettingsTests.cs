@@ -62,6 +62,31 @@ public class SettingsTests
     }
 
     [Fact]
+    public void LockingTheResolutionWithTheArrowsDropsItsRowAndUnlockingBringsItBack()
+    {
+        XNInput.PreferredInputType = InputType.GamePad;
+        GameHarness game = new GameHarness();
+        Assert.True(game.RunUntil(() => game.Screens.Length >= 2, 120));
+        SettingsScreen screen = new SettingsScreen();
+        game.ScreenManager.AddScreen(screen, null);
+        game.Game.RunOneFrame();
+
+        // Up twice from the first row reaches the lock, above the resolution.
+        Press(screen, Keys.Up); Press(screen, Keys.Up); Press(screen, Keys.Right);
+        SettingsScreen locked = game.Top<SettingsScreen>();
+        game.Game.RunOneFrame();
+        Press(locked, Keys.Up);
+        Assert.Equal(8, locked.GetSelectedIndex());
+
+        Press(locked, Keys.Left);
+        SettingsScreen unlocked = game.Top<SettingsScreen>();
+        game.Game.RunOneFrame();
+        Press(unlocked, Keys.Up);
+        Assert.Equal(9, unlocked.GetSelectedIndex());
+        XNInput.PreferredInputType = InputType.KeyboardAndMouse;
+    }
+
+    [Fact]
     public void SettingsFileWithABadLineFallsBackToTheDefaults()
     {
         GameHarness game = new GameHarness();
