@@ -230,6 +230,7 @@ public sealed class ChoicePopupScreen : XNScreen
         RightOption.Draw(spriteBatch);
 
         titleText.Draw(spriteBatch);
+        mouseText.Draw(spriteBatch);
 
         spriteBatch.End();
     }

@@ -794,9 +794,10 @@ sealed class GameScreen : XNScreen
                     {
                         float lineAlpha = 1f;
                         Color boxColour = Color.Red;
-                        // On the last life every red box pulses its scale between 1 and 2.5 at 5
-                        // per second and turns white above 2. Grey boxes always draw at scale 1.
-                        if (Hero.Instance.Lives == 1)
+                        // On the last life its one red box, the first, pulses its scale between 1
+                        // and 2.5 at 5 per second and turns white above 2; like the last red box's
+                        // pulse below, it steps once a frame. Grey boxes always draw at scale 1.
+                        if (Hero.Instance.Lives == 1 && a == 0)
                         {
                             lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
                             if (lineScale >= 2.5f)

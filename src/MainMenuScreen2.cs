@@ -88,7 +88,7 @@ sealed class MainMenuScreen2 : MenuScreen
         SetEntriesPosition(new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 30));
 
         MenuEntry startButton = new MenuEntry("Start Game", this);
-        MenuEntry leaderboardButton = new MenuEntry("Credits", this);
+        MenuEntry leaderboardButton = new MenuEntry("Leaderboards", this);
         MenuEntry exitButton = new MenuEntry("Exit", this);
 
         startButton.Scale = new Vector2(1f);

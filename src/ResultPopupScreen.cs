@@ -19,6 +19,12 @@ public sealed class ResultPopupScreen : XNScreen
 
     TimeSpan totalTime;
 
+    /// <summary>
+    /// Set once the score upload has started, so a later select neither repeats it nor subscribes
+    /// again. A refused one (no board found) leaves select free to try again.
+    /// </summary>
+    bool uploading;
+
     Texture2D overlay;
 
     public ResultPopupScreen()
@@ -77,8 +83,9 @@ public sealed class ResultPopupScreen : XNScreen
         PlayerIndex playerIndex;
         if (XNInput.IsMenuSelect(ControllingPlayer, out playerIndex))
         {
-            // Select does nothing until the controls prompt is shown, 2 seconds in.
-            if (controls.Colour == Color.White)
+            // Select does nothing until the controls prompt is shown, 2 seconds in, nor while the
+            // upload is under way.
+            if (controls.Colour == Color.White && !uploading)
             {
                 if (!SteamUser.BLoggedOn())
                 {
@@ -90,7 +97,7 @@ public sealed class ResultPopupScreen : XNScreen
                     // The handler is subscribed before the upload starts. It unsubscribes itself,
                     // then leaves for the leaderboard.
                     SteamManager.Manager.Subscribe(SteamManager_ScoreUploaded);
-                    SteamManager.Manager.SubmitScore(currentLevel);
+                    uploading = SteamManager.Manager.SubmitScore(currentLevel);
                     return;
                 }
                 TypedTextLoadingScreen.TransitionTo(ScreenManager, ControllingPlayer, new XNScreen[] { new LeaderboardScreen() });

@@ -122,8 +122,7 @@ public sealed partial class SettingsStorage
 			Settings.AutoAim = int.Parse(reader.ReadLine());
 			Settings.RegenHealth = bool.Parse(reader.ReadLine());
 
-			if (bool.Parse(reader.ReadLine()))
-				Settings.FullScreen = true;
+			Settings.FullScreen = bool.Parse(reader.ReadLine());
 
 			// Resolution is stored as "X,Y", e.g. "1280,720".
 			string[] arrString = reader.ReadLine().Split(',');
