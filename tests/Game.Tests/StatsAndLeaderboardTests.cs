@@ -92,8 +92,7 @@ public class StatsAndLeaderboardTests
     public void LeaderboardSwitchesBoardsAndPages()
     {
         GameHarness game = Start();
-        // What ResultPopupScreen does, which also listens for the answer.
-        SteamManager.Manager.Subscribe(() => { });
+        // Submitted with no one listening for the answer, which is then told to no one.
         SteamManager.Manager.SubmitScore(500);
         game.RunUntil(() => false, 5);
         game.ScreenManager.AddScreen(new LeaderboardScreen(), null);
@@ -112,6 +111,22 @@ public class StatsAndLeaderboardTests
         game.Press(Keys.S);
         Assert.True(game.RunUntil(() => Rows().Length == 1, 10));
         Assert.Equal(500, Rows().Single().m_nScore);
+    }
+
+    [Fact]
+    public void ClickingTheBackLabelLeavesTheLeaderboard()
+    {
+        GameHarness game = Start();
+        LeaderboardScreen board = new LeaderboardScreen();
+        game.ScreenManager.AddScreen(board, null);
+        game.RunUntil(() => false, 3);
+
+        // A left click on the label, handed to the screen as the manager would on its frame.
+        RectangleF back = ((XNTextE)typeof(LeaderboardScreen).GetField("BackText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board)).BoundingRectangle;
+        XNInput.SetMousePosition(new Vector2(back.X + back.Width / 2, back.Y + back.Height / 2));
+        typeof(XNInput).GetProperty("CurrentMouseState").SetValue(null, new MouseState(0, 0, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+        board.HandleInput();
+        Assert.True(game.RunUntil(() => !game.Screens.Contains(board), 10));
     }
 
     [Fact]
