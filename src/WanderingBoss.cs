@@ -442,7 +442,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 // Lights that are off or have already flashed are left alone.
                 if (light.State != LightState.NONE && !light.HasFlashed && XNMath.CirclesIntersect(light.BoundingCircle(), circle))
                 {
-                    light.TakeDamage(1, XNMath.GetDirection(light.BoundingCircle().Center, circle.Center));
+                    light.TakeDamage(1, XNMath.GetDirection(circle.Center, light.BoundingCircle().Center));
                 }
             }
         }
