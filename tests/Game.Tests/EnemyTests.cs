@@ -170,6 +170,21 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
     }
 
     /// <summary>
+    /// Stage 1's boss gem, once hit, bursts by itself when its five-second countdown runs out.
+    /// </summary>
+    [Fact]
+    public void AHitBossGemBurstsWhenItsCountdownRunsOut()
+    {
+        GameplayScreen floor = game.StartRun();
+        WanderingBoss gem = floor.wanderingBosses.Get().Item;
+        gem.Activate(floor, floor.exitTile, true);
+
+        gem.TakeHit(1, Vector2.UnitX, 0f);
+        Assert.Equal(EffectSprite.EffectKind.Active, gem.Kind);
+        Assert.True(game.RunUntil(() => gem.Kind != EffectSprite.EffectKind.Active, 400));
+    }
+
+    /// <summary>
     /// Rolls that take ChaseEnemy's blocking path to its charge: the blow is not let through (4),
     /// no stance (3), charge rather than lunge back (2).
     /// </summary>
