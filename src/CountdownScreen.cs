@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Core;
-using Core.File;
 
 /// <summary>
 /// Popup overlay for the bonus reels. Phases run in order: sliding, then choosing (skipped with a
