@@ -1,5 +1,5 @@
-// Stand-in for EasyPak's PakContentManager, which read XNBs from a packed archive. The archive's
-// format is unknown and none ships, so this one loads plain files from RootDirectory instead: PNG
+// Stand-in for EasyPak's PakContentManager, which read XNBs from a packed archive. No archive
+// ships, so this one loads plain files from RootDirectory instead: PNG
 // textures, WAV sounds, and TrueType fonts baked into sprite fonts with StbTrueTypeSharp.
 
 using System;
