@@ -112,10 +112,8 @@ namespace Core
         }
 
         /// <summary>
-        /// The last pair is a scale range for this call only. No caller says so, but the values
-        /// fit nothing else: WanderingBoss passes (0.5, 2) to a RedSparkParticles, exactly that
-        /// system's own scale range, and (2, 4) to another, which as a lifetime would fly its
-        /// sparks at 100 px/s across most of the screen.
+        /// The last pair is a scale range for this call only: WanderingBoss passes (0.5, 2) to a
+        /// RedSparkParticles, exactly that system's own scale range.
         /// </summary>
         public void Add(Vector2 where, Color startColour, Color endColour, float minAngle, float maxAngle,
             float minScale, float maxScale)
