@@ -42,8 +42,8 @@ public sealed class BurstParticles : XNParticleSystem
         maxNumParticles = 10;
 
         // Spin ranges over ±π/4 (an eighth of a turn) in either direction.
-        minRotationSpeed = -0.7853982f;
-        maxRotationSpeed = 0.7853982f;
+        minRotationSpeed = -MathHelper.PiOver4;
+        maxRotationSpeed = MathHelper.PiOver4;
 
 
         startColour = Microsoft.Xna.Framework.Color.White;
