@@ -8,8 +8,8 @@ using Microsoft.Xna.Framework.Graphics;
 public sealed class FountainSparkParticles : XNParticleSystem
 {
     public FountainSparkParticles(Texture2D texture,
-                  int numRings)
-        : base(texture, numRings)
+                  int maxParticles)
+        : base(texture, maxParticles)
     { }
 
     protected override void InitializeConstants()

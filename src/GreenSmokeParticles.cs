@@ -8,8 +8,8 @@ using Core;
 public sealed class GreenSmokeParticles : XNParticleSystem
 {
     public GreenSmokeParticles(Texture2D texture,
-                  int numRings)
-        : base(texture, numRings)
+                  int maxParticles)
+        : base(texture, maxParticles)
     { }
 
     protected override void InitializeConstants()

@@ -9,8 +9,8 @@ using Core;
 public sealed class LongBurstParticles : XNParticleSystem
 {
     public LongBurstParticles(Texture2D texture,
-                  int numRings)
-        : base(texture, numRings)
+                  int maxParticles)
+        : base(texture, maxParticles)
     { }
 
     protected override void InitializeConstants()

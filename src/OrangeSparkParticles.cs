@@ -8,8 +8,8 @@ using Microsoft.Xna.Framework.Graphics;
 public sealed class OrangeSparkParticles : XNParticleSystem
 {
     public OrangeSparkParticles(Texture2D texture,
-                         int numRings)
-        : base(texture, numRings)
+                         int maxParticles)
+        : base(texture, maxParticles)
     { }
 
 

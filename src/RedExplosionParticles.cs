@@ -9,8 +9,8 @@ using Core;
 public sealed class RedExplosionParticles : XNParticleSystem
 {
     public RedExplosionParticles(Texture2D texture,
-                  int numRings)
-        : base(texture, numRings)
+                  int maxParticles)
+        : base(texture, maxParticles)
     { }
 
     protected override void InitializeConstants()

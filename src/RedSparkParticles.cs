@@ -8,8 +8,8 @@ using Core;
 public sealed class RedSparkParticles : XNParticleSystem
 {
     public RedSparkParticles(Texture2D texture,
-                  int numRings)
-        : base(texture, numRings)
+                  int maxParticles)
+        : base(texture, maxParticles)
     { }
 
     protected override void InitializeConstants()

@@ -9,8 +9,8 @@ using Microsoft.Xna.Framework.Graphics;
 public sealed class ShortBurstParticles : XNParticleSystem
 {
     public ShortBurstParticles(Texture2D texture,
-                         int numRings)
-        : base(texture, numRings)
+                         int maxParticles)
+        : base(texture, maxParticles)
     { }
 
 

@@ -9,8 +9,8 @@ using Core;
 public sealed class YellowFlareParticles : XNParticleSystem
 {
     public YellowFlareParticles(Texture2D texture,
-                  int numRings)
-        : base(texture, numRings)
+                  int maxParticles)
+        : base(texture, maxParticles)
     { }
 
     protected override void InitializeConstants()
