@@ -7,8 +7,8 @@ using Core;
 /// </summary>
 public sealed class SparkParticles : XNParticleSystem
 {
-	public SparkParticles(Texture2D textureFilename, int howManyEffects)
-		: base(textureFilename, howManyEffects)
+	public SparkParticles(Texture2D texture, int maxParticles)
+		: base(texture, maxParticles)
 	{
 	}
 
