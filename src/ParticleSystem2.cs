@@ -114,7 +114,7 @@ public sealed partial class Particle : XNAnimatedSprite
     public bool IsFinished;
 
     private GameplayScreen gameplay;
-    public TileSprite fieldState;
+    public TileSprite tile;
 
     public Particle()
     {
@@ -143,7 +143,7 @@ public sealed partial class Particle : XNAnimatedSprite
         }
 
         this.gameplay = gameplay;
-        this.fieldState = tileSprite;
+        this.tile = tileSprite;
 
         this.Kind = type;
         this.currentPosition = position;
@@ -189,7 +189,7 @@ public sealed partial class Particle : XNAnimatedSprite
             {
                 // Speed is applied per call, not scaled by elapsed time. MoveWithCollision takes
                 // position, direction and tile by ref and may change them.
-                this.gameplay.MoveWithCollision(ref this.fieldState, ref this.currentPosition, ref this.direction, this.speed);
+                this.gameplay.MoveWithCollision(ref this.tile, ref this.currentPosition, ref this.direction, this.speed);
                 // Spin is tied to speed, so it slows and stops along with the movement.
                 this.Rotation += this.speed * 0.1f;
                 this.Position = this.currentPosition;
@@ -214,7 +214,7 @@ public sealed partial class Particle : XNAnimatedSprite
     /// </summary>
     public void Redirect(Vector2 direction, float speed)
     {
-        this.gameplay.MoveWithCollision(ref this.fieldState, ref this.currentPosition, ref direction, speed);
+        this.gameplay.MoveWithCollision(ref this.tile, ref this.currentPosition, ref direction, speed);
         this.Position = this.currentPosition;
     }
 
