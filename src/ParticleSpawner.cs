@@ -8,15 +8,15 @@ public static class ParticleSpawner
 {
     public static XNPool<LifetimeSprite> SparkPool;
     private static Texture2D squareTexture;
-    private static XNSprite imageSprite;
+    private static XNSprite glowSprite;
 
     public static void LoadContent(ContentManager content)
     {
         // Capacity 500 is shared by every caller; Spawn drops particles silently once it is full.
         SparkPool = new XNPool<LifetimeSprite>(500);
         squareTexture = content.Load<Texture2D>("Chars/darkblack_1");
-        imageSprite = new XNSprite(content.Load<Texture2D>("player_square"));
-        imageSprite.Scale = new Vector2(.4f);
+        glowSprite = new XNSprite(content.Load<Texture2D>("player_square"));
+        glowSprite.Scale = new Vector2(.4f);
     }
 
     public static void Tick(TimeSpan deltaTime)
@@ -61,11 +61,11 @@ public static class ParticleSpawner
     {
         foreach (XNPool<LifetimeSprite>.Node node in SparkPool.ActiveNodes)
         {
-            imageSprite.Position = node.Item.Position;
+            glowSprite.Position = node.Item.Position;
             // One shared sprite is moved and resized for every particle, drawn at a third of that
             // particle's scale.
-            imageSprite.Scale = node.Item.Scale / 3;
-            imageSprite.Draw(spriteBatch);
+            glowSprite.Scale = node.Item.Scale / 3;
+            glowSprite.Draw(spriteBatch);
         }
     }
 }
