@@ -683,7 +683,7 @@ public sealed class BossMonster : EffectSprite
 							EffectSprite entity = ActiveEffects[i];
 							if (entity != this && entity.Kind != EffectKind.Dying && Vector2.Distance(direction, entity.Position) <= CONFUSE_RADIOUS)
 							{
-								// Other entities take item 3 here, unlike the item 1 of strikes
+								// Other entities take 3 damage here, unlike the 1 of strikes
 								// and contact.
 								entity.TakeHit(3, XNMath.GetDirection(Position, entity.Position), 10f);
 							}
@@ -766,11 +766,11 @@ public sealed class BossMonster : EffectSprite
 		}
 	}
 
-	protected override void HandleEvent(CollisionKind confusion)
+	protected override void HandleEvent(CollisionKind kind)
 	{
-		base.HandleEvent(confusion);
+		base.HandleEvent(kind);
 
-		switch (confusion)
+		switch (kind)
 		{
 		case CollisionKind.Player:
 		case CollisionKind.Wall:
@@ -787,20 +787,20 @@ public sealed class BossMonster : EffectSprite
 		}
 	}
 
-	public override DamageResult TakeHit(int itemID, Vector2 origin, float slowValue)
+	public override DamageResult TakeHit(int damage, Vector2 origin, float knockback)
 	{
-		DamageResult confusionType = DamageResult.Blocked;
+		DamageResult result = DamageResult.Blocked;
 
 		bool counterAttack = false;
 		// If protecting
 		if (protecting)
 		{
-			// During a burst every hit lands, at a quarter of the slow value.
-			confusionType = base.TakeHit(itemID, origin, slowValue * 0.25f);
+			// During a burst every hit lands, at a quarter of the knockback.
+			result = base.TakeHit(damage, origin, knockback * 0.25f);
 		}
-		else if (XNMath.Random.Next(4) == 1 || waitTime || itemID == 0)
+		else if (XNMath.Random.Next(4) == 1 || waitTime || damage == 0)
 		{
-			confusionType = base.TakeHit(itemID, origin, slowValue);
+			result = base.TakeHit(damage, origin, knockback);
 		}
 		else
 		{
@@ -811,41 +811,41 @@ public sealed class BossMonster : EffectSprite
 			case SpriteView.Down:
 				if (origin.Y > 0)
 				{
-					confusionType = DamageResult.Hit;
+					result = DamageResult.Hit;
 				}
 				break;
 			case SpriteView.Left:
 				if (origin.X < 0)
 				{
-					confusionType = DamageResult.Hit;
+					result = DamageResult.Hit;
 				}
 				break;
 			case SpriteView.Right:
 				if (origin.X > 0)
 				{
-					confusionType = DamageResult.Hit;
+					result = DamageResult.Hit;
 				}
 				break;
 			case SpriteView.Up:
 				if (origin.Y < 0)
 				{
-					confusionType = DamageResult.Hit;
+					result = DamageResult.Hit;
 				}
 				break;
 			}
 
-			if (confusionType == DamageResult.Hit)
+			if (result == DamageResult.Hit)
 			{
 				// The base result is discarded and Hit is returned.
-				base.TakeHit(itemID, origin, slowValue);
+				base.TakeHit(damage, origin, knockback);
 			}
 			else
 			{
-				// Blocked hits still reach the base with item 0: half slow value while blocking,
-				// full slow value on a counter.
+				// Blocked hits still reach the base with 0 damage: half knockback while blocking,
+				// full knockback on a counter.
 				if (slashing)
 				{
-					base.TakeHit(0, origin, slowValue * 0.5f);
+					base.TakeHit(0, origin, knockback * 0.5f);
 					instanceSlash = XNSound.PlayIfFinished(instanceSlash, "electric3", 1f, 0f, Position, Owner.GetCamera().Position);
 				}
 				else if (XNMath.Random.Next(2) == 0 || timeShootTime.TotalSeconds < 2)
@@ -853,17 +853,17 @@ public sealed class BossMonster : EffectSprite
 					SetAnimation(2 + sleepBossAnim);
 					slashing = true;
 					timeSlashTime = TimeSpan.Zero;
-					base.TakeHit(0, origin, slowValue * 0.5f);
+					base.TakeHit(0, origin, knockback * 0.5f);
 					instanceSlash = XNSound.PlayIfFinished(instanceSlash, "electric3", 1f, 0f, Position, Owner.GetCamera().Position);
 				}
 				else
 				{
-					base.TakeHit(0, origin, slowValue);
+					base.TakeHit(0, origin, knockback);
 					counterAttack = true;
 				}
 
 				// All blocked paths report Blocked even though base TakeHit was called.
-				confusionType = DamageResult.Blocked;
+				result = DamageResult.Blocked;
 			}
 		}
 
@@ -878,21 +878,21 @@ public sealed class BossMonster : EffectSprite
 			timeShootTime = TimeSpan.Zero;
 		}
 
-		// Item 0 hits never play this sound.
-		if (confusionType == DamageResult.Hit && itemID > 0)
+		// Hits of 0 damage never play this sound.
+		if (result == DamageResult.Hit && damage > 0)
 		{
 			instanceLaser = XNSound.PlayIfFinished(instanceLaser, "electric4", 1f, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetCamera().Position);
 		}
 
 		// Any hit, blocked or not, restarts the walk timer.
 		timeWalk = TimeSpan.Zero;
-		return confusionType;
+		return result;
 	}
 
 	/// <summary>
 	/// Strike: a 20-radius circle 50 units from Position in the facing direction. It hits the hero
 	/// for 2 unless already hurt, bumps waiting bombs and the bomber in state 0, and hits other
-	/// live effects with item 1.
+	/// live effects for 1 damage.
 	/// </summary>
 	void ShootLaser()
 	{
