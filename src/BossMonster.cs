@@ -654,8 +654,8 @@ public sealed class BossMonster : EffectSprite
 					// gap each frame and moves at 0.3 per ms.
 					if (timeProtectTime.TotalSeconds >= 0.5)
 					{
-						Vector2 position = Hero.DirectionToPlayer(Position);
-						lastLaserVelocity += (position - lastLaserVelocity) * 0.03f;
+						Vector2 toHero = Hero.DirectionToPlayer(Position);
+						lastLaserVelocity += (toHero - lastLaserVelocity) * 0.03f;
 						Move(lastLaserVelocity * (slashSpeedDM * gameTime.Milliseconds));
 					}
 
@@ -669,10 +669,10 @@ public sealed class BossMonster : EffectSprite
 					timeProtectTime += gameTime;
 					if (timeProtectTime.TotalSeconds >= 5)
 					{
-						Vector2 direction = new Vector2(Position.X, Position.Y + Height / 3f);
+						Vector2 burstCenter = new Vector2(Position.X, Position.Y + Height / 3f);
 
 						// Affect player
-						if (Vector2.Distance(direction, Hero.Instance.Position) <= CONFUSE_RADIOUS)
+						if (Vector2.Distance(burstCenter, Hero.Instance.Position) <= CONFUSE_RADIOUS)
 						{
 							Hero.Instance.ActivateModeAt(AttackType.Marked, XNMath.GetDirection(Position, Hero.Instance.Position));
 						}
@@ -681,7 +681,7 @@ public sealed class BossMonster : EffectSprite
 						for (int i = 0; i < ActiveEffects.Count; ++i)
 						{
 							EffectSprite entity = ActiveEffects[i];
-							if (entity != this && entity.Kind != EffectKind.Dying && Vector2.Distance(direction, entity.Position) <= CONFUSE_RADIOUS)
+							if (entity != this && entity.Kind != EffectKind.Dying && Vector2.Distance(burstCenter, entity.Position) <= CONFUSE_RADIOUS)
 							{
 								// Other entities take 3 damage here, unlike the 1 of strikes
 								// and contact.
@@ -690,7 +690,7 @@ public sealed class BossMonster : EffectSprite
 						}
 
 						// Burst
-						particleLaser.Add(direction, Color.White, Color.Black);
+						particleLaser.Add(burstCenter, Color.White, Color.Black);
 						GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
 						XNSound.Play(soundBlood, 1f, 0f, Position, Owner.GetCamera().Position);
 						XNSound.Play(soundLaser, 1f, 0f, Position, Owner.GetCamera().Position);
