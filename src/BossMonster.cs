@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Audio;
 using Core;
 
 /// <summary>
-/// The boss, driven by a set of flags checked in priority order each Walk update: block pose
+/// The boss, driven by a set of flags checked in priority order each OnUpdate: block pose
 /// (slashing), wind-up and strike (waitTime), area burst (protecting), then the plain chase.
 /// </summary>
 public sealed class BossMonster : EffectSprite
@@ -469,7 +469,7 @@ public sealed class BossMonster : EffectSprite
 
 		// Reset stuffs
 		SetView(SpriteView.Down);
-		// Index 0 is the normal walk; OnActivated picks 0 or 4 again.
+		// Index 0 is the normal walk; Activate picks 0 or 4 again.
 		SetAnimation(0);
 
 		particleExplosion = new ExplosionParticles(Content.Load<Texture2D>("main_sprite"), 1);
@@ -732,7 +732,7 @@ public sealed class BossMonster : EffectSprite
 				if (!isPassive)
 				{
 					timeStateTime += gameTime;
-					// In the active form, every 5 s of Walk updates after the intro lock the
+					// In the active form, every 5 s of OnUpdate calls after the intro lock the
 					// floor again.
 					if (timeStateTime.TotalSeconds >= 5)
 					{
@@ -745,7 +745,7 @@ public sealed class BossMonster : EffectSprite
 		else if (IsReady && !isPassive && !GameScreen.Instance.IsTimeAttack)
 		{
 			introTime += gameTime;
-			// Reuses introTime, which OnActivated resets.
+			// Reuses introTime, which Activate resets.
 			if (introTime.TotalSeconds >= 1)
 			{
 				Owner.SetBossMode(false);
@@ -891,7 +891,7 @@ public sealed class BossMonster : EffectSprite
 
 	/// <summary>
 	/// Strike: a 20-radius circle 50 units from Position in the facing direction. It hits the hero
-	/// for 2 unless already hurt, bumps waiting bombs and the bomber in state 0, and hits other
+	/// for 2 unless already hurt, bumps waiting bombs and the chest in state 0, and hits other
 	/// live effects for 1 damage.
 	/// </summary>
 	void ShootLaser()
@@ -935,7 +935,7 @@ public sealed class BossMonster : EffectSprite
 			}
 		}
 
-		// Bomberman
+		// Chest
 		if (Owner.hasChest && Owner.chest.State == 0)
 		{
 			if (XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), attackZone))
@@ -985,7 +985,7 @@ public sealed class BossMonster : EffectSprite
 			}
 		}
 
-		// Bomberman
+		// Chest
 		if (Owner.hasChest && Owner.chest.State == 0)
 		{
 			if (XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), attackZone))
