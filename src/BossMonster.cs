@@ -900,16 +900,16 @@ public sealed class BossMonster : EffectSprite
 		switch (View)
 		{
 		case SpriteView.Up:
-			attackZone = new Circle(new Vector2(Position.X, Position.Y - 50), 20);
+			attackZone = new Circle(new Vector2(Position.X, Position.Y - SLASH_DISTANCE), 20);
 			break;
 		case SpriteView.Right:
-			attackZone = new Circle(new Vector2(Position.X + 50, Position.Y), 20);
+			attackZone = new Circle(new Vector2(Position.X + SLASH_DISTANCE, Position.Y), 20);
 			break;
 		case SpriteView.Down:
-			attackZone = new Circle(new Vector2(Position.X, Position.Y + 50), 20);
+			attackZone = new Circle(new Vector2(Position.X, Position.Y + SLASH_DISTANCE), 20);
 			break;
 		case SpriteView.Left:
-			attackZone = new Circle(new Vector2(Position.X - 50, Position.Y), 20);
+			attackZone = new Circle(new Vector2(Position.X - SLASH_DISTANCE, Position.Y), 20);
 			break;
 		}
 
