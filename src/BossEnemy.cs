@@ -429,7 +429,7 @@ public sealed class BossEnemy : EffectSprite
 	}
 
 	// hit routine
-	public override DamageResult TakeHit( int damage, Vector2 sender, float knock )
+	public override DamageResult TakeHit( int damage, Vector2 direction, float knock )
 	{
 		if ( damage > 0 )
 		{
@@ -444,16 +444,16 @@ public sealed class BossEnemy : EffectSprite
 		{
 			// Knock drops to 10% during the slam wait and 50% otherwise: a knock of 10 becomes 1
 			// or 5.
-			return base.TakeHit( damage, sender, knock * 0.1f );
+			return base.TakeHit( damage, direction, knock * 0.1f );
 		}
 
-		return base.TakeHit( damage, sender, knock * 0.5f );
+		return base.TakeHit( damage, direction, knock * 0.5f );
 	}
 
 	// death routine
-	public override void Die( Vector2 shake_amount )
+	public override void Die( Vector2 direction )
 	{
-		base.Die( shake_amount );
+		base.Die( direction );
 
 		// add spray
 		m_particlespray.Add( Position );
