@@ -143,7 +143,7 @@ public sealed class BossEnemy : EffectSprite
 		Settings.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
 
 		// no movement
-		m_firstChargeFrame	= false;
+		m_charging			= false;
 		// Start in the follow phase. m_delayTime begins at 1.9, so the first charge comes 0.1 s
 		// into following instead of a full 2 s.
 		m_finishSmash		= false;
@@ -242,7 +242,7 @@ public sealed class BossEnemy : EffectSprite
 
 			}
 			// if charging
-			else if ( m_firstChargeFrame )
+			else if ( m_charging )
 			{
 				// move boss
 				Move( m_chargeDir * ( m_dashSpeed * gameTime.Milliseconds ) );
@@ -293,7 +293,7 @@ public sealed class BossEnemy : EffectSprite
 					// update animation
 					SetAnimation( 1 );
 
-					m_firstChargeFrame = true;
+					m_charging = true;
 					m_delayTime = TimeSpan.Zero;
 
 					// play sound
@@ -387,7 +387,7 @@ public sealed class BossEnemy : EffectSprite
 				}
 			}
 			// walls stop the charge
-			else if ( m_firstChargeFrame )
+			else if ( m_charging )
 			{
 				// Any other collision kind during a charge counts as a wall. Calling
 				// base.TakeHit directly skips this class's knock scaling and hit sound, so the
@@ -396,7 +396,7 @@ public sealed class BossEnemy : EffectSprite
 				base.TakeHit( 0, -m_chargeDir, 13f );
 				SetAnimation( 2 );
 				m_finishSmash		= true;
-				m_firstChargeFrame	= false;
+				m_charging			= false;
 
 				m_dust.Position = new Vector2(
 					Position.X,
@@ -411,7 +411,7 @@ public sealed class BossEnemy : EffectSprite
 	// no regular movement while charging or smashing
 	protected override void Move( float amount )
 	{
-		if ( !m_firstChargeFrame && !m_finishSmash )
+		if ( !m_charging && !m_finishSmash )
 		{
 			base.Move( amount );
 		}
@@ -528,7 +528,7 @@ public sealed class BossEnemy : EffectSprite
 	private Vector2 m_chargeDir;
 	private float m_chargeSpeed;
 	private float m_dashSpeed;
-	private bool m_firstChargeFrame;
+	private bool m_charging;
 	private bool m_finishSmash;
 	private bool m_unlockPending;
 
