@@ -194,13 +194,13 @@ public sealed class BossEnemy : EffectSprite
 					// set idle
 					SetAnimation( 0 );
 
-					// diff
-					Vector2 entityDiff = new Vector2(
+					// impact point
+					Vector2 impactPoint = new Vector2(
 						Position.X,
 						Position.Y + (Height / 3f) );
 
 					// see if its close enough to hit
-					if ( Vector2.Distance( entityDiff, Hero.Instance.Position ) <= 200 )
+					if ( Vector2.Distance( impactPoint, Hero.Instance.Position ) <= 200 )
 					{
 						// The impact point sits Height/3 below Position, and the hero is stunned
 						// within 200 of it.
@@ -210,7 +210,7 @@ public sealed class BossEnemy : EffectSprite
 
 					// add splash
 					m_particlestun.Add( 
-							entityDiff,
+							impactPoint,
 							Color.White,
 							Color.Black);
 
