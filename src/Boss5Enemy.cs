@@ -363,17 +363,17 @@ public sealed class Boss5Enemy : EffectSprite
         _bulletParticles.Update(GameTime);
         _stompParticles.Update(GameTime);
     }
-    public override DamageResult TakeHit(int Mod, Vector2 Direction, float Knockback)
+    public override DamageResult TakeHit(int Damage, Vector2 Direction, float Knockback)
     {
         // Hits of 2 or less keep their damage but only a tenth of the knockback, e.g. 10 becomes
         // 1.
-        if (Mod > 2)
+        if (Damage > 2)
         {
-            return base.TakeHit(Mod, Direction, Knockback);
+            return base.TakeHit(Damage, Direction, Knockback);
         }
         else
         {
-            return base.TakeHit(Mod, Direction, Knockback * 0.1f);
+            return base.TakeHit(Damage, Direction, Knockback * 0.1f);
         }
     }
     public override void Die(Vector2 DeathDirection)
