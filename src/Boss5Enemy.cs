@@ -212,7 +212,7 @@ public sealed class Boss5Enemy : EffectSprite
                                     for (count = 0; count < 3; count++)
                                     {
                                         _bullets.Get().Item.Initialize(Owner, Options, _bulletTexture, _bulletCapTexture, 1, Position,
-                                            XNMath.DirectionFromAngle(angle - 0.7853982f + count * 0.7853982f), 0.2f, 10f);
+                                            XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + count * MathHelper.PiOver4), 0.2f, 10f);
                                     }
                                     _shootTimer = TimeSpan.Zero;
                                 }

@@ -147,9 +147,9 @@ public sealed partial class BossTwo : global::EffectSprite {
 				if(fireTimer.TotalSeconds >= (Owner.menuChoice == 0 ? 2 : 1) && bullets.AvailableCount > 2) {
 					float aimAngle = global::Core.XNMath.AngleFromDirection(global::Core.XNMath.GetDirection(Position, global::Hero.Instance.Position));
 					for(int i = 0; i < 3; i++) {
-						// 0.7853982 rad is 45°, so the three shots go at aim −45°, aim and aim
+						// PiOver4 rad is 45°, so the three shots go at aim −45°, aim and aim
 						// +45°.
-						bullets.Get().Item.Initialize(Owner, Options, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - 0.7853982f + i * 0.7853982f), 0.25f, 10f);
+						bullets.Get().Item.Initialize(Owner, Options, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - global::Microsoft.Xna.Framework.MathHelper.PiOver4 + i * global::Microsoft.Xna.Framework.MathHelper.PiOver4), 0.25f, 10f);
 					}
 					fireTimer = global::System.TimeSpan.Zero;
 				}
@@ -200,7 +200,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 			}
 			// Added for every active bullet, including ones finished this frame. It points
 			// opposite the bullet's rotation (minus π) with ±0.1 rad jitter.
-			muzzleFlash.Add(node.Item.Position, global::Microsoft.Xna.Framework.Color.Orange, global::Microsoft.Xna.Framework.Color.Red, node.Item.Rotation - 3.1415927f + global::Core.XNMath.RandomBetween(-0.1f, 0.1f), node.Item.Rotation - 3.1415927f + global::Core.XNMath.RandomBetween(-0.1f, 0.1f), 0.5f, 1.5f);
+			muzzleFlash.Add(node.Item.Position, global::Microsoft.Xna.Framework.Color.Orange, global::Microsoft.Xna.Framework.Color.Red, node.Item.Rotation - global::Microsoft.Xna.Framework.MathHelper.Pi + global::Core.XNMath.RandomBetween(-0.1f, 0.1f), node.Item.Rotation - global::Microsoft.Xna.Framework.MathHelper.Pi + global::Core.XNMath.RandomBetween(-0.1f, 0.1f), 0.5f, 1.5f);
 		}
 		bullets.ReturnAllFlagged();
 		escort.Update(elapsedtime);
@@ -234,8 +234,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 			}
 		}
 		// The 0 to 2π range spreads debris and smoke in a full circle.
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, 6.2831855f, Owner, Options);
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, 6.2831855f, Owner, Options);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, global::Microsoft.Xna.Framework.MathHelper.TwoPi, Owner, Options);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, global::Microsoft.Xna.Framework.MathHelper.TwoPi, Owner, Options);
 		bullets.Clear();
 		global::Core.XNMusic.Instance.Stop(true);
 		// Lets Update end boss mode one second after death.
