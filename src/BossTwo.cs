@@ -175,7 +175,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				// The loop stops at the first hit, so one bullet damages one effect.
 				for(int i = 0; i < global::EffectSprite.ActiveEffects.Count; i++) {
 					global::EffectSprite effect = global::EffectSprite.ActiveEffects[i];
-					if((object)effect != this && effect.Kind == global::EffectSprite.EffectKind.Active && global::Core.XNMath.CirclesIntersect(effect.BoundingCircle(), bullet.BoundingCircle())) {
+					if(effect != this && effect.Kind == global::EffectSprite.EffectKind.Active && global::Core.XNMath.CirclesIntersect(effect.BoundingCircle(), bullet.BoundingCircle())) {
 						effect.TakeHit(bullet.Damage, bullet.Velocity, 5f);
 						bullet.Phase = global::Projectile.BallPhase.Dead;
 						break;
