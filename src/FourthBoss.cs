@@ -171,16 +171,16 @@ public sealed class FourthBoss
 
 		return result;
 	}
-	protected override void HandleEvent(CollisionKind weaponType)
+	protected override void HandleEvent(CollisionKind kind)
 	{
 		// Collisions are handled only while charging.
 		if (isCharging)
 		{
-			base.HandleEvent(weaponType);
+			base.HandleEvent(kind);
 
-			// A sweep that meets the charging boss also hits every other active enemy overlapping
+			// Touching another enemy while charging hits every other active enemy overlapping
 			// it, for 1 with knockback 10.
-			if (weaponType == CollisionKind.Enemy)
+			if (kind == CollisionKind.Enemy)
 			{
 				for (int i = 0; i < ActiveEffects.Count; i++)
 				{
@@ -196,9 +196,9 @@ public sealed class FourthBoss
 			}
 		}
 	}
-	public override void Die(Vector2 loot)
+	public override void Die(Vector2 direction)
 	{
-		base.Die(loot);
+		base.Die(direction);
 
 		explosionParticles.Add(Position);
 
@@ -207,14 +207,14 @@ public sealed class FourthBoss
 		Circle circle = new Circle(Position, 500f);
 		foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
 		{
-			LightSprite enemy = node.Item;
-			if (enemy.State != LightState.NONE)
+			LightSprite light = node.Item;
+			if (light.State != LightState.NONE)
 			{
-				if (enemy.HasFlashed == false)
+				if (light.HasFlashed == false)
 				{
-					if (XNMath.CirclesIntersect(enemy.BoundingCircle(), circle))
+					if (XNMath.CirclesIntersect(light.BoundingCircle(), circle))
 					{
-						enemy.TakeDamage(1, XNMath.GetDirection(Position, enemy.Position));
+						light.TakeDamage(1, XNMath.GetDirection(Position, light.Position));
 					}
 				}
 			}
