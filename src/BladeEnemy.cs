@@ -123,7 +123,7 @@ public sealed class BladeEnemy : EffectSprite
                 // moveSpeed is per millisecond: a 16 ms frame moves 0.15 × 16 = 2.4 units, about
                 // 150 units per second.
                 Move(Offset * moveSpeed
-                    * (float)delta.Milliseconds);
+                    * delta.Milliseconds);
 
                 directionTimer += delta;
                 // On top of the wobble, a fresh random heading is picked once more than a second
@@ -281,7 +281,7 @@ public sealed class BladeEnemy : EffectSprite
             {
                 blowUpSoundInstance = XNSound.PlayIfFinished(
                     blowUpSoundInstance,
-                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, Owner.GetPlayer().Position);
+                    "HellKnight-01", 1f, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
             }
         }
 

@@ -100,7 +100,7 @@ public sealed class FourthBoss
 				{
 					// 0.055 × 2.5 is about 0.14 units per ms, or about 2.2 a frame at 16 ms,
 					// against 0.88 outside the charge.
-					Move(Hero.DirectionToPlayer(Position) * (moveSpeed * 2.5f * (float)gameTime.Milliseconds));
+					Move(Hero.DirectionToPlayer(Position) * (moveSpeed * 2.5f * gameTime.Milliseconds));
 
 					phaseTimer += gameTime;
 					if (phaseTimer.TotalSeconds > 5.0)

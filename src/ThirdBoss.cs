@@ -162,7 +162,7 @@ public sealed partial class ThirdBoss
 						// Milliseconds is the 0–999 part of the TimeSpan, so it matches elapsed
 						// time only for frames under a second. On Easy, 0.06 × 3 × 16 ms is about
 						// 2.9 units a frame.
-						Move(moveDirection * moveSpeed * 3f * (float)gameTime.Milliseconds);
+						Move(moveDirection * moveSpeed * 3f * gameTime.Milliseconds);
 
 						turnTimer += gameTime;
 						if (turnTimer.TotalSeconds >= 1.0)

@@ -208,7 +208,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
                     // Milliseconds is only the 0–999 part of the TimeSpan. On a 16 ms frame the
                     // boss moves 0.3 × 16 = 4.8 units.
-                    Move(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
+                    Move(currentDirection * bossSpeed * elapsedTime.Milliseconds);
 
                     wanderTimer += elapsedTime;
                     // The boss picks a new random heading every second; the other branches wait
@@ -224,7 +224,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     // After its first hit the normal form moves at full bossSpeed: 0.1 × 16 = 1.6
                     // units per 16 ms frame, or 3.2 after the burst sets 0.2.
                     currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
-                    Move(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
+                    Move(currentDirection * bossSpeed * elapsedTime.Milliseconds);
 
                     wanderTimer += elapsedTime;
                     if (wanderTimer.TotalSeconds > 2)
@@ -239,7 +239,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
                 // The unhit crawl is a fifth of bossSpeed. On a 16 ms frame that is 0.1 × 0.2 × 16
                 // = 0.32 units, or 0.96 for the boss.
-                Move(currentDirection * bossSpeed * 0.2f * (float)elapsedTime.Milliseconds);
+                Move(currentDirection * bossSpeed * 0.2f * elapsedTime.Milliseconds);
 
                 wanderTimer += elapsedTime;
                 if (wanderTimer.TotalSeconds > 2)
