@@ -305,7 +305,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 {
                     SetAnimation(3);
                     // The burst form is drawn at double scale and moves at 0.2 instead of 0.1.
-                    Scale = new Vector2(2 * 1f);
+                    Scale = new Vector2(2f);
                     bossSpeed = 0.2f;
                     // Recomputed because Width and Height follow the new scale.
                     SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
