@@ -315,14 +315,14 @@ public sealed partial class ThirdBoss
 
 			if (projectile.Phase != Projectile.BallPhase.Dead)
 			{
-				foreach (XNPool<ExplosiveContainer>.Node node2 in Owner.explosiveContainers.ActiveNodes)
+				foreach (XNPool<ExplosiveContainer>.Node containerNode in Owner.explosiveContainers.ActiveNodes)
 				{
-					ExplosiveContainer ammo = node2.Item;
-					if (ammo.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
+					ExplosiveContainer container = containerNode.Item;
+					if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 					{
-						if (XNMath.CirclesIntersect(ammo.BoundingCircle(), projectile.BoundingCircle()))
+						if (XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
 						{
-							ammo.TakeHit(1, projectile.Velocity, false);
+							container.TakeHit(1, projectile.Velocity, false);
 
 							projectile.Phase = Projectile.BallPhase.Dead;
 							break;
@@ -356,9 +356,9 @@ public sealed partial class ThirdBoss
 		else
 			return base.TakeHit(damage, origin, knock * 0.1f);
 	}
-	public override void Die(Vector2 loot)
+	public override void Die(Vector2 direction)
 	{
-		base.Die(loot);
+		base.Die(direction);
 
 		explosionParticles.Add(Position);
 
@@ -367,14 +367,14 @@ public sealed partial class ThirdBoss
 		Circle circle = new Circle(Position, 500f);
 		foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
 		{
-			LightSprite enemy = node.Item;
-			if (enemy.State != LightState.NONE)
+			LightSprite light = node.Item;
+			if (light.State != LightState.NONE)
 			{
-				if (enemy.HasFlashed == false)
+				if (light.HasFlashed == false)
 				{
-					if (XNMath.CirclesIntersect(enemy.BoundingCircle(), circle))
+					if (XNMath.CirclesIntersect(light.BoundingCircle(), circle))
 					{
-						enemy.TakeDamage(1, XNMath.GetDirection(Position, enemy.Position));
+						light.TakeDamage(1, XNMath.GetDirection(Position, light.Position));
 					}
 				}
 			}
