@@ -217,7 +217,7 @@ public sealed partial class ThirdBoss
 							if (!isTargeting)
 							{
 								// One time in three the target is the hero's Arena tile; otherwise
-								// Owner.cjk() picks it, with Options as the fallback when that
+								// Owner.GetRandomTile() picks it, with Options as the fallback when that
 								// gives null.
 								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.Arena : Owner.GetRandomTile();
 								if (targetTile == null)
