@@ -269,9 +269,9 @@ public sealed partial class WanderingBoss : EffectSprite
     /// The first two positive hits only change form and pass 0 damage to the base. Real damage
     /// reaches the base only from the third hit on. Zero or negative damage never counts as a hit.
     /// </summary>
-    public override DamageResult TakeHit(int inflictsDamage, Vector2 targetReference, float angle)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
-        if (inflictsDamage > 0)
+        if (damage > 0)
         {
             numberShots++;
             if (numberShots == 1)
@@ -316,8 +316,8 @@ public sealed partial class WanderingBoss : EffectSprite
                     exploding = true;
                     foreach (Shard shard in shards)
                     {
-                        // Each shard flies within 1 rad either side of targetReference's angle.
-                        float currentAngle = XNMath.AngleFromDirection(targetReference);
+                        // Each shard flies within 1 rad either side of the angle of direction.
+                        float currentAngle = XNMath.AngleFromDirection(direction);
                         shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
                     }
 
@@ -326,30 +326,30 @@ public sealed partial class WanderingBoss : EffectSprite
                     // Half the bursts also spawn a sparkle aimed within 0.5 rad of the same angle.
                     if (XNMath.Random.Next(2) == 1)
                     {
-                        float number = XNMath.AngleFromDirection(targetReference);
-                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, number - 0.5f, number + 0.5f, Owner, Options);
+                        float hitAngle = XNMath.AngleFromDirection(direction);
+                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, hitAngle - 0.5f, hitAngle + 0.5f, Owner, Options);
                     }
                 }
             }
             else
             {
-                return base.TakeHit(inflictsDamage, targetReference, angle);
+                return base.TakeHit(damage, direction, knockback);
             }
         }
 
-        return base.TakeHit(0, targetReference, angle);
+        return base.TakeHit(0, direction, knockback);
     }
 
     /// <summary>
     /// Contact can stand in for the first hit. For the boss only hero contact counts, which also
     /// starts the 5 s countdown. For the normal form any collision kind counts, walls included.
     /// </summary>
-    protected override void HandleEvent(CollisionKind state)
+    protected override void HandleEvent(CollisionKind kind)
     {
-        base.HandleEvent(state);
+        base.HandleEvent(kind);
         if (numberShots == 0)
         {
-            if (state == CollisionKind.Player && gemBoss)
+            if (kind == CollisionKind.Player && gemBoss)
             {
                 // Because contact raises the count, the next damaging hit in TakeHit is already
                 // the second one.
@@ -370,7 +370,7 @@ public sealed partial class WanderingBoss : EffectSprite
             }
         }
         // Hitting a wall picks a fresh random heading and restarts the wander timer.
-        if (state == CollisionKind.Wall)
+        if (kind == CollisionKind.Wall)
         {
             currentDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
             wanderTimer = TimeSpan.Zero;
