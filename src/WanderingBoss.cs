@@ -401,7 +401,7 @@ public sealed partial class WanderingBoss : EffectSprite
             burnEmitter.Add(Position, Color.OrangeRed, Color.Yellow);
             XNSound.Play(gemDeathSound, 1f, 0f, Position, Owner.GetPlayer().Position);
 
-            // Radius 75 is used for effects, containers, the king and lights.
+            // Radius 75 is used for effects, containers, the chest and lights.
             Circle circle = new Circle(Position, 75f);
 
             // The hero is tested against a wider radius of 100 and takes 3 damage.
@@ -430,7 +430,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 }
             }
 
-            // The king is hit only while active and idle.
+            // The chest is hit only while active and idle.
             if (Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), circle))
             {
                 Owner.chest.Hit(10, XNMath.GetDirection(Position, Owner.chest.Position));
