@@ -240,9 +240,9 @@ public sealed class BladeEnemy : EffectSprite
     {
     }
 
-    public override void OnStateChanged(AttackType attack, bool knockback)
+    public override void OnStateChanged(AttackType attack, bool lasting)
     {
-        base.OnStateChanged(attack, knockback);
+        base.OnStateChanged(attack, lasting);
         if (IsActive)
         {
             // After any base animation change, an active boss is put back on the spinning set,
@@ -288,14 +288,14 @@ public sealed class BladeEnemy : EffectSprite
         return result;
     }
 
-    public override void Die(Vector2 attackerPosition)
+    public override void Die(Vector2 direction)
     {
-        base.Die(attackerPosition);
+        base.Die(direction);
 
         float angle;
         foreach (Blade f in specialAttack)
         {
-            angle = XNMath.AngleFromDirection(attackerPosition);
+            angle = XNMath.AngleFromDirection(direction);
             // Each of the three fragments leaves at a random offset of up to 1 radian, about 57
             // degrees, either side of the same angle.
             f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
