@@ -212,7 +212,7 @@ public sealed class Boss5Enemy : EffectSprite
                                     for (count = 0; count < 3; count++)
                                     {
                                         _bullets.Get().Item.Initialize(Owner, Options, _bulletTexture, _bulletCapTexture, 1, Position,
-                                            XNMath.DirectionFromAngle(angle - 0.7853982f + count * 0.7853982f), 0.2f, 10f);
+                                            XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + count * MathHelper.PiOver4), 0.2f, 10f);
                                     }
                                     _shootTimer = TimeSpan.Zero;
                                 }
@@ -363,17 +363,17 @@ public sealed class Boss5Enemy : EffectSprite
         _bulletParticles.Update(GameTime);
         _stompParticles.Update(GameTime);
     }
-    public override DamageResult TakeHit(int Mod, Vector2 Direction, float Knockback)
+    public override DamageResult TakeHit(int Damage, Vector2 Direction, float Knockback)
     {
         // Hits of 2 or less keep their damage but only a tenth of the knockback, e.g. 10 becomes
         // 1.
-        if (Mod > 2)
+        if (Damage > 2)
         {
-            return base.TakeHit(Mod, Direction, Knockback);
+            return base.TakeHit(Damage, Direction, Knockback);
         }
         else
         {
-            return base.TakeHit(Mod, Direction, Knockback * 0.1f);
+            return base.TakeHit(Damage, Direction, Knockback * 0.1f);
         }
     }
     public override void Die(Vector2 DeathDirection)

@@ -143,7 +143,7 @@ public sealed class BossEnemy : EffectSprite
 		Settings.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
 
 		// no movement
-		m_firstChargeFrame	= false;
+		m_charging			= false;
 		// Start in the follow phase. m_delayTime begins at 1.9, so the first charge comes 0.1 s
 		// into following instead of a full 2 s.
 		m_finishSmash		= false;
@@ -194,13 +194,13 @@ public sealed class BossEnemy : EffectSprite
 					// set idle
 					SetAnimation( 0 );
 
-					// diff
-					Vector2 entityDiff = new Vector2(
+					// impact point
+					Vector2 impactPoint = new Vector2(
 						Position.X,
 						Position.Y + (Height / 3f) );
 
 					// see if its close enough to hit
-					if ( Vector2.Distance( entityDiff, Hero.Instance.Position ) <= 200 )
+					if ( Vector2.Distance( impactPoint, Hero.Instance.Position ) <= 200 )
 					{
 						// The impact point sits Height/3 below Position, and the hero is stunned
 						// within 200 of it.
@@ -210,7 +210,7 @@ public sealed class BossEnemy : EffectSprite
 
 					// add splash
 					m_particlestun.Add( 
-							entityDiff,
+							impactPoint,
 							Color.White,
 							Color.Black);
 
@@ -242,7 +242,7 @@ public sealed class BossEnemy : EffectSprite
 
 			}
 			// if charging
-			else if ( m_firstChargeFrame )
+			else if ( m_charging )
 			{
 				// move boss
 				Move( m_chargeDir * ( m_dashSpeed * gameTime.Milliseconds ) );
@@ -293,7 +293,7 @@ public sealed class BossEnemy : EffectSprite
 					// update animation
 					SetAnimation( 1 );
 
-					m_firstChargeFrame = true;
+					m_charging = true;
 					m_delayTime = TimeSpan.Zero;
 
 					// play sound
@@ -387,7 +387,7 @@ public sealed class BossEnemy : EffectSprite
 				}
 			}
 			// walls stop the charge
-			else if ( m_firstChargeFrame )
+			else if ( m_charging )
 			{
 				// Any other collision kind during a charge counts as a wall. Calling
 				// base.TakeHit directly skips this class's knock scaling and hit sound, so the
@@ -396,7 +396,7 @@ public sealed class BossEnemy : EffectSprite
 				base.TakeHit( 0, -m_chargeDir, 13f );
 				SetAnimation( 2 );
 				m_finishSmash		= true;
-				m_firstChargeFrame	= false;
+				m_charging			= false;
 
 				m_dust.Position = new Vector2(
 					Position.X,
@@ -411,7 +411,7 @@ public sealed class BossEnemy : EffectSprite
 	// no regular movement while charging or smashing
 	protected override void Move( float amount )
 	{
-		if ( !m_firstChargeFrame && !m_finishSmash )
+		if ( !m_charging && !m_finishSmash )
 		{
 			base.Move( amount );
 		}
@@ -429,7 +429,7 @@ public sealed class BossEnemy : EffectSprite
 	}
 
 	// hit routine
-	public override DamageResult TakeHit( int damage, Vector2 sender, float knock )
+	public override DamageResult TakeHit( int damage, Vector2 direction, float knock )
 	{
 		if ( damage > 0 )
 		{
@@ -444,16 +444,16 @@ public sealed class BossEnemy : EffectSprite
 		{
 			// Knock drops to 10% during the slam wait and 50% otherwise: a knock of 10 becomes 1
 			// or 5.
-			return base.TakeHit( damage, sender, knock * 0.1f );
+			return base.TakeHit( damage, direction, knock * 0.1f );
 		}
 
-		return base.TakeHit( damage, sender, knock * 0.5f );
+		return base.TakeHit( damage, direction, knock * 0.5f );
 	}
 
 	// death routine
-	public override void Die( Vector2 shake_amount )
+	public override void Die( Vector2 direction )
 	{
-		base.Die( shake_amount );
+		base.Die( direction );
 
 		// add spray
 		m_particlespray.Add( Position );
@@ -528,7 +528,7 @@ public sealed class BossEnemy : EffectSprite
 	private Vector2 m_chargeDir;
 	private float m_chargeSpeed;
 	private float m_dashSpeed;
-	private bool m_firstChargeFrame;
+	private bool m_charging;
 	private bool m_finishSmash;
 	private bool m_unlockPending;
 

@@ -162,7 +162,7 @@ public sealed partial class ThirdBoss
 						// Milliseconds is the 0–999 part of the TimeSpan, so it matches elapsed
 						// time only for frames under a second. On Easy, 0.06 × 3 × 16 ms is about
 						// 2.9 units a frame.
-						Move(moveDirection * moveSpeed * 3f * (float)gameTime.Milliseconds);
+						Move(moveDirection * moveSpeed * 3f * gameTime.Milliseconds);
 
 						turnTimer += gameTime;
 						if (turnTimer.TotalSeconds >= 1.0)
@@ -217,7 +217,7 @@ public sealed partial class ThirdBoss
 							if (!isTargeting)
 							{
 								// One time in three the target is the hero's Arena tile; otherwise
-								// Owner.cjk() picks it, with Options as the fallback when that
+								// Owner.GetRandomTile() picks it, with Options as the fallback when that
 								// gives null.
 								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.Arena : Owner.GetRandomTile();
 								if (targetTile == null)
@@ -315,14 +315,14 @@ public sealed partial class ThirdBoss
 
 			if (projectile.Phase != Projectile.BallPhase.Dead)
 			{
-				foreach (XNPool<ExplosiveContainer>.Node node2 in Owner.explosiveContainers.ActiveNodes)
+				foreach (XNPool<ExplosiveContainer>.Node containerNode in Owner.explosiveContainers.ActiveNodes)
 				{
-					ExplosiveContainer ammo = node2.Item;
-					if (ammo.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
+					ExplosiveContainer container = containerNode.Item;
+					if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 					{
-						if (XNMath.CirclesIntersect(ammo.BoundingCircle(), projectile.BoundingCircle()))
+						if (XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
 						{
-							ammo.TakeHit(1, projectile.Velocity, false);
+							container.TakeHit(1, projectile.Velocity, false);
 
 							projectile.Phase = Projectile.BallPhase.Dead;
 							break;
@@ -356,9 +356,9 @@ public sealed partial class ThirdBoss
 		else
 			return base.TakeHit(damage, origin, knock * 0.1f);
 	}
-	public override void Die(Vector2 loot)
+	public override void Die(Vector2 direction)
 	{
-		base.Die(loot);
+		base.Die(direction);
 
 		explosionParticles.Add(Position);
 
@@ -367,14 +367,14 @@ public sealed partial class ThirdBoss
 		Circle circle = new Circle(Position, 500f);
 		foreach (XNPool<LightSprite>.Node node in Owner.lights.ActiveNodes)
 		{
-			LightSprite enemy = node.Item;
-			if (enemy.State != LightState.NONE)
+			LightSprite light = node.Item;
+			if (light.State != LightState.NONE)
 			{
-				if (enemy.HasFlashed == false)
+				if (light.HasFlashed == false)
 				{
-					if (XNMath.CirclesIntersect(enemy.BoundingCircle(), circle))
+					if (XNMath.CirclesIntersect(light.BoundingCircle(), circle))
 					{
-						enemy.TakeDamage(1, XNMath.GetDirection(Position, enemy.Position));
+						light.TakeDamage(1, XNMath.GetDirection(Position, light.Position));
 					}
 				}
 			}

@@ -208,7 +208,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
                     // Milliseconds is only the 0–999 part of the TimeSpan. On a 16 ms frame the
                     // boss moves 0.3 × 16 = 4.8 units.
-                    Move(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
+                    Move(currentDirection * bossSpeed * elapsedTime.Milliseconds);
 
                     wanderTimer += elapsedTime;
                     // The boss picks a new random heading every second; the other branches wait
@@ -224,7 +224,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     // After its first hit the normal form moves at full bossSpeed: 0.1 × 16 = 1.6
                     // units per 16 ms frame, or 3.2 after the burst sets 0.2.
                     currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
-                    Move(currentDirection * bossSpeed * (float)elapsedTime.Milliseconds);
+                    Move(currentDirection * bossSpeed * elapsedTime.Milliseconds);
 
                     wanderTimer += elapsedTime;
                     if (wanderTimer.TotalSeconds > 2)
@@ -239,7 +239,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 currentDirection = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(currentDirection) + XNMath.RandomBetween(-0.3f, 0.3f));
                 // The unhit crawl is a fifth of bossSpeed. On a 16 ms frame that is 0.1 × 0.2 × 16
                 // = 0.32 units, or 0.96 for the boss.
-                Move(currentDirection * bossSpeed * 0.2f * (float)elapsedTime.Milliseconds);
+                Move(currentDirection * bossSpeed * 0.2f * elapsedTime.Milliseconds);
 
                 wanderTimer += elapsedTime;
                 if (wanderTimer.TotalSeconds > 2)
@@ -269,9 +269,9 @@ public sealed partial class WanderingBoss : EffectSprite
     /// The first two positive hits only change form and pass 0 damage to the base. Real damage
     /// reaches the base only from the third hit on. Zero or negative damage never counts as a hit.
     /// </summary>
-    public override DamageResult TakeHit(int inflictsDamage, Vector2 targetReference, float angle)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
-        if (inflictsDamage > 0)
+        if (damage > 0)
         {
             numberShots++;
             if (numberShots == 1)
@@ -305,7 +305,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 {
                     SetAnimation(3);
                     // The burst form is drawn at double scale and moves at 0.2 instead of 0.1.
-                    Scale = new Vector2(2 * 1f);
+                    Scale = new Vector2(2f);
                     bossSpeed = 0.2f;
                     // Recomputed because Width and Height follow the new scale.
                     SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));
@@ -316,8 +316,8 @@ public sealed partial class WanderingBoss : EffectSprite
                     exploding = true;
                     foreach (Shard shard in shards)
                     {
-                        // Each shard flies within 1 rad either side of targetReference's angle.
-                        float currentAngle = XNMath.AngleFromDirection(targetReference);
+                        // Each shard flies within 1 rad either side of the angle of direction.
+                        float currentAngle = XNMath.AngleFromDirection(direction);
                         shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
                     }
 
@@ -326,30 +326,30 @@ public sealed partial class WanderingBoss : EffectSprite
                     // Half the bursts also spawn a sparkle aimed within 0.5 rad of the same angle.
                     if (XNMath.Random.Next(2) == 1)
                     {
-                        float number = XNMath.AngleFromDirection(targetReference);
-                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, number - 0.5f, number + 0.5f, Owner, Options);
+                        float hitAngle = XNMath.AngleFromDirection(direction);
+                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, hitAngle - 0.5f, hitAngle + 0.5f, Owner, Options);
                     }
                 }
             }
             else
             {
-                return base.TakeHit(inflictsDamage, targetReference, angle);
+                return base.TakeHit(damage, direction, knockback);
             }
         }
 
-        return base.TakeHit(0, targetReference, angle);
+        return base.TakeHit(0, direction, knockback);
     }
 
     /// <summary>
     /// Contact can stand in for the first hit. For the boss only hero contact counts, which also
     /// starts the 5 s countdown. For the normal form any collision kind counts, walls included.
     /// </summary>
-    protected override void HandleEvent(CollisionKind state)
+    protected override void HandleEvent(CollisionKind kind)
     {
-        base.HandleEvent(state);
+        base.HandleEvent(kind);
         if (numberShots == 0)
         {
-            if (state == CollisionKind.Player && gemBoss)
+            if (kind == CollisionKind.Player && gemBoss)
             {
                 // Because contact raises the count, the next damaging hit in TakeHit is already
                 // the second one.
@@ -370,7 +370,7 @@ public sealed partial class WanderingBoss : EffectSprite
             }
         }
         // Hitting a wall picks a fresh random heading and restarts the wander timer.
-        if (state == CollisionKind.Wall)
+        if (kind == CollisionKind.Wall)
         {
             currentDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
             wanderTimer = TimeSpan.Zero;
@@ -401,7 +401,7 @@ public sealed partial class WanderingBoss : EffectSprite
             burnEmitter.Add(Position, Color.OrangeRed, Color.Yellow);
             XNSound.Play(gemDeathSound, 1f, 0f, Position, Owner.GetPlayer().Position);
 
-            // Radius 75 is used for effects, containers, the king and lights.
+            // Radius 75 is used for effects, containers, the chest and lights.
             Circle circle = new Circle(Position, 75f);
 
             // The hero is tested against a wider radius of 100 and takes 3 damage.
@@ -430,7 +430,7 @@ public sealed partial class WanderingBoss : EffectSprite
                 }
             }
 
-            // The king is hit only while active and idle.
+            // The chest is hit only while active and idle.
             if (Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise && XNMath.CirclesIntersect(Owner.chest.BoundingCircle(), circle))
             {
                 Owner.chest.Hit(10, XNMath.GetDirection(Position, Owner.chest.Position));

@@ -123,7 +123,7 @@ public sealed class BladeEnemy : EffectSprite
                 // moveSpeed is per millisecond: a 16 ms frame moves 0.15 × 16 = 2.4 units, about
                 // 150 units per second.
                 Move(Offset * moveSpeed
-                    * (float)delta.Milliseconds);
+                    * delta.Milliseconds);
 
                 directionTimer += delta;
                 // On top of the wobble, a fresh random heading is picked once more than a second
@@ -240,9 +240,9 @@ public sealed class BladeEnemy : EffectSprite
     {
     }
 
-    public override void OnStateChanged(AttackType attack, bool knockback)
+    public override void OnStateChanged(AttackType attack, bool lasting)
     {
-        base.OnStateChanged(attack, knockback);
+        base.OnStateChanged(attack, lasting);
         if (IsActive)
         {
             // After any base animation change, an active boss is put back on the spinning set,
@@ -281,21 +281,21 @@ public sealed class BladeEnemy : EffectSprite
             {
                 blowUpSoundInstance = XNSound.PlayIfFinished(
                     blowUpSoundInstance,
-                    "HellKnight-01", 1f, (float)(XNMath.RandomBetween(0.1f, 0.2f)), Position, Owner.GetPlayer().Position);
+                    "HellKnight-01", 1f, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
             }
         }
 
         return result;
     }
 
-    public override void Die(Vector2 attackerPosition)
+    public override void Die(Vector2 direction)
     {
-        base.Die(attackerPosition);
+        base.Die(direction);
 
         float angle;
         foreach (Blade f in specialAttack)
         {
-            angle = XNMath.AngleFromDirection(attackerPosition);
+            angle = XNMath.AngleFromDirection(direction);
             // Each of the three fragments leaves at a random offset of up to 1 radian, about 57
             // degrees, either side of the same angle.
             f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
