@@ -9,13 +9,13 @@ public sealed class PromptScreen : XNScreen
     protected XNSprite iconSprite;
     protected bool inputLocked;
 
-    private float counter;
-    private float counter2;
-    private float colourChangeFactor;
-    private float minimumColourChange;
+    private float scale;
+    private float alpha;
+    private float minScale;
+    private float maxScale;
     private TimeSpan timer;
 
-    private bool keyboard;
+    private bool hideContinue;
 
     private XNTextE continueMessage;
 
@@ -35,10 +35,10 @@ public sealed class PromptScreen : XNScreen
         // Position sprite to middle of the screen
         iconSprite.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y);
 
-        counter = 1f;
-        counter2 = 0.0f;
-        colourChangeFactor = 0.9f;
-        minimumColourChange = 1.1f;
+        scale = 1f;
+        alpha = 0.0f;
+        minScale = 0.9f;
+        maxScale = 1.1f;
         inputLocked = true;
         timer = TimeSpan.Zero;
         // Right-aligned, so it is placed by its right end, in the safe area's bottom-right corner.
@@ -46,20 +46,20 @@ public sealed class PromptScreen : XNScreen
     }
 
     /// <summary>
-    /// Set separately from Initialise. A true keyboard flag hides the continue text and ignores
+    /// Set separately from Initialise. A true hideContinue hides the continue text and ignores
     /// continue input.
     /// </summary>
-    public void InitialiseBackground(Texture2D background, bool keyboard)
+    public void InitialiseBackground(Texture2D background, bool hideContinue)
     {
         iconSprite.Initialise(background);
-        this.keyboard = keyboard;
+        this.hideContinue = hideContinue;
     }
 
     public override void HandleInput()
     {
         PlayerIndex player;
 
-        if (!inputLocked && !keyboard)
+        if (!inputLocked && !hideContinue)
         {
             // Check for return to continue gameplay
             if (XNInput.IsMenuSelect(ControllingPlayer, out player) || (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewKeyPress(Microsoft.Xna.Framework.Input.Keys.Space, ControllingPlayer, out player)))
@@ -72,7 +72,7 @@ public sealed class PromptScreen : XNScreen
     /// <summary>
     /// As on the press-start screen: the image fades in over the first second with input locked,
     /// then the continue message shows, input is taken and the image breathes between its
-    /// smallest and largest scale. counter is the scale and counter2 the opacity.
+    /// smallest and largest scale.
     /// </summary>
     public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
@@ -80,8 +80,8 @@ public sealed class PromptScreen : XNScreen
         timer += gameTime.ElapsedGameTime;
         if (inputLocked)
         {
-            counter2 = MathHelper.Min(counter2 + (float)gameTime.ElapsedGameTime.TotalSeconds, 1f);
-            if (counter2 >= 1f)
+            alpha = MathHelper.Min(alpha + (float)gameTime.ElapsedGameTime.TotalSeconds, 1f);
+            if (alpha >= 1f)
             {
                 inputLocked = false;
                 timer = TimeSpan.Zero;
@@ -89,10 +89,10 @@ public sealed class PromptScreen : XNScreen
         }
         else
         {
-            counter = MathHelper.Lerp(colourChangeFactor, minimumColourChange, ((float)Math.Sin(timer.TotalSeconds * 2.0) + 1f) / 2f);
+            scale = MathHelper.Lerp(minScale, maxScale, ((float)Math.Sin(timer.TotalSeconds * 2.0) + 1f) / 2f);
         }
-        iconSprite.Scale = new Vector2(counter);
-        iconSprite.Colour = Color.White * counter2;
+        iconSprite.Scale = new Vector2(scale);
+        iconSprite.Colour = Color.White * alpha;
     }
 
     public override void Draw(GameTime gameTime)
@@ -110,7 +110,7 @@ public sealed class PromptScreen : XNScreen
         iconSprite.Draw(spriteBatch);
 
         // Draw continue message
-        if (!inputLocked && !keyboard)
+        if (!inputLocked && !hideContinue)
         {
             continueMessage.Draw(spriteBatch);
         }
