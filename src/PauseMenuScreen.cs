@@ -35,11 +35,9 @@ internal sealed class PauseMenuScreen : MenuScreen
         settings.Scale = new Vector2(0.8f);
         back.Scale = new Vector2(0.8f);
 
-        resume.Selected += new EventHandler<PlayerIndexEventArgs>(OnBackSelected);
-        // Handler names differ from the entries: statistics opens StatisticsScreen through
-        // OnOptionsSelected, and settings opens SettingsScreen through OnHelpSelected.
-        statistics.Selected += new EventHandler<PlayerIndexEventArgs>(OnOptionsSelected);
-        settings.Selected += new EventHandler<PlayerIndexEventArgs>(OnHelpSelected);
+        resume.Selected += new EventHandler<PlayerIndexEventArgs>(OnResumeSelected);
+        statistics.Selected += new EventHandler<PlayerIndexEventArgs>(OnStatisticsSelected);
+        settings.Selected += new EventHandler<PlayerIndexEventArgs>(OnSettingsSelected);
         back.Selected += new EventHandler<PlayerIndexEventArgs>(BackEntrySelected);
 
         AddEntry(resume);
@@ -64,19 +62,19 @@ internal sealed class PauseMenuScreen : MenuScreen
         base.CancelMenu();
     }
 
-    protected void OnBackSelected(object sender, PlayerIndexEventArgs e)
+    protected void OnResumeSelected(object sender, PlayerIndexEventArgs e)
     {
         // Resume goes through CancelMenu, so music and cursor are restored the same way as a
         // cancel.
         CancelMenu();
     }
 
-    protected void OnOptionsSelected(object sender, PlayerIndexEventArgs e)
+    protected void OnStatisticsSelected(object sender, PlayerIndexEventArgs e)
     {
         ScreenManager.AddScreen(new StatisticsScreen(), ControllingPlayer);
     }
 
-    protected void OnHelpSelected(object sender, PlayerIndexEventArgs e)
+    protected void OnSettingsSelected(object sender, PlayerIndexEventArgs e)
     {
         ScreenManager.AddScreen(new SettingsScreen(), ControllingPlayer);
     }
