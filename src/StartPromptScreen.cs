@@ -23,9 +23,9 @@ internal sealed class StartPromptScreen : XNScreen
         base.Initialise();
     }
 
-    public override void Update(GameTime gameTime, bool isObscured, bool isExiting)
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        base.Update(gameTime, isObscured, isExiting);
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
         // Pulses the scale between 0.95 and 1.05; at 10 radians per second one cycle takes about
         // 0.63 s.
