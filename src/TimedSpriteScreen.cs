@@ -13,13 +13,11 @@ public sealed class TimedSpriteScreen : XNScreen
     private XNSprite sprite;
     private TimeSpan remainingTime;
 
-    public TimedSpriteScreen(Texture2D texture, TimeSpan transitionOffTime)
+    public TimedSpriteScreen(Texture2D texture, TimeSpan duration)
     {
         this.IsPopup = true;
         this.sprite = new XNSprite(texture);
-        // The transitionOffTime argument is used as the display duration. It is not assigned to
-        // TransitionOffTime.
-        this.remainingTime = transitionOffTime;
+        this.remainingTime = duration;
     }
 
     public override void Initialise()
