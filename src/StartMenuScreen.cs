@@ -37,7 +37,7 @@ sealed class StartMenuScreen : XNScreen
 
     private int menuMove = 0;
 
-    XNTextE text1Player, text2Player;
+    XNTextE upText, downText;
 
     XNSprite upArrow, downArrow;
 
@@ -46,7 +46,7 @@ sealed class StartMenuScreen : XNScreen
 
     int currentChoice;
 
-    bool hasSelected = false;
+    bool awaitingChoice = false;
 
     Microsoft.Xna.Framework.Audio.SoundEffectInstance selectInstance;
 
@@ -59,8 +59,8 @@ sealed class StartMenuScreen : XNScreen
 
         logo = new XNAnimatedSprite();
         spaceBackground = new XNSprite();
-        text1Player = new XNTextE();
-        text2Player = new XNTextE();
+        upText = new XNTextE();
+        downText = new XNTextE();
 
         Content = content;
 
@@ -137,7 +137,7 @@ sealed class StartMenuScreen : XNScreen
         }
         previousMove = chosenMove;
         chosenMove = 0;
-        hasSelected = true;
+        awaitingChoice = true;
         firstFrame = true;
     }
 
@@ -165,15 +165,15 @@ sealed class StartMenuScreen : XNScreen
 
         PlayerIndex _;
 
-        // Input only counts while hasSelected is true. Every accepted branch clears it, so a
+        // Input only counts while awaitingChoice is true. Every accepted branch clears it, so a
         // selection is taken at most once.
-        if (hasSelected)
+        if (awaitingChoice)
         {
             if (XNInput.IsMenuUp(ControllingPlayer) ||
                 XNInput.IsNewKeyPress(XNInput.TranslateKeyFromQwerty(Keys.W), ControllingPlayer, out _))
             {
-                // In the GESTALT game type, the direction taken last time cannot be picked again.
-                // Returning here leaves hasSelected set, so the menu keeps waiting for the other
+                // On Master difficulty, the direction taken last time cannot be picked again.
+                // Returning here leaves awaitingChoice set, so the menu keeps waiting for the other
                 // direction.
                 if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == -1)
                     return;
@@ -194,7 +194,7 @@ sealed class StartMenuScreen : XNScreen
                 }
 
                 chosenMove = -1;
-                hasSelected = false;
+                awaitingChoice = false;
                 // Hard only when the previous choice was the opposite direction. Example:
                 // previousMove 1 with chosenMove -1 gives Hard; previousMove 0 or -1 gives Easy.
                 selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
@@ -219,14 +219,14 @@ sealed class StartMenuScreen : XNScreen
                 }
 
                 chosenMove = 1;
-                hasSelected = false;
+                awaitingChoice = false;
                 selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
             }
             else if (XNInput.PreferredInputType == InputType.KeyboardAndMouse && XNInput.IsNewMouseButtonPress(MouseButton.Left))
             {
                 Vector2 mousePos = XNInput.GetMousePosition();
 
-                if (XNMath.PointInRectangle(mousePos, text1Player.BoundingRectangle) || XNMath.PointInRectangle(mousePos, upArrow.BoundingRectangle()))
+                if (XNMath.PointInRectangle(mousePos, upText.BoundingRectangle) || XNMath.PointInRectangle(mousePos, upArrow.BoundingRectangle()))
                 {
                     if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == -1)
                         return;
@@ -245,10 +245,10 @@ sealed class StartMenuScreen : XNScreen
                     }
 
                     chosenMove = -1;
-                    hasSelected = false;
+                    awaitingChoice = false;
                     selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
                 }
-                else if (XNMath.PointInRectangle(mousePos, text2Player.BoundingRectangle) || XNMath.PointInRectangle(mousePos, downArrow.BoundingRectangle()))
+                else if (XNMath.PointInRectangle(mousePos, downText.BoundingRectangle) || XNMath.PointInRectangle(mousePos, downArrow.BoundingRectangle()))
                 {
                     if (SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == 1)
                         return;
@@ -267,7 +267,7 @@ sealed class StartMenuScreen : XNScreen
                     }
 
                     chosenMove = 1;
-                    hasSelected = false;
+                    awaitingChoice = false;
                     selectedChoice = (previousMove != chosenMove && previousMove != 0) ? GameplayScreen.MenuChoice.Hard : GameplayScreen.MenuChoice.Easy;
                 }
             }
@@ -296,8 +296,8 @@ sealed class StartMenuScreen : XNScreen
 
         if (!firstFrame && chosenMove == 0)
         {
-            text1Player.Draw(sb);
-            text2Player.Draw(sb);
+            upText.Draw(sb);
+            downText.Draw(sb);
 
             // previousMove -1 shows only ally, 1 shows only secondAlly, and 0 shows both.
             if(previousMove == -1)
@@ -314,9 +314,9 @@ sealed class StartMenuScreen : XNScreen
                 secondAlly.Draw(sb);
             }
 
-            if(hasSelected)
+            if(awaitingChoice)
             {
-                // Each hidden arrow is the direction that HandleInput refuses in GESTALT mode, so
+                // Each hidden arrow is the direction that HandleInput refuses on Master difficulty, so
                 // the player is never shown an arrow that does nothing.
                 if (!(SteamManager.Manager.GetDifficulty() == Difficulty.Master && previousMove == 1))
                 {
