@@ -43,7 +43,7 @@ sealed class MainMenuScreen2 : MenuScreen
 
     bool shaking;
 
-    TimeSpan transitionToMenuTime;
+    TimeSpan transitionToGameTime;
     PlayerIndex playerIndex;
 
     XNCamera2D camera;
@@ -239,10 +239,10 @@ sealed class MainMenuScreen2 : MenuScreen
                 doFlashing = flash > 0f;
                 shaking = doFlashing;
             }
-            else if (transitionToMenuTime > TimeSpan.Zero)
+            else if (transitionToGameTime > TimeSpan.Zero)
             {
-                transitionToMenuTime -= gameTime.ElapsedGameTime;
-                if (transitionToMenuTime <= TimeSpan.Zero)
+                transitionToGameTime -= gameTime.ElapsedGameTime;
+                if (transitionToGameTime <= TimeSpan.Zero)
                 {
                     XNSound.Play(menuSend);
                     // The second menu is the timed mode's: its leaderboard entry shows the board the
@@ -261,7 +261,7 @@ sealed class MainMenuScreen2 : MenuScreen
         selected = true;
         shaking = true;
 
-        transitionToMenuTime = TimeSpan.FromSeconds(0.2);
+        transitionToGameTime = TimeSpan.FromSeconds(0.2);
 
         // Draw uses this as the shake amplitude on every frame while shaking is set.
         screenShake = 10;
@@ -325,7 +325,7 @@ sealed class MainMenuScreen2 : MenuScreen
             // A fresh random offset is made every frame and applied after the scale and camera
             // transforms. With screenShake 10, each axis moves by 20 * NextDouble() - 5, a value
             // from -5 up to 15 pixels.
-            Matrix shakeShef = Matrix.CreateTranslation(new Vector3((float)(XNMath.Random.NextDouble() * screenShake * 2) - 5, (float)(XNMath.Random.NextDouble() * screenShake * 2) - 5, 0f));
+            Matrix shakeOffset = Matrix.CreateTranslation(new Vector3((float)(XNMath.Random.NextDouble() * screenShake * 2) - 5, (float)(XNMath.Random.NextDouble() * screenShake * 2) - 5, 0f));
 
             spriteBatch.Begin(
                 SpriteSortMode.Immediate,
@@ -333,7 +333,7 @@ sealed class MainMenuScreen2 : MenuScreen
                 SamplerState.PointClamp,
                 DepthStencilState.None,
                 RasterizerState.CullNone, null,
-                ScreenManager.ScaleMatrix * camera.GetTransformation() * shakeShef);
+                ScreenManager.ScaleMatrix * camera.GetTransformation() * shakeOffset);
         }
         else
         {
