@@ -74,7 +74,7 @@ internal sealed class MainMenuScreen : MenuScreen
 	bool smashedLogo;
 	bool startingNewGame;
 	TimeSpan droppedTimeElapsed;
-	TimeSpan timeElapsedSinceBgInitiated;
+	TimeSpan snowflakeTimer;
 
 	PlayerIndex playerIndex;
 	#endregion
@@ -85,7 +85,7 @@ internal sealed class MainMenuScreen : MenuScreen
 
 	#region Switch On
 	float powerLevel;
-	Texture2D battery;
+	Texture2D fadeTexture;
 	bool switchedOff;
 	TimeSpan timeElapsedSwitchedOff;
 	float flickerAmount;
@@ -136,33 +136,31 @@ internal sealed class MainMenuScreen : MenuScreen
 		// With the 1280x720 safe area this puts the entries at (640, 345).
 		SetEntriesPosition (new Vector2 (ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 15));
 
-		// Variable numbers do not follow the display order; AddEntry below gives new game,
-		// statistics, second menu, options (menuEntry5), then credits (menuEntry4).
-		MenuEntry menuEntry = new MenuEntry (StringResolver.ResolveString (-387841670), this);
-		MenuEntry menuEntry2 = new MenuEntry (StringResolver.ResolveString (-387841679), this);
-		MenuEntry menuEntry3 = new MenuEntry (StringResolver.ResolveString (-387841715), this);
-		MenuEntry menuEntry5 = new MenuEntry (StringResolver.ResolveString (-387832678), this);
-		MenuEntry menuEntry4 = new MenuEntry (StringResolver.ResolveString (-387841698), this);
+		MenuEntry newGameEntry = new MenuEntry (StringResolver.ResolveString (-387841670), this);
+		MenuEntry statisticsEntry = new MenuEntry (StringResolver.ResolveString (-387841679), this);
+		MenuEntry secondMenuEntry = new MenuEntry (StringResolver.ResolveString (-387841715), this);
+		MenuEntry optionsEntry = new MenuEntry (StringResolver.ResolveString (-387832678), this);
+		MenuEntry creditsEntry = new MenuEntry (StringResolver.ResolveString (-387841698), this);
 
-		menuEntry.Scale = new Vector2 (0.8f);
-		menuEntry2.Scale = new Vector2(0.6f);
-		menuEntry3.Scale = new Vector2 (0.6f);
-		menuEntry4.Scale = new Vector2 (0.6f);
-		menuEntry5.Scale = new Vector2(0.6f);
+		newGameEntry.Scale = new Vector2 (0.8f);
+		statisticsEntry.Scale = new Vector2(0.6f);
+		secondMenuEntry.Scale = new Vector2 (0.6f);
+		creditsEntry.Scale = new Vector2 (0.6f);
+		optionsEntry.Scale = new Vector2(0.6f);
 
 
 
-		menuEntry.Selected += NewGameEntrySelected;
-		menuEntry2.Selected += ShowStatistics;
-		menuEntry3.Selected += ShowSecondMenu;
-		menuEntry4.Selected += ShowCredits;
-		menuEntry5.Selected += ShowOptionsMenu;
+		newGameEntry.Selected += NewGameEntrySelected;
+		statisticsEntry.Selected += ShowStatistics;
+		secondMenuEntry.Selected += ShowSecondMenu;
+		creditsEntry.Selected += ShowCredits;
+		optionsEntry.Selected += ShowOptionsMenu;
 
-		AddEntry (menuEntry);
-		AddEntry (menuEntry2);
-		AddEntry (menuEntry3);
-		AddEntry (menuEntry5);
-		AddEntry (menuEntry4);
+		AddEntry (newGameEntry);
+		AddEntry (statisticsEntry);
+		AddEntry (secondMenuEntry);
+		AddEntry (optionsEntry);
+		AddEntry (creditsEntry);
 
 		// With the 1280x720 safe area the exit text sits at (1080, 650) and the footer at (640,
 		// 705).
@@ -231,7 +229,7 @@ internal sealed class MainMenuScreen : MenuScreen
 		chainsParticleSystem = new SparkBurstSystem (content.Load<Texture2D> ("Images/MainMenu/ChainSpark"), 80);
 
 		// The full-screen texture the new game fades through, from clear to black.
-		battery = content.Load<Texture2D> ("LevelTransition");
+		fadeTexture = content.Load<Texture2D> ("LevelTransition");
 		startColour = Color.Transparent;
 		endColour = Color.Black;
 
@@ -317,10 +315,10 @@ internal sealed class MainMenuScreen : MenuScreen
 	/// </summary>
 	void UpdateSnowflakes (GameTime gameTime)
 	{
-		timeElapsedSinceBgInitiated += gameTime.ElapsedGameTime;
-		if (timeElapsedSinceBgInitiated.TotalSeconds >= 0.15 && snowflakePool.AvailableCount > 0)
+		snowflakeTimer += gameTime.ElapsedGameTime;
+		if (snowflakeTimer.TotalSeconds >= 0.15 && snowflakePool.AvailableCount > 0)
 		{
-			timeElapsedSinceBgInitiated = TimeSpan.Zero;
+			snowflakeTimer = TimeSpan.Zero;
 			Texture2D texture = snowflakeTextures [XNMath.Random.Next (snowflakeTextures.Count)];
 			snowflakePool.Get ().Item.Spawn (texture, new Vector2 (XNMath.RandomBetween (0f, ScreenManager.SafeArea.Width), -20f));
 		}
@@ -597,7 +595,7 @@ internal sealed class MainMenuScreen : MenuScreen
 			// whole 1280x720 area.
 			spriteBatch.Begin (SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None,
 				RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
-			spriteBatch.Draw (battery, new Rectangle (0, 0, 1280, 720), newGameFadeColour);
+			spriteBatch.Draw (fadeTexture, new Rectangle (0, 0, 1280, 720), newGameFadeColour);
 			spriteBatch.End ();
 		}
 	}
