@@ -150,10 +150,10 @@ public sealed class MainGame : Microsoft.Xna.Framework.Game
 	{
 		// Throws if raised by anything other than a SaveDevice.
 		EasyStorage.SaveDevice saveDevice = (EasyStorage.SaveDevice)sender;
-		// The device is stored before Load2 so settings loading has a device to use.
+		// The device is stored before Load so settings loading has a device to use.
 		SettingsStorage.saveDevice = saveDevice;
 
-		SettingsStorage.Load2 (screenManager);
+		SettingsStorage.Load (screenManager);
 
 		screenManager.AddScreen (new BackdropScreen (), null);
 		// The splash is added after the backdrop so it comes later in the screen list.

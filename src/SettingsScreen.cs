@@ -314,7 +314,7 @@ internal sealed class SettingsScreen : MenuScreen
     {
         base.UnloadContent();
 
-        SettingsStorage.Save2();
+        SettingsStorage.Save();
         SettingsStorage.Apply();
     }
 

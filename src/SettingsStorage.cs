@@ -7,7 +7,7 @@ using Core;
 public sealed partial class SettingsStorage
 {
 	/// <summary>
-	/// Static and shared. If no save device is set, neither Load2 branch runs and every field keeps
+	/// Static and shared. If no save device is set, neither Load branch runs and every field keeps
 	/// its default (zero, false).
 	/// </summary>
 	public static SettingsStorage.SettingsData Settings;
@@ -21,16 +21,16 @@ public sealed partial class SettingsStorage
 	private static string ContainerName = "com.brarora.diehardsfml";
 
 	/// <summary>
-	/// Created once, then reused by every Load2 and Save2 call.
+	/// Created once, then reused by every Load and Save call.
 	/// </summary>
 	private static FileAction SaveDel;
 
 	private static FileAction LoadDel;
 
 	// set loading
-	public static void Load2(XNScreenManager parentScreenManager) {
+	public static void Load(XNScreenManager parentScreenManager) {
 		// Does nothing until the device is ready. When the file exists the read is handed to the
-		// device, so Settings are filled by Load rather than before this returns.
+		// device, so Settings are filled by Read rather than before this returns.
 		m_parentScreenManager = parentScreenManager;
 
 		// async open save
@@ -41,7 +41,7 @@ public sealed partial class SettingsStorage
 				if (saveDevice.IsReady) {
 					if (saveDevice.FileExists( ContainerName, FileName ) ) {
 						// open base file
-						saveDevice.Load( ContainerName, FileName, LoadDel ?? (LoadDel = Load) );
+						saveDevice.Load( ContainerName, FileName, LoadDel ?? (LoadDel = Read) );
 					} else {
 						// No file yet: apply defaults and write them so the file exists on the
 						// next start. Keep this list the same as the one in the catch.
@@ -56,7 +56,7 @@ public sealed partial class SettingsStorage
 						Settings.FullScreen = true;
 						Settings.Resolution = new Point(1280, 720);
 						Settings.ShowFrameRate = true;
-						Save2();
+						Save();
 					}
 				}
 			} catch {
@@ -72,7 +72,7 @@ public sealed partial class SettingsStorage
 				Settings.FullScreen = true;
 				Settings.Resolution = new Point(1280, 720);
 				Settings.ShowFrameRate = true;
-				Save2();
+				Save();
 			}
 
 			Apply();
@@ -81,7 +81,7 @@ public sealed partial class SettingsStorage
 
 	/// <summary>
 	/// Puts the rumble switch, full screen and resolution into effect, the last two through the
-	/// screen manager Load2 was given. The volumes need no call: XNMusic and XNSound read them.
+	/// screen manager Load was given. The volumes need no call: XNMusic and XNSound read them.
 	/// </summary>
 	public static void Apply() {
 		XNInput.Vibration = Settings.GamepadVibration;
@@ -91,14 +91,14 @@ public sealed partial class SettingsStorage
 	/// <summary>
 	/// Does nothing when the device is missing or not ready, and any save error is swallowed.
 	/// </summary>
-	public static void Save2() {
+	public static void Save() {
 		// only if save device is working
 		if (saveDevice != null) {
 
 			try {
 				if (saveDevice.IsReady) {
 					// save settings
-					saveDevice.Save( ContainerName, FileName, SaveDel ?? (SaveDel = Save) );
+					saveDevice.Save( ContainerName, FileName, SaveDel ?? (SaveDel = Write) );
 				}
 			} catch {
 			}
@@ -107,9 +107,9 @@ public sealed partial class SettingsStorage
 	}
 
 	// use this to make read-in easier
-	private static void Load(System.IO.Stream stream) {
+	private static void Read(System.IO.Stream stream) {
 
-		// One value per line, in exactly the order Save writes them. A shorter file makes ReadLine
+		// One value per line, in exactly the order Write writes them. A shorter file makes ReadLine
 		// return null and the Parse throw.
 		using (var reader = new StreamReader(stream)) {
 			// load options
@@ -133,7 +133,7 @@ public sealed partial class SettingsStorage
 	}
 
 	// use this to make read-in easier
-	private static void Save(System.IO.Stream stream) {
+	private static void Write(System.IO.Stream stream) {
 
 		// Disposing the writer flushes it and closes the stream.
 		using ( var writer = new StreamWriter(stream) ) {
@@ -181,7 +181,7 @@ public sealed partial class SettingsStorage
 
 		/// <summary>
 		/// The effects volume the settings screen edits, stored on the second line. The screen's
-		/// defaults give it 0.6 as Load2's give this field, and it is the only other float saved.
+		/// defaults give it 0.6 as Load's give this field, and it is the only other float saved.
 		/// </summary>
 		public float SfxVolume { get { return m_musicVolumeSaved; } set { m_musicVolumeSaved = value; } }
 
