@@ -157,7 +157,7 @@ public sealed partial class SettingsStorage
 	{
 		private float m_musicVolume;
 
-		private float m_musicVolumeSaved;
+		private float m_sfxVolume;
 
 		private bool m_gamepadVibration;
 
@@ -183,7 +183,7 @@ public sealed partial class SettingsStorage
 		/// The effects volume the settings screen edits, stored on the second line. The screen's
 		/// defaults give it 0.6 as Load's give this field, and it is the only other float saved.
 		/// </summary>
-		public float SfxVolume { get { return m_musicVolumeSaved; } set { m_musicVolumeSaved = value; } }
+		public float SfxVolume { get { return m_sfxVolume; } set { m_sfxVolume = value; } }
 
 		public bool GamepadVibration { get { return m_gamepadVibration; } set { m_gamepadVibration = value; } }
 
