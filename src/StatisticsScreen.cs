@@ -27,7 +27,7 @@ sealed class StatisticsScreen : XNScreen {
 
 	XNTextE _tokenText;
 
-	XNTextE _continue;
+	XNTextE _resetText;
 	XNTextE _exit;
 
 	public override void Initialise() {
@@ -130,8 +130,8 @@ sealed class StatisticsScreen : XNScreen {
 		// The prompt text is chosen by the input type at Initialise time; it does not change if
 		// the player switches devices while the screen is open. It sits on the same row as
 		// _texts[4].
-		_continue = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387816208) : StringResolver.ResolveString(-387816209), new Vector2(safeArea.Right - 270, _texts[4].Position.Y), new Vector2(0.5f), Color.White, XNTextAlignment.Left);
-		_continue.ButtonScale = 0.5f;
+		_resetText = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387816208) : StringResolver.ResolveString(-387816209), new Vector2(safeArea.Right - 270, _texts[4].Position.Y), new Vector2(0.5f), Color.White, XNTextAlignment.Left);
+		_resetText.ButtonScale = 0.5f;
 		_exit = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? StringResolver.ResolveString(-387836551) : StringResolver.ResolveString(-387836568), new Vector2(safeArea.Right - 250, safeArea.Bottom - 70), new Vector2(0.7f), Color.White, XNTextAlignment.Left);
 
 		base.Initialise();
@@ -147,7 +147,7 @@ sealed class StatisticsScreen : XNScreen {
 		_tokens = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Tokens"), new Vector2(_tokenText.Position.X - 30, _tokenText.BoundingRectangle.Y + _tokenText.BoundingRectangle.Height / 2));
 		_map = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Map"), new Vector2(ScreenManager.SafeArea.Right - 150, _tokenText.BoundingRectangle.Bottom + 50));
 		_line = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Line"));
-		_info = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Info"), new Vector2(_continue.Position.X - 25, _continue.BoundingRectangle.Y + _continue.BoundingRectangle.Height / 2));
+		_info = new XNSprite(content.Load<Texture2D>("Sprites/UI/Statistics/Info"), new Vector2(_resetText.Position.X - 25, _resetText.BoundingRectangle.Y + _resetText.BoundingRectangle.Height / 2));
 		base.LoadContent();
 	}
 
@@ -155,12 +155,12 @@ sealed class StatisticsScreen : XNScreen {
 		PlayerIndex playerIndex;
 		if (XNInput.PreferredInputType == InputType.GamePad) {
 			// Y on a gamepad or F1 on a keyboard opens the reset confirmation. The same request is
-			// also reachable by clicking _continue below.
+			// also reachable by clicking _resetText below.
 			if (XNInput.IsNewButtonPress(Buttons.Y, ControllingPlayer, out playerIndex))
-				NextScreen();
+				RequestReset();
 		} else {
 			if (XNInput.IsNewKeyPress(Keys.F1, ControllingPlayer, out playerIndex))
-				NextScreen();
+				RequestReset();
 		}
 
 		// Cancel is checked even after a reset request in the same frame, so both can act on one
@@ -177,8 +177,8 @@ sealed class StatisticsScreen : XNScreen {
 			Vector2 mousePosition = XNInput.GetMousePosition();
 			// The two hit tests are independent. A click inside both rectangles would run both
 			// actions.
-			if (XNMath.PointInRectangle(mousePosition, _continue.BoundingRectangle)) {
-				NextScreen();
+			if (XNMath.PointInRectangle(mousePosition, _resetText.BoundingRectangle)) {
+				RequestReset();
 			}
 			if (XNMath.PointInRectangle(mousePosition, _exit.BoundingRectangle)) {
 				ExitScreen();
@@ -186,13 +186,13 @@ sealed class StatisticsScreen : XNScreen {
 		}
 	}
 
-	void NextScreen() {
+	void RequestReset() {
 		// The reset confirmation is only offered when the rank is above zero. Draw uses the same
-		// test to hide _continue, so at rank zero the key and the click do nothing.
+		// test to hide _resetText, so at rank zero the key and the click do nothing.
 		if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) > 0) {
-			string sceneLoc = StringResolver.ResolveString(-387816149);
-			ConfirmExitScreen messageBox = new ConfirmExitScreen(sceneLoc);
-			messageBox.Accepted += SummaryMessage_Closed;
+			string message = StringResolver.ResolveString(-387816149);
+			ConfirmExitScreen messageBox = new ConfirmExitScreen(message);
+			messageBox.Accepted += ResetConfirmed;
 			ScreenManager.AddScreen(messageBox, ControllingPlayer);
 		}
 	}
@@ -201,7 +201,7 @@ sealed class StatisticsScreen : XNScreen {
 	/// Runs when the confirmation screen raises Accepted. The texts are fixed once Initialise has
 	/// run, so this screen is closed and a new instance is added to show the updated values.
 	/// </summary>
-	void SummaryMessage_Closed(object sender, PlayerIndexEventArgs e) {
+	void ResetConfirmed(object sender, PlayerIndexEventArgs e) {
 		// Runs before ExitScreen so that this happens before the screen is removed and replaced.
 		SteamManager.Manager.DemoteRank();
 		SteamManager.Manager.statsDirty = true;
@@ -236,7 +236,7 @@ sealed class StatisticsScreen : XNScreen {
 		_tokenText.Draw(spriteBatch);
 		_info.Draw(spriteBatch);
 if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) > 0)
-	_continue.Draw(spriteBatch);
+	_resetText.Draw(spriteBatch);
 		_exit.Draw(spriteBatch);
 		spriteBatch.End();
 	}
