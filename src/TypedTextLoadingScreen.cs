@@ -7,8 +7,7 @@ using System.Threading;
 
 /// <summary>
 /// Loading screen. It exits every current screen, waits until it is the only screen left, then
-/// loads the target screens on a worker thread. It can optionally type a caption before handing
-/// over.
+/// loads the target screens. It can optionally type a caption before handing over.
 /// </summary>
 internal sealed class TypedTextLoadingScreen : XNScreen
 {
@@ -101,8 +100,8 @@ internal sealed class TypedTextLoadingScreen : XNScreen
                 XNScreen[] array = this.screensToLoad;
                 for (int i = 0; i < array.Length; i++)
                 {
-                    XNScreen xNScreen = array[i];
-                    if (xNScreen != null && (!xNScreen.Initialised || !xNScreen.ContentLoaded))
+                    XNScreen screen = array[i];
+                    if (screen != null && (!screen.Initialised || !screen.ContentLoaded))
                     {
                         this.screensLoaded = false;
                     }
@@ -115,10 +114,10 @@ internal sealed class TypedTextLoadingScreen : XNScreen
                     array = this.screensToLoad;
                     for (int i = 0; i < array.Length; i++)
                     {
-                        XNScreen xNScreen2 = array[i];
-                        if (xNScreen2 != null)
+                        XNScreen screen = array[i];
+                        if (screen != null)
                         {
-                            base.ScreenManager.AddScreen(xNScreen2, this.ControllingPlayer);
+                            base.ScreenManager.AddScreen(screen, this.ControllingPlayer);
                         }
                     }
 
@@ -163,14 +162,14 @@ internal sealed class TypedTextLoadingScreen : XNScreen
         XNScreen[] array = this.screensToLoad;
         for (int i = 0; i < array.Length; i++)
         {
-            XNScreen xNScreen = array[i];
-            if (xNScreen != null)
+            XNScreen screen = array[i];
+            if (screen != null)
             {
                 // Each screen gets its manager and player before Initialise and LoadContent run.
-                xNScreen.ControllingPlayer = this.ControllingPlayer;
-                xNScreen.ScreenManager = base.ScreenManager;
-                xNScreen.Initialise();
-                xNScreen.LoadContent();
+                screen.ControllingPlayer = this.ControllingPlayer;
+                screen.ScreenManager = base.ScreenManager;
+                screen.Initialise();
+                screen.LoadContent();
             }
         }
     }
