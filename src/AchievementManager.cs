@@ -115,7 +115,7 @@ public sealed class AchievementManager
     /// <summary>
     /// Only the first randomEntryCount slots hold current data.
     /// </summary>
-    public LeaderboardEntry_t[] topEntries;
+    public LeaderboardEntry_t[] randomEntries;
     public bool statsDirty;
     public int downloadedEntryCount;
     public int randomEntryCount;
@@ -157,7 +157,7 @@ public sealed class AchievementManager
         this.mStatsStored = new Callback<UserStatsStored_t>(new Callback<UserStatsStored_t>.DispatchDelegate(this.OnUserStatsStored));
         this.mAchievementStored = new Callback<UserAchievementStored_t>(new Callback<UserAchievementStored_t>.DispatchDelegate(this.OnAchievementStored));
         this.nearbyEntries = new LeaderboardEntry_t[10];
-        this.topEntries = new LeaderboardEntry_t[100];
+        this.randomEntries = new LeaderboardEntry_t[100];
     }
 
     public void Subscribe(SimpleCallback callback)
@@ -628,12 +628,12 @@ public sealed class AchievementManager
     {
         if (!bFailure)
         {
-            // The cap keeps the writes within the 100-slot topEntries buffer.
+            // The cap keeps the writes within the 100-slot randomEntries buffer.
             this.randomEntryCount = Math.Min(tpBoardFilter.m_cEntryCount, 100);
             for (int i = 0; i < this.randomEntryCount; i++)
             {
                 int detail;
-                SteamUserStats.GetDownloadedLeaderboardEntry(tpBoardFilter.m_hSteamLeaderboardEntries, i, out this.topEntries[i], out detail, 0);
+                SteamUserStats.GetDownloadedLeaderboardEntry(tpBoardFilter.m_hSteamLeaderboardEntries, i, out this.randomEntries[i], out detail, 0);
             }
             return;
         }

@@ -58,7 +58,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
     {
         SteamManager.Manager.DownloadRandomEntries(0);
         SteamAPI.RunCallbacks();
-        return SteamManager.Manager.topEntries.Take(SteamManager.Manager.randomEntryCount).Select(e => e.m_nScore).ToArray();
+        return SteamManager.Manager.randomEntries.Take(SteamManager.Manager.randomEntryCount).Select(e => e.m_nScore).ToArray();
     }
 
     [Fact]
