@@ -604,10 +604,10 @@ public sealed class AchievementManager
         // ForceUpdate with no comparison, so this board always holds the latest score, not the
         // best. No subscriber is notified.
         SteamAPICall_t handle = SteamUserStats.UploadLeaderboardScore(this.mLeaderboardEndless.Value, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate, score, null, 0);
-        this.mUploadEndless = new CallResult<LeaderboardScoreUploaded_t>(new CallResult<LeaderboardScoreUploaded_t>.APIDispatchDelegate(this.OnUploadLeaderboardScoreEA), handle);
+        this.mUploadEndless = new CallResult<LeaderboardScoreUploaded_t>(new CallResult<LeaderboardScoreUploaded_t>.APIDispatchDelegate(this.OnUploadLeaderboardScoreEndless), handle);
         return true;
     }
-    private void OnUploadLeaderboardScoreEA(LeaderboardScoreUploaded_t recParams, bool bFailure)
+    private void OnUploadLeaderboardScoreEndless(LeaderboardScoreUploaded_t recParams, bool bFailure)
     {
         if (bFailure || !Convert.ToBoolean(recParams.m_bSuccess))
         {
@@ -621,10 +621,10 @@ public sealed class AchievementManager
             return false;
         }
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(this.mLeaderboardEndless.Value, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, nFrom, nFrom + 100);
-        this.mDownloadEndless = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardEntriesEA), handle);
+        this.mDownloadEndless = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardEntriesEndless), handle);
         return true;
     }
-    private void OnDownloadLeaderboardEntriesEA(LeaderboardScoresDownloaded_t tpBoardFilter, bool bFailure)
+    private void OnDownloadLeaderboardEntriesEndless(LeaderboardScoresDownloaded_t tpBoardFilter, bool bFailure)
     {
         if (!bFailure)
         {
