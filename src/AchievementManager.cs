@@ -253,9 +253,9 @@ public sealed class AchievementManager
     /// below 0 demotes: rank 4 with 100 points minus 300 gives rank 3 with 800. At rank 0 the
     /// points clamp to 0.
     /// </summary>
-    public void AddRankPoints(int amnt)
+    public void AddRankPoints(int amount)
     {
-        mcdlProgressStatValues[PlayerStat.STAT_RANKPOINTS] += amnt;
+        mcdlProgressStatValues[PlayerStat.STAT_RANKPOINTS] += amount;
         if (mcdlProgressStatValues[PlayerStat.STAT_RANKPOINTS] >= 1000)
         {
             if (mcdlProgressStatValues[PlayerStat.STAT_RANK] == 9)
@@ -419,11 +419,11 @@ public sealed class AchievementManager
     }
     public void UnlockAchievement(Achievement cdAchievement)
     {
-        AchievementInfo mmrAchievementMatch = m_Achievements[(int)cdAchievement];
+        AchievementInfo info = m_Achievements[(int)cdAchievement];
         // Repeat calls for the same achievement are ignored and do not mark stats dirty again.
-        if (mmrAchievementMatch.Unlocked) return;
-        mmrAchievementMatch.Unlocked = true;
-        mmrAchievementMatch.Progress = 0;
+        if (info.Unlocked) return;
+        info.Unlocked = true;
+        info.Progress = 0;
         SteamUserStats.SetAchievement(cdAchievement.ToString());
         // This is the only place the dirty flag is set, so a store is triggered by an unlock.
         this.statsDirty = true;
@@ -545,13 +545,13 @@ public sealed class AchievementManager
         this.mDownload = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardScores), handle);
         return true;
     }
-    private void OnDownloadLeaderboardScores(LeaderboardScoresDownloaded_t tpBoardFilter, bool bFailure)
+    private void OnDownloadLeaderboardScores(LeaderboardScoresDownloaded_t tpScores, bool bFailure)
     {
         if (!bFailure)
         {
             // The cap matches the 10-slot nearbyEntries buffer, which the global, friend and
             // around-user pages all share.
-            this.downloadedEntryCount = Math.Min(tpBoardFilter.m_cEntryCount, 10);
+            this.downloadedEntryCount = Math.Min(tpScores.m_cEntryCount, 10);
             // The user has no entry on the board, so the view falls back to the top of the global
             // board.
             if (this.mbNeedSelfRank && this.downloadedEntryCount == 0)
@@ -562,7 +562,7 @@ public sealed class AchievementManager
             for (int i = 0; i < this.downloadedEntryCount; i++)
             {
                 int detail;
-                SteamUserStats.GetDownloadedLeaderboardEntry(tpBoardFilter.m_hSteamLeaderboardEntries, i, out this.nearbyEntries[i], out detail, 0);
+                SteamUserStats.GetDownloadedLeaderboardEntry(tpScores.m_hSteamLeaderboardEntries, i, out this.nearbyEntries[i], out detail, 0);
             }
             if (this.mbNeedSelfRank && this.downloadedEntryCount > 0)
             {
@@ -589,8 +589,8 @@ public sealed class AchievementManager
             int leaderboardEntryCount = SteamUserStats.GetLeaderboardEntryCount(this.mLeaderboardEndless.Value);
             // Random.Next excludes its upper bound, so the start lies in 0..count-100 and a full
             // window of 100 fits. For example, 250 entries give a start between 0 and 150.
-            int num = (leaderboardEntryCount <= 100) ? 0 : Core.XNMath.Random.Next(0, leaderboardEntryCount - 99);
-            this.DownloadRandomEntries(num);
+            int start = (leaderboardEntryCount <= 100) ? 0 : Core.XNMath.Random.Next(0, leaderboardEntryCount - 99);
+            this.DownloadRandomEntries(start);
             return;
         }
         Console.WriteLine(StringResolver.ResolveString(-387815953));
@@ -624,16 +624,16 @@ public sealed class AchievementManager
         this.mDownloadEndless = new CallResult<LeaderboardScoresDownloaded_t>(new CallResult<LeaderboardScoresDownloaded_t>.APIDispatchDelegate(this.OnDownloadLeaderboardEntriesEndless), handle);
         return true;
     }
-    private void OnDownloadLeaderboardEntriesEndless(LeaderboardScoresDownloaded_t tpBoardFilter, bool bFailure)
+    private void OnDownloadLeaderboardEntriesEndless(LeaderboardScoresDownloaded_t tpScores, bool bFailure)
     {
         if (!bFailure)
         {
             // The cap keeps the writes within the 100-slot randomEntries buffer.
-            this.randomEntryCount = Math.Min(tpBoardFilter.m_cEntryCount, 100);
+            this.randomEntryCount = Math.Min(tpScores.m_cEntryCount, 100);
             for (int i = 0; i < this.randomEntryCount; i++)
             {
                 int detail;
-                SteamUserStats.GetDownloadedLeaderboardEntry(tpBoardFilter.m_hSteamLeaderboardEntries, i, out this.randomEntries[i], out detail, 0);
+                SteamUserStats.GetDownloadedLeaderboardEntry(tpScores.m_hSteamLeaderboardEntries, i, out this.randomEntries[i], out detail, 0);
             }
             return;
         }
