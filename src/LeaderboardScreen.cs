@@ -21,7 +21,7 @@ internal sealed class LeaderboardScreen : MenuScreen
     Texture2D background;
     XNScrollingLayer BackgroundLayer;
     XNAnimatedSprite ArrowUp, ArrowDown;
-    XNSprite menu_highscores;
+    XNSprite RowBand;
     XNSprite UI_ROW;
     XNTextE BackText;
     XNTextE SwitchText;
@@ -93,11 +93,11 @@ internal sealed class LeaderboardScreen : MenuScreen
         ArrowDown.CurrentAnimation.Initialise(content.Load<Texture2D>("Sprites/UI/UI_ARROWS"), new Vector2(27, 109), "RIGHT", 0.5f, XNAnimationFrameDirection.Forward, true);
         ArrowDown.Position = new Vector2(ScreenManager.SafeArea.Right - 130, ScreenManager.SafeArea.Bottom - 200);
 
-        menu_highscores = new XNSprite(content.Load<Texture2D>("Sprites/UI/white"));
+        RowBand = new XNSprite(content.Load<Texture2D>("Sprites/UI/white"));
         // A one-pixel white texture stretched 200 by 0.5 forms the translucent band drawn behind
         // each row.
-        menu_highscores.Scale = new Vector2(200, .5f);
-        menu_highscores.Colour = Color.FromNonPremultiplied(112, 128, 144, 150);
+        RowBand.Scale = new Vector2(200, .5f);
+        RowBand.Colour = Color.FromNonPremultiplied(112, 128, 144, 150);
 
         UI_ROW = new XNSprite(content.Load<Texture2D>("Sprites/UI/white"));
         UI_ROW.Scale = new Vector2(230, 8);
@@ -368,17 +368,17 @@ internal sealed class LeaderboardScreen : MenuScreen
         ArrowUp.Draw(gameTime.ElapsedGameTime, spriteBatch);
         ArrowDown.Draw(gameTime.ElapsedGameTime, spriteBatch);
 
-        menu_highscores.Position = new Vector2(ScreenManager.Viewport.Width / 2, ScreenManager.SafeArea.Top + 140);
-        menu_highscores.Draw(spriteBatch);
+        RowBand.Position = new Vector2(ScreenManager.Viewport.Width / 2, ScreenManager.SafeArea.Top + 140);
+        RowBand.Draw(spriteBatch);
 
         // Rows are drawn only once SteamManager is ready. Until then the screen shows no entries.
         if (SteamManager.IsReady)
         {
             for (int i = 0; i < SteamManager.Manager.downloadedEntryCount; i++)
             {
-                LeaderboardEntry_t leaders = SteamManager.Manager.nearbyEntries[i];
+                LeaderboardEntry_t entry = SteamManager.Manager.nearbyEntries[i];
 
-                LeaderboardRankText.Text = leaders.m_nGlobalRank.ToString();
+                LeaderboardRankText.Text = entry.m_nGlobalRank.ToString();
                 // Rows are 45 units apart, starting at Top + 170. For example, row 2 sits at Top +
                 // 260.
                 LeaderboardRankText.Position = new Vector2(ScreenManager.SafeArea.Left + 200, ScreenManager.SafeArea.Top + 170 + (i * 45));
@@ -386,9 +386,9 @@ internal sealed class LeaderboardScreen : MenuScreen
 
                 // The band is centred horizontally and sits 15 units below the row's text baseline
                 // position.
-                menu_highscores.Position = new Vector2(ScreenManager.Viewport.Width / 2, LeaderboardRankText.Position.Y+15);
+                RowBand.Position = new Vector2(ScreenManager.Viewport.Width / 2, LeaderboardRankText.Position.Y+15);
 
-                string personaName = SteamFriends.GetFriendPersonaName(leaders.m_steamIDUser);
+                string personaName = SteamFriends.GetFriendPersonaName(entry.m_steamIDUser);
                 string hostName = SteamFriends.GetPersonaName();
                 LeaderboardNameText.Text = personaName.Truncate(15);
                 LeaderboardNameText.Position = new Vector2(LeaderboardRankText.Position.X + 60, LeaderboardRankText.Position.Y);
@@ -398,11 +398,11 @@ internal sealed class LeaderboardScreen : MenuScreen
                 
                 // "f0" with the invariant culture prints the score as a plain whole number, with
                 // no group separators.
-                LeaderboardScoreText.Text = leaders.m_nScore.ToString("f0", CultureInfo.InvariantCulture);
+                LeaderboardScoreText.Text = entry.m_nScore.ToString("f0", CultureInfo.InvariantCulture);
                 LeaderboardScoreText.Position = new Vector2(LeaderboardNameText.Position.X + 500, LeaderboardRankText.Position.Y);
                 LeaderboardScoreText.Colour = (personaName == hostName) ? Color.Gold : Color.White;
 
-                menu_highscores.Draw(spriteBatch);
+                RowBand.Draw(spriteBatch);
                 LeaderboardNameText.Draw(spriteBatch);
                 LeaderboardScoreText.Draw(spriteBatch);
 
