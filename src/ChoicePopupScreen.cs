@@ -17,8 +17,8 @@ public sealed class ChoicePopupScreen : XNScreen
 
     protected bool IsPulsing;
 
-    private float spinDir;
-    private float spin;
+    private float pulseDir;
+    private float pulse;
 
     private float minScale;
     private float maxScale;
@@ -59,8 +59,8 @@ public sealed class ChoicePopupScreen : XNScreen
         titleText.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y - 200);
         mouseText.Position = new Vector2(ScreenManager.SafeArea.Center.X, ScreenManager.SafeArea.Center.Y + 100);
 
-        spinDir = 1;
-        spin = 0;
+        pulseDir = 1;
+        pulse = 0;
         // Each bottom bounce lowers maxScale by 0.05 and each top bounce raises minScale by 0.05.
         // From 0.9/1.1 this runs top, bottom, top, bottom and stops with both at 1.0. At 5 per
         // second that is about 0.8 s.
@@ -75,31 +75,31 @@ public sealed class ChoicePopupScreen : XNScreen
 
     //========================================================================================
 
-    public override void Update(GameTime tGameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        base.Update(tGameTime, otherScreenHasFocus, coveredByOtherScreen);
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
         if (IsPulsing)
         {
-            spin += spinDir * 5 * (float)tGameTime.ElapsedGameTime.TotalSeconds;
+            pulse += pulseDir * 5 * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            if (spin <= 0)
+            if (pulse <= 0)
             {
-                spin = 0;
-                spinDir = 1;
+                pulse = 0;
+                pulseDir = 1;
 
                 maxScale -= 0.05F;
             }
-            else if (spin >= 1)
+            else if (pulse >= 1)
             {
-                spin = 1;
-                spinDir = -1;
+                pulse = 1;
+                pulseDir = -1;
 
                 minScale += 0.05F;
             }
 
-            LeftOption.Scale = new Vector2(MathHelper.SmoothStep(minScale, maxScale, spin));
-            RightOption.Scale = new Vector2(MathHelper.SmoothStep(minScale, maxScale, spin));
+            LeftOption.Scale = new Vector2(MathHelper.SmoothStep(minScale, maxScale, pulse));
+            RightOption.Scale = new Vector2(MathHelper.SmoothStep(minScale, maxScale, pulse));
 
             // 1.01 rather than 1 allows for float drift after two subtractions of 0.05 from 1.1.
             if (maxScale <= 1.01F)
@@ -218,7 +218,7 @@ public sealed class ChoicePopupScreen : XNScreen
 
     //========================================================================================
 
-    public override void Draw(GameTime tGameTime)
+    public override void Draw(GameTime gameTime)
     {
         // The backdrop darkening is capped at 175 so the screen behind stays partly visible.
         ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 175));
