@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 public sealed class IntroScreen2 : XNScreen
 {
     XNSprite _image;
-    bool _isFading;
+    bool _isWaiting;
     float _opacity;
     float _fadeAmount;
     float _pulseMin;
@@ -35,15 +35,15 @@ public sealed class IntroScreen2 : XNScreen
         _fadeAmount = 0f;
         _pulseMin = 0.9f;
         _pulseMax = 1.1f;
-        // While _isFading is set, input is ignored and the prompt is hidden.
-        _isFading = true;
+        // While _isWaiting is set, input is ignored and the prompt is hidden.
+        _isWaiting = true;
         _elapsed = TimeSpan.Zero;
     }
-    public void ShowWithBackdrop(Texture2D Texture)
+    public void ShowWithBackdrop(Texture2D texture)
     {
-        _image.Initialise(Texture);
-        // The popup is reused, so each showing waits out its fade again.
-        _isFading = true;
+        _image.Initialise(texture);
+        // The popup is reused, so each showing waits out its second again.
+        _isWaiting = true;
         _elapsed = TimeSpan.Zero;
         XNMusic.Instance.Play(@"Sounds/BossMusic2", false);
         // Playback starts at position 14, not at the beginning.
@@ -56,12 +56,12 @@ public sealed class IntroScreen2 : XNScreen
     public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
         base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
-        if (IsActive && _isFading)
+        if (IsActive && _isWaiting)
         {
             _elapsed += gameTime.ElapsedGameTime;
             if (_elapsed.TotalSeconds >= 1)
             {
-                _isFading = false;
+                _isWaiting = false;
             }
         }
     }
@@ -69,7 +69,7 @@ public sealed class IntroScreen2 : XNScreen
     public override void HandleInput()
     {
         PlayerIndex playerIndex;
-        if (!_isFading)
+        if (!_isWaiting)
         {
             // && binds tighter than ||, so menu select always counts. Space counts only when the
             // keyboard is preferred.
@@ -82,7 +82,7 @@ public sealed class IntroScreen2 : XNScreen
             }
         }
     }
-    public override void Draw(GameTime GameTime)
+    public override void Draw(GameTime gameTime)
     {
         // Darkening is capped at 175 so the screen underneath stays partly visible.
         ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(TransitionAlpha, 175f));
@@ -90,7 +90,7 @@ public sealed class IntroScreen2 : XNScreen
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
             SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
         _image.Draw(spriteBatch);
-        if (!_isFading)
+        if (!_isWaiting)
         {
             _prompt.Draw(spriteBatch);
         }
