@@ -161,8 +161,8 @@ internal sealed class CountdownScreen : XNScreen
 		isZooming = false;
 		camera.Zoom = 1f;
 		zoomPhase = 0f;
-		// With ItemAbility2 the chooser cycles roundsLeft over 2..4 only. Label "0" can then never
-		// be picked, so at least one round is played.
+		// With the Fortune ability the chooser cycles roundsLeft over 2..4 only. Label "0" can
+		// then never be picked, so at least one round is played.
 		minRounds = (Hero.Instance.Abilities.Contains(Hero.Ability.Fortune) ? 2 : 1);
 		roundsLeft = minRounds;
 		for (int i = 0; i < 4; i++)
