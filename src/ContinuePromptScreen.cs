@@ -12,7 +12,7 @@ using Core;
 internal sealed class ContinuePromptScreen : XNScreen
 {
     private Texture2D background;
-    private TimeSpan sinceInstatiatedWithoutInput;
+    private TimeSpan inputDelay;
     XNTextE selectText;
     XNTextE quitText;
     bool acceptInput;
@@ -41,16 +41,16 @@ internal sealed class ContinuePromptScreen : XNScreen
         }
                 quitText = new XNTextE(XNInput.PreferredInputType == InputType.GamePad ? "ToQuit_Controller" : "ToQuit_Keyboard", new Vector2(ScreenManager.SafeArea.Right - 400, ScreenManager.SafeArea.Bottom-50), new Vector2(1f), Color.White, XNTextAlignment.Left);
                 // For 3 seconds input is ignored and the prompts stay hidden.
-                sinceInstatiatedWithoutInput = TimeSpan.FromSeconds(3f);
+                inputDelay = TimeSpan.FromSeconds(3f);
                 acceptInput = false;
         if (XNInput.PreferredInputType == InputType.KeyboardAndMouse)
             ScreenManager.CursorVisible = true;
         // 0 shows no score. 1 selects the 60-second rankings, and any other nonzero value selects
         // the 90-second ones.
-        int highScore = SteamManager.Manager.ConsumeRankChange();
-        if (highScore != 0)
+        int rankChange = SteamManager.Manager.ConsumeRankChange();
+        if (rankChange != 0)
         {
-             GameScreen.Instance.ShowScore(highScore == 1 ? "60Seconds_Rankings" : "90Seconds_Rankings", SteamManager.Manager.GetRankName(), highScore == 1);
+             GameScreen.Instance.ShowScore(rankChange == 1 ? "60Seconds_Rankings" : "90Seconds_Rankings", SteamManager.Manager.GetRankName(), rankChange == 1);
         }
         SteamManager.Manager.statsDirty = true;
     }
@@ -79,8 +79,8 @@ internal sealed class ContinuePromptScreen : XNScreen
             
             // The countdown runs only while the screen is active. Only ResetScreen clears
             // acceptInput again.
-            sinceInstatiatedWithoutInput-=gameTime.ElapsedGameTime;
-            if (sinceInstatiatedWithoutInput.TotalSeconds <= 0)
+            inputDelay-=gameTime.ElapsedGameTime;
+            if (inputDelay.TotalSeconds <= 0)
                 acceptInput = true;
         }
     }
