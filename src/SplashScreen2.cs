@@ -16,7 +16,7 @@ sealed class SplashScreen2 : XNScreen
     private XNAnimatedSprite sprShield;
     private TimeSpan timeLeft = TimeSpan.FromSeconds(3.0);
     private float overlayOpacity;
-    private bool dead;
+    private bool handedOver;
     /// <summary>
     /// Kept in the 0 to 1 range; a fade from 1 at 3 per second reaches 0 after about a third of a
     /// second.
@@ -59,14 +59,14 @@ sealed class SplashScreen2 : XNScreen
 
         // The time runs once the shield has faded in, so it stays in full view for two seconds
         // before its last-second fade in Draw.
-        if (ScreenState == XNScreenState.Active && !dead)
+        if (ScreenState == XNScreenState.Active && !handedOver)
         {
             timeLeft -= gameTime.ElapsedGameTime;
             if (timeLeft <= TimeSpan.Zero)
             {
                 // Handed over once to the title splash, which covers the backdrop; the backdrop
                 // stays beneath it until the splash's loading screen clears the stack.
-                dead = true;
+                handedOver = true;
                 ExitScreen();
                 // The launch's splash leads on to the title.
                 SplashScreen.ReturnToTitle = true;
