@@ -312,9 +312,9 @@ internal abstract class MenuScreen : XNScreen
     {
         return hoverWidth;
     }
-    public void SetEntryWidth(int hover)
+    public void SetEntryWidth(int width)
     {
-        hoverWidth = hover;
+        hoverWidth = width;
     }
     public int GetSelectedIndex()
     {
