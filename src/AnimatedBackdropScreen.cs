@@ -37,7 +37,7 @@ sealed class AnimatedBackdropScreen : XNScreen
         boss.CurrentAnimation.Initialise(content.Load<Texture2D>(StringResolver.ResolveString(-387826791)), 
                                          new Vector2(58, 49),
                                          StringResolver.ResolveString(-387826715), 
-                                         (float)0.05, 
+                                         0.05f, 
                                          XNAnimationFrameDirection.Forward, 
                                          true);
         boss.Scale = new Vector2(5);

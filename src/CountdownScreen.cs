@@ -519,7 +519,7 @@ internal sealed class CountdownScreen : XNScreen
 
 	public override void Draw(GameTime gameTime)
 	{
-		ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min((float)base.TransitionAlpha, 175f));
+		ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(base.TransitionAlpha, 175f));
 		SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 		// Immediate mode draws in call order, so the flash covers the reels. The camera works in
 		// 1280x720 virtual space before ScaleMatrix maps it to the screen.

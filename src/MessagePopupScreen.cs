@@ -32,10 +32,10 @@ public sealed class MessagePopupScreen : XNScreen
 		this.isPositive = positive;
 		// Both texts start off screen: the title at x -400 on the left, the message at x 1680 on
 		// the right, 50 above and below centre.
-		this.titleStart = new Vector2((float)(-400), (float)(base.ScreenManager.SafeArea.Center.Y - 50));
-		this.messageStart = new Vector2(1680f, (float)(base.ScreenManager.SafeArea.Center.Y + 50));
-		this.titleTarget = new Vector2((float)base.ScreenManager.SafeArea.Center.X, (float)(base.ScreenManager.SafeArea.Center.Y - 50));
-		this.messageTarget = new Vector2((float)base.ScreenManager.SafeArea.Center.X, (float)(base.ScreenManager.SafeArea.Center.Y + 50));
+		this.titleStart = new Vector2(-400f, base.ScreenManager.SafeArea.Center.Y - 50);
+		this.messageStart = new Vector2(1680f, base.ScreenManager.SafeArea.Center.Y + 50);
+		this.titleTarget = new Vector2(base.ScreenManager.SafeArea.Center.X, base.ScreenManager.SafeArea.Center.Y - 50);
+		this.messageTarget = new Vector2(base.ScreenManager.SafeArea.Center.X, base.ScreenManager.SafeArea.Center.Y + 50);
 		this.titleColour = Color.White;
 		this.messageColour = positive ? Color.Gold : Color.Red;
 		this.titleText.Initialise(title, this.titleStart, 0f, new Vector2(1f), this.titleColour, XNTextAlignment.Center);

@@ -26,10 +26,10 @@ public sealed class PressStartScreen : XNScreen {
     public override void Initialise() {
         this.logo.Initialise(this.ScreenManager.Game.Content.Load<Texture2D>(StringResolver.ResolveString(-387828221)));
         // The logo is centred in the safe area rather than in the full viewport.
-        this.logo.Position = new Vector2((float) this.ScreenManager.SafeArea.Center.X, (float) this.ScreenManager.SafeArea.Center.Y);
+        this.logo.Position = new Vector2(this.ScreenManager.SafeArea.Center.X, this.ScreenManager.SafeArea.Center.Y);
         // The left-aligned prompt is centred under the logo by its own width, 120 above the
         // bottom of the safe area.
-        this.prompt.Position = new Vector2((float) this.ScreenManager.SafeArea.Center.X - this.prompt.BoundingRectangle.Width / 2f, (float) (this.ScreenManager.SafeArea.Bottom - 120));
+        this.prompt.Position = new Vector2(this.ScreenManager.SafeArea.Center.X - this.prompt.BoundingRectangle.Width / 2f, this.ScreenManager.SafeArea.Bottom - 120);
         this.scale = 1f;
         this.alpha = 0f;
         this.minScale = 0.9f;
@@ -76,7 +76,7 @@ public sealed class PressStartScreen : XNScreen {
     public override void Draw(GameTime gameTime) {
         // The fade is capped at 175 of 255, so the screen underneath stays partly visible behind
         // the logo.
-        this.ScreenManager.FadeBackBufferToBlack((int) MathHelper.Min((float) base.TransitionAlpha, 175f));
+        this.ScreenManager.FadeBackBufferToBlack((int) MathHelper.Min(base.TransitionAlpha, 175f));
         SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, this.ScreenManager.ScaleMatrix);
         this.logo.Draw(spriteBatch);

@@ -42,7 +42,7 @@ internal sealed class TypedTextLoadingScreen : XNScreen
         this.TransitionOffTime = TimeSpan.Zero;
         this.fullText = text;
         // The caption sits higher when a background image is drawn.
-        this.textDisplay = new XNTextE(string.Empty, new Vector2(640f, (float)((backgroundTexture == null) ? 360 : 260)), XNTextAlignment.Center);
+        this.textDisplay = new XNTextE(string.Empty, new Vector2(640f, (backgroundTexture == null) ? 360 : 260), XNTextAlignment.Center);
     }
 
     public static void TransitionTo(XNScreenManager screenManager, PlayerIndex? controllingPlayer, XNScreen[] screens)
