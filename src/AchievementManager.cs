@@ -417,14 +417,14 @@ public sealed class AchievementManager
                 }
         }
     }
-    public void UnlockAchievement(Achievement cdAchievement)
+    public void UnlockAchievement(Achievement achievement)
     {
-        AchievementInfo info = m_Achievements[(int)cdAchievement];
+        AchievementInfo info = m_Achievements[(int)achievement];
         // Repeat calls for the same achievement are ignored and do not mark stats dirty again.
         if (info.Unlocked) return;
         info.Unlocked = true;
         info.Progress = 0;
-        SteamUserStats.SetAchievement(cdAchievement.ToString());
+        SteamUserStats.SetAchievement(achievement.ToString());
         // This is the only place the dirty flag is set, so a store is triggered by an unlock.
         this.statsDirty = true;
     }
@@ -476,9 +476,9 @@ public sealed class AchievementManager
             if (tpRankData.m_cEntryCount > 0)
             {
                 int tnScoreDetails;
-                LeaderboardEntry_t recSteamResult;
-                SteamUserStats.GetDownloadedLeaderboardEntry(tpRankData.m_hSteamLeaderboardEntries, 0, out recSteamResult, out tnScoreDetails, 0);
-                tnOldScore = recSteamResult.m_nScore;
+                LeaderboardEntry_t entry;
+                SteamUserStats.GetDownloadedLeaderboardEntry(tpRankData.m_hSteamLeaderboardEntries, 0, out entry, out tnScoreDetails, 0);
+                tnOldScore = entry.m_nScore;
             }
             // The upload uses ForceUpdate, which would overwrite a better stored score, so the
             // comparison is made here instead. With no existing entry the old score counts as 0,
