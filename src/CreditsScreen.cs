@@ -60,11 +60,11 @@ internal sealed class CreditsScreen : XNScreen
 		this.m_delayTime -= gameTime.ElapsedGameTime;
 		if (this.m_delayTime.TotalSeconds <= 0.0)
 		{
-			foreach (XNTextE xntextE in this.m_texts)
+			foreach (XNTextE text in this.m_texts)
 			{
 				// 30 units per second, scaled by the frame's elapsed time so speed does not depend
 				// on frame rate.
-				xntextE.Position = new Vector2(xntextE.Position.X, xntextE.Position.Y - 30f * (float)gameTime.ElapsedGameTime.TotalSeconds);
+				text.Position = new Vector2(text.Position.X, text.Position.Y - 30f * (float)gameTime.ElapsedGameTime.TotalSeconds);
 			}
 		}
 		if (this.m_texts[this.m_texts.Length - 1].Position.Y < -20f)
@@ -79,9 +79,9 @@ internal sealed class CreditsScreen : XNScreen
 		SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 		// Positions are in unscaled layout space; ScaleMatrix maps them to the screen.
 		spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
-		foreach (XNTextE xntextE in this.m_texts)
+		foreach (XNTextE text in this.m_texts)
 		{
-			xntextE.Draw(spriteBatch);
+			text.Draw(spriteBatch);
 		}
 		spriteBatch.End();
 	}
