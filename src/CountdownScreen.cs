@@ -160,8 +160,8 @@ internal sealed class CountdownScreen : XNScreen
 		isZooming = false;
 		camera.Zoom = 1f;
 		zoomPhase = 0f;
-		// With ItemAbility2 the chooser cycles roundsLeft over 2..4 only. Label "0" can then never
-		// be picked, so at least one round is played.
+		// With the Fortune ability the chooser cycles roundsLeft over 2..4 only. Label "0" can
+		// then never be picked, so at least one round is played.
 		minRounds = (Hero.Instance.Abilities.Contains(Hero.Ability.Fortune) ? 2 : 1);
 		roundsLeft = minRounds;
 		for (int i = 0; i < 4; i++)
@@ -518,7 +518,7 @@ internal sealed class CountdownScreen : XNScreen
 
 	public override void Draw(GameTime gameTime)
 	{
-		ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min((float)base.TransitionAlpha, 175f));
+		ScreenManager.FadeBackBufferToBlack((int)MathHelper.Min(base.TransitionAlpha, 175f));
 		SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 		// Immediate mode draws in call order, so the flash covers the reels. The camera works in
 		// 1280x720 virtual space before ScaleMatrix maps it to the screen.
