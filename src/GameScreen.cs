@@ -51,7 +51,7 @@ sealed class GameScreen : XNScreen
     Color unknownTileReminderColourTemp;
     Color unknownTileReminderColour;
 
-    GameplayScreen logicEnumerator;
+    GameplayScreen board;
 
     RenderTarget2D FBOSprites;
     RenderTarget2D FBOMenus;
@@ -150,7 +150,7 @@ sealed class GameScreen : XNScreen
         // for the ability icons that hang below boardBounds.Bottom.
         boardBounds = new Rectangle(safeArea.Left + 40, safeArea.Top + 40, safeArea.Width - 80, safeArea.Height - 100);
 
-        logicEnumerator = new GameplayScreen(content, false);
+        board = new GameplayScreen(content, false);
 
         Viewport viewport = ScreenManager.Viewport;
         FBOSprites = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
@@ -227,7 +227,7 @@ sealed class GameScreen : XNScreen
         ResultsView = new StartMenuScreen(content);
         introScreen = new IntroScreen2();
         backdropScreen = new AnimatedBackdropScreen(content);
-        helpScreen = new CountdownScreen(logicEnumerator, content);
+        helpScreen = new CountdownScreen(board, content);
         levelIntroScreen = new LevelIntroScreen();
         continueScreen = new ContinuePromptScreen();
         chestScreen = new ChoicePopupScreen(content);
@@ -273,7 +273,7 @@ sealed class GameScreen : XNScreen
                 orbQuestionText.Text = (orbTime.Seconds > 9) ? orbTime.Seconds.ToString() : "0" + orbTime.Seconds.ToString();
             }
 
-            logicEnumerator.UpdateBoard(gameTime.ElapsedGameTime);
+            board.UpdateBoard(gameTime.ElapsedGameTime);
 
             UpdateWhiteOverlay(gameTime);
             UpdateShiftVibration(gameTime);
@@ -283,7 +283,7 @@ sealed class GameScreen : XNScreen
 
     public override void HandleInput()
     {
-        logicEnumerator.Move();
+        board.Move();
 
         PlayerIndex pausePlayerIndex;
         if (XNInput.IsNewKeyPress(Keys.Escape, Hero.Instance.Player, out pausePlayerIndex) ||
@@ -540,7 +540,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowItemPick(int item)
     {
-        if (logicEnumerator.menuChoice == GameplayScreen.MenuChoice.Alternate)
+        if (board.menuChoice == GameplayScreen.MenuChoice.Alternate)
         {
             // Unlike ShowItemDialog, this item index is 0-based.
             introScreen.ShowWithBackdrop(itemPickAltGraphics[item]);
@@ -645,7 +645,7 @@ sealed class GameScreen : XNScreen
         TypedTextLoadingScreen.TransitionTo(screenManager, controllingPlayer, screens);
         // A champion escape returns early, so this call never also unlocks ACH_ESCAPE. Level 0
         // unlocks neither.
-        if (logicEnumerator.ChampionEscape)
+        if (board.ChampionEscape)
         {
             SteamManager.Manager.UnlockAchievement(Achievement.ACH_ESCAPE_CHAMPION);
             return;
@@ -658,7 +658,7 @@ sealed class GameScreen : XNScreen
 
     public void StepBoard()
     {
-        logicEnumerator.NextLogicState();
+        board.NextLogicState();
     }
 
     /// <summary>
@@ -669,17 +669,17 @@ sealed class GameScreen : XNScreen
     private void PrintBoard()
     {
         SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-        Matrix transform = logicEnumerator.GetCamera().GetTransformation();
+        Matrix transform = board.GetCamera().GetTransformation();
 
         //GROUND
         ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
-        if (logicEnumerator.DarkBackground)
+        if (board.DarkBackground)
             ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
         else
             ScreenManager.GraphicsDevice.Clear(new Color(50, 50, 50));
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
-        logicEnumerator.DrawGround(spriteBatch);
+        board.DrawGround(spriteBatch);
         spriteBatch.End();
 
         ScreenManager.GraphicsDevice.SetRenderTarget(FBOFill);
@@ -688,7 +688,7 @@ sealed class GameScreen : XNScreen
 
         spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
         XNSpriteBase.StartSortedDrawing();
-        logicEnumerator.Draw(TimeSpan.Zero, spriteBatch);
+        board.Draw(TimeSpan.Zero, spriteBatch);
         XNSpriteBase.EndSortedDrawing();
         spriteBatch.End();
 
@@ -717,18 +717,18 @@ sealed class GameScreen : XNScreen
         SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
         //Render sprites
-        Matrix transform = logicEnumerator.GetCamera().GetTransformation();
+        Matrix transform = board.GetCamera().GetTransformation();
 
         // The glow pass is built from the camera transform before the shake offset is added below,
         // so the glow layer does not shake while ground and sprites do.
-        if (logicEnumerator.UsingDragonsEye || logicEnumerator.HeroArmsEye)
+        if (board.UsingDragonsEye || board.HeroArmsEye)
         {
             ScreenManager.GraphicsDevice.SetRenderTarget(FBOMenus);
             ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
             ScreenManager.GraphicsDevice.Clear(Color.Black);
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
-            logicEnumerator.DrawGlow(spriteBatch);
+            board.DrawGlow(spriteBatch);
             spriteBatch.End();
         }
 
@@ -741,13 +741,13 @@ sealed class GameScreen : XNScreen
 
         //GROUND
         ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
-        if (logicEnumerator.DarkBackground)
+        if (board.DarkBackground)
             ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
         else
             ScreenManager.GraphicsDevice.Clear(new Color(80, 80, 80));
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
-        logicEnumerator.DrawGround(spriteBatch);
+        board.DrawGround(spriteBatch);
         spriteBatch.End();
 
         ScreenManager.GraphicsDevice.SetRenderTarget(null);
@@ -758,7 +758,7 @@ sealed class GameScreen : XNScreen
         spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform * ScreenManager.ScaleMatrix);
         XNSpriteBase.StartSortedDrawing();
 
-        logicEnumerator.Draw(elapsedTime, spriteBatch);
+        board.Draw(elapsedTime, spriteBatch);
 
         XNSpriteBase.EndSortedDrawing();
         // The hint is drawn inside the camera-transformed batch, so its position moves with the
@@ -771,7 +771,7 @@ sealed class GameScreen : XNScreen
 
         spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
 
-        if (logicEnumerator.UsingDragonsEye || logicEnumerator.HeroArmsEye)
+        if (board.UsingDragonsEye || board.HeroArmsEye)
         {
             // FBOMenus was cleared to black before the additive glow, so multiplying it in turns
             // every area without glow black.
@@ -876,7 +876,7 @@ sealed class GameScreen : XNScreen
                     sampleNum.Draw(spriteBatch);
                     sampleText.Draw(spriteBatch);
                     // The step is shown 1-based.
-                    sampleNum2.Text = (logicEnumerator.TutorialStep + 1).ToString();
+                    sampleNum2.Text = (board.TutorialStep + 1).ToString();
                     sampleNum2.Draw(spriteBatch);
                 }
 

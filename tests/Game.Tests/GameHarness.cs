@@ -69,7 +69,7 @@ internal sealed class GameHarness
 
     public static GameplayScreen Board(GameScreen run)
     {
-        return (GameplayScreen)typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run);
+        return (GameplayScreen)typeof(GameScreen).GetField("board", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run);
     }
 
     /// <summary>

@@ -152,7 +152,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
         Assert.NotEqual(Color.Red, clock.Colour);
         Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 300));
         left.SetValue(run, TimeSpan.FromMilliseconds(1));
-        ((GameplayScreen)Field(run, "logicEnumerator")).score = 1234;
+        ((GameplayScreen)Field(run, "board")).score = 1234;
         Assert.True(game.RunUntil(() => game.Screens.Last() is ResultPopupScreen, 10));
         Assert.Equal("00:", clock.Text);
 

@@ -69,7 +69,7 @@ public class RunTests : IClassFixture<RunTests.Run>
         SplashScreen.ReturnToTitle = false;
         run.Screen = new GameScreen(false);
         game.ScreenManager.AddScreen(run.Screen, null);
-        FieldInfo board = typeof(GameScreen).GetField("logicEnumerator", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo board = typeof(GameScreen).GetField("board", BindingFlags.NonPublic | BindingFlags.Instance);
         Assert.True(Until(() => board.GetValue(run.Screen) != null && run.Screen.IsActive, 60));
         run.Floor = (GameplayScreen)board.GetValue(run.Screen);
         run.Types.Clear();
