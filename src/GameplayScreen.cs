@@ -766,7 +766,7 @@ public sealed partial class GameplayScreen
             foreach (Point step in steps)
             {
                 Point next = new Point(cell.X + step.X, cell.Y + step.Y);
-                if (!nq(next.X, next.Y) && !seen[next.X, next.Y] && IsSafe(tiles[map[next.X, next.Y]]))
+                if (!IsOffMap(next.X, next.Y) && !seen[next.X, next.Y] && IsSafe(tiles[map[next.X, next.Y]]))
                 {
                     seen[next.X, next.Y] = true;
                     open.Enqueue(next);
@@ -779,7 +779,7 @@ public sealed partial class GameplayScreen
     /// <summary>
     /// True for a cell outside the map, which has no tile.
     /// </summary>
-    public bool nq(int x, int y)
+    public bool IsOffMap(int x, int y)
     {
         return x < 0 || y < 0 || x >= mapSize || y >= mapSize;
     }
@@ -789,7 +789,7 @@ public sealed partial class GameplayScreen
     /// </summary>
     public bool IsBlocked(int x, int y)
     {
-        return nq(x, y) || tiles[map[x, y]].Kind == StateKind.Wall;
+        return IsOffMap(x, y) || tiles[map[x, y]].Kind == StateKind.Wall;
     }
 
     /// <summary>
@@ -799,7 +799,7 @@ public sealed partial class GameplayScreen
     {
         int x = (int)Math.Floor(position.X / tileSize);
         int y = (int)Math.Floor(position.Y / tileSize);
-        return nq(x, y) ? null : tiles[map[x, y]];
+        return IsOffMap(x, y) ? null : tiles[map[x, y]];
     }
 
     /// <summary>

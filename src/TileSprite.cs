@@ -409,13 +409,13 @@ public sealed class TileSprite
     }
 
     /// <summary>
-    /// Any cell for which screen.nq returns true never matches, whatever kind is asked for. A wall
+    /// Any cell for which screen.IsOffMap returns true never matches, whatever kind is asked for. A wall
     /// beside such a cell is therefore treated as having an open side there and gets an edge or
     /// corner piece.
     /// </summary>
     bool IsKindAt(StateKind kind, Point cell)
     {
-        if (this.screen.nq(cell.X, cell.Y))
+        if (this.screen.IsOffMap(cell.X, cell.Y))
         {
             return false;
         }
