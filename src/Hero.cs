@@ -1478,7 +1478,7 @@ public sealed partial class Hero : XN4DirectionSprite
             }
             else if (recoil)
             {
-                // In the arena a hit lowers screen.lq (never below 0) and resets the indicator,
+                // In the arena a hit lowers screen.TutorialStep (never below 0) and resets the indicator,
                 // and no lives are lost.
                 screen.TutorialStep = (int)MathHelper.Max(screen.TutorialStep - 1, 0f);
                 indicatorTime = TimeSpan.Zero;
