@@ -1886,17 +1886,17 @@ public sealed partial class Hero : XN4DirectionSprite
     /// </summary>
     public bool CanSwingBoth()
     {
-        bool flag1 = true;
+        bool leftReady = true;
 
         if (HasUsedLeft)
-            flag1 = LeftActive;
+            leftReady = LeftActive;
 
-        bool flag2 = true;
+        bool rightReady = true;
         if (HasUsedRight)
-            flag2 = RightActive;
+            rightReady = RightActive;
 
-        if (flag1)
-            return flag2;
+        if (leftReady)
+            return rightReady;
 
         return false;
     }
