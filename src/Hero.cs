@@ -1387,11 +1387,11 @@ public sealed partial class Hero : XN4DirectionSprite
     }
 
     /// <summary>
-    /// effect sets knockback strength: below 2 gives 0.5, 2 and up gives 1.0. Above 2 the player
+    /// strength sets the knockback: below 2 gives 0.5, 2 and up gives 1.0. Above 2 the player
     /// also drops what is held. recoil decides whether a life is lost. While invulnerable only a
     /// weaker 0.4 knockback and a shorter vibration apply.
     /// </summary>
-    public void TakeHit(int effect, Vector2 dir, bool recoil)
+    public void TakeHit(int strength, Vector2 dir, bool recoil)
     {
         if (!isInvulnerable)
         {
@@ -1410,7 +1410,7 @@ public sealed partial class Hero : XN4DirectionSprite
             }
 
             knockbackDirection = dir;
-            knockback = effect < 2 ? 0.5f : 1.0f;
+            knockback = strength < 2 ? 0.5f : 1.0f;
             hitRecoil = recoil;
 
             if (!arenaMode)
@@ -1454,7 +1454,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     }
                 }
 
-                if (effect > 2)
+                if (strength > 2)
                 {
                     DropHeld(dropMin, dropMax);
                 }
