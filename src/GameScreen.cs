@@ -64,9 +64,9 @@ sealed class GameScreen : XNScreen
     public bool IsTimeAttack;
     public bool TimerRunning;
 
-    XNTextE orbText;
-    XNTextE orbQuestionText;
-    TimeSpan orbTime;
+    XNTextE minutesText;
+    XNTextE secondsText;
+    TimeSpan timeLeft;
 
     XNText sampleNum;
     XNText sampleText;
@@ -177,9 +177,9 @@ sealed class GameScreen : XNScreen
         fullscreenMessage = new XNTextE();
 
         // The time-attack clock: minutes and seconds side by side at the top centre.
-        orbText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Right);
-        orbQuestionText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Left);
-        orbTime = TimeSpan.FromSeconds(60);
+        minutesText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Right);
+        secondsText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Left);
+        timeLeft = TimeSpan.FromSeconds(60);
         TimerRunning = IsTimeAttack;
         sampleNum = new XNText();
         sampleNum.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
@@ -252,25 +252,25 @@ sealed class GameScreen : XNScreen
         {
             if (IsTimeAttack && TimerRunning)
             {
-                orbTime -= gameTime.ElapsedGameTime;
+                timeLeft -= gameTime.ElapsedGameTime;
                 // Minutes is the minutes part, not the total, so the text turns red only in the
                 // final ten seconds, e.g. at 0:10, but not at 1:05.
-                if (orbTime.Minutes == 0 && orbTime.Seconds <= 10)
+                if (timeLeft.Minutes == 0 && timeLeft.Seconds <= 10)
                 {
-                    orbText.Colour = Color.Red;
-                    orbQuestionText.Colour = Color.Red;
+                    minutesText.Colour = Color.Red;
+                    secondsText.Colour = Color.Red;
                 }
                 // Clamped before the text is built so the display stops at 00:00 and never shows
                 // negative parts.
-                if (orbTime.TotalSeconds <= 0)
+                if (timeLeft.TotalSeconds <= 0)
                 {
-                    orbTime = TimeSpan.Zero;
+                    timeLeft = TimeSpan.Zero;
                     ShowGameOver(Hero.Instance.ShotController.GetScore());
                 }
                 // Both parts are zero-padded to two digits, e.g. 65 seconds left gives "01:" and
                 // "05".
-                orbText.Text = (orbTime.Minutes > 9) ? orbTime.Minutes.ToString() + ":" : "0" + orbTime.Minutes.ToString() + ":";
-                orbQuestionText.Text = (orbTime.Seconds > 9) ? orbTime.Seconds.ToString() : "0" + orbTime.Seconds.ToString();
+                minutesText.Text = (timeLeft.Minutes > 9) ? timeLeft.Minutes.ToString() + ":" : "0" + timeLeft.Minutes.ToString() + ":";
+                secondsText.Text = (timeLeft.Seconds > 9) ? timeLeft.Seconds.ToString() : "0" + timeLeft.Seconds.ToString();
             }
 
             board.UpdateBoard(gameTime.ElapsedGameTime);
@@ -916,8 +916,8 @@ sealed class GameScreen : XNScreen
         // The timer is drawn even while the fade bars hide the rest of the HUD.
         if (IsTimeAttack)
         {
-            orbText.Draw(spriteBatch);
-            orbQuestionText.Draw(spriteBatch);
+            minutesText.Draw(spriteBatch);
+            secondsText.Draw(spriteBatch);
         }
 
         spriteBatch.End();

@@ -145,9 +145,9 @@ public class PopupTests : IClassFixture<PopupTests.Game>
 
         // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short. The
         // run's score set here is the one the result shows.
-        FieldInfo left = typeof(GameScreen).GetField("orbTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo left = typeof(GameScreen).GetField("timeLeft", BindingFlags.NonPublic | BindingFlags.Instance);
         left.SetValue(run, TimeSpan.FromSeconds(13));
-        XNTextE clock = (XNTextE)Field(run, "orbText");
+        XNTextE clock = (XNTextE)Field(run, "minutesText");
         game.Step();
         Assert.NotEqual(Color.Red, clock.Colour);
         Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 300));
