@@ -68,9 +68,9 @@ sealed class GameScreen : XNScreen
     XNTextE secondsText;
     TimeSpan timeLeft;
 
-    XNText sampleNum;
-    XNText sampleText;
-    XNText sampleNum2;
+    XNText scoreText;
+    XNText stepLabel;
+    XNText stepText;
 
     public PromptScreen ItemDialog;
     public StartMenuScreen ResultsView;
@@ -181,12 +181,12 @@ sealed class GameScreen : XNScreen
         secondsText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Left);
         timeLeft = TimeSpan.FromSeconds(60);
         TimerRunning = IsTimeAttack;
-        sampleNum = new XNText();
-        sampleNum.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
-        sampleText = new XNText();
-        sampleText.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
-        sampleNum2 = new XNText();
-        sampleNum2.Initialise(string.Empty, new Vector2(boardBounds.Left + 30, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        scoreText = new XNText();
+        scoreText.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        stepLabel = new XNText();
+        stepLabel.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        stepText = new XNText();
+        stepText.Initialise(string.Empty, new Vector2(boardBounds.Left + 30, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
 
         bagGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Bag");
         healthGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Health");
@@ -872,12 +872,12 @@ sealed class GameScreen : XNScreen
                 }
                 else
                 {
-                    sampleNum.Text = Hero.Instance.ShotController.GetScore().ToString("#,0", CultureInfo.InvariantCulture);
-                    sampleNum.Draw(spriteBatch);
-                    sampleText.Draw(spriteBatch);
+                    scoreText.Text = Hero.Instance.ShotController.GetScore().ToString("#,0", CultureInfo.InvariantCulture);
+                    scoreText.Draw(spriteBatch);
+                    stepLabel.Draw(spriteBatch);
                     // The step is shown 1-based.
-                    sampleNum2.Text = (board.TutorialStep + 1).ToString();
-                    sampleNum2.Draw(spriteBatch);
+                    stepText.Text = (board.TutorialStep + 1).ToString();
+                    stepText.Draw(spriteBatch);
                 }
 
                 if (Hero.Instance.Abilities.Count > 0)
