@@ -46,10 +46,10 @@ sealed class GameScreen : XNScreen
     float shiftVibrationPower;
     TimeSpan shiftVibrationDuration;
 
-    bool showUnknownTileReminder = false;
-    float unknownTileReminderT = 0f;
-    Color unknownTileReminderColourTemp;
-    Color unknownTileReminderColour;
+    bool showFlash = false;
+    float flashT = 0f;
+    Color flashStartColour;
+    Color flashColour;
 
     GameplayScreen board;
 
@@ -120,7 +120,7 @@ sealed class GameScreen : XNScreen
     public override void Initialise()
     {
         shiftVibrationOn = false;
-        showUnknownTileReminder = false;
+        showFlash = false;
 
         // Multiply blend: the result is source colour times destination colour, and the old
         // destination contributes nothing else. Drawing FBOSprites with this scales the frame by
@@ -277,7 +277,7 @@ sealed class GameScreen : XNScreen
 
             UpdateWhiteOverlay(gameTime);
             UpdateShiftVibration(gameTime);
-            UpdateHighlightTile(gameTime);
+            UpdateFlash(gameTime);
         }
     }
 
@@ -362,18 +362,18 @@ sealed class GameScreen : XNScreen
         XNInput.StopVibrate(null);
     }
 
-    private void UpdateHighlightTile(GameTime gameTime)
+    private void UpdateFlash(GameTime gameTime)
     {
-        if (showUnknownTileReminder)
+        if (showFlash)
         {
             // The colour is taken before T advances, so the first frame shows the full flash
             // colour. The flash ends once the lerped alpha reads 0, about 0.2 s at 5 per second.
-            unknownTileReminderColour = Color.Lerp(unknownTileReminderColourTemp, Color.Transparent, unknownTileReminderT);
-            unknownTileReminderT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-            if (unknownTileReminderColour.A == 0)
+            flashColour = Color.Lerp(flashStartColour, Color.Transparent, flashT);
+            flashT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (flashColour.A == 0)
             {
-                showUnknownTileReminder = false;
-                unknownTileReminderT = 0f;
+                showFlash = false;
+                flashT = 0f;
             }
         }
     }
@@ -383,9 +383,9 @@ sealed class GameScreen : XNScreen
     {
         // T is not reset here, so a flash started during another keeps the current progress with
         // the new colour.
-        unknownTileReminderColourTemp = colour;
+        flashStartColour = colour;
 
-        showUnknownTileReminder = true;
+        showFlash = true;
     }
 
     public void ShowHint(string text, Vector2 position)
@@ -902,8 +902,8 @@ sealed class GameScreen : XNScreen
             }
 
             // The flash covers the whole 1280x720 layout, even during cutscenes.
-            if (showUnknownTileReminder)
-                spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, 720), unknownTileReminderColour);
+            if (showFlash)
+                spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, 720), flashColour);
         }
         else
         {
