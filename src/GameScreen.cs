@@ -35,12 +35,12 @@ sealed class GameScreen : XNScreen
 
     public bool ShowTokens;
 
-    bool showWhiteOverlay;
-    bool whiteOverlayOut;
-    bool showDungeonOverlay;
+    bool barsIn;
+    bool barsOut;
+    bool showBars;
 
-    float whiteOverlayMove;
-    float whiteOverlayT;
+    float barHeight;
+    float barsT;
 
     bool shiftVibrationOn;
     float shiftVibrationPower;
@@ -275,7 +275,7 @@ sealed class GameScreen : XNScreen
 
             board.UpdateBoard(gameTime.ElapsedGameTime);
 
-            UpdateWhiteOverlay(gameTime);
+            UpdateBars(gameTime);
             UpdateShiftVibration(gameTime);
             UpdateFlash(gameTime);
         }
@@ -296,39 +296,39 @@ sealed class GameScreen : XNScreen
 
     public void StartFade()
     {
-        showWhiteOverlay = true;
-        showDungeonOverlay = true;
-        whiteOverlayT = 0;
+        barsIn = true;
+        showBars = true;
+        barsT = 0;
     }
 
     public void StartFadeOut()
     {
-        whiteOverlayOut = true;
-        whiteOverlayT = 0;
+        barsOut = true;
+        barsT = 0;
     }
 
-    private void UpdateWhiteOverlay(GameTime gameTime)
+    private void UpdateBars(GameTime gameTime)
     {
-        if (showWhiteOverlay)
+        if (barsIn)
         {
             // The rate is 5 per second, so the bars take 0.2 s. SmoothStep clamps its amount, so
-            // whiteOverlayMove stays between 0 and 100 px.
-            whiteOverlayT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-            whiteOverlayMove = MathHelper.SmoothStep(0, 100, whiteOverlayT);
-            if (whiteOverlayT >= 1f)
+            // barHeight stays between 0 and 100 px.
+            barsT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            barHeight = MathHelper.SmoothStep(0, 100, barsT);
+            if (barsT >= 1f)
             {
-                showWhiteOverlay = false;
+                barsIn = false;
             }
         }
-        else if (whiteOverlayOut)
+        else if (barsOut)
         {
-            whiteOverlayT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-            whiteOverlayMove = MathHelper.SmoothStep(100, 0, whiteOverlayT);
-            if (whiteOverlayT >= 1f)
+            barsT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            barHeight = MathHelper.SmoothStep(100, 0, barsT);
+            if (barsT >= 1f)
             {
-                whiteOverlayOut = false;
+                barsOut = false;
                 // The HUD stays hidden until the bars have fully withdrawn.
-                showDungeonOverlay = false;
+                showBars = false;
             }
         }
     }
@@ -784,7 +784,7 @@ sealed class GameScreen : XNScreen
         // layout.
         spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
 
-        if (!showDungeonOverlay)
+        if (!showBars)
         {
             if (!Hero.Instance.IsInCutscene)
             {
@@ -909,8 +909,8 @@ sealed class GameScreen : XNScreen
         {
             // Letterbox bars grow from the top and bottom edges, e.g. at 100 the top bar covers 0
             // to 100 and the bottom bar covers 620 to 720.
-            spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, (int)whiteOverlayMove), Color.Black);
-            spriteBatch.Draw(whitePixel, new Rectangle(0, 720 - (int)whiteOverlayMove, 1280, (int)whiteOverlayMove), Color.Black);
+            spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, (int)barHeight), Color.Black);
+            spriteBatch.Draw(whitePixel, new Rectangle(0, 720 - (int)barHeight, 1280, (int)barHeight), Color.Black);
         }
 
         // The timer is drawn even while the fade bars hide the rest of the HUD.
