@@ -30,8 +30,8 @@ sealed class GameScreen : XNScreen
     Texture2D iconAbilityEmpty;
     Texture2D whitePixel;
 
-    float lineScale;
-    float lineLoop;
+    float pulseScale;
+    float pulseRate;
 
     public bool ShowTokens;
 
@@ -132,7 +132,7 @@ sealed class GameScreen : XNScreen
         blendState.AlphaDestinationBlend = Blend.Zero;
         blendState.ColorDestinationBlend = Blend.Zero;
 
-        lineLoop = 1f;
+        pulseRate = 1f;
 
         base.Initialise();
     }
@@ -792,33 +792,33 @@ sealed class GameScreen : XNScreen
                 {
                     for (int a = 0; a < Hero.Instance.MaxLives; a++)
                     {
-                        float lineAlpha = 1f;
+                        float boxScale = 1f;
                         Color boxColour = Color.Red;
                         // On the last life its one red box, the first, pulses its scale between 1
                         // and 2.5 at 5 per second and turns white above 2; like the last red box's
                         // pulse below, it steps once a frame. Grey boxes always draw at scale 1.
                         if (Hero.Instance.Lives == 1 && a == 0)
                         {
-                            lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (lineScale >= 2.5f)
-                                lineLoop = -5f;
-                            else if (lineScale <= 1f)
-                                lineLoop = 5f;
+                            pulseScale += pulseRate * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            if (pulseScale >= 2.5f)
+                                pulseRate = -5f;
+                            else if (pulseScale <= 1f)
+                                pulseRate = 5f;
 
-                            lineAlpha = lineScale;
-                            if (lineScale >= 2f)
+                            boxScale = pulseScale;
+                            if (pulseScale >= 2f)
                                 boxColour = Color.White;
 
                         }
                         else if (a == Hero.Instance.Lives - 1)
                         {
-                            lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (lineScale >= 1.5f)
-                                lineLoop = -1f;
-                            else if (lineScale <= 1f)
-                                lineLoop = 1f;
+                            pulseScale += pulseRate * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            if (pulseScale >= 1.5f)
+                                pulseRate = -1f;
+                            else if (pulseScale <= 1f)
+                                pulseRate = 1f;
 
-                            lineAlpha = lineScale;
+                            boxScale = pulseScale;
                         }
 
                         // Boxes 0 to 9 form the first row, 32 px apart. Later boxes wrap to a
@@ -826,14 +826,14 @@ sealed class GameScreen : XNScreen
                         if (a < 10)
                         {
                             if (a < Hero.Instance.Lives)
-                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, boxColour, 0f, new Vector2(11, 10), lineAlpha, SpriteEffects.None, 0);
+                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
                             else
                                 spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
                         }
                         else
                         {
                             if (a < Hero.Instance.Lives)
-                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), lineAlpha, SpriteEffects.None, 0);
+                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
                             else
                                 spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
                         }
