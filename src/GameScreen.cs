@@ -20,8 +20,8 @@ sealed class GameScreen : XNScreen
 
     Texture2D greyBox;
     Texture2D redBox;
-    Texture2D iconHeroUsed;
-    Texture2D iconHeroRolled;
+    Texture2D iconComboEmpty;
+    Texture2D iconComboFull;
 
     XNSprite gemSprite;
     XNTextE gemAmountText;
@@ -162,8 +162,8 @@ sealed class GameScreen : XNScreen
 
         greyBox = content.Load<Texture2D>("Images/Game/GreyBox");
         redBox = content.Load<Texture2D>("Images/Game/RedBox");
-        iconHeroUsed = content.Load<Texture2D>("Images/Game/ComboEmpty");
-        iconHeroRolled = content.Load<Texture2D>("Images/Game/ComboFull");
+        iconComboEmpty = content.Load<Texture2D>("Images/Game/ComboEmpty");
+        iconComboFull = content.Load<Texture2D>("Images/Game/ComboFull");
         iconAbilityEmpty = content.Load<Texture2D>("Images/Game/AbilityEmpty");
         // One icon per Hero.Ability value, drawn by the value's index.
         iconAbility = new Texture2D[Enum.GetValues(typeof(Hero.Ability)).Length];
@@ -856,14 +856,14 @@ sealed class GameScreen : XNScreen
                             if (a < Hero.Instance.Combo)
                             {
                                 spriteBatch.Draw(
-                                iconHeroRolled,
+                                iconComboFull,
                                 new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
                                 null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             }
                             else
                             {
                                 spriteBatch.Draw(
-                                iconHeroUsed,
+                                iconComboEmpty,
                                 new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
                                 null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             }
