@@ -53,10 +53,10 @@ sealed class GameScreen : XNScreen
 
     GameplayScreen board;
 
-    RenderTarget2D FBOSprites;
-    RenderTarget2D FBOMenus;
+    RenderTarget2D groundTarget;
+    RenderTarget2D glowTarget;
     BlendState blendState;
-    RenderTarget2D FBOFill;
+    RenderTarget2D snapshotTarget;
 
     XNTextE fullscreenMessage;
     public bool HasHint;
@@ -123,7 +123,7 @@ sealed class GameScreen : XNScreen
         showFlash = false;
 
         // Multiply blend: the result is source colour times destination colour, and the old
-        // destination contributes nothing else. Drawing FBOSprites with this scales the frame by
+        // destination contributes nothing else. Drawing groundTarget with this scales the frame by
         // the ground pass, so a clear value of 80 leaves about 80/255, or 31%, of the brightness
         // where no ground was drawn.
         blendState = new BlendState();
@@ -153,9 +153,9 @@ sealed class GameScreen : XNScreen
         board = new GameplayScreen(content, false);
 
         Viewport viewport = ScreenManager.Viewport;
-        FBOSprites = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
-        FBOMenus = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
-        FBOFill = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        groundTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        glowTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        snapshotTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
 
         whitePixel = new Texture2D(ScreenManager.GraphicsDevice, 1, 1);
         whitePixel.SetData(new[] { Color.White });
@@ -417,11 +417,11 @@ sealed class GameScreen : XNScreen
 
     public void ShowGameOver(int score)
     {
-        // The snapshot must exist before SetScore hands FBOFill to the result screen.
+        // The snapshot must exist before SetScore hands snapshotTarget to the result screen.
         PrintBoard();
         ScreenManager.AddScreen(resultScreen, ControllingPlayer);
         // The score is set after the screen is added to the manager.
-        resultScreen.SetScore(score, FBOFill);
+        resultScreen.SetScore(score, snapshotTarget);
         XNMusic.Instance.Stop(true);
     }
 
@@ -662,7 +662,7 @@ sealed class GameScreen : XNScreen
     }
 
     /// <summary>
-    /// Renders one still frame of the board into FBOFill for the result screen. It uses zero
+    /// Renders one still frame of the board into snapshotTarget for the result screen. It uses zero
     /// elapsed time, no shake and no ScaleMatrix, and has a darker empty-ground clear (50) than the
     /// live view (80).
     /// </summary>
@@ -672,7 +672,7 @@ sealed class GameScreen : XNScreen
         Matrix transform = board.GetCamera().GetTransformation();
 
         //GROUND
-        ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
+        ScreenManager.GraphicsDevice.SetRenderTarget(groundTarget);
         if (board.DarkBackground)
             ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
         else
@@ -682,7 +682,7 @@ sealed class GameScreen : XNScreen
         board.DrawGround(spriteBatch);
         spriteBatch.End();
 
-        ScreenManager.GraphicsDevice.SetRenderTarget(FBOFill);
+        ScreenManager.GraphicsDevice.SetRenderTarget(snapshotTarget);
         ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
         ScreenManager.GraphicsDevice.Clear(Color.Black);
 
@@ -693,11 +693,11 @@ sealed class GameScreen : XNScreen
         spriteBatch.End();
 
         spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null);
-        spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
+        spriteBatch.Draw(groundTarget, groundTarget.Bounds, Color.White);
         spriteBatch.End();
 
         // Restores the back buffer and the real viewport so the next Draw does not render into
-        // FBOFill.
+        // snapshotTarget.
         ScreenManager.GraphicsDevice.SetRenderTarget(null);
         ScreenManager.GraphicsDevice.Viewport = ScreenManager.ActualViewport;
         ScreenManager.GraphicsDevice.Clear(Color.Black);
@@ -723,7 +723,7 @@ sealed class GameScreen : XNScreen
         // so the glow layer does not shake while ground and sprites do.
         if (board.UsingDragonsEye || board.HeroArmsEye)
         {
-            ScreenManager.GraphicsDevice.SetRenderTarget(FBOMenus);
+            ScreenManager.GraphicsDevice.SetRenderTarget(glowTarget);
             ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
             ScreenManager.GraphicsDevice.Clear(Color.Black);
 
@@ -740,7 +740,7 @@ sealed class GameScreen : XNScreen
         }
 
         //GROUND
-        ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
+        ScreenManager.GraphicsDevice.SetRenderTarget(groundTarget);
         if (board.DarkBackground)
             ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
         else
@@ -769,13 +769,13 @@ sealed class GameScreen : XNScreen
 
         spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
 
-        spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
+        spriteBatch.Draw(groundTarget, groundTarget.Bounds, Color.White);
 
         if (board.UsingDragonsEye || board.HeroArmsEye)
         {
-            // FBOMenus was cleared to black before the additive glow, so multiplying it in turns
+            // glowTarget was cleared to black before the additive glow, so multiplying it in turns
             // every area without glow black.
-            spriteBatch.Draw(FBOMenus, FBOMenus.Bounds, Color.White);
+            spriteBatch.Draw(glowTarget, glowTarget.Bounds, Color.White);
         }
 
         spriteBatch.End();
