@@ -42,9 +42,9 @@ sealed class GameScreen : XNScreen
     float barHeight;
     float barsT;
 
-    bool shiftVibrationOn;
-    float shiftVibrationPower;
-    TimeSpan shiftVibrationDuration;
+    bool isShaking;
+    float shakePower;
+    TimeSpan shakeTime;
 
     bool showFlash = false;
     float flashT = 0f;
@@ -119,7 +119,7 @@ sealed class GameScreen : XNScreen
 
     public override void Initialise()
     {
-        shiftVibrationOn = false;
+        isShaking = false;
         showFlash = false;
 
         // Multiply blend: the result is source colour times destination colour, and the old
@@ -276,7 +276,7 @@ sealed class GameScreen : XNScreen
             board.UpdateBoard(gameTime.ElapsedGameTime);
 
             UpdateBars(gameTime);
-            UpdateShiftVibration(gameTime);
+            UpdateShake(gameTime);
             UpdateFlash(gameTime);
         }
     }
@@ -333,14 +333,14 @@ sealed class GameScreen : XNScreen
         }
     }
 
-    private void UpdateShiftVibration(GameTime gameTime)
+    private void UpdateShake(GameTime gameTime)
     {
-        if (shiftVibrationOn)
+        if (isShaking)
         {
-            shiftVibrationDuration -= gameTime.ElapsedGameTime;
-            if (shiftVibrationDuration.TotalSeconds <= 0.0)
+            shakeTime -= gameTime.ElapsedGameTime;
+            if (shakeTime.TotalSeconds <= 0.0)
             {
-                shiftVibrationOn = false;
+                isShaking = false;
             }
         }
     }
@@ -349,16 +349,16 @@ sealed class GameScreen : XNScreen
     {
         // Timed mode gets neither screen shake nor rumble.
         if (IsTimeAttack) return;
-        shiftVibrationPower = intensity;
-        shiftVibrationDuration = duration;
-        shiftVibrationOn = true;
+        shakePower = intensity;
+        shakeTime = duration;
+        isShaking = true;
         // Rumble is always at full strength. The intensity only sets the screen shake offset.
         XNInput.Vibrate(controllingPlayer, duration, 1f);
     }
 
     public void StopVibration()
     {
-        shiftVibrationOn = false;
+        isShaking = false;
         XNInput.StopVibrate(null);
     }
 
@@ -732,11 +732,11 @@ sealed class GameScreen : XNScreen
             spriteBatch.End();
         }
 
-        if (shiftVibrationOn)
+        if (isShaking)
         {
             // Each axis gets a random offset in [-power, power] every frame, e.g. a power of 4
             // moves the view up to 4 units either way.
-            transform.Translation += new Vector3((float)(XNMath.Random.NextDouble() * shiftVibrationPower * 2.0 - shiftVibrationPower), (float)(XNMath.Random.NextDouble() * shiftVibrationPower * 2.0 - shiftVibrationPower), 0.0f);
+            transform.Translation += new Vector3((float)(XNMath.Random.NextDouble() * shakePower * 2.0 - shakePower), (float)(XNMath.Random.NextDouble() * shakePower * 2.0 - shakePower), 0.0f);
         }
 
         //GROUND
