@@ -60,7 +60,10 @@ sealed class GameScreen : XNScreen
 
     XNTextE fullscreenMessage;
     public bool HasHint;
-    public bool SoundEnabled = true;
+    /// <summary>
+    /// Whether the help dialogs that check it show. Nothing turns it off.
+    /// </summary>
+    public bool DialogsEnabled = true;
     public bool IsTimeAttack;
     public bool TimerRunning;
 
@@ -446,8 +449,8 @@ sealed class GameScreen : XNScreen
 
     public void ShowSoundDialog()
     {
-        // When SoundEnabled is false, this dialog is skipped entirely, not just silenced.
-        if (!SoundEnabled)
+        // When DialogsEnabled is false, this dialog and its sound are skipped.
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -458,7 +461,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowSpecialDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -468,7 +471,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowRewardDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -478,7 +481,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowTrapDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -488,7 +491,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowEnemyDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -512,7 +515,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowNoteDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -578,7 +581,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowShopDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -588,7 +591,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowTipDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -598,7 +601,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowMapDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -608,7 +611,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowCoinDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -618,7 +621,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowKeyDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -628,7 +631,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowExitDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
