@@ -885,21 +885,21 @@ sealed class GameScreen : XNScreen
 
                 if (Hero.Instance.Abilities.Count > 0)
                 {
-                    int xCount = 0;
-                    foreach (Hero.Ability h in Hero.Instance.Abilities)
+                    int slot = 0;
+                    foreach (Hero.Ability ability in Hero.Instance.Abilities)
                     {
-                        int _h = (int)h;
+                        int index = (int)ability;
                         spriteBatch.Draw(
-                            iconAbility[_h],
-                            new Vector2(boardBounds.Left - 10 + (xCount * 55), boardBounds.Bottom + 20 - iconAbility[_h].Height),
+                            iconAbility[index],
+                            new Vector2(boardBounds.Left - 10 + (slot * 55), boardBounds.Bottom + 20 - iconAbility[index].Height),
                             null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
-                        xCount++;
+                        slot++;
                     }
                     // One empty slot follows the last ability while fewer than ten are held.
-                    if (xCount < 10)
+                    if (slot < 10)
                         spriteBatch.Draw(
                         iconAbilityEmpty,
-                        new Vector2(boardBounds.Left - 10 + (xCount * 55), boardBounds.Bottom + 20 - iconAbilityEmpty.Height),
+                        new Vector2(boardBounds.Left - 10 + (slot * 55), boardBounds.Bottom + 20 - iconAbilityEmpty.Height),
                         null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                 }
             }
