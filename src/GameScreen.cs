@@ -661,7 +661,7 @@ sealed class GameScreen : XNScreen
 
     public void StepBoard()
     {
-        board.NextLogicState();
+        board.NextFloor();
     }
 
     /// <summary>

@@ -464,14 +464,14 @@ public sealed partial class GameplayScreen
 
         gameState = randomState;
         currentFloor = 0;
-        NextLogicState();
+        NextFloor();
     }
 
     /// <summary>
     /// Leaves the current floor for the next one in the schedule: StepBoard calls this when the
     /// level-end prompt is resumed.
     /// </summary>
-    public void NextLogicState()
+    public void NextFloor()
     {
         ClearFloor();
 

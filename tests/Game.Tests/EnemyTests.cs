@@ -82,7 +82,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         GameScreen.Instance.ResultsView.selectedState = GameplayScreen.GameState.FirstUp;
         while (floor.damageType != GameplayScreen.DamageType.Hard)
         {
-            floor.NextLogicState();
+            floor.NextFloor();
         }
         int traps = floor.blinkers.ActiveCount + floor.turrets.ActiveCount + floor.spinners.ActiveCount + floor.seekers.ActiveCount + floor.pursuers.ActiveCount + floor.chargeOrbs.ActiveCount;
         Assert.True(EffectSprite.ActiveEffects.Count(e => e != floor.boss) + traps >= 4);
