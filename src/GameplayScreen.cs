@@ -961,7 +961,7 @@ public sealed partial class GameplayScreen
     /// <summary>
     /// A charged light's reward: a gem, which raises the rank, flies out at the hero.
     /// </summary>
-    public void DominateRandomStat()
+    public void SpawnGem()
     {
         PooledUnitSprite.SpawnAt(BeamKind.Gem, hero.Position, 0f, MathHelper.TwoPi, this, hero.Arena);
     }

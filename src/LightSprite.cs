@@ -434,7 +434,7 @@ public sealed class LightSprite : XNAnimatedSprite
             lightColour = new Color(255, 220, 255);
             //Create the texture sparkle particles
             particles.Add(Position, Color.White, Color.Purple, 0.0f, MathHelper.TwoPi);
-            player.DominateRandomStat();
+            player.SpawnGem();
         }
         XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
         IsHit = true;
