@@ -10,7 +10,7 @@ public sealed partial class GameplayScreen
 {
     public GameState gameState;
     public MenuChoice menuChoice;
-    private StateKind stateKind;
+    private StateKind hazardKind;
     public DamageType damageType;
     public DamageType lastDamageType;
     public RoomType roomType;
@@ -562,7 +562,7 @@ public sealed partial class GameplayScreen
         // map's edge, which blocks as a wall does.
         StateKind border = gameState == GameState.None ? StateKind.Dead : StateKind.Wall;
         StateKind[] hazards = { StateKind.Pit, StateKind.Liquid, StateKind.Fire };
-        stateKind = hazards[XNMath.Random.Next(hazards.Length)];
+        hazardKind = hazards[XNMath.Random.Next(hazards.Length)];
 
         for (int y = 0; y < mapSize; y++)
         {
@@ -601,7 +601,7 @@ public sealed partial class GameplayScreen
                 {
                     continue;
                 }
-                tile.Kind = (border == StateKind.Wall && XNMath.Random.Next(3) == 0) ? StateKind.Wall : stateKind;
+                tile.Kind = (border == StateKind.Wall && XNMath.Random.Next(3) == 0) ? StateKind.Wall : hazardKind;
                 if (!IsReachable(startTile, exitTile))
                 {
                     tile.Kind = StateKind.Dead;
