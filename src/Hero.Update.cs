@@ -139,7 +139,7 @@ public sealed partial class Hero
         // The dash strike: HandleInput carries the hero along his facing at dashSpeed, which
         // slows every frame, and each enemy his aura meets is struck once. It ends, and the dash
         // with it, when its time is up or it has slowed to a stop.
-        if (ShotController.showMarker)
+        if (ShotController.showWeapon)
         {
             dashStrikeTime -= elapsed;
             dashSpeed *= 0.9f;
@@ -154,7 +154,7 @@ public sealed partial class Hero
             }
             if (dashStrikeTime <= TimeSpan.Zero || dashSpeed < 1f)
             {
-                ShotController.showMarker = false;
+                ShotController.showWeapon = false;
                 ShotController.SetAlternate(false);
                 EndDash();
             }

@@ -534,10 +534,10 @@ public sealed partial class Hero : XN4DirectionSprite
             if (IsDashing)
             {
                 // A strike needs a move direction and CanDash, and it uses up CanDash. Setting
-                // showMarker also stops normal movement and the dash toggle below for the strike.
+                // showWeapon also stops normal movement and the dash toggle below for the strike.
                 if (Abilities.Contains(Ability.DashStrike) && CanDash && direction != Vector2.Zero && (XNInput.IsNewButtonPress(Buttons.X, Player, out Player) || XNInput.IsNewMouseButtonPress(MouseButton.Left)))
                 {
-                    ShotController.showMarker = true;
+                    ShotController.showWeapon = true;
                     facing = direction;
                     dashSpeed = 30f;
                     dashStrikeTime = TimeSpan.FromSeconds(2);
@@ -759,7 +759,7 @@ public sealed partial class Hero : XN4DirectionSprite
                 }
             }
 
-            if (!isSwinging && !ShotController.showMarker)
+            if (!isSwinging && !ShotController.showWeapon)
             {
                 if (isAiming)
                 {
@@ -854,7 +854,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     }
                 }
             }
-            else if (ShotController.showMarker)
+            else if (ShotController.showWeapon)
             {
                 MoveBy(facing * dashSpeed);
             }

@@ -31,7 +31,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     /// </summary>
     int previousValue;
 
-    public bool showMarker;
+    public bool showWeapon;
     bool isBombTimers;
 
     public CharacterState state = CharacterState.Idle;
@@ -144,7 +144,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
         state = CharacterState.Idle;
         SetAnimation((int)state);
 
-        showMarker = false;
+        showWeapon = false;
         timeUntilBomb = 1000;
         timeUntilMuzzle = 1000;
         timerExpTime = TimeSpan.Zero;
@@ -177,7 +177,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
         base.Draw(gameTime, sb);
 
-        if ( showMarker )
+        if ( showWeapon )
         {
             weaponSprite.Position = Position;
             weaponSprite.Draw(sb);
