@@ -35,7 +35,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     bool isBombTimers;
 
     public CharacterState state = CharacterState.Idle;
-    bool dudeAttacking;
+    bool useAlternate;
 
     bool isTimerExploding;
     TimeSpan timerExpTime;
@@ -193,13 +193,13 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
     public bool IsAlternate()
     {
-        return dudeAttacking;
+        return useAlternate;
     }
 
-    public void SetAlternate(bool punch)
+    public void SetAlternate(bool alternate)
     {
-        dudeAttacking = punch;
-        if ( dudeAttacking )
+        useAlternate = alternate;
+        if ( useAlternate )
         {
             // state + 4 picks the same state from the second animation set.
             SetAnimation( (int)state + 4 );
