@@ -76,7 +76,7 @@ sealed class GameScreen : XNScreen
     XNText stepText;
 
     public PromptScreen ItemDialog;
-    public StartMenuScreen ResultsView;
+    public StartMenuScreen BranchMenu;
     IntroScreen2 introScreen;
     AnimatedBackdropScreen backdropScreen;
     CountdownScreen helpScreen;
@@ -227,7 +227,7 @@ sealed class GameScreen : XNScreen
         soundDialogSoundEffect = content.Load<SoundEffect>("Sounds/Game/SoundDialog");
 
         ItemDialog = new PromptScreen();
-        ResultsView = new StartMenuScreen(content);
+        BranchMenu = new StartMenuScreen(content);
         introScreen = new IntroScreen2();
         backdropScreen = new AnimatedBackdropScreen(content);
         helpScreen = new CountdownScreen(board, content);
@@ -523,10 +523,10 @@ sealed class GameScreen : XNScreen
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
-    public void ShowSummary()
+    public void ShowBranchMenu()
     {
-        ScreenManager.AddScreen(ResultsView, ControllingPlayer);
-        ResultsView.Refresh();
+        ScreenManager.AddScreen(BranchMenu, ControllingPlayer);
+        BranchMenu.Refresh();
     }
 
     public void ShowStats()

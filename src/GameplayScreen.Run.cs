@@ -56,7 +56,7 @@ public sealed partial class GameplayScreen
         {
             return;
         }
-        StartMenuScreen branch = GameScreen.Instance.ResultsView;
+        StartMenuScreen branch = GameScreen.Instance.BranchMenu;
         stage = StageOf(branch.selectedState);
         // The themes Stage1 to Stage6 are values 1 to 6, in stage order.
         gameState = (GameState)stage;
@@ -155,7 +155,7 @@ public sealed partial class GameplayScreen
         GameScreen.Instance.ShowOptions(true);
         if (IsAreaStart(currentFloor + 1))
         {
-            GameScreen.Instance.ShowSummary();
+            GameScreen.Instance.ShowBranchMenu();
         }
     }
 

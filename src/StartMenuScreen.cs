@@ -125,7 +125,7 @@ sealed class StartMenuScreen : XNScreen
     XNSprite secondAlly;
 
     /// <summary>
-    /// Readies the screen for another visit (GameScreen.ShowSummary): the branch taken last time
+    /// Readies the screen for another visit (GameScreen.ShowBranchMenu): the branch taken last time
     /// becomes previousMove, nothing is chosen yet, and input counts again.
     /// </summary>
     public void Refresh()

@@ -79,7 +79,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         GameplayScreen floor = game.StartRun();
         Assert.DoesNotContain(EffectSprite.ActiveEffects, e => e != floor.boss);
         // Each area starts with the branch the player picked in the menu the run shows first.
-        GameScreen.Instance.ResultsView.selectedState = GameplayScreen.GameState.FirstUp;
+        GameScreen.Instance.BranchMenu.selectedState = GameplayScreen.GameState.FirstUp;
         while (floor.damageType != GameplayScreen.DamageType.Hard)
         {
             floor.NextFloor();
