@@ -120,7 +120,7 @@ public sealed partial class Chest : XNSprite
     }
 
     public void Open() {
-        GameScreen.Instance.ShowHelpScreen();
+        GameScreen.Instance.ShowReels();
         this.State = ChestState.Destroy;
         this.queueHighScore = true;
         XNSound.Play(Chest.soundOpenChest);

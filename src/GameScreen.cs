@@ -79,7 +79,7 @@ sealed class GameScreen : XNScreen
     public StartMenuScreen BranchMenu;
     IntroScreen2 introScreen;
     AnimatedBackdropScreen backdropScreen;
-    CountdownScreen helpScreen;
+    CountdownScreen reelsScreen;
     LevelIntroScreen levelIntroScreen;
     ContinuePromptScreen continueScreen;
     ChoicePopupScreen chestScreen;
@@ -230,7 +230,7 @@ sealed class GameScreen : XNScreen
         BranchMenu = new StartMenuScreen(content);
         introScreen = new IntroScreen2();
         backdropScreen = new AnimatedBackdropScreen(content);
-        helpScreen = new CountdownScreen(board, content);
+        reelsScreen = new CountdownScreen(board, content);
         levelIntroScreen = new LevelIntroScreen();
         continueScreen = new ContinuePromptScreen();
         chestScreen = new ChoicePopupScreen(content);
@@ -499,11 +499,11 @@ sealed class GameScreen : XNScreen
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
-    public void ShowHelpScreen()
+    public void ShowReels()
     {
-        ScreenManager.AddScreen(helpScreen, ControllingPlayer);
+        ScreenManager.AddScreen(reelsScreen, ControllingPlayer);
         // State is reset after the screen is added.
-        helpScreen.ResetState();
+        reelsScreen.ResetState();
     }
 
     public void ShowLevelIntro(int level)
