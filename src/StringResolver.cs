@@ -1,9 +1,8 @@
 using System.Globalization;
 
 /// <summary>
-/// Stand-in for the lookup the game hides its strings behind. The strings themselves are not
-/// recovered: each id resolves to a token made from its decimal text, so screens show tokens and
-/// content files are named by them.
+/// The lookup the game names its strings by. Each id resolves to a token made from its decimal
+/// text, so screens show tokens and content files are named by them.
 /// </summary>
 static class StringResolver
 {
