@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Media;
 using Core;
 #endregion
 /// <summary>
-/// Caster enemy. A damaging hit, or the Arena check below, arms it. After a 0.5 s wind-up it
+/// Caster enemy. A damaging hit, or the CurrentTile check below, arms it. After a 0.5 s wind-up it
 /// switches to the cast animation, and every fifth completed cast fires a pulse that reaches 200
 /// units.
 /// </summary>
@@ -134,7 +134,7 @@ public sealed class ChargingEnemy : EffectSprite {
 
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 5f, TimeSpan.FromMilliseconds(50));
                 }
-            } else if(Hero.Instance.Arena == Options) {
+            } else if(Hero.Instance.CurrentTile == Options) {
                 armUp = true;
                 XNSound.Play(castInital, 1, 0, Position, Owner.GetPlayer().Position);
             }

@@ -401,26 +401,26 @@ internal sealed class CountdownScreen : XNScreen
 						switch (middleCollector.carriedItem)
 						{
 						case ItemKind.SpriteType0:
-							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType2:
-							ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 1, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
+							ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 1, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType1:
-							ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
+							ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType3:
-							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
-							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
+							PooledUnitSprite.SpawnAt(BeamKind.BombItem, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						case ItemKind.SpriteType4:
-							PooledUnitSprite.SpawnAt(BeamKind.Heart, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
+							PooledUnitSprite.SpawnAt(BeamKind.Heart, world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							break;
 						default:
 							// Relies on each remaining ItemKind value being exactly 3 below its
 							// BeamKind counterpart. Reordering either enum changes what spawns.
 							// The pool is rebuilt afterwards against the current EnabledKinds.
-							PooledUnitSprite.SpawnAt((BeamKind)(middleCollector.carriedItem + 3), world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().Arena);
+							PooledUnitSprite.SpawnAt((BeamKind)(middleCollector.carriedItem + 3), world.GetPlayer().Position, 0f, (float)Math.PI * 2f, world, world.GetPlayer().CurrentTile);
 							RefreshAvailableItems();
 							break;
 						}

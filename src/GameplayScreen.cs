@@ -836,7 +836,7 @@ public sealed partial class GameplayScreen
     /// </summary>
     public TileSprite GetRandomTile()
     {
-        return RandomFloorTile(hero.Arena);
+        return RandomFloorTile(hero.CurrentTile);
     }
 
     /// <summary>
@@ -861,7 +861,7 @@ public sealed partial class GameplayScreen
         {
             return;
         }
-        if (hero.Arena == tile && hero.State == Hero.PlayerState.Alive)
+        if (hero.CurrentTile == tile && hero.State == Hero.PlayerState.Alive)
         {
             hero.TakeHit(damage, XNMath.GetDirection(tile.Position, hero.Position), true);
         }
@@ -954,7 +954,7 @@ public sealed partial class GameplayScreen
     {
         for (int i = 0; i < count; i++)
         {
-            PooledUnitSprite.SpawnRandomAt(hero.Position, 0f, MathHelper.TwoPi, this, hero.Arena);
+            PooledUnitSprite.SpawnRandomAt(hero.Position, 0f, MathHelper.TwoPi, this, hero.CurrentTile);
         }
     }
 
@@ -963,7 +963,7 @@ public sealed partial class GameplayScreen
     /// </summary>
     public void SpawnGem()
     {
-        PooledUnitSprite.SpawnAt(BeamKind.Gem, hero.Position, 0f, MathHelper.TwoPi, this, hero.Arena);
+        PooledUnitSprite.SpawnAt(BeamKind.Gem, hero.Position, 0f, MathHelper.TwoPi, this, hero.CurrentTile);
     }
 
     public XNCamera2D GetCamera()
@@ -1030,7 +1030,7 @@ public sealed partial class GameplayScreen
         TileSprite tile = TileAt(hero.Position);
         if (tile != null && hero.State == Hero.PlayerState.Alive)
         {
-            hero.Arena = tile;
+            hero.CurrentTile = tile;
             if (IsSafe(tile))
             {
                 safePosition = hero.Position;
@@ -1043,7 +1043,7 @@ public sealed partial class GameplayScreen
                 if (tile.Kind == StateKind.Pit)
                 {
                     hero.Position = safePosition;
-                    hero.Arena = TileAt(safePosition);
+                    hero.CurrentTile = TileAt(safePosition);
                 }
             }
         }

@@ -15,7 +15,7 @@ public sealed partial class Hero
     public void EnterFloor(GameplayScreen screen, TileSprite tile, bool dropWeapons)
     {
         this.screen = screen;
-        Arena = tile;
+        CurrentTile = tile;
         Position = tile.Position;
         knockback = 0f;
         projectiles.Clear();

@@ -70,7 +70,7 @@ public sealed partial class Hero : XN4DirectionSprite
     private bool isFlashing;
     private bool isInvulnerable;
     private GameplayScreen screen;
-    public TileSprite Arena;
+    public TileSprite CurrentTile;
     private float speed;
     private bool isSwinging;
     private bool swingActive;
@@ -665,7 +665,7 @@ public sealed partial class Hero : XN4DirectionSprite
                                 Vector2 d = XNMath.DirectionFromAngle(aimAngle);
 
                                 Projectile newBullet = projectiles.Get().Item;
-                                newBullet.Initialize(screen, Arena, tex, shotTrailTexture, shotDamage, GetShotOrigin(), d, 0.9f, 0f, TimeSpan.FromSeconds(1));
+                                newBullet.Initialize(screen, CurrentTile, tex, shotTrailTexture, shotDamage, GetShotOrigin(), d, 0.9f, 0f, TimeSpan.FromSeconds(1));
 
                                 // Side shots go ±0.2 rad (about 11.5°) off the main line, slower
                                 // (0.7 instead of 0.9), live 1.25 s instead of 1 s, and pass 0
@@ -677,11 +677,11 @@ public sealed partial class Hero : XN4DirectionSprite
                                     Vector2 right = XNMath.DirectionFromAngle(aimAngle + 0.2f);
 
                                     newBullet = projectiles.Get().Item;
-                                    newBullet.Initialize(screen, Arena, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), left, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
+                                    newBullet.Initialize(screen, CurrentTile, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), left, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
                                     newBullet.Scale = new Vector2(0.75f);
 
                                     newBullet = projectiles.Get().Item;
-                                    newBullet.Initialize(screen, Arena, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), right, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
+                                    newBullet.Initialize(screen, CurrentTile, sideShotTexture, shotTrailTexture, 0, GetShotOrigin(), right, 0.7f, 0f, TimeSpan.FromSeconds(1.25));
                                     newBullet.Scale = new Vector2(0.75f);
                                 }
 
@@ -743,7 +743,7 @@ public sealed partial class Hero : XN4DirectionSprite
                             {
                                 Vector2 v = XNMath.DirectionFromAngle(GetFacingAngle());
                                 Projectile newBullet = projectiles.Get().Item;
-                                newBullet.Initialize(screen, Arena, echoTexture, shotTrailTexture, echoDamage, Position, v, 0.6f, 0f);
+                                newBullet.Initialize(screen, CurrentTile, echoTexture, shotTrailTexture, echoDamage, Position, v, 0.6f, 0f);
                             }
                         }
                     }
@@ -795,7 +795,7 @@ public sealed partial class Hero : XN4DirectionSprite
 
                     if (!IsDashing)
                     {
-                        if (Arena.isEdge)
+                        if (CurrentTile.isEdge)
                         {
                             // Loops are started only when not already playing, so they are not
                             // restarted every frame. No footsteps play while dashing.
@@ -1117,7 +1117,7 @@ public sealed partial class Hero : XN4DirectionSprite
         // the early return).
         if (type == AttackType.Blasted)
         {
-            screen.StrikeTile(Arena, 0);
+            screen.StrikeTile(CurrentTile, 0);
         }
     }
 
@@ -1165,14 +1165,14 @@ public sealed partial class Hero : XN4DirectionSprite
                 break;
             case BeamKind.Heart:
                 Lives++;
-                // Hearts beyond MaxLives turn into a bonus at a random spot in the arena. With
+                // Hearts beyond MaxLives turn into a bonus at a random spot on his tile. With
                 // Width 400, each offset is in -200..199, since Next's upper bound is exclusive.
                 if (Lives > MaxLives)
                 {
                     Lives = MaxLives;
-                    Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
+                    Vector2 spot = CurrentTile.Position + new Vector2(XNMath.Random.Next(-CurrentTile.Width / 2, CurrentTile.Width / 2), XNMath.Random.Next(-CurrentTile.Width / 2, CurrentTile.Width / 2));
                     screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, CurrentTile);
                     AwardBonus(0);
                 }
                 else
@@ -1213,9 +1213,9 @@ public sealed partial class Hero : XN4DirectionSprite
                 if (MaxLives > 20)
                 {
                     MaxLives = 20;
-                    Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
+                    Vector2 spot = CurrentTile.Position + new Vector2(XNMath.Random.Next(-CurrentTile.Width / 2, CurrentTile.Width / 2), XNMath.Random.Next(-CurrentTile.Width / 2, CurrentTile.Width / 2));
                     screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, CurrentTile);
                     AwardBonus(0);
                 }
                 else
@@ -1232,9 +1232,9 @@ public sealed partial class Hero : XN4DirectionSprite
             case BeamKind.Gem:
                 if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) == 9)
                 {
-                    Vector2 spot = Arena.Position + new Vector2(XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2), XNMath.Random.Next(-Arena.Width / 2, Arena.Width / 2));
+                    Vector2 spot = CurrentTile.Position + new Vector2(XNMath.Random.Next(-CurrentTile.Width / 2, CurrentTile.Width / 2), XNMath.Random.Next(-CurrentTile.Width / 2, CurrentTile.Width / 2));
                     screen.SpawnSmoke(spot, new Vector2(1f), Color.White);
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, Arena);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, spot, 0f, MathHelper.TwoPi, screen, CurrentTile);
                     AwardBonus(0);
                 }
                 else
@@ -1511,7 +1511,7 @@ public sealed partial class Hero : XN4DirectionSprite
     {
         if (IsHoming)
         {
-            PooledUnitSprite.SpawnAt(BeamKind.Star, Position, minAngle, maxAngle, screen, Arena);
+            PooledUnitSprite.SpawnAt(BeamKind.Star, Position, minAngle, maxAngle, screen, CurrentTile);
             IsHoming = false;
             if (LeftActive)
             {
@@ -1543,7 +1543,7 @@ public sealed partial class Hero : XN4DirectionSprite
                     PlayAnimation(AnimationKind.Empty);
                 }
 
-                rightWeapon.Launch(Position, minAngle, maxAngle, screen, Arena);
+                rightWeapon.Launch(Position, minAngle, maxAngle, screen, CurrentTile);
                 RightActive = false;
                 isAiming = false;
                 if (!screen.bossActive)
@@ -1560,7 +1560,7 @@ public sealed partial class Hero : XN4DirectionSprite
         else if (LeftActive)
         {
             PlayAnimation(AnimationKind.Empty);
-            leftWeapon.Launch(Position, minAngle, maxAngle, screen, Arena);
+            leftWeapon.Launch(Position, minAngle, maxAngle, screen, CurrentTile);
             LeftActive = false;
             isSwinging = false;
             swingActive = false;

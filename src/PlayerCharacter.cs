@@ -264,7 +264,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
                 // At most one shot is spawned per call. A delta over 2000 leaves the timer
                 // negative, and the remaining shots come on later calls.
                 timeUntilMuzzle += 1000;
-                PooledUnitSprite.SpawnAt(BeamKind.Star, Position, 0.0f, MathHelper.TwoPi, world, Hero.Instance.Arena);
+                PooledUnitSprite.SpawnAt(BeamKind.Star, Position, 0.0f, MathHelper.TwoPi, world, Hero.Instance.CurrentTile);
             }
         }
 

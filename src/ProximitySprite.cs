@@ -106,7 +106,7 @@ public sealed class ProximitySprite : XNSprite
         {
             bool foundIntersect = false;
 
-            if (Hero.Instance.Arena == Anchor)
+            if (Hero.Instance.CurrentTile == Anchor)
             {
                 // With checkStoneBarrierSprite set, a hero holding the Stake ability never presses
                 // the marker.

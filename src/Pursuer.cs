@@ -235,8 +235,8 @@ public sealed partial class Pursuer : XN4DirectionSprite {
     /// </summary>
     private TileSprite PickTargetTile() {
         this.targetTiles.Clear();
-        Point cell = Hero.Instance.Arena.Cell;
-        this.targetTiles.Add(Hero.Instance.Arena);
+        Point cell = Hero.Instance.CurrentTile.Cell;
+        this.targetTiles.Add(Hero.Instance.CurrentTile);
         if (!this.gameplay.IsBlocked(cell.X - 1, cell.Y)) {
             this.targetTiles.Add(this.gameplay.tiles[this.gameplay.map[cell.X - 1, cell.Y]]);
         }

@@ -123,7 +123,7 @@ public sealed class TeleportEnemy : EffectSprite
                 {
                     // Even odds of landing on the hero's arena or on a random spawner. A null pick
                     // falls back to Options.
-                    _target = XNMath.Random.Next(2) == 1 ? Hero.Instance.Arena : Owner.GetRandomTile();
+                    _target = XNMath.Random.Next(2) == 1 ? Hero.Instance.CurrentTile : Owner.GetRandomTile();
                     if (_target == null)
                     {
                         _target = Options;

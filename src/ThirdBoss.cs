@@ -216,10 +216,10 @@ public sealed partial class ThirdBoss
 						case (AttackMode.Crow):
 							if (!isTargeting)
 							{
-								// One time in three the target is the hero's Arena tile; otherwise
+								// One time in three the target is the hero's CurrentTile tile; otherwise
 								// Owner.cjk() picks it, with Options as the fallback when that
 								// gives null.
-								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.Arena : Owner.GetRandomTile();
+								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.CurrentTile : Owner.GetRandomTile();
 								if (targetTile == null)
 									targetTile = Options;
 

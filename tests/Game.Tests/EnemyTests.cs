@@ -26,7 +26,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         Texture2D texture = (Texture2D)typeof(Hero).GetField("shotTexture", flags).GetValue(hero);
         Texture2D trail = (Texture2D)typeof(Hero).GetField("shotTrailTexture", flags).GetValue(hero);
         int damage = (int)typeof(Hero).GetField("shotDamage", flags).GetValue(hero);
-        shots.Get().Item.Initialize(floor, hero.Arena, texture, trail, damage, target - direction * 10f, direction, 0.9f, 0f, TimeSpan.FromSeconds(1));
+        shots.Get().Item.Initialize(floor, hero.CurrentTile, texture, trail, damage, target - direction * 10f, direction, 0.9f, 0f, TimeSpan.FromSeconds(1));
     }
 
     [Fact]

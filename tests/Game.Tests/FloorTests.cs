@@ -46,7 +46,7 @@ public class FloorTests : IClassFixture<FloorTests.Game>
         GameplayScreen floor = game.StartRun();
 
         Assert.Equal(GameplayScreen.DamageType.Empty, floor.damageType);
-        Assert.Same(floor.startTile, floor.GetPlayer().Arena);
+        Assert.Same(floor.startTile, floor.GetPlayer().CurrentTile);
         Assert.Equal(floor.startTile.Position, floor.GetPlayer().Position);
         Assert.Equal(5, floor.GetPlayer().Lives);
         Assert.True(floor.explosiveContainers.ActiveCount > 0);
@@ -130,12 +130,12 @@ public class FloorTests : IClassFixture<FloorTests.Game>
         int tokens = SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS);
 
         hero.Lives = 3;
-        PooledUnitSprite.Spawn(BeamKind.Heart, hero.Arena);
+        PooledUnitSprite.Spawn(BeamKind.Heart, hero.CurrentTile);
         game.Game.RunOneFrame();
         Assert.Equal(4, hero.Lives);
         Assert.Equal(0, PooledUnitSprite.ActivePool.ActiveCount);
 
-        PooledUnitSprite.Spawn(BeamKind.Token, hero.Arena);
+        PooledUnitSprite.Spawn(BeamKind.Token, hero.CurrentTile);
         game.Game.RunOneFrame();
         Assert.Equal(tokens + 1, SteamManager.Manager.GetStat(PlayerStat.STAT_TOKENS));
         Assert.True(GameScreen.Instance.ShowTokens);

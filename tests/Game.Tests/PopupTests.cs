@@ -38,7 +38,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
     public void OpeningAChestOffersTheChoiceAndUploadsThePick()
     {
         GameplayScreen floor = game.StartRun(PlayerIndex.One);
-        floor.chestSprite.Bind(floor, floor.GetPlayer().Arena);
+        floor.chestSprite.Bind(floor, floor.GetPlayer().CurrentTile);
         int opened = SteamManager.Manager.GetStat(PlayerStat.STAT_CHESTSOPENED);
 
         game.Press(Keys.Space);

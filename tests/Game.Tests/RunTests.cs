@@ -166,7 +166,7 @@ public class RunTests : IClassFixture<RunTests.Run>
         ClearFloor(Keys.Down, true);
 
         Assert.Equal(2, Number);
-        Assert.Same(run.Floor.startTile, run.Floor.GetPlayer().Arena);
+        Assert.Same(run.Floor.startTile, run.Floor.GetPlayer().CurrentTile);
         Assert.False(run.Floor.isLevelComplete);
     }
 
