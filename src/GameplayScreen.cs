@@ -1025,7 +1025,7 @@ public sealed partial class GameplayScreen
         hero.Update(elapsed);
         // The shot controller's timers take the run's time so far, in milliseconds.
         elapsedTime += elapsed;
-        hero.ShotController.UpdateEnergy((int)elapsedTime.TotalMilliseconds);
+        hero.ShotController.UpdateTimers((int)elapsedTime.TotalMilliseconds);
 
         TileSprite tile = TileAt(hero.Position);
         if (tile != null && hero.State == Hero.PlayerState.Alive)

@@ -10,7 +10,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     #region fields
 
     /// <summary>
-    /// Time left before the next bomb or muzzle shot, counted down by the deltas in UpdateEnergy.
+    /// Time left before the next bomb or muzzle shot, counted down by the deltas in UpdateTimers.
     /// Both start at 1000 here and in Reset.
     /// </summary>
     int timeUntilBomb, timeUntilMuzzle;
@@ -26,7 +26,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     SoundEffect sndBombDrop;
 
     /// <summary>
-    /// gameTime from the previous UpdateEnergy call. The next call's elapsed time is its gameTime
+    /// gameTime from the previous UpdateTimers call. The next call's elapsed time is its gameTime
     /// minus this value.
     /// </summary>
     int previousValue;
@@ -137,7 +137,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
     /// <summary>
     /// Puts counters and flags back to their constructor values. Because previousValue becomes 0,
-    /// the next UpdateEnergy counts the whole gameTime as elapsed.
+    /// the next UpdateTimers counts the whole gameTime as elapsed.
     /// </summary>
     public void Reset()
     {
@@ -229,7 +229,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     /// previousValue is updated during time attack too, so time spent there is never counted
     /// afterwards.
     /// </summary>
-    public void UpdateEnergy(int gameTime)
+    public void UpdateTimers(int gameTime)
     {
         if(!GameScreen.Instance.IsTimeAttack)
         {
