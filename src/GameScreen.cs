@@ -567,10 +567,10 @@ sealed class GameScreen : XNScreen
         SteamManager.Manager.UnlockAchievement(Achievement.ACH_GOLDCHEST);
     }
 
-    public void ShowScore(string playerText, string killer, bool knew)
+    public void ShowScore(string title, string message, bool positive)
     {
         ScreenManager.AddScreen(messageScreen, ControllingPlayer);
-        messageScreen.ShowMessage(playerText, killer, knew);
+        messageScreen.ShowMessage(title, message, positive);
         // A rank of r unlocks the achievement with value r - 1, e.g. rank 3 unlocks value 2. A
         // rank of 0 unlocks nothing.
         if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) > 0)
