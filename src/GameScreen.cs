@@ -14,7 +14,7 @@ sealed class GameScreen : XNScreen
     public static GameScreen Instance;
 
     ContentManager content;
-    Rectangle boardBounds;
+    Rectangle hudBounds;
     Random random = new Random((int)DateTime.Now.Ticks);
     GameTime lastGameTime;
 
@@ -150,8 +150,8 @@ sealed class GameScreen : XNScreen
         content = ScreenManager.Game.Content;
         Rectangle safeArea = ScreenManager.SafeArea;
         // The HUD keeps 40 px clear of the safe area's sides and top, and 100 px of its bottom
-        // for the ability icons that hang below boardBounds.Bottom.
-        boardBounds = new Rectangle(safeArea.Left + 40, safeArea.Top + 40, safeArea.Width - 80, safeArea.Height - 100);
+        // for the ability icons that hang below hudBounds.Bottom.
+        hudBounds = new Rectangle(safeArea.Left + 40, safeArea.Top + 40, safeArea.Width - 80, safeArea.Height - 100);
 
         board = new GameplayScreen(content, false);
 
@@ -175,8 +175,8 @@ sealed class GameScreen : XNScreen
             iconAbility[i] = content.Load<Texture2D>("Images/Game/Ability" + i.ToString(CultureInfo.InvariantCulture));
         }
 
-        gemSprite = new XNSprite(content.Load<Texture2D>("Images/Game/Gem"), new Vector2(boardBounds.Right - 120, boardBounds.Top));
-        gemAmountText = new XNTextE(string.Empty, new Vector2(boardBounds.Right - 90, boardBounds.Top - 12), new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        gemSprite = new XNSprite(content.Load<Texture2D>("Images/Game/Gem"), new Vector2(hudBounds.Right - 120, hudBounds.Top));
+        gemAmountText = new XNTextE(string.Empty, new Vector2(hudBounds.Right - 90, hudBounds.Top - 12), new Vector2(0.8f), Color.White, XNTextAlignment.Left);
         fullscreenMessage = new XNTextE();
 
         // The time-attack clock: minutes and seconds side by side at the top centre.
@@ -185,11 +185,11 @@ sealed class GameScreen : XNScreen
         timeLeft = TimeSpan.FromSeconds(60);
         TimerRunning = IsTimeAttack;
         scoreText = new XNText();
-        scoreText.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        scoreText.Initialise(string.Empty, new Vector2(hudBounds.Left, hudBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
         stepLabel = new XNText();
-        stepLabel.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        stepLabel.Initialise(string.Empty, new Vector2(hudBounds.Left, hudBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
         stepText = new XNText();
-        stepText.Initialise(string.Empty, new Vector2(boardBounds.Left + 30, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        stepText.Initialise(string.Empty, new Vector2(hudBounds.Left + 30, hudBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
 
         bagGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Bag");
         healthGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Health");
@@ -829,16 +829,16 @@ sealed class GameScreen : XNScreen
                         if (a < 10)
                         {
                             if (a < Hero.Instance.Lives)
-                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
+                                spriteBatch.Draw(redBox, new Vector2(hudBounds.Left + (a * 32), hudBounds.Top), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
                             else
-                                spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
+                                spriteBatch.Draw(greyBox, new Vector2(hudBounds.Left + (a * 32), hudBounds.Top), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
                         }
                         else
                         {
                             if (a < Hero.Instance.Lives)
-                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
+                                spriteBatch.Draw(redBox, new Vector2(hudBounds.Left + ((a - 10) * 32), hudBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
                             else
-                                spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
+                                spriteBatch.Draw(greyBox, new Vector2(hudBounds.Left + ((a - 10) * 32), hudBounds.Top + 32), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
                         }
                     }
 
@@ -860,14 +860,14 @@ sealed class GameScreen : XNScreen
                             {
                                 spriteBatch.Draw(
                                 iconComboFull,
-                                new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
+                                new Vector2((hudBounds.Right - 15) - (a * 25), hudBounds.Bottom - 20),
                                 null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             }
                             else
                             {
                                 spriteBatch.Draw(
                                 iconComboEmpty,
-                                new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
+                                new Vector2((hudBounds.Right - 15) - (a * 25), hudBounds.Bottom - 20),
                                 null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             }
                         }
@@ -891,7 +891,7 @@ sealed class GameScreen : XNScreen
                         int index = (int)ability;
                         spriteBatch.Draw(
                             iconAbility[index],
-                            new Vector2(boardBounds.Left - 10 + (slot * 55), boardBounds.Bottom + 20 - iconAbility[index].Height),
+                            new Vector2(hudBounds.Left - 10 + (slot * 55), hudBounds.Bottom + 20 - iconAbility[index].Height),
                             null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                         slot++;
                     }
@@ -899,7 +899,7 @@ sealed class GameScreen : XNScreen
                     if (slot < 10)
                         spriteBatch.Draw(
                         iconAbilityEmpty,
-                        new Vector2(boardBounds.Left - 10 + (slot * 55), boardBounds.Bottom + 20 - iconAbilityEmpty.Height),
+                        new Vector2(hudBounds.Left - 10 + (slot * 55), hudBounds.Bottom + 20 - iconAbilityEmpty.Height),
                         null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                 }
             }
