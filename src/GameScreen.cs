@@ -14,14 +14,14 @@ sealed class GameScreen : XNScreen
     public static GameScreen Instance;
 
     ContentManager content;
-    Rectangle boardBounds;
+    Rectangle hudBounds;
     Random random = new Random((int)DateTime.Now.Ticks);
     GameTime lastGameTime;
 
     Texture2D greyBox;
     Texture2D redBox;
-    Texture2D iconHeroUsed;
-    Texture2D iconHeroRolled;
+    Texture2D iconComboEmpty;
+    Texture2D iconComboFull;
 
     XNSprite gemSprite;
     XNTextE gemAmountText;
@@ -30,53 +30,56 @@ sealed class GameScreen : XNScreen
     Texture2D iconAbilityEmpty;
     Texture2D whitePixel;
 
-    float lineScale;
-    float lineLoop;
+    float pulseScale;
+    float pulseRate;
 
     public bool ShowTokens;
 
-    bool showWhiteOverlay;
-    bool whiteOverlayOut;
-    bool showDungeonOverlay;
+    bool barsIn;
+    bool barsOut;
+    bool showBars;
 
-    float whiteOverlayMove;
-    float whiteOverlayT;
+    float barHeight;
+    float barsT;
 
-    bool shiftVibrationOn;
-    float shiftVibrationPower;
-    TimeSpan shiftVibrationDuration;
+    bool isShaking;
+    float shakePower;
+    TimeSpan shakeTime;
 
-    bool showUnknownTileReminder = false;
-    float unknownTileReminderT = 0f;
-    Color unknownTileReminderColourTemp;
-    Color unknownTileReminderColour;
+    bool showFlash = false;
+    float flashT = 0f;
+    Color flashStartColour;
+    Color flashColour;
 
-    GameplayScreen logicEnumerator;
+    GameplayScreen board;
 
-    RenderTarget2D FBOSprites;
-    RenderTarget2D FBOMenus;
+    RenderTarget2D groundTarget;
+    RenderTarget2D glowTarget;
     BlendState blendState;
-    RenderTarget2D FBOFill;
+    RenderTarget2D snapshotTarget;
 
     XNTextE fullscreenMessage;
     public bool HasHint;
-    public bool SoundEnabled = true;
+    /// <summary>
+    /// Whether the help dialogs that check it show. Nothing turns it off.
+    /// </summary>
+    public bool DialogsEnabled = true;
     public bool IsTimeAttack;
     public bool TimerRunning;
 
-    XNTextE orbText;
-    XNTextE orbQuestionText;
-    TimeSpan orbTime;
+    XNTextE minutesText;
+    XNTextE secondsText;
+    TimeSpan timeLeft;
 
-    XNText sampleNum;
-    XNText sampleText;
-    XNText sampleNum2;
+    XNText scoreText;
+    XNText stepLabel;
+    XNText stepText;
 
     public PromptScreen ItemDialog;
-    public StartMenuScreen ResultsView;
+    public StartMenuScreen BranchMenu;
     IntroScreen2 introScreen;
     AnimatedBackdropScreen backdropScreen;
-    CountdownScreen helpScreen;
+    CountdownScreen reelsScreen;
     LevelIntroScreen levelIntroScreen;
     ContinuePromptScreen continueScreen;
     ChoicePopupScreen chestScreen;
@@ -119,11 +122,11 @@ sealed class GameScreen : XNScreen
 
     public override void Initialise()
     {
-        shiftVibrationOn = false;
-        showUnknownTileReminder = false;
+        isShaking = false;
+        showFlash = false;
 
         // Multiply blend: the result is source colour times destination colour, and the old
-        // destination contributes nothing else. Drawing FBOSprites with this scales the frame by
+        // destination contributes nothing else. Drawing groundTarget with this scales the frame by
         // the ground pass, so a clear value of 80 leaves about 80/255, or 31%, of the brightness
         // where no ground was drawn.
         blendState = new BlendState();
@@ -132,7 +135,7 @@ sealed class GameScreen : XNScreen
         blendState.AlphaDestinationBlend = Blend.Zero;
         blendState.ColorDestinationBlend = Blend.Zero;
 
-        lineLoop = 1f;
+        pulseRate = 1f;
 
         base.Initialise();
     }
@@ -147,23 +150,23 @@ sealed class GameScreen : XNScreen
         content = ScreenManager.Game.Content;
         Rectangle safeArea = ScreenManager.SafeArea;
         // The HUD keeps 40 px clear of the safe area's sides and top, and 100 px of its bottom
-        // for the ability icons that hang below boardBounds.Bottom.
-        boardBounds = new Rectangle(safeArea.Left + 40, safeArea.Top + 40, safeArea.Width - 80, safeArea.Height - 100);
+        // for the ability icons that hang below hudBounds.Bottom.
+        hudBounds = new Rectangle(safeArea.Left + 40, safeArea.Top + 40, safeArea.Width - 80, safeArea.Height - 100);
 
-        logicEnumerator = new GameplayScreen(content, false);
+        board = new GameplayScreen(content, false);
 
         Viewport viewport = ScreenManager.Viewport;
-        FBOSprites = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
-        FBOMenus = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
-        FBOFill = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        groundTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        glowTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
+        snapshotTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, viewport.Width, viewport.Height);
 
         whitePixel = new Texture2D(ScreenManager.GraphicsDevice, 1, 1);
         whitePixel.SetData(new[] { Color.White });
 
         greyBox = content.Load<Texture2D>("Images/Game/GreyBox");
         redBox = content.Load<Texture2D>("Images/Game/RedBox");
-        iconHeroUsed = content.Load<Texture2D>("Images/Game/ComboEmpty");
-        iconHeroRolled = content.Load<Texture2D>("Images/Game/ComboFull");
+        iconComboEmpty = content.Load<Texture2D>("Images/Game/ComboEmpty");
+        iconComboFull = content.Load<Texture2D>("Images/Game/ComboFull");
         iconAbilityEmpty = content.Load<Texture2D>("Images/Game/AbilityEmpty");
         // One icon per Hero.Ability value, drawn by the value's index.
         iconAbility = new Texture2D[Enum.GetValues(typeof(Hero.Ability)).Length];
@@ -172,21 +175,21 @@ sealed class GameScreen : XNScreen
             iconAbility[i] = content.Load<Texture2D>("Images/Game/Ability" + i.ToString(CultureInfo.InvariantCulture));
         }
 
-        gemSprite = new XNSprite(content.Load<Texture2D>("Images/Game/Gem"), new Vector2(boardBounds.Right - 120, boardBounds.Top));
-        gemAmountText = new XNTextE(string.Empty, new Vector2(boardBounds.Right - 90, boardBounds.Top - 12), new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        gemSprite = new XNSprite(content.Load<Texture2D>("Images/Game/Gem"), new Vector2(hudBounds.Right - 120, hudBounds.Top));
+        gemAmountText = new XNTextE(string.Empty, new Vector2(hudBounds.Right - 90, hudBounds.Top - 12), new Vector2(0.8f), Color.White, XNTextAlignment.Left);
         fullscreenMessage = new XNTextE();
 
         // The time-attack clock: minutes and seconds side by side at the top centre.
-        orbText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Right);
-        orbQuestionText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Left);
-        orbTime = TimeSpan.FromSeconds(60);
+        minutesText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Right);
+        secondsText = new XNTextE(string.Empty, new Vector2(safeArea.Center.X, safeArea.Top + 20), new Vector2(1f), Color.White, XNTextAlignment.Left);
+        timeLeft = TimeSpan.FromSeconds(60);
         TimerRunning = IsTimeAttack;
-        sampleNum = new XNText();
-        sampleNum.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
-        sampleText = new XNText();
-        sampleText.Initialise(string.Empty, new Vector2(boardBounds.Left, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
-        sampleNum2 = new XNText();
-        sampleNum2.Initialise(string.Empty, new Vector2(boardBounds.Left + 30, boardBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        scoreText = new XNText();
+        scoreText.Initialise(string.Empty, new Vector2(hudBounds.Left, hudBounds.Top), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        stepLabel = new XNText();
+        stepLabel.Initialise(string.Empty, new Vector2(hudBounds.Left, hudBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
+        stepText = new XNText();
+        stepText.Initialise(string.Empty, new Vector2(hudBounds.Left + 30, hudBounds.Top + 40), 0f, new Vector2(0.8f), Color.White, XNTextAlignment.Left);
 
         bagGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Bag");
         healthGraphic = content.Load<Texture2D>("Images/Game/Dialogs/Health");
@@ -224,10 +227,10 @@ sealed class GameScreen : XNScreen
         soundDialogSoundEffect = content.Load<SoundEffect>("Sounds/Game/SoundDialog");
 
         ItemDialog = new PromptScreen();
-        ResultsView = new StartMenuScreen(content);
+        BranchMenu = new StartMenuScreen(content);
         introScreen = new IntroScreen2();
         backdropScreen = new AnimatedBackdropScreen(content);
-        helpScreen = new CountdownScreen(logicEnumerator, content);
+        reelsScreen = new CountdownScreen(board, content);
         levelIntroScreen = new LevelIntroScreen();
         continueScreen = new ContinuePromptScreen();
         chestScreen = new ChoicePopupScreen(content);
@@ -252,38 +255,38 @@ sealed class GameScreen : XNScreen
         {
             if (IsTimeAttack && TimerRunning)
             {
-                orbTime -= gameTime.ElapsedGameTime;
+                timeLeft -= gameTime.ElapsedGameTime;
                 // Minutes is the minutes part, not the total, so the text turns red only in the
                 // final ten seconds, e.g. at 0:10, but not at 1:05.
-                if (orbTime.Minutes == 0 && orbTime.Seconds <= 10)
+                if (timeLeft.Minutes == 0 && timeLeft.Seconds <= 10)
                 {
-                    orbText.Colour = Color.Red;
-                    orbQuestionText.Colour = Color.Red;
+                    minutesText.Colour = Color.Red;
+                    secondsText.Colour = Color.Red;
                 }
                 // Clamped before the text is built so the display stops at 00:00 and never shows
                 // negative parts.
-                if (orbTime.TotalSeconds <= 0)
+                if (timeLeft.TotalSeconds <= 0)
                 {
-                    orbTime = TimeSpan.Zero;
+                    timeLeft = TimeSpan.Zero;
                     ShowGameOver(Hero.Instance.ShotController.GetScore());
                 }
                 // Both parts are zero-padded to two digits, e.g. 65 seconds left gives "01:" and
                 // "05".
-                orbText.Text = (orbTime.Minutes > 9) ? orbTime.Minutes.ToString() + ":" : "0" + orbTime.Minutes.ToString() + ":";
-                orbQuestionText.Text = (orbTime.Seconds > 9) ? orbTime.Seconds.ToString() : "0" + orbTime.Seconds.ToString();
+                minutesText.Text = (timeLeft.Minutes > 9) ? timeLeft.Minutes.ToString() + ":" : "0" + timeLeft.Minutes.ToString() + ":";
+                secondsText.Text = (timeLeft.Seconds > 9) ? timeLeft.Seconds.ToString() : "0" + timeLeft.Seconds.ToString();
             }
 
-            logicEnumerator.UpdateBoard(gameTime.ElapsedGameTime);
+            board.UpdateBoard(gameTime.ElapsedGameTime);
 
-            UpdateWhiteOverlay(gameTime);
-            UpdateShiftVibration(gameTime);
-            UpdateHighlightTile(gameTime);
+            UpdateBars(gameTime);
+            UpdateShake(gameTime);
+            UpdateFlash(gameTime);
         }
     }
 
     public override void HandleInput()
     {
-        logicEnumerator.Move();
+        board.Move();
 
         PlayerIndex pausePlayerIndex;
         if (XNInput.IsNewKeyPress(Keys.Escape, Hero.Instance.Player, out pausePlayerIndex) ||
@@ -296,51 +299,51 @@ sealed class GameScreen : XNScreen
 
     public void StartFade()
     {
-        showWhiteOverlay = true;
-        showDungeonOverlay = true;
-        whiteOverlayT = 0;
+        barsIn = true;
+        showBars = true;
+        barsT = 0;
     }
 
     public void StartFadeOut()
     {
-        whiteOverlayOut = true;
-        whiteOverlayT = 0;
+        barsOut = true;
+        barsT = 0;
     }
 
-    private void UpdateWhiteOverlay(GameTime gameTime)
+    private void UpdateBars(GameTime gameTime)
     {
-        if (showWhiteOverlay)
+        if (barsIn)
         {
             // The rate is 5 per second, so the bars take 0.2 s. SmoothStep clamps its amount, so
-            // whiteOverlayMove stays between 0 and 100 px.
-            whiteOverlayT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-            whiteOverlayMove = MathHelper.SmoothStep(0, 100, whiteOverlayT);
-            if (whiteOverlayT >= 1f)
+            // barHeight stays between 0 and 100 px.
+            barsT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            barHeight = MathHelper.SmoothStep(0, 100, barsT);
+            if (barsT >= 1f)
             {
-                showWhiteOverlay = false;
+                barsIn = false;
             }
         }
-        else if (whiteOverlayOut)
+        else if (barsOut)
         {
-            whiteOverlayT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-            whiteOverlayMove = MathHelper.SmoothStep(100, 0, whiteOverlayT);
-            if (whiteOverlayT >= 1f)
+            barsT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            barHeight = MathHelper.SmoothStep(100, 0, barsT);
+            if (barsT >= 1f)
             {
-                whiteOverlayOut = false;
+                barsOut = false;
                 // The HUD stays hidden until the bars have fully withdrawn.
-                showDungeonOverlay = false;
+                showBars = false;
             }
         }
     }
 
-    private void UpdateShiftVibration(GameTime gameTime)
+    private void UpdateShake(GameTime gameTime)
     {
-        if (shiftVibrationOn)
+        if (isShaking)
         {
-            shiftVibrationDuration -= gameTime.ElapsedGameTime;
-            if (shiftVibrationDuration.TotalSeconds <= 0.0)
+            shakeTime -= gameTime.ElapsedGameTime;
+            if (shakeTime.TotalSeconds <= 0.0)
             {
-                shiftVibrationOn = false;
+                isShaking = false;
             }
         }
     }
@@ -349,31 +352,31 @@ sealed class GameScreen : XNScreen
     {
         // Timed mode gets neither screen shake nor rumble.
         if (IsTimeAttack) return;
-        shiftVibrationPower = intensity;
-        shiftVibrationDuration = duration;
-        shiftVibrationOn = true;
+        shakePower = intensity;
+        shakeTime = duration;
+        isShaking = true;
         // Rumble is always at full strength. The intensity only sets the screen shake offset.
         XNInput.Vibrate(controllingPlayer, duration, 1f);
     }
 
     public void StopVibration()
     {
-        shiftVibrationOn = false;
+        isShaking = false;
         XNInput.StopVibrate(null);
     }
 
-    private void UpdateHighlightTile(GameTime gameTime)
+    private void UpdateFlash(GameTime gameTime)
     {
-        if (showUnknownTileReminder)
+        if (showFlash)
         {
             // The colour is taken before T advances, so the first frame shows the full flash
             // colour. The flash ends once the lerped alpha reads 0, about 0.2 s at 5 per second.
-            unknownTileReminderColour = Color.Lerp(unknownTileReminderColourTemp, Color.Transparent, unknownTileReminderT);
-            unknownTileReminderT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-            if (unknownTileReminderColour.A == 0)
+            flashColour = Color.Lerp(flashStartColour, Color.Transparent, flashT);
+            flashT += 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (flashColour.A == 0)
             {
-                showUnknownTileReminder = false;
-                unknownTileReminderT = 0f;
+                showFlash = false;
+                flashT = 0f;
             }
         }
     }
@@ -383,9 +386,9 @@ sealed class GameScreen : XNScreen
     {
         // T is not reset here, so a flash started during another keeps the current progress with
         // the new colour.
-        unknownTileReminderColourTemp = colour;
+        flashStartColour = colour;
 
-        showUnknownTileReminder = true;
+        showFlash = true;
     }
 
     public void ShowHint(string text, Vector2 position)
@@ -417,11 +420,11 @@ sealed class GameScreen : XNScreen
 
     public void ShowGameOver(int score)
     {
-        // The snapshot must exist before SetScore hands FBOFill to the result screen.
+        // The snapshot must exist before SetScore hands snapshotTarget to the result screen.
         PrintBoard();
         ScreenManager.AddScreen(resultScreen, ControllingPlayer);
         // The score is set after the screen is added to the manager.
-        resultScreen.SetScore(score, FBOFill);
+        resultScreen.SetScore(score, snapshotTarget);
         XNMusic.Instance.Stop(true);
     }
 
@@ -446,8 +449,8 @@ sealed class GameScreen : XNScreen
 
     public void ShowSoundDialog()
     {
-        // When SoundEnabled is false, this dialog is skipped entirely, not just silenced.
-        if (!SoundEnabled)
+        // When DialogsEnabled is false, this dialog and its sound are skipped.
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -458,7 +461,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowSpecialDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -468,7 +471,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowRewardDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -478,7 +481,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowTrapDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -488,7 +491,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowEnemyDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -496,11 +499,11 @@ sealed class GameScreen : XNScreen
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
-    public void ShowHelpScreen()
+    public void ShowReels()
     {
-        ScreenManager.AddScreen(helpScreen, ControllingPlayer);
+        ScreenManager.AddScreen(reelsScreen, ControllingPlayer);
         // State is reset after the screen is added.
-        helpScreen.ResetState();
+        reelsScreen.ResetState();
     }
 
     public void ShowLevelIntro(int level)
@@ -512,7 +515,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowNoteDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -520,10 +523,10 @@ sealed class GameScreen : XNScreen
         ScreenManager.AddScreen(ItemDialog, ControllingPlayer);
     }
 
-    public void ShowSummary()
+    public void ShowBranchMenu()
     {
-        ScreenManager.AddScreen(ResultsView, ControllingPlayer);
-        ResultsView.Refresh();
+        ScreenManager.AddScreen(BranchMenu, ControllingPlayer);
+        BranchMenu.Refresh();
     }
 
     public void ShowStats()
@@ -540,7 +543,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowItemPick(int item)
     {
-        if (logicEnumerator.menuChoice == GameplayScreen.MenuChoice.Alternate)
+        if (board.menuChoice == GameplayScreen.MenuChoice.Alternate)
         {
             // Unlike ShowItemDialog, this item index is 0-based.
             introScreen.ShowWithBackdrop(itemPickAltGraphics[item]);
@@ -564,10 +567,10 @@ sealed class GameScreen : XNScreen
         SteamManager.Manager.UnlockAchievement(Achievement.ACH_GOLDCHEST);
     }
 
-    public void ShowScore(string playerText, string killer, bool knew)
+    public void ShowScore(string title, string message, bool positive)
     {
         ScreenManager.AddScreen(messageScreen, ControllingPlayer);
-        messageScreen.ShowMessage(playerText, killer, knew);
+        messageScreen.ShowMessage(title, message, positive);
         // A rank of r unlocks the achievement with value r - 1, e.g. rank 3 unlocks value 2. A
         // rank of 0 unlocks nothing.
         if (SteamManager.Manager.GetStat(PlayerStat.STAT_RANK) > 0)
@@ -578,7 +581,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowShopDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -588,7 +591,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowTipDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -598,7 +601,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowMapDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -608,7 +611,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowCoinDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -618,7 +621,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowKeyDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -628,7 +631,7 @@ sealed class GameScreen : XNScreen
 
     public void ShowExitDialog()
     {
-        if (!SoundEnabled)
+        if (!DialogsEnabled)
         {
             return;
         }
@@ -645,7 +648,7 @@ sealed class GameScreen : XNScreen
         TypedTextLoadingScreen.TransitionTo(screenManager, controllingPlayer, screens);
         // A champion escape returns early, so this call never also unlocks ACH_ESCAPE. Level 0
         // unlocks neither.
-        if (logicEnumerator.ChampionEscape)
+        if (board.ChampionEscape)
         {
             SteamManager.Manager.UnlockAchievement(Achievement.ACH_ESCAPE_CHAMPION);
             return;
@@ -658,46 +661,46 @@ sealed class GameScreen : XNScreen
 
     public void StepBoard()
     {
-        logicEnumerator.NextLogicState();
+        board.NextFloor();
     }
 
     /// <summary>
-    /// Renders one still frame of the board into FBOFill for the result screen. It uses zero
+    /// Renders one still frame of the board into snapshotTarget for the result screen. It uses zero
     /// elapsed time, no shake and no ScaleMatrix, and has a darker empty-ground clear (50) than the
     /// live view (80).
     /// </summary>
     private void PrintBoard()
     {
         SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-        Matrix transform = logicEnumerator.GetCamera().GetTransformation();
+        Matrix transform = board.GetCamera().GetTransformation();
 
         //GROUND
-        ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
-        if (logicEnumerator.DarkBackground)
+        ScreenManager.GraphicsDevice.SetRenderTarget(groundTarget);
+        if (board.DarkBackground)
             ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
         else
             ScreenManager.GraphicsDevice.Clear(new Color(50, 50, 50));
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
-        logicEnumerator.DrawGround(spriteBatch);
+        board.DrawGround(spriteBatch);
         spriteBatch.End();
 
-        ScreenManager.GraphicsDevice.SetRenderTarget(FBOFill);
+        ScreenManager.GraphicsDevice.SetRenderTarget(snapshotTarget);
         ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
         ScreenManager.GraphicsDevice.Clear(Color.Black);
 
         spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
         XNSpriteBase.StartSortedDrawing();
-        logicEnumerator.Draw(TimeSpan.Zero, spriteBatch);
+        board.Draw(TimeSpan.Zero, spriteBatch);
         XNSpriteBase.EndSortedDrawing();
         spriteBatch.End();
 
         spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null);
-        spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
+        spriteBatch.Draw(groundTarget, groundTarget.Bounds, Color.White);
         spriteBatch.End();
 
         // Restores the back buffer and the real viewport so the next Draw does not render into
-        // FBOFill.
+        // snapshotTarget.
         ScreenManager.GraphicsDevice.SetRenderTarget(null);
         ScreenManager.GraphicsDevice.Viewport = ScreenManager.ActualViewport;
         ScreenManager.GraphicsDevice.Clear(Color.Black);
@@ -717,37 +720,37 @@ sealed class GameScreen : XNScreen
         SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
         //Render sprites
-        Matrix transform = logicEnumerator.GetCamera().GetTransformation();
+        Matrix transform = board.GetCamera().GetTransformation();
 
         // The glow pass is built from the camera transform before the shake offset is added below,
         // so the glow layer does not shake while ground and sprites do.
-        if (logicEnumerator.UsingDragonsEye || logicEnumerator.HeroArmsEye)
+        if (board.UsingDragonsEye || board.HeroArmsEye)
         {
-            ScreenManager.GraphicsDevice.SetRenderTarget(FBOMenus);
+            ScreenManager.GraphicsDevice.SetRenderTarget(glowTarget);
             ScreenManager.GraphicsDevice.Viewport = ScreenManager.Viewport;
             ScreenManager.GraphicsDevice.Clear(Color.Black);
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
-            logicEnumerator.DrawGlow(spriteBatch);
+            board.DrawGlow(spriteBatch);
             spriteBatch.End();
         }
 
-        if (shiftVibrationOn)
+        if (isShaking)
         {
             // Each axis gets a random offset in [-power, power] every frame, e.g. a power of 4
             // moves the view up to 4 units either way.
-            transform.Translation += new Vector3((float)(XNMath.Random.NextDouble() * shiftVibrationPower * 2.0 - shiftVibrationPower), (float)(XNMath.Random.NextDouble() * shiftVibrationPower * 2.0 - shiftVibrationPower), 0.0f);
+            transform.Translation += new Vector3((float)(XNMath.Random.NextDouble() * shakePower * 2.0 - shakePower), (float)(XNMath.Random.NextDouble() * shakePower * 2.0 - shakePower), 0.0f);
         }
 
         //GROUND
-        ScreenManager.GraphicsDevice.SetRenderTarget(FBOSprites);
-        if (logicEnumerator.DarkBackground)
+        ScreenManager.GraphicsDevice.SetRenderTarget(groundTarget);
+        if (board.DarkBackground)
             ScreenManager.GraphicsDevice.Clear(new Color(100, 100, 100));
         else
             ScreenManager.GraphicsDevice.Clear(new Color(80, 80, 80));
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform);
-        logicEnumerator.DrawGround(spriteBatch);
+        board.DrawGround(spriteBatch);
         spriteBatch.End();
 
         ScreenManager.GraphicsDevice.SetRenderTarget(null);
@@ -758,7 +761,7 @@ sealed class GameScreen : XNScreen
         spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, transform * ScreenManager.ScaleMatrix);
         XNSpriteBase.StartSortedDrawing();
 
-        logicEnumerator.Draw(elapsedTime, spriteBatch);
+        board.Draw(elapsedTime, spriteBatch);
 
         XNSpriteBase.EndSortedDrawing();
         // The hint is drawn inside the camera-transformed batch, so its position moves with the
@@ -769,13 +772,13 @@ sealed class GameScreen : XNScreen
 
         spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
 
-        spriteBatch.Draw(FBOSprites, FBOSprites.Bounds, Color.White);
+        spriteBatch.Draw(groundTarget, groundTarget.Bounds, Color.White);
 
-        if (logicEnumerator.UsingDragonsEye || logicEnumerator.HeroArmsEye)
+        if (board.UsingDragonsEye || board.HeroArmsEye)
         {
-            // FBOMenus was cleared to black before the additive glow, so multiplying it in turns
+            // glowTarget was cleared to black before the additive glow, so multiplying it in turns
             // every area without glow black.
-            spriteBatch.Draw(FBOMenus, FBOMenus.Bounds, Color.White);
+            spriteBatch.Draw(glowTarget, glowTarget.Bounds, Color.White);
         }
 
         spriteBatch.End();
@@ -784,7 +787,7 @@ sealed class GameScreen : XNScreen
         // layout.
         spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, ScreenManager.ScaleMatrix);
 
-        if (!showDungeonOverlay)
+        if (!showBars)
         {
             if (!Hero.Instance.IsInCutscene)
             {
@@ -792,33 +795,33 @@ sealed class GameScreen : XNScreen
                 {
                     for (int a = 0; a < Hero.Instance.MaxLives; a++)
                     {
-                        float lineAlpha = 1f;
+                        float boxScale = 1f;
                         Color boxColour = Color.Red;
                         // On the last life its one red box, the first, pulses its scale between 1
                         // and 2.5 at 5 per second and turns white above 2; like the last red box's
                         // pulse below, it steps once a frame. Grey boxes always draw at scale 1.
                         if (Hero.Instance.Lives == 1 && a == 0)
                         {
-                            lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (lineScale >= 2.5f)
-                                lineLoop = -5f;
-                            else if (lineScale <= 1f)
-                                lineLoop = 5f;
+                            pulseScale += pulseRate * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            if (pulseScale >= 2.5f)
+                                pulseRate = -5f;
+                            else if (pulseScale <= 1f)
+                                pulseRate = 5f;
 
-                            lineAlpha = lineScale;
-                            if (lineScale >= 2f)
+                            boxScale = pulseScale;
+                            if (pulseScale >= 2f)
                                 boxColour = Color.White;
 
                         }
                         else if (a == Hero.Instance.Lives - 1)
                         {
-                            lineScale += lineLoop * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                            if (lineScale >= 1.5f)
-                                lineLoop = -1f;
-                            else if (lineScale <= 1f)
-                                lineLoop = 1f;
+                            pulseScale += pulseRate * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                            if (pulseScale >= 1.5f)
+                                pulseRate = -1f;
+                            else if (pulseScale <= 1f)
+                                pulseRate = 1f;
 
-                            lineAlpha = lineScale;
+                            boxScale = pulseScale;
                         }
 
                         // Boxes 0 to 9 form the first row, 32 px apart. Later boxes wrap to a
@@ -826,16 +829,16 @@ sealed class GameScreen : XNScreen
                         if (a < 10)
                         {
                             if (a < Hero.Instance.Lives)
-                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, boxColour, 0f, new Vector2(11, 10), lineAlpha, SpriteEffects.None, 0);
+                                spriteBatch.Draw(redBox, new Vector2(hudBounds.Left + (a * 32), hudBounds.Top), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
                             else
-                                spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + (a * 32), boardBounds.Top), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
+                                spriteBatch.Draw(greyBox, new Vector2(hudBounds.Left + (a * 32), hudBounds.Top), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
                         }
                         else
                         {
                             if (a < Hero.Instance.Lives)
-                                spriteBatch.Draw(redBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), lineAlpha, SpriteEffects.None, 0);
+                                spriteBatch.Draw(redBox, new Vector2(hudBounds.Left + ((a - 10) * 32), hudBounds.Top + 32), null, boxColour, 0f, new Vector2(11, 10), boxScale, SpriteEffects.None, 0);
                             else
-                                spriteBatch.Draw(greyBox, new Vector2(boardBounds.Left + ((a - 10) * 32), boardBounds.Top + 32), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
+                                spriteBatch.Draw(greyBox, new Vector2(hudBounds.Left + ((a - 10) * 32), hudBounds.Top + 32), null, new Color(100, 100, 100, 100), 0f, new Vector2(11, 10), 1f, SpriteEffects.None, 0);
                         }
                     }
 
@@ -856,15 +859,15 @@ sealed class GameScreen : XNScreen
                             if (a < Hero.Instance.Combo)
                             {
                                 spriteBatch.Draw(
-                                iconHeroRolled,
-                                new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
+                                iconComboFull,
+                                new Vector2((hudBounds.Right - 15) - (a * 25), hudBounds.Bottom - 20),
                                 null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             }
                             else
                             {
                                 spriteBatch.Draw(
-                                iconHeroUsed,
-                                new Vector2((boardBounds.Right - 15) - (a * 25), boardBounds.Bottom - 20),
+                                iconComboEmpty,
+                                new Vector2((hudBounds.Right - 15) - (a * 25), hudBounds.Bottom - 20),
                                 null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                             }
                         }
@@ -872,52 +875,52 @@ sealed class GameScreen : XNScreen
                 }
                 else
                 {
-                    sampleNum.Text = Hero.Instance.ShotController.GetScore().ToString("#,0", CultureInfo.InvariantCulture);
-                    sampleNum.Draw(spriteBatch);
-                    sampleText.Draw(spriteBatch);
+                    scoreText.Text = Hero.Instance.ShotController.GetScore().ToString("#,0", CultureInfo.InvariantCulture);
+                    scoreText.Draw(spriteBatch);
+                    stepLabel.Draw(spriteBatch);
                     // The step is shown 1-based.
-                    sampleNum2.Text = (logicEnumerator.TutorialStep + 1).ToString();
-                    sampleNum2.Draw(spriteBatch);
+                    stepText.Text = (board.TutorialStep + 1).ToString();
+                    stepText.Draw(spriteBatch);
                 }
 
                 if (Hero.Instance.Abilities.Count > 0)
                 {
-                    int xCount = 0;
-                    foreach (Hero.Ability h in Hero.Instance.Abilities)
+                    int slot = 0;
+                    foreach (Hero.Ability ability in Hero.Instance.Abilities)
                     {
-                        int _h = (int)h;
+                        int index = (int)ability;
                         spriteBatch.Draw(
-                            iconAbility[_h],
-                            new Vector2(boardBounds.Left - 10 + (xCount * 55), boardBounds.Bottom + 20 - iconAbility[_h].Height),
+                            iconAbility[index],
+                            new Vector2(hudBounds.Left - 10 + (slot * 55), hudBounds.Bottom + 20 - iconAbility[index].Height),
                             null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
-                        xCount++;
+                        slot++;
                     }
                     // One empty slot follows the last ability while fewer than ten are held.
-                    if (xCount < 10)
+                    if (slot < 10)
                         spriteBatch.Draw(
                         iconAbilityEmpty,
-                        new Vector2(boardBounds.Left - 10 + (xCount * 55), boardBounds.Bottom + 20 - iconAbilityEmpty.Height),
+                        new Vector2(hudBounds.Left - 10 + (slot * 55), hudBounds.Bottom + 20 - iconAbilityEmpty.Height),
                         null, Color.White, 0f, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
                 }
             }
 
             // The flash covers the whole 1280x720 layout, even during cutscenes.
-            if (showUnknownTileReminder)
-                spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, 720), unknownTileReminderColour);
+            if (showFlash)
+                spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, 720), flashColour);
         }
         else
         {
             // Letterbox bars grow from the top and bottom edges, e.g. at 100 the top bar covers 0
             // to 100 and the bottom bar covers 620 to 720.
-            spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, (int)whiteOverlayMove), Color.Black);
-            spriteBatch.Draw(whitePixel, new Rectangle(0, 720 - (int)whiteOverlayMove, 1280, (int)whiteOverlayMove), Color.Black);
+            spriteBatch.Draw(whitePixel, new Rectangle(0, 0, 1280, (int)barHeight), Color.Black);
+            spriteBatch.Draw(whitePixel, new Rectangle(0, 720 - (int)barHeight, 1280, (int)barHeight), Color.Black);
         }
 
         // The timer is drawn even while the fade bars hide the rest of the HUD.
         if (IsTimeAttack)
         {
-            orbText.Draw(spriteBatch);
-            orbQuestionText.Draw(spriteBatch);
+            minutesText.Draw(spriteBatch);
+            secondsText.Draw(spriteBatch);
         }
 
         spriteBatch.End();

@@ -10,7 +10,7 @@ public sealed partial class GameplayScreen
 {
     public GameState gameState;
     public MenuChoice menuChoice;
-    private StateKind stateKind;
+    private StateKind hazardKind;
     public DamageType damageType;
     public DamageType lastDamageType;
     public RoomType roomType;
@@ -464,14 +464,14 @@ public sealed partial class GameplayScreen
 
         gameState = randomState;
         currentFloor = 0;
-        NextLogicState();
+        NextFloor();
     }
 
     /// <summary>
     /// Leaves the current floor for the next one in the schedule: StepBoard calls this when the
     /// level-end prompt is resumed.
     /// </summary>
-    public void NextLogicState()
+    public void NextFloor()
     {
         ClearFloor();
 
@@ -562,7 +562,7 @@ public sealed partial class GameplayScreen
         // map's edge, which blocks as a wall does.
         StateKind border = gameState == GameState.None ? StateKind.Dead : StateKind.Wall;
         StateKind[] hazards = { StateKind.Pit, StateKind.Liquid, StateKind.Fire };
-        stateKind = hazards[XNMath.Random.Next(hazards.Length)];
+        hazardKind = hazards[XNMath.Random.Next(hazards.Length)];
 
         for (int y = 0; y < mapSize; y++)
         {
@@ -601,7 +601,7 @@ public sealed partial class GameplayScreen
                 {
                     continue;
                 }
-                tile.Kind = (border == StateKind.Wall && XNMath.Random.Next(3) == 0) ? StateKind.Wall : stateKind;
+                tile.Kind = (border == StateKind.Wall && XNMath.Random.Next(3) == 0) ? StateKind.Wall : hazardKind;
                 if (!IsReachable(startTile, exitTile))
                 {
                     tile.Kind = StateKind.Dead;
@@ -766,7 +766,7 @@ public sealed partial class GameplayScreen
             foreach (Point step in steps)
             {
                 Point next = new Point(cell.X + step.X, cell.Y + step.Y);
-                if (!nq(next.X, next.Y) && !seen[next.X, next.Y] && IsSafe(tiles[map[next.X, next.Y]]))
+                if (!IsOffMap(next.X, next.Y) && !seen[next.X, next.Y] && IsSafe(tiles[map[next.X, next.Y]]))
                 {
                     seen[next.X, next.Y] = true;
                     open.Enqueue(next);
@@ -779,7 +779,7 @@ public sealed partial class GameplayScreen
     /// <summary>
     /// True for a cell outside the map, which has no tile.
     /// </summary>
-    public bool nq(int x, int y)
+    public bool IsOffMap(int x, int y)
     {
         return x < 0 || y < 0 || x >= mapSize || y >= mapSize;
     }
@@ -789,7 +789,7 @@ public sealed partial class GameplayScreen
     /// </summary>
     public bool IsBlocked(int x, int y)
     {
-        return nq(x, y) || tiles[map[x, y]].Kind == StateKind.Wall;
+        return IsOffMap(x, y) || tiles[map[x, y]].Kind == StateKind.Wall;
     }
 
     /// <summary>
@@ -799,7 +799,7 @@ public sealed partial class GameplayScreen
     {
         int x = (int)Math.Floor(position.X / tileSize);
         int y = (int)Math.Floor(position.Y / tileSize);
-        return nq(x, y) ? null : tiles[map[x, y]];
+        return IsOffMap(x, y) ? null : tiles[map[x, y]];
     }
 
     /// <summary>
@@ -836,7 +836,7 @@ public sealed partial class GameplayScreen
     /// </summary>
     public TileSprite GetRandomTile()
     {
-        return RandomFloorTile(hero.Arena);
+        return RandomFloorTile(hero.CurrentTile);
     }
 
     /// <summary>
@@ -861,7 +861,7 @@ public sealed partial class GameplayScreen
         {
             return;
         }
-        if (hero.Arena == tile && hero.State == Hero.PlayerState.Alive)
+        if (hero.CurrentTile == tile && hero.State == Hero.PlayerState.Alive)
         {
             hero.TakeHit(damage, XNMath.GetDirection(tile.Position, hero.Position), true);
         }
@@ -954,16 +954,16 @@ public sealed partial class GameplayScreen
     {
         for (int i = 0; i < count; i++)
         {
-            PooledUnitSprite.SpawnRandomAt(hero.Position, 0f, MathHelper.TwoPi, this, hero.Arena);
+            PooledUnitSprite.SpawnRandomAt(hero.Position, 0f, MathHelper.TwoPi, this, hero.CurrentTile);
         }
     }
 
     /// <summary>
     /// A charged light's reward: a gem, which raises the rank, flies out at the hero.
     /// </summary>
-    public void DominateRandomStat()
+    public void SpawnGem()
     {
-        PooledUnitSprite.SpawnAt(BeamKind.Gem, hero.Position, 0f, MathHelper.TwoPi, this, hero.Arena);
+        PooledUnitSprite.SpawnAt(BeamKind.Gem, hero.Position, 0f, MathHelper.TwoPi, this, hero.CurrentTile);
     }
 
     public XNCamera2D GetCamera()
@@ -1025,12 +1025,12 @@ public sealed partial class GameplayScreen
         hero.Update(elapsed);
         // The shot controller's timers take the run's time so far, in milliseconds.
         elapsedTime += elapsed;
-        hero.ShotController.UpdateEnergy((int)elapsedTime.TotalMilliseconds);
+        hero.ShotController.UpdateTimers((int)elapsedTime.TotalMilliseconds);
 
         TileSprite tile = TileAt(hero.Position);
         if (tile != null && hero.State == Hero.PlayerState.Alive)
         {
-            hero.Arena = tile;
+            hero.CurrentTile = tile;
             if (IsSafe(tile))
             {
                 safePosition = hero.Position;
@@ -1043,7 +1043,7 @@ public sealed partial class GameplayScreen
                 if (tile.Kind == StateKind.Pit)
                 {
                     hero.Position = safePosition;
-                    hero.Arena = TileAt(safePosition);
+                    hero.CurrentTile = TileAt(safePosition);
                 }
             }
         }

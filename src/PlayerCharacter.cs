@@ -10,7 +10,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     #region fields
 
     /// <summary>
-    /// Time left before the next bomb or muzzle shot, counted down by the deltas in UpdateEnergy.
+    /// Time left before the next bomb or muzzle shot, counted down by the deltas in UpdateTimers.
     /// Both start at 1000 here and in Reset.
     /// </summary>
     int timeUntilBomb, timeUntilMuzzle;
@@ -26,16 +26,16 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     SoundEffect sndBombDrop;
 
     /// <summary>
-    /// gameTime from the previous UpdateEnergy call. The next call's elapsed time is its gameTime
+    /// gameTime from the previous UpdateTimers call. The next call's elapsed time is its gameTime
     /// minus this value.
     /// </summary>
     int previousValue;
 
-    public bool showMarker;
+    public bool showWeapon;
     bool isBombTimers;
 
     public CharacterState state = CharacterState.Idle;
-    bool dudeAttacking;
+    bool useAlternate;
 
     bool isTimerExploding;
     TimeSpan timerExpTime;
@@ -137,14 +137,14 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
     /// <summary>
     /// Puts counters and flags back to their constructor values. Because previousValue becomes 0,
-    /// the next UpdateEnergy counts the whole gameTime as elapsed.
+    /// the next UpdateTimers counts the whole gameTime as elapsed.
     /// </summary>
     public void Reset()
     {
         state = CharacterState.Idle;
         SetAnimation((int)state);
 
-        showMarker = false;
+        showWeapon = false;
         timeUntilBomb = 1000;
         timeUntilMuzzle = 1000;
         timerExpTime = TimeSpan.Zero;
@@ -177,7 +177,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
         base.Draw(gameTime, sb);
 
-        if ( showMarker )
+        if ( showWeapon )
         {
             weaponSprite.Position = Position;
             weaponSprite.Draw(sb);
@@ -193,13 +193,13 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
 
     public bool IsAlternate()
     {
-        return dudeAttacking;
+        return useAlternate;
     }
 
-    public void SetAlternate(bool punch)
+    public void SetAlternate(bool alternate)
     {
-        dudeAttacking = punch;
-        if ( dudeAttacking )
+        useAlternate = alternate;
+        if ( useAlternate )
         {
             // state + 4 picks the same state from the second animation set.
             SetAnimation( (int)state + 4 );
@@ -229,7 +229,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
     /// previousValue is updated during time attack too, so time spent there is never counted
     /// afterwards.
     /// </summary>
-    public void UpdateEnergy(int gameTime)
+    public void UpdateTimers(int gameTime)
     {
         if(!GameScreen.Instance.IsTimeAttack)
         {
@@ -264,7 +264,7 @@ public sealed partial class PlayerCharacter : XN4DirectionSprite
                 // At most one shot is spawned per call. A delta over 2000 leaves the timer
                 // negative, and the remaining shots come on later calls.
                 timeUntilMuzzle += 1000;
-                PooledUnitSprite.SpawnAt(BeamKind.Star, Position, 0.0f, MathHelper.TwoPi, world, Hero.Instance.Arena);
+                PooledUnitSprite.SpawnAt(BeamKind.Star, Position, 0.0f, MathHelper.TwoPi, world, Hero.Instance.CurrentTile);
             }
         }
 

@@ -26,7 +26,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         Texture2D texture = (Texture2D)typeof(Hero).GetField("shotTexture", flags).GetValue(hero);
         Texture2D trail = (Texture2D)typeof(Hero).GetField("shotTrailTexture", flags).GetValue(hero);
         int damage = (int)typeof(Hero).GetField("shotDamage", flags).GetValue(hero);
-        shots.Get().Item.Initialize(floor, hero.Arena, texture, trail, damage, target - direction * 10f, direction, 0.9f, 0f, TimeSpan.FromSeconds(1));
+        shots.Get().Item.Initialize(floor, hero.CurrentTile, texture, trail, damage, target - direction * 10f, direction, 0.9f, 0f, TimeSpan.FromSeconds(1));
     }
 
     [Fact]
@@ -79,10 +79,10 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         GameplayScreen floor = game.StartRun();
         Assert.DoesNotContain(EffectSprite.ActiveEffects, e => e != floor.boss);
         // Each area starts with the branch the player picked in the menu the run shows first.
-        GameScreen.Instance.ResultsView.selectedState = GameplayScreen.GameState.FirstUp;
+        GameScreen.Instance.BranchMenu.selectedState = GameplayScreen.GameState.FirstUp;
         while (floor.damageType != GameplayScreen.DamageType.Hard)
         {
-            floor.NextLogicState();
+            floor.NextFloor();
         }
         int traps = floor.blinkers.ActiveCount + floor.turrets.ActiveCount + floor.spinners.ActiveCount + floor.seekers.ActiveCount + floor.pursuers.ActiveCount + floor.chargeOrbs.ActiveCount;
         Assert.True(EffectSprite.ActiveEffects.Count(e => e != floor.boss) + traps >= 4);

@@ -38,7 +38,7 @@ public class PopupTests : IClassFixture<PopupTests.Game>
     public void OpeningAChestOffersTheChoiceAndUploadsThePick()
     {
         GameplayScreen floor = game.StartRun(PlayerIndex.One);
-        floor.chestSprite.Bind(floor, floor.GetPlayer().Arena);
+        floor.chestSprite.Bind(floor, floor.GetPlayer().CurrentTile);
         int opened = SteamManager.Manager.GetStat(PlayerStat.STAT_CHESTSOPENED);
 
         game.Press(Keys.Space);
@@ -145,14 +145,14 @@ public class PopupTests : IClassFixture<PopupTests.Game>
 
         // Thirteen seconds left: the clock turns red for the last ten; the rest is cut short. The
         // run's score set here is the one the result shows.
-        FieldInfo left = typeof(GameScreen).GetField("orbTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo left = typeof(GameScreen).GetField("timeLeft", BindingFlags.NonPublic | BindingFlags.Instance);
         left.SetValue(run, TimeSpan.FromSeconds(13));
-        XNTextE clock = (XNTextE)Field(run, "orbText");
+        XNTextE clock = (XNTextE)Field(run, "minutesText");
         game.Step();
         Assert.NotEqual(Color.Red, clock.Colour);
         Assert.True(game.RunUntil(() => clock.Colour == Color.Red, 300));
         left.SetValue(run, TimeSpan.FromMilliseconds(1));
-        ((GameplayScreen)Field(run, "logicEnumerator")).score = 1234;
+        ((GameplayScreen)Field(run, "board")).score = 1234;
         Assert.True(game.RunUntil(() => game.Screens.Last() is ResultPopupScreen, 10));
         Assert.Equal("00:", clock.Text);
 
