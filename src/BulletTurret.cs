@@ -120,7 +120,7 @@ public sealed class BulletTurret : XNSprite
                 foreach (XNPool<ExplosiveContainer>.Node containerNode in screen.explosiveContainers.ActiveNodes)
                 {
                     container = containerNode.Item;
-                    if (container.State == 0 && XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
+                    if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
                     {
                         container.TakeHit(1, projectile.Velocity, false);
                         projectile.Phase = Projectile.BallPhase.Dead;
@@ -129,7 +129,7 @@ public sealed class BulletTurret : XNSprite
             }
             if (projectile.Phase != Projectile.BallPhase.Dead &&
                 screen.hasChest &&
-                screen.chest.State == 0 &&
+                screen.chest.State == Chest.ChestState.Initalise &&
                 XNMath.CirclesIntersect(screen.chest.BoundingCircle(), projectile.BoundingCircle()))
             {
                 screen.chest.Hit(1, projectile.Velocity);
