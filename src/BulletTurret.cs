@@ -55,7 +55,7 @@ public sealed class BulletTurret : XNSprite
         this.screen = screen;
         this.origin = origin;
         // Next's upper bound is exclusive, so each offset component runs from -40 to 39.
-        Vector2 sparkOffset = new Vector2((float)XNMath.Random.Next(-40, 40), (float)XNMath.Random.Next(-40, 40));
+        Vector2 sparkOffset = new Vector2(XNMath.Random.Next(-40, 40), XNMath.Random.Next(-40, 40));
         trigger.ConfigureWithTextures(screen, target, sparkOffset, sparkTexture, sparkRingTexture, false, false, true);
     }
     public void Tick(TimeSpan gameTime)
