@@ -404,8 +404,8 @@ public sealed class ChargeOrb : XNSprite
 
         // Particles and units are spread 0.5 rad either side of the angle of -target.
         float dir = XNMath.AngleFromDirection(-target);
-        float max = dir - 0.5f;
-        float min = dir + 0.5f;
+        float minAngle = dir - 0.5f;
+        float maxAngle = dir + 0.5f;
 
         switch (this.Kind)
         {
@@ -418,11 +418,11 @@ public sealed class ChargeOrb : XNSprite
                 // Spawn units or particles
                 if (XNMath.Random.Next(5) == 1)
                 {
-                    PooledUnitSprite.SpawnAt(BeamKind.Note, this.Position, max, min, this.screen, this.tile);
+                    PooledUnitSprite.SpawnAt(BeamKind.Note, this.Position, minAngle, maxAngle, this.screen, this.tile);
                 }
                 else
                 {
-                    ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, this.Position, max, min, this.screen, this.tile);
+                    ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, this.Position, minAngle, maxAngle, this.screen, this.tile);
                 }
                 
                 break;
