@@ -194,7 +194,7 @@ public sealed class ChargeOrb : XNSprite
         if (!this.hasFired)
         {
             // Update sprite effects
-            this.Scale = new Vector2(1f + 0.5f * (float)Math.Sin((double)this.pulse));
+            this.Scale = new Vector2(1f + 0.5f * (float)Math.Sin(this.pulse));
             this.pulse += gameTime.Milliseconds * this.pulseSpeed;
 
             if (!this.isLaunched)
