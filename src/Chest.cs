@@ -8,11 +8,11 @@ using Core;
 
 public sealed partial class Chest : XNSprite
 {
-    private static Microsoft.Xna.Framework.Graphics.Texture2D[,] spriteAnimForward;
-    private static Microsoft.Xna.Framework.Graphics.Texture2D[] spriteAnimPieceForward;
-    private static Microsoft.Xna.Framework.Graphics.Texture2D[] spriteAnimPiece;
-    private static List<Microsoft.Xna.Framework.Graphics.Texture2D>[] spriteAnimParticle;
-    private static Microsoft.Xna.Framework.Graphics.Texture2D shadowTexture; 
+    private static Microsoft.Xna.Framework.Graphics.Texture2D[,] stageTextures;
+    private static Microsoft.Xna.Framework.Graphics.Texture2D[] largePieceTextures;
+    private static Microsoft.Xna.Framework.Graphics.Texture2D[] basePieceTextures;
+    private static List<Microsoft.Xna.Framework.Graphics.Texture2D>[] smallPieceTextures;
+    private static Microsoft.Xna.Framework.Graphics.Texture2D particleTexture; 
     private Core.XNParticleSystem mainParticleSystem;
     private Core.XNParticleSystem teleportParticleSystem;
     public ChestState State;
@@ -20,7 +20,7 @@ public sealed partial class Chest : XNSprite
     private GameplayScreen dungeon;
     public TileSprite Anchor;
 
-    private static XNSprite collisionBarrierSprite;
+    private static XNSprite shadowSprite;
 
     private static SoundEffect soundOpenChest;
     private static SoundEffect soundHitChest;
@@ -39,10 +39,10 @@ public sealed partial class Chest : XNSprite
         // Ten slots hold every piece and particle sprite that one break scatters.
         this.Effects = new XNPool<Spark>(10);
         // LoadContent must run before any Chest is built, because both particle systems take the
-        // shared shadow texture here.
-        this.mainParticleSystem = new BloodSpray(Chest.shadowTexture, 50);
+        // shared particle texture here.
+        this.mainParticleSystem = new BloodSpray(Chest.particleTexture, 50);
         this.mainParticleSystem.SortLevel = 2;
-        this.teleportParticleSystem = new LongBurstParticles(Chest.shadowTexture, 1);
+        this.teleportParticleSystem = new LongBurstParticles(Chest.particleTexture, 1);
         this.teleportParticleSystem.SortLevel = 6;
         this.SortLevel = 5;
         this.DepthSort = true;
@@ -50,29 +50,29 @@ public sealed partial class Chest : XNSprite
     public static void LoadContent(ContentManager content) {
         // The tables hold 2 chest types by 3 damage stages. Each name is a base name plus the type
         // digit and the stage digit.
-        Chest.spriteAnimForward = new Microsoft.Xna.Framework.Graphics.Texture2D[2,3];
-        Chest.spriteAnimPieceForward = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
+        Chest.stageTextures = new Microsoft.Xna.Framework.Graphics.Texture2D[2,3];
+        Chest.largePieceTextures = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
 
-        Chest.spriteAnimPiece = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
-        Chest.spriteAnimParticle = new List<Microsoft.Xna.Framework.Graphics.Texture2D>[2];
+        Chest.basePieceTextures = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
+        Chest.smallPieceTextures = new List<Microsoft.Xna.Framework.Graphics.Texture2D>[2];
 
         for (int type = 0; type < 2; type++) {
             for (int stage = 0; stage < 3; stage++) {
-                Chest.spriteAnimForward[type, stage] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828108) + type.ToString() + stage.ToString());
+                Chest.stageTextures[type, stage] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828108) + type.ToString() + stage.ToString());
             }
-            Chest.spriteAnimPieceForward[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828132) + type.ToString());
+            Chest.largePieceTextures[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828132) + type.ToString());
 
-            Chest.spriteAnimPiece[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828058) + type.ToString());
+            Chest.basePieceTextures[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828058) + type.ToString());
 
-            Chest.spriteAnimParticle[type] = new List<Microsoft.Xna.Framework.Graphics.Texture2D>();
+            Chest.smallPieceTextures[type] = new List<Microsoft.Xna.Framework.Graphics.Texture2D>();
             for (int particle = 0; particle < 3; particle++) {
-                Chest.spriteAnimParticle[type].Add(content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828087) + type.ToString() + particle.ToString()));
+                Chest.smallPieceTextures[type].Add(content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828087) + type.ToString() + particle.ToString()));
             }
         }
-        Chest.shadowTexture = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973));
-        Chest.collisionBarrierSprite = new XNSprite(content.Load<Texture2D>(StringResolver.ResolveString(-387828080)));
-        Chest.collisionBarrierSprite.Scale = new Vector2(3, 2);
-        Chest.collisionBarrierSprite.SortLevel = 7;
+        Chest.particleTexture = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973));
+        Chest.shadowSprite = new XNSprite(content.Load<Texture2D>(StringResolver.ResolveString(-387828080)));
+        Chest.shadowSprite.Scale = new Vector2(3, 2);
+        Chest.shadowSprite.SortLevel = 7;
 
         Chest.soundOpenChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387827994));
         Chest.soundHitChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387828023));
@@ -83,11 +83,11 @@ public sealed partial class Chest : XNSprite
         this.IsVariant = isTreasureChest;
         if (isTreasureChest)
         {
-            this.Initialise(Chest.spriteAnimForward[1, 0]);
+            this.Initialise(Chest.stageTextures[1, 0]);
         }
         else
         {
-            this.Initialise(Chest.spriteAnimForward[0, 0]);
+            this.Initialise(Chest.stageTextures[0, 0]);
         }
         this.dungeon = dg;
         this.Anchor = rm;
@@ -173,7 +173,7 @@ public sealed partial class Chest : XNSprite
                 Vector2 position = this.Position;
                 float rotation = this.Rotation;
                 Vector2 scale = this.Scale;
-                this.Initialise(Chest.spriteAnimForward[type, 2]);
+                this.Initialise(Chest.stageTextures[type, 2]);
                 this.Position = position;
                 this.Rotation = rotation;
                 this.Scale = scale;
@@ -185,7 +185,7 @@ public sealed partial class Chest : XNSprite
                 Vector2 position = this.Position;
                 float rotation = this.Rotation;
                 Vector2 scale = this.Scale;
-                this.Initialise(Chest.spriteAnimForward[type, 1]);
+                this.Initialise(Chest.stageTextures[type, 1]);
                 this.Position = position;
                 this.Rotation = rotation;
                 this.Scale = scale;
@@ -204,16 +204,16 @@ public sealed partial class Chest : XNSprite
         int type = (IsVariant ? 1 : 0); //0 for normal chest, 1 for special
 
         // The two large pieces come out first, so they take pool slots before the small particles.
-        Effects.Get().Item.Launch(Chest.spriteAnimPieceForward[type],
+        Effects.Get().Item.Launch(Chest.largePieceTextures[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
-        Effects.Get().Item.Launch(Chest.spriteAnimPiece[type],
+        Effects.Get().Item.Launch(Chest.basePieceTextures[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
 
         // Every slot left takes a particle; AvailableCount drops with each Get.
         while (Effects.AvailableCount > 0)
         {
             Effects.Get().Item.Launch(
-            Chest.spriteAnimParticle[type][XNMath.Random.Next(Chest.spriteAnimParticle[type].Count)],
+            Chest.smallPieceTextures[type][XNMath.Random.Next(Chest.smallPieceTextures[type].Count)],
             this.Position, this.Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
         }
 
@@ -265,12 +265,12 @@ public sealed partial class Chest : XNSprite
     }
 
     public override void Draw(SpriteBatch spriteBatch) {
-        // The body and its barrier are drawn only before destruction. Pieces and particles keep
+        // The body and its shadow are drawn only before destruction. Pieces and particles keep
         // drawing afterwards so the break can play out.
         if (this.State == ChestState.Initalise) {
-            // The barrier sits 30 units below the chest's centre.
-            Chest.collisionBarrierSprite.Position = new Vector2(this.Position.X, this.Position.Y + 30);
-            Chest.collisionBarrierSprite.Draw(spriteBatch);
+            // The shadow sits 30 units below the chest's centre.
+            Chest.shadowSprite.Position = new Vector2(this.Position.X, this.Position.Y + 30);
+            Chest.shadowSprite.Draw(spriteBatch);
             base.Draw(spriteBatch);
         }
         foreach (XNPool<Spark>.Node chunk in this.Effects.ActiveNodes) {
