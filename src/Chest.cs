@@ -29,9 +29,9 @@ public sealed partial class Chest : XNSprite
     private SoundEffectInstance playerSound;
     private SoundEffectInstance breakSound;
 
-    private int stageForward;
-    private int healthForward;
-    private int maxHealthForward;
+    private int damageStage;
+    private int health;
+    private int maxHealth;
     public bool IsVariant;
     private bool queueHighScore;
 
@@ -91,10 +91,10 @@ public sealed partial class Chest : XNSprite
         }
         this.dungeon = dg;
         this.Anchor = rm;
-        this.stageForward = 0; 
+        this.damageStage = 0; 
         // Health starts at 18, which puts the stage thresholds at 12 and 6.
-        this.healthForward = 18; 
-        this.maxHealthForward = 18; 
+        this.health = 18; 
+        this.maxHealth = 18; 
         this.Effects.Clear();
         this.teleportParticleSystem.Clear();
         this.State = ChestState.Initalise;
@@ -157,8 +157,8 @@ public sealed partial class Chest : XNSprite
         
         // Damage is taken even when it is zero or negative; only the knock, sound and spray need a
         // positive hit.
-        this.healthForward -= dmg;
-        if (this.healthForward <= 0) {
+        this.health -= dmg;
+        if (this.health <= 0) {
             this.CreateChunk(direction);
             // A broken chest opens: its bonus reels show over the floor.
             this.Open();
@@ -167,7 +167,7 @@ public sealed partial class Chest : XNSprite
             // Stage 2 is checked first but needs stage 1, so one blow can advance only one stage.
             // With 18 health: 12 or less gives stage 1, 6 or less gives stage 2. A hit from 18
             // straight to 5 shows stage 1, and the next hit shows stage 2.
-            if (this.healthForward <= this.maxHealthForward / 3 && this.stageForward == 1) {
+            if (this.health <= this.maxHealth / 3 && this.damageStage == 1) {
                 // Position, rotation and scale are carried across Initialise so the new stage
                 // keeps this hit's knock and tilt.
                 Vector2 position = this.Position;
@@ -180,8 +180,8 @@ public sealed partial class Chest : XNSprite
 
                 this.RandomParticle();
                 XNSound.Play(Chest.soundHitChest, 1f, 0, this.Position, this.dungeon.GetPlayer().Position);
-                this.stageForward = 2;
-            } else if (this.healthForward <= this.maxHealthForward / 3 * 2 && this.stageForward == 0) {
+                this.damageStage = 2;
+            } else if (this.health <= this.maxHealth / 3 * 2 && this.damageStage == 0) {
                 Vector2 position = this.Position;
                 float rotation = this.Rotation;
                 Vector2 scale = this.Scale;
@@ -191,7 +191,7 @@ public sealed partial class Chest : XNSprite
                 this.Scale = scale;
                 this.RandomParticle();
                 XNSound.Play(Chest.soundHitChest, 1f, 0, this.Position, this.dungeon.GetPlayer().Position);
-                this.stageForward = 1;
+                this.damageStage = 1;
             }
         }
     }
