@@ -13,10 +13,10 @@ public sealed partial class Chest : XNSprite
     private static Microsoft.Xna.Framework.Graphics.Texture2D[] basePieceTextures;
     private static List<Microsoft.Xna.Framework.Graphics.Texture2D>[] smallPieceTextures;
     private static Microsoft.Xna.Framework.Graphics.Texture2D particleTexture; 
-    private Core.XNParticleSystem mainParticleSystem;
-    private Core.XNParticleSystem teleportParticleSystem;
+    private Core.XNParticleSystem hitSpray;
+    private Core.XNParticleSystem burstParticles;
     public ChestState State;
-    public Core.XNPool<Spark> Effects;
+    public Core.XNPool<Spark> Pieces;
     private GameplayScreen dungeon;
     public TileSprite Anchor;
 
@@ -26,24 +26,24 @@ public sealed partial class Chest : XNSprite
     private static SoundEffect soundHitChest;
     private static SoundEffect soundBreakChest;
 
-    private SoundEffectInstance playerSound;
-    private SoundEffectInstance breakSound;
+    private SoundEffectInstance hitSound;
+    private SoundEffectInstance blastSound;
 
     private int damageStage;
     private int health;
     private int maxHealth;
     public bool IsVariant;
-    private bool queueHighScore;
+    private bool smokePending;
 
     public Chest() {
         // Ten slots hold every piece and particle sprite that one break scatters.
-        this.Effects = new XNPool<Spark>(10);
+        this.Pieces = new XNPool<Spark>(10);
         // LoadContent must run before any Chest is built, because both particle systems take the
         // shared particle texture here.
-        this.mainParticleSystem = new BloodSpray(Chest.particleTexture, 50);
-        this.mainParticleSystem.SortLevel = 2;
-        this.teleportParticleSystem = new LongBurstParticles(Chest.particleTexture, 1);
-        this.teleportParticleSystem.SortLevel = 6;
+        this.hitSpray = new BloodSpray(Chest.particleTexture, 50);
+        this.hitSpray.SortLevel = 2;
+        this.burstParticles = new LongBurstParticles(Chest.particleTexture, 1);
+        this.burstParticles.SortLevel = 6;
         this.SortLevel = 5;
         this.DepthSort = true;
     }
@@ -95,34 +95,34 @@ public sealed partial class Chest : XNSprite
         // Health starts at 18, which puts the stage thresholds at 12 and 6.
         this.health = 18; 
         this.maxHealth = 18; 
-        this.Effects.Clear();
-        this.teleportParticleSystem.Clear();
+        this.Pieces.Clear();
+        this.burstParticles.Clear();
         this.State = ChestState.Initalise;
         this.Position = this.Anchor.Position;
         this.Scale = new Vector2(2f, 2f);
         this.Rotation = 0.0f;
-        this.queueHighScore = false;
+        this.smokePending = false;
     }
 
     public void Update(TimeSpan elapsedTime) {
-        foreach (XNPool<Spark>.Node chunk in this.Effects.ActiveNodes) {
+        foreach (XNPool<Spark>.Node chunk in this.Pieces.ActiveNodes) {
             chunk.Item.Update(elapsedTime);
         }
-        this.mainParticleSystem.Update(elapsedTime);
-        this.teleportParticleSystem.Update(elapsedTime);
+        this.hitSpray.Update(elapsedTime);
+        this.burstParticles.Update(elapsedTime);
 
-        // Open only sets the flag. The score is shown on the next Update and the flag is cleared,
+        // Open only sets the flag. The smoke is spawned on the next Update and the flag is cleared,
         // so it appears once per opening.
-        if (this.queueHighScore) {
+        if (this.smokePending) {
             this.dungeon.SpawnSmoke(this.Position, Vector2.One, Color.White);
-            this.queueHighScore = false;
+            this.smokePending = false;
         }
     }
 
     public void Open() {
         GameScreen.Instance.ShowHelpScreen();
         this.State = ChestState.Destroy;
-        this.queueHighScore = true;
+        this.smokePending = true;
         XNSound.Play(Chest.soundOpenChest);
         SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSOPENED, 1);
     }
@@ -132,7 +132,7 @@ public sealed partial class Chest : XNSprite
         if (dmg > 0) {
             this.Position += direction * 2;
             
-            playerSound = XNSound.PlayIfFinished(playerSound, StringResolver.ResolveString(-387827943), 1f, 0.0f, this.Position, this.dungeon.GetPlayer().Position);
+            hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387827943), 1f, 0.0f, this.Position, this.dungeon.GetPlayer().Position);
 
             this.Rotation = XNMath.RandomBetween(-0.05f, 0.05f);
             float lowerBound;
@@ -152,7 +152,7 @@ public sealed partial class Chest : XNSprite
                 upperBound = MathHelper.TwoPi;
             }
 
-            this.mainParticleSystem.Add(this.Position, Color.White, Color.White, lowerBound, upperBound);
+            this.hitSpray.Add(this.Position, Color.White, Color.White, lowerBound, upperBound);
         }
         
         // Damage is taken even when it is zero or negative; only the knock, sound and spray need a
@@ -204,15 +204,15 @@ public sealed partial class Chest : XNSprite
         int type = (IsVariant ? 1 : 0); //0 for normal chest, 1 for special
 
         // The two large pieces come out first, so they take pool slots before the small particles.
-        Effects.Get().Item.Launch(Chest.largePieceTextures[type],
+        Pieces.Get().Item.Launch(Chest.largePieceTextures[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
-        Effects.Get().Item.Launch(Chest.basePieceTextures[type],
+        Pieces.Get().Item.Launch(Chest.basePieceTextures[type],
             Position, Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
 
         // Every slot left takes a particle; AvailableCount drops with each Get.
-        while (Effects.AvailableCount > 0)
+        while (Pieces.AvailableCount > 0)
         {
-            Effects.Get().Item.Launch(
+            Pieces.Get().Item.Launch(
             Chest.smallPieceTextures[type][XNMath.Random.Next(Chest.smallPieceTextures[type].Count)],
             this.Position, this.Scale, lowerBound, upperBound, this.dungeon, this.Anchor);
         }
@@ -220,7 +220,7 @@ public sealed partial class Chest : XNSprite
         // In these three dungeons every active piece is greyed to 100,100,100.
         if (this.dungeon.gameState == GameplayScreen.GameState.Snow || this.dungeon.gameState == GameplayScreen.GameState.Candy || this.dungeon.gameState == GameplayScreen.GameState.Dark)
         {
-            foreach (XNPool<Spark>.Node node in Effects.ActiveNodes)
+            foreach (XNPool<Spark>.Node node in Pieces.ActiveNodes)
             {
                 node.Item.Colour = new Color(100, 100, 100);
             }
@@ -258,10 +258,10 @@ public sealed partial class Chest : XNSprite
             }
         }
 
-        this.teleportParticleSystem.Add(position, Color.White, IsVariant ? Color.Blue : Color.Green);
+        this.burstParticles.Add(position, Color.White, IsVariant ? Color.Blue : Color.Green);
         GameScreen.Instance.Vibrate(Hero.Instance.Player, 10.0f, TimeSpan.FromMilliseconds(100.0));
 
-        breakSound = XNSound.PlayIfFinished(breakSound, StringResolver.ResolveString(-387827861), 1f, 1.0f, this.Position, this.dungeon.GetPlayer().Position);
+        blastSound = XNSound.PlayIfFinished(blastSound, StringResolver.ResolveString(-387827861), 1f, 1.0f, this.Position, this.dungeon.GetPlayer().Position);
     }
 
     public override void Draw(SpriteBatch spriteBatch) {
@@ -273,11 +273,11 @@ public sealed partial class Chest : XNSprite
             Chest.shadowSprite.Draw(spriteBatch);
             base.Draw(spriteBatch);
         }
-        foreach (XNPool<Spark>.Node chunk in this.Effects.ActiveNodes) {
+        foreach (XNPool<Spark>.Node chunk in this.Pieces.ActiveNodes) {
             chunk.Item.Draw(spriteBatch);
         }
-        this.mainParticleSystem.Draw(spriteBatch);
-        this.teleportParticleSystem.Draw(spriteBatch);
+        this.hitSpray.Draw(spriteBatch);
+        this.burstParticles.Draw(spriteBatch);
     }
 
     public sealed partial class Spark : XNSprite {
