@@ -159,7 +159,7 @@ public sealed partial class Chest : XNSprite
         // positive hit.
         this.health -= dmg;
         if (this.health <= 0) {
-            this.CreateChunk(direction);
+            this.Shatter(direction);
             // A broken chest opens: its bonus reels show over the floor.
             this.Open();
         } else {
@@ -178,7 +178,7 @@ public sealed partial class Chest : XNSprite
                 this.Rotation = rotation;
                 this.Scale = scale;
 
-                this.RandomParticle();
+                this.Blast();
                 XNSound.Play(Chest.soundHitChest, 1f, 0, this.Position, this.dungeon.GetPlayer().Position);
                 this.damageStage = 2;
             } else if (this.health <= this.maxHealth / 3 * 2 && this.damageStage == 0) {
@@ -189,14 +189,14 @@ public sealed partial class Chest : XNSprite
                 this.Position = position;
                 this.Rotation = rotation;
                 this.Scale = scale;
-                this.RandomParticle();
+                this.Blast();
                 XNSound.Play(Chest.soundHitChest, 1f, 0, this.Position, this.dungeon.GetPlayer().Position);
                 this.damageStage = 1;
             }
         }
     }
 
-    private void CreateChunk(Vector2 direction) {
+    private void Shatter(Vector2 direction) {
         // Pieces fly along the blow's direction, one radian either side.
         float angle = XNMath.AngleFromDirection(direction);
         float lowerBound = angle - 1f;
@@ -225,7 +225,7 @@ public sealed partial class Chest : XNSprite
                 node.Item.Colour = new Color(100, 100, 100);
             }
         }
-        this.RandomParticle();
+        this.Blast();
         XNSound.Play(Chest.soundBreakChest, 1f, 0f, this.Position, this.dungeon.GetPlayer().Position);
         SteamManager.Manager.AddToStat(PlayerStat.STAT_CHESTSDESTROYED, 1);
         // Next(2) gives 0 or 1, so a coin and a gem are equally likely.
@@ -237,7 +237,7 @@ public sealed partial class Chest : XNSprite
     /// Runs at each stage change and again on breaking, so the hero and enemies can be affected up
     /// to three times per chest.
     /// </summary>
-    private void RandomParticle() {
+    private void Blast() {
         // The hero check uses a point a third of the sprite height below the centre.
         Vector2 position = new Vector2(Position.X, Position.Y + Height / 3f);
 
