@@ -281,9 +281,9 @@ public sealed partial class Chest : XNSprite
     }
 
     public sealed partial class Spark : XNSprite {
-        private Microsoft.Xna.Framework.Vector2 velocityForward;
+        private Microsoft.Xna.Framework.Vector2 velocity;
         private Microsoft.Xna.Framework.Vector2 velocityBackward;
-        private float pi;
+        private float spin;
         public bool IsFlipped;
         private GameplayScreen dungeon;
         private TileSprite owner;
@@ -302,8 +302,8 @@ public sealed partial class Chest : XNSprite
             Scale = scale;
             this.dungeon = dungeon;
             this.owner = owner;
-            this.velocityForward = XNMath.DirectionFromAngle(XNMath.RandomBetween(minAngle, maxAngle)) * XNMath.RandomBetween(2f, 10f);
-            this.pi = XNMath.RandomBetween(-0.3f, 0.3f);
+            this.velocity = XNMath.DirectionFromAngle(XNMath.RandomBetween(minAngle, maxAngle)) * XNMath.RandomBetween(2f, 10f);
+            this.spin = XNMath.RandomBetween(-0.3f, 0.3f);
             // Half the pieces are drawn mirrored.
             this.IsFlipped = XNMath.Random.Next(2) == 1;
             this.SpriteEffect = this.IsFlipped ? SpriteEffects.FlipHorizontally : SpriteEffects.None;
@@ -314,14 +314,14 @@ public sealed partial class Chest : XNSprite
         /// step each second until it lies still.
         /// </summary>
         public void Update(TimeSpan elapsed) {
-            float speed = this.velocityForward.Length();
+            float speed = this.velocity.Length();
             if (speed > 0f) {
-                Vector2 heading = this.velocityForward / speed;
+                Vector2 heading = this.velocity / speed;
                 Vector2 position = Position;
                 this.dungeon.MoveWithCollision(ref this.owner, ref position, ref heading, speed);
                 Position = position;
-                Rotation += this.pi;
-                this.velocityForward = heading * MathHelper.Max(speed - 0.01f * elapsed.Milliseconds, 0f);
+                Rotation += this.spin;
+                this.velocity = heading * MathHelper.Max(speed - 0.01f * elapsed.Milliseconds, 0f);
             }
         }
     }
