@@ -78,7 +78,7 @@ public sealed partial class Chest : XNSprite
         Chest.soundHitChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387828023));
         Chest.soundBreakChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387827936));
     }
-    public void Reset(GameplayScreen dg, TileSprite rm, bool isTreasureChest) {
+    public void Reset(GameplayScreen dungeon, TileSprite anchor, bool isTreasureChest) {
         // A treasure chest uses row 1 of every texture table and a normal chest uses row 0.
         this.IsVariant = isTreasureChest;
         if (isTreasureChest)
@@ -89,8 +89,8 @@ public sealed partial class Chest : XNSprite
         {
             this.Initialise(Chest.stageTextures[0, 0]);
         }
-        this.dungeon = dg;
-        this.Anchor = rm;
+        this.dungeon = dungeon;
+        this.Anchor = anchor;
         this.damageStage = 0; 
         // Health starts at 18, which puts the stage thresholds at 12 and 6.
         this.health = 18; 
