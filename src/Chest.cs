@@ -32,7 +32,7 @@ public sealed partial class Chest : XNSprite
     private int damageStage;
     private int health;
     private int maxHealth;
-    public bool IsVariant;
+    public bool IsTreasure;
     private bool smokePending;
 
     public Chest() {
@@ -80,7 +80,7 @@ public sealed partial class Chest : XNSprite
     }
     public void Reset(GameplayScreen dungeon, TileSprite anchor, bool isTreasureChest) {
         // A treasure chest uses row 1 of every texture table and a normal chest uses row 0.
-        this.IsVariant = isTreasureChest;
+        this.IsTreasure = isTreasureChest;
         if (isTreasureChest)
         {
             this.Initialise(Chest.stageTextures[1, 0]);
@@ -163,7 +163,7 @@ public sealed partial class Chest : XNSprite
             // A broken chest opens: its bonus reels show over the floor.
             this.Open();
         } else {
-            int type = (IsVariant ? 1 : 0);
+            int type = (IsTreasure ? 1 : 0);
             // Stage 2 is checked first but needs stage 1, so one blow can advance only one stage.
             // With 18 health: 12 or less gives stage 1, 6 or less gives stage 2. A hit from 18
             // straight to 5 shows stage 1, and the next hit shows stage 2.
@@ -201,7 +201,7 @@ public sealed partial class Chest : XNSprite
         float angle = XNMath.AngleFromDirection(direction);
         float lowerBound = angle - 1f;
         float upperBound = angle + 1f;
-        int type = (IsVariant ? 1 : 0); //0 for normal chest, 1 for special
+        int type = (IsTreasure ? 1 : 0); //0 for normal chest, 1 for special
 
         // The two large pieces come out first, so they take pool slots before the small particles.
         Pieces.Get().Item.Launch(Chest.largePieceTextures[type],
@@ -258,7 +258,7 @@ public sealed partial class Chest : XNSprite
             }
         }
 
-        this.burstParticles.Add(position, Color.White, IsVariant ? Color.Blue : Color.Green);
+        this.burstParticles.Add(position, Color.White, IsTreasure ? Color.Blue : Color.Green);
         GameScreen.Instance.Vibrate(Hero.Instance.Player, 10.0f, TimeSpan.FromMilliseconds(100.0));
 
         blastSound = XNSound.PlayIfFinished(blastSound, StringResolver.ResolveString(-387827861), 1f, 1.0f, this.Position, this.dungeon.GetPlayer().Position);
