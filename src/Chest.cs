@@ -8,15 +8,15 @@ using Core;
 
 public sealed partial class Chest : XNSprite
 {
-    private static Microsoft.Xna.Framework.Graphics.Texture2D[,] stageTextures;
-    private static Microsoft.Xna.Framework.Graphics.Texture2D[] largePieceTextures;
-    private static Microsoft.Xna.Framework.Graphics.Texture2D[] basePieceTextures;
-    private static List<Microsoft.Xna.Framework.Graphics.Texture2D>[] smallPieceTextures;
-    private static Microsoft.Xna.Framework.Graphics.Texture2D particleTexture; 
-    private Core.XNParticleSystem hitSpray;
-    private Core.XNParticleSystem burstParticles;
+    private static Texture2D[,] stageTextures;
+    private static Texture2D[] largePieceTextures;
+    private static Texture2D[] basePieceTextures;
+    private static List<Texture2D>[] smallPieceTextures;
+    private static Texture2D particleTexture; 
+    private XNParticleSystem hitSpray;
+    private XNParticleSystem burstParticles;
     public ChestState State;
-    public Core.XNPool<Spark> Pieces;
+    public XNPool<Spark> Pieces;
     private GameplayScreen dungeon;
     public TileSprite Anchor;
 
@@ -50,33 +50,33 @@ public sealed partial class Chest : XNSprite
     public static void LoadContent(ContentManager content) {
         // The tables hold 2 chest types by 3 damage stages. Each name is a base name plus the type
         // digit and the stage digit.
-        Chest.stageTextures = new Microsoft.Xna.Framework.Graphics.Texture2D[2,3];
-        Chest.largePieceTextures = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
+        Chest.stageTextures = new Texture2D[2,3];
+        Chest.largePieceTextures = new Texture2D[2];
 
-        Chest.basePieceTextures = new Microsoft.Xna.Framework.Graphics.Texture2D[2];
-        Chest.smallPieceTextures = new List<Microsoft.Xna.Framework.Graphics.Texture2D>[2];
+        Chest.basePieceTextures = new Texture2D[2];
+        Chest.smallPieceTextures = new List<Texture2D>[2];
 
         for (int type = 0; type < 2; type++) {
             for (int stage = 0; stage < 3; stage++) {
-                Chest.stageTextures[type, stage] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828108) + type.ToString() + stage.ToString());
+                Chest.stageTextures[type, stage] = content.Load<Texture2D>(StringResolver.ResolveString(-387828108) + type.ToString() + stage.ToString());
             }
-            Chest.largePieceTextures[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828132) + type.ToString());
+            Chest.largePieceTextures[type] = content.Load<Texture2D>(StringResolver.ResolveString(-387828132) + type.ToString());
 
-            Chest.basePieceTextures[type] = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828058) + type.ToString());
+            Chest.basePieceTextures[type] = content.Load<Texture2D>(StringResolver.ResolveString(-387828058) + type.ToString());
 
-            Chest.smallPieceTextures[type] = new List<Microsoft.Xna.Framework.Graphics.Texture2D>();
+            Chest.smallPieceTextures[type] = new List<Texture2D>();
             for (int particle = 0; particle < 3; particle++) {
-                Chest.smallPieceTextures[type].Add(content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387828087) + type.ToString() + particle.ToString()));
+                Chest.smallPieceTextures[type].Add(content.Load<Texture2D>(StringResolver.ResolveString(-387828087) + type.ToString() + particle.ToString()));
             }
         }
-        Chest.particleTexture = content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973));
+        Chest.particleTexture = content.Load<Texture2D>(StringResolver.ResolveString(-387825973));
         Chest.shadowSprite = new XNSprite(content.Load<Texture2D>(StringResolver.ResolveString(-387828080)));
         Chest.shadowSprite.Scale = new Vector2(3, 2);
         Chest.shadowSprite.SortLevel = 7;
 
-        Chest.soundOpenChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387827994));
-        Chest.soundHitChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387828023));
-        Chest.soundBreakChest = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>(StringResolver.ResolveString(-387827936));
+        Chest.soundOpenChest = content.Load<SoundEffect>(StringResolver.ResolveString(-387827994));
+        Chest.soundHitChest = content.Load<SoundEffect>(StringResolver.ResolveString(-387828023));
+        Chest.soundBreakChest = content.Load<SoundEffect>(StringResolver.ResolveString(-387827936));
     }
     public void Reset(GameplayScreen dungeon, TileSprite anchor, bool isTreasureChest) {
         // A treasure chest uses row 1 of every texture table and a normal chest uses row 0.
@@ -281,8 +281,8 @@ public sealed partial class Chest : XNSprite
     }
 
     public sealed partial class Spark : XNSprite {
-        private Microsoft.Xna.Framework.Vector2 velocity;
-        private Microsoft.Xna.Framework.Vector2 velocityBackward;
+        private Vector2 velocity;
+        private Vector2 velocityBackward;
         private float spin;
         public bool IsFlipped;
         private GameplayScreen dungeon;
