@@ -7,7 +7,7 @@ public sealed class DebrisSprite : XNSprite
 {
     /// <summary>
     /// The position field mirrors Position because a property cannot be passed by ref to
-    /// MoveDebris.
+    /// MoveWithCollision.
     /// </summary>
     Vector2 direction, position;
     float speed;
@@ -42,7 +42,7 @@ public sealed class DebrisSprite : XNSprite
     {
         if (!IsFinished)
         {
-            // MoveDebris may change the tile, position and heading through the refs.
+            // MoveWithCollision may change the tile, position and heading through the refs.
             screen.MoveWithCollision(ref Context, ref position, ref direction, speed);
 
             Rotation += speed * 0.1f;

@@ -30,7 +30,7 @@ public sealed class TileSprite
     /// </summary>
     public static void LoadFrames(ContentManager content)
     {
-        // The first index is (int)screen.hl and the second is (int)Kind. A cell that gets no Add
+        // The first index is (int)screen.gameState and the second is (int)Kind. A cell that gets no Add
         // stays an empty list.
         textures = new List<Texture2D>[7, 5];
         for (int i = 0; i < textures.GetLength(0); i++)
@@ -386,7 +386,7 @@ public sealed class TileSprite
         AnimationController.Play(true);
         this.isEdge = false;
         // The flag is worked out again on every call, so it always reflects the current Kind and
-        // screen.hl. In Stage1, Stage2 and Stage6, pits and walls are flagged. In every other
+        // screen.gameState. In Stage1, Stage2 and Stage6, pits and walls are flagged. In every other
         // state, pits and liquid are flagged instead.
         if (this.screen.gameState == GameplayScreen.GameState.Stage1 ||
             this.screen.gameState == GameplayScreen.GameState.Stage2 ||
