@@ -523,9 +523,6 @@ public sealed partial class ExplosiveContainer : XNSprite
     #endregion
 
     /// <summary>
-    /// Queued beams are spawned at the container when it is destroyed.
-    /// </summary>
-    /// <summary>
     /// Moves the thrown pieces and the sprays on; they run after destruction too, so a break can
     /// play out.
     /// </summary>
@@ -539,6 +536,9 @@ public sealed partial class ExplosiveContainer : XNSprite
         explosionParticles.Update(elapsed);
     }
 
+    /// <summary>
+    /// Queued beams are spawned at the container when it is destroyed.
+    /// </summary>
     public void AddBeam(BeamKind beam)
     {
         pendingBeams.Add(beam);
