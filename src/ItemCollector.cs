@@ -22,7 +22,7 @@ public sealed class ItemCollector : XNAnimatedSprite
     public bool isHolding;
     public bool isDone;
     public bool isMoving;
-    float scaleDirection;
+    float progressDirection;
     float progress;
     Vector2 worldPositionInitial, worldPositionFinal;
     public ItemKind carriedItem;
@@ -70,7 +70,7 @@ public sealed class ItemCollector : XNAnimatedSprite
         this.Scale = new Vector2(10f);
         this.Stop();
         this.isHolding = false;
-        this.scaleDirection = 1f;
+        this.progressDirection = 1f;
         this.progress = 0f;
         this.isMoving = false;
     }
@@ -128,11 +128,11 @@ public sealed class ItemCollector : XNAnimatedSprite
         {
             // Progress runs back and forth between 0 and 1 at 5 per second, so one leg takes 0.2
             // s.
-            this.progress = this.progress + this.scaleDirection * 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            this.progress = this.progress + this.progressDirection * 5f * (float)gameTime.ElapsedGameTime.TotalSeconds;
             if (this.progress <= 0f)
             {
                 this.progress = 0f;
-                this.scaleDirection = 1f;
+                this.progressDirection = 1f;
                 // At each end the opposite endpoint moves 10 toward the other, so the bounce
                 // narrows each time.
                 this.worldPositionFinal.Y = this.worldPositionFinal.Y - 10f;
@@ -140,7 +140,7 @@ public sealed class ItemCollector : XNAnimatedSprite
             else if (this.progress >= 1f)
             {
                 this.progress = 1f;
-                this.scaleDirection = -1f;
+                this.progressDirection = -1f;
                 this.worldPositionInitial.Y = this.worldPositionInitial.Y + 10f;
             }
             this.itemSprite.Position = Vector2.SmoothStep(this.worldPositionInitial, this.worldPositionFinal, this.progress);
@@ -165,7 +165,7 @@ public sealed class ItemCollector : XNAnimatedSprite
 
     public void GrabItem(ItemKind item)
     {
-        // GrabItem does not reset progress or scaleDirection. ResetState sets them to 0 and
+        // GrabItem does not reset progress or progressDirection. ResetState sets them to 0 and
         // rising.
         this.isHolding = true;
         this.isMoving = true;
