@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Core;
 
 /// <summary>
-/// Sprite that drifts with collision until its rotation budget runs out. It clears alive when its
+/// Sprite that drifts with collision until its speed budget runs out. It clears alive when its
 /// lifetime ends, and the owner must check that flag.
 /// </summary>
 public sealed class LifetimeSprite : XNAnimatedSprite
@@ -14,11 +14,11 @@ public sealed class LifetimeSprite : XNAnimatedSprite
 
 	private int remainingTime;
 
-	private Vector2 moveVelocity;
+	private Vector2 moveDirection;
 
 	private Vector2 movePosition;
 
-	private float moveRotation;
+	private float moveSpeed;
 
 	private bool settled;
 
@@ -29,15 +29,15 @@ public sealed class LifetimeSprite : XNAnimatedSprite
 		base.SortLevel = 7;
 	}
 
-	public void Activate(int lifetime, Texture2D img, Vector2 currentPos, Vector2 velocity, float rotation, GameplayScreen World, TileSprite player)
+	public void Activate(int lifetime, Texture2D img, Vector2 currentPos, Vector2 direction, float speed, GameplayScreen World, TileSprite tile)
 	{
 		base.CurrentAnimation.Initialise(img, new Vector2(9f, 14f), StringResolver.ResolveString(-387827867), XNMath.RandomBetween(0.1f, 0.2f), XNAnimationFrameDirection.Forward, loop: true);
 		base.Position = currentPos;
 		movePosition = currentPos;
-		moveVelocity = velocity;
-		moveRotation = rotation;
+		moveDirection = direction;
+		moveSpeed = speed;
 		world = World;
-		target = player;
+		target = tile;
 		remainingTime = lifetime;
 		base.Scale = new Vector2(XNMath.RandomBetween(2f, 3f));
 		settled = false;
@@ -62,11 +62,11 @@ public sealed class LifetimeSprite : XNAnimatedSprite
 		}
 		if (!settled)
 		{
-			world.MoveWithCollision(ref target, ref movePosition, ref moveVelocity, moveRotation);
+			world.MoveWithCollision(ref target, ref movePosition, ref moveDirection, moveSpeed);
 			base.Position = movePosition;
-			// Drains 0.15 per millisecond. For example, a rotation of 3 settles after 20 ms.
-			moveRotation -= 0.15f * (float)elapsedTime.Milliseconds;
-			if (moveRotation <= 0f)
+			// Drains 0.15 per millisecond. For example, a speed of 3 settles after 20 ms.
+			moveSpeed -= 0.15f * (float)elapsedTime.Milliseconds;
+			if (moveSpeed <= 0f)
 			{
 				settled = true;
 			}
