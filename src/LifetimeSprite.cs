@@ -65,7 +65,7 @@ public sealed class LifetimeSprite : XNAnimatedSprite
 			world.MoveWithCollision(ref target, ref movePosition, ref moveDirection, moveSpeed);
 			base.Position = movePosition;
 			// Drains 0.15 per millisecond. For example, a speed of 3 settles after 20 ms.
-			moveSpeed -= 0.15f * (float)elapsedTime.Milliseconds;
+			moveSpeed -= 0.15f * elapsedTime.Milliseconds;
 			if (moveSpeed <= 0f)
 			{
 				settled = true;
