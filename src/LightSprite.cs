@@ -42,7 +42,7 @@ public sealed class LightSprite : XNAnimatedSprite
     public bool HasFlashed;
     //if the charge has finished
     private bool hasFinished;
-    private GameplayScreen player;
+    private GameplayScreen screen;
     public TileSprite Arena;
     //if this is a bright light
     public bool IsBright;
@@ -147,10 +147,10 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
     /// <param name="_isBright">If this is a bright light</param>
-    public void SpawnLight(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena, bool _isBright)
+    public void SpawnLight(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena, bool _isBright)
     {
         IsBright = _isBright;
         State = LightState.LIGHT;
@@ -163,7 +163,7 @@ public sealed class LightSprite : XNAnimatedSprite
             CurrentAnimation.Initialise(unlockedTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
         }
         // The Scale set just after this overrides the size InitialiseCommon leaves on the sprite.
-        InitialiseCommon(position, rotation, _player, _arena);
+        InitialiseCommon(position, rotation, _screen, _arena);
         Scale = new Vector2(1.5f);
         if (_isBright)
         {   //blue
@@ -180,13 +180,13 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
-    public void SpawnHit(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
+    public void SpawnHit(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena)
     {
         State = LightState.HIT;
         CurrentAnimation.Initialise(lockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
-        InitialiseCommon(position, rotation, _player, _arena);
+        InitialiseCommon(position, rotation, _screen, _arena);
         Scale = new Vector2(2.0f);
         lightColour = new Color(255, 220, 220);
         // Toggling waits until 0.2 s of drawn time have passed since spawning.
@@ -198,13 +198,13 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
-    public void SpawnCharge(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
+    public void SpawnCharge(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena)
     {
         State = LightState.CHARGE;
         CurrentAnimation.Initialise(seppukuTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
-        InitialiseCommon(position, rotation, _player, _arena);
+        InitialiseCommon(position, rotation, _screen, _arena);
         Scale = new Vector2(2.0f);
         lightColour = new Color(255, 220, 255);
         animationTimer = TimeSpan.Zero;
@@ -221,9 +221,9 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
-    private void InitialiseCommon(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
+    private void InitialiseCommon(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena)
     {
         Position = position;
         Rotation = rotation;
@@ -239,7 +239,7 @@ public sealed class LightSprite : XNAnimatedSprite
         lightsSprite.Rotation = Rotation;
         lightsSprite.Scale = new Vector2(2.0f);
 
-        player = _player;
+        screen = _screen;
         Arena = _arena;
 
         // Cleared so a reused light never releases beams or shots queued during an earlier spawn.
@@ -290,12 +290,12 @@ public sealed class LightSprite : XNAnimatedSprite
         //release everything the light was holding
         foreach (BeamKind beam in pendingBeams)
         {
-            PooledUnitSprite.SpawnAt(beam, Position, 0.0f, MathHelper.TwoPi, player, Arena);
+            PooledUnitSprite.SpawnAt(beam, Position, 0.0f, MathHelper.TwoPi, screen, Arena);
         }
         pendingBeams.Clear();
         foreach (Particle.ParticleKind shot in pendingShots)
         {
-            ParticleSystem2.Spawn(shot, 1, Position, 0.0f, MathHelper.TwoPi, player, Arena);
+            ParticleSystem2.Spawn(shot, 1, Position, 0.0f, MathHelper.TwoPi, screen, Arena);
         }
         // Clearing the lists means queued items are released only by the first hit after queuing.
         pendingShots.Clear();
@@ -374,7 +374,7 @@ public sealed class LightSprite : XNAnimatedSprite
 
                 // The final hit plays the victory sound. Every other charge hit plays the seppuku
                 // sound.
-                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 seppukuParticles.Add(Position, Color.White, Color.White, minAngle, maxAngle);
             }
         }
@@ -384,7 +384,7 @@ public sealed class LightSprite : XNAnimatedSprite
             if (IsBright)
             {
                 particles.Add(Position, Color.White, Color.LightBlue, minAngle, maxAngle);
-                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 HasFlashed = true;
             }
             else
@@ -394,8 +394,8 @@ public sealed class LightSprite : XNAnimatedSprite
                 angle = XNMath.AngleFromDirection(direction);
                 minAngle = angle - 2.0f;
                 maxAngle = angle + 2.0f;
-                ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, minAngle, maxAngle, 2.0f, 20.0f, player, Arena);
-                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+                ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, minAngle, maxAngle, 2.0f, 20.0f, screen, Arena);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 HasFlashed = true;
             }
             // Time-attack runs are not counted. SteamManager.Manager is only non-null between a
@@ -424,7 +424,7 @@ public sealed class LightSprite : XNAnimatedSprite
             // Next(2) returns 0 or 1, so this is a 50% chance. Next(3) + 1 adds 1 to 3 objects.
             if (!GameScreen.Instance.IsTimeAttack && XNMath.Random.Next(2) == 1)
             {
-                player.AddObjects(XNMath.Random.Next(3) + 1);
+                screen.AddObjects(XNMath.Random.Next(3) + 1);
             }
         }
         else
@@ -434,9 +434,9 @@ public sealed class LightSprite : XNAnimatedSprite
             lightColour = new Color(255, 220, 255);
             //Create the texture sparkle particles
             particles.Add(Position, Color.White, Color.Purple, 0.0f, MathHelper.TwoPi);
-            player.DominateRandomStat();
+            screen.DominateRandomStat();
         }
-        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
         IsHit = true;
     }
 
