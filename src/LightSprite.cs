@@ -60,9 +60,9 @@ public sealed class LightSprite : XNAnimatedSprite
     private static SoundEffect victorySound;
     private TimeSpan animationTimer;
     private TimeSpan waitTimer;
-    private int fullLights;
-    private int aToMTimer;
-    private int aToMState;
+    private int fullCharge;
+    private int chargeLeft;
+    private int chargeStage;
 
     /// <summary>
     /// Sprites, pending lists and particle systems are created once here, so a reused light is set
@@ -112,7 +112,7 @@ public sealed class LightSprite : XNAnimatedSprite
         seppukuTexture = Content.Load<Texture2D>("Enviroment/ChestSeppuku");
         readyTexture = Content.Load<Texture2D>("Enviroment/ChestReady");
 
-        // Indexed by aToMState: 0 when the charge is full, 1 at the halfway point, 2 once the
+        // Indexed by chargeStage: 0 when the charge is full, 1 at the halfway point, 2 once the
         // charge reaches zero.
         lightsTexture = new Texture2D[3];
         lightsTexture[0] = Content.Load<Texture2D>("Enviroment/ChestLights");
@@ -211,8 +211,8 @@ public sealed class LightSprite : XNAnimatedSprite
         waitTimer = TimeSpan.Zero;
         // Set after InitialiseCommon, which resets these to 1 and hasFinished to true. With 18,
         // the halfway switch happens at 9 or less.
-        aToMTimer = 18;
-        fullLights = 18;
+        chargeLeft = 18;
+        fullCharge = 18;
         hasFinished = false;
     }
 
@@ -247,9 +247,9 @@ public sealed class LightSprite : XNAnimatedSprite
         pendingShots.Clear();
         IsHit = false;
         HasFlashed = false;
-        fullLights = 1;
-        aToMTimer = 1;
-        aToMState = 0;
+        fullCharge = 1;
+        chargeLeft = 1;
+        chargeStage = 0;
         // LIGHT and HIT lights count as finished from the start. Only SpawnCharge clears this
         // flag.
         hasFinished = true;
@@ -338,22 +338,22 @@ public sealed class LightSprite : XNAnimatedSprite
             {
                 // Clamped so overkill still lands on exactly 0. For example, 5 left and 8 damage
                 // gives 0.
-                aToMTimer -= damage;
-                if (aToMTimer < 0)
+                chargeLeft -= damage;
+                if (chargeLeft < 0)
                 {
-                    aToMTimer = 0;
+                    chargeLeft = 0;
                 }
                 //which state are we in
                 bool addParticle = false;
-                if (aToMTimer == 0)
+                if (chargeLeft == 0)
                 {
-                    aToMState = 2;
+                    chargeStage = 2;
                     hasFinished = true;
                     addParticle = true;
                 }
-                else if (aToMTimer <= fullLights / 2 && aToMState == 0)
+                else if (chargeLeft <= fullCharge / 2 && chargeStage == 0)
                 {
-                    aToMState = 1;
+                    chargeStage = 1;
                     addParticle = true;
                 }
                 if (addParticle)
@@ -364,7 +364,7 @@ public sealed class LightSprite : XNAnimatedSprite
                     var rotation = lightsSprite.Rotation;
                     var scale = lightsSprite.Scale;
 
-                    lightsSprite.Initialise(lightsTexture[aToMState]);
+                    lightsSprite.Initialise(lightsTexture[chargeStage]);
 
                     lightsSprite.Position = position;
                     lightsSprite.Rotation = rotation;
@@ -374,7 +374,7 @@ public sealed class LightSprite : XNAnimatedSprite
 
                 // The final hit plays the victory sound. Every other charge hit plays the seppuku
                 // sound.
-                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
+                XNSound.Play(chargeStage == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 seppukuParticles.Add(Position, Color.White, Color.White, minAngle, maxAngle);
             }
         }
