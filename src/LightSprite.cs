@@ -259,7 +259,7 @@ public sealed class LightSprite : XNAnimatedSprite
     /// Adds a beam to be released when the light is hit
     /// </summary>
     /// <param name="beam"></param>
-    public void AddBullet(BeamKind beam)
+    public void AddBeam(BeamKind beam)
     {
         pendingBeams.Add(beam);
     }
