@@ -14,7 +14,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 {
     public static XNPool<PooledUnitSprite> ActivePool;
     public static XNHashSet<BeamKind> EnabledKinds;
-    private static List<Texture2D> details;
+    private static List<Texture2D> textures;
 
     public BeamKind Kind;
     GameplayScreen gameplay;
@@ -43,19 +43,19 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         // Textures are indexed by (int)Kind. The eight named ones cover kinds 0 to 7 and the
         // twenty numbered ones cover kinds 8 to 27, so load order must match the BeamKind order.
-        details = new List<Texture2D>();
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810690)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810725)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810656)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810673)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810668)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810563)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810619)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810521)));
+        textures = new List<Texture2D>();
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810690)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810725)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810656)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810673)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810668)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810563)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810619)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810521)));
 
         for (int i = 0; i < 20; i++)
         {
-            details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387827750) + i.ToString()));
+            textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387827750) + i.ToString()));
         }
     } // LoadTextures()
 
@@ -101,7 +101,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         target = tile;
 
-        Texture2D currentTexture = details[(int)kind];
+        Texture2D currentTexture = textures[(int)kind];
 
         // Heart is cut into 32x32 frames. Every other kind uses its whole texture as one
         // frame.
@@ -145,7 +145,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         target = tile;
 
-        Texture2D currentTexture = details[(int)kind];
+        Texture2D currentTexture = textures[(int)kind];
 
         CurrentAnimation.Initialise(currentTexture,
                                     Kind == BeamKind.Heart ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
