@@ -20,7 +20,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
     GameplayScreen gameplay;
     public TileSprite target;
     Vector2 direction;
-    Vector2 where;
+    Vector2 movePosition;
     float speed;
     float addToTheta;
     float theta;
@@ -114,7 +114,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         Position = target.Position;
 
-        where = target.Position;
+        movePosition = target.Position;
 
         addToTheta = 1;
 
@@ -156,7 +156,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         Position = position;
 
-        where = position;
+        movePosition = position;
 
         // Flies off in a random direction between the given angles at 5 to 8 per update, then
         // settles.
@@ -374,11 +374,11 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             if (speed > 0)
             {
                 // Movement relies on gameplay, which only the angled Initialize sets.
-                gameplay.MoveWithCollision(ref target, ref where, ref direction, speed);
+                gameplay.MoveWithCollision(ref target, ref movePosition, ref direction, speed);
 
                 Rotation += speed * 0.05f;
 
-                Position = where;
+                Position = movePosition;
 
                 // Slows by 0.01 per frame millisecond, so at 16 ms a speed of 8 stops after 50
                 // frames. Milliseconds is the TimeSpan component, not the total.
