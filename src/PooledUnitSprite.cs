@@ -125,7 +125,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         HasSettled = true;
 
         // Item kinds pulse smaller than pickup kinds.
-        if ((int)Kind > 7)
+        if (Kind > BeamKind.Gem)
         {
             minPulseScale = 0.4f;
             maxPulseScale = 0.7f;
@@ -173,7 +173,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         // Not settled until speed reaches zero and a further 0.1 s has passed.
         HasSettled = false;
 
-        if ((int)Kind > 7)
+        if (Kind > BeamKind.Gem)
         {
             minPulseScale = 0.5f;
             maxPulseScale = 0.7f;
@@ -195,7 +195,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             // One-shot rules: DashItem unlocks DashStrikeItem, and RapidShotItem and SpreadShotItem
             // exclude each other. SpawnAt and DisableKind apply the same rules, and
             // ReturnAllActive undoes them.
-            if ((int)kind > 7)
+            if (kind > BeamKind.Gem)
             {
                 EnabledKinds.Remove(kind);
 
@@ -211,7 +211,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
                 {
                     EnabledKinds.Remove(BeamKind.RapidShotItem);
                 } // if kind statement
-            } // if kind > 7 statement
+            } // if kind > Gem statement
         } // if spawn statement
     } // Spawn()
 
@@ -222,7 +222,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             ActivePool.Get().Item.Initialize(kind, position, minAngle, maxAngle, gameplay, tile);
 
             // Same consumption rules as Spawn.
-            if ((int)kind > 7)
+            if (kind > BeamKind.Gem)
             {
                 EnabledKinds.Remove(kind);
 
@@ -238,7 +238,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
                 {
                     EnabledKinds.Remove(BeamKind.RapidShotItem);
                 } // if kind statement
-            } // if kind > 7 statement
+            } // if kind > Gem statement
         } // if spawn statement
     } // SpawnAt()
 
@@ -296,7 +296,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
     public static void DisableKind(BeamKind kind)
     {
         // Pickup kinds (0 to 7) are never disabled here.
-        if (EnabledKinds.Contains(kind) && (int)kind > 7)
+        if (EnabledKinds.Contains(kind) && kind > BeamKind.Gem)
         {
             EnabledKinds.Remove(kind);
 
