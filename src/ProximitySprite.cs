@@ -22,9 +22,9 @@ public sealed class ProximitySprite : XNSprite
     public TileSprite Anchor;
     Vector2 offsetToDoorway;
     public bool IsTriggered;
-    bool sensitiveToCoophole;
-    bool sensitiveToStake;
-    bool checkStoneBarrierSprite;
+    bool heroOnly;
+    bool latches;
+    bool blockedByStake;
 
     private static SoundEffect arrowSound;
     private static SoundEffect arrowSoundOther;
@@ -52,15 +52,15 @@ public sealed class ProximitySprite : XNSprite
     /// <summary>
     /// Markers set up here play arrowSoundOther and sort at level 9.
     /// </summary>
-    public void ConfigureWithTextures(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, Texture2D texture, Texture2D textureEmpty, bool sensitiveToCoophole, bool sensitiveToStake, bool checkStoneBarrierSprite)
+    public void ConfigureWithTextures(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, Texture2D texture, Texture2D textureEmpty, bool heroOnly, bool latches, bool blockedByStake)
     {
         this.texture = texture;
         this.textureEmpty = textureEmpty;
         this.screen = screen;
         this.Anchor = doorway;
-        this.sensitiveToCoophole = sensitiveToCoophole;
-        this.sensitiveToStake = sensitiveToStake;
-        this.checkStoneBarrierSprite = checkStoneBarrierSprite;
+        this.heroOnly = heroOnly;
+        this.latches = latches;
+        this.blockedByStake = blockedByStake;
 
         base.Initialise(texture);
 
@@ -75,15 +75,15 @@ public sealed class ProximitySprite : XNSprite
         SortLevel = 9;
     }
 
-    public void ConfigureWithDefaults(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, bool sensitiveToCoophole, bool sensitiveToStake, bool checkStoneBarrierSprite)
+    public void ConfigureWithDefaults(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, bool heroOnly, bool latches, bool blockedByStake)
     {
         this.texture = textureArrow;
         this.textureEmpty = textureArrowButtoned;
         this.screen = screen;
         this.Anchor = doorway;
-        this.sensitiveToCoophole = sensitiveToCoophole;
-        this.sensitiveToStake = sensitiveToStake;
-        this.checkStoneBarrierSprite = checkStoneBarrierSprite;
+        this.heroOnly = heroOnly;
+        this.latches = latches;
+        this.blockedByStake = blockedByStake;
 
         base.Initialise(texture);
 
@@ -100,17 +100,17 @@ public sealed class ProximitySprite : XNSprite
 
     public void CheckTrigger()
     {
-        // Once triggered, a stake-sensitive marker skips the whole check and stays pressed. Any
+        // Once triggered, a latching marker skips the whole check and stays pressed. Any
         // other marker is re-evaluated on every call.
-        if (!IsTriggered || !sensitiveToStake)
+        if (!IsTriggered || !latches)
         {
             bool foundIntersect = false;
 
             if (Hero.Instance.Arena == Anchor)
             {
-                // With checkStoneBarrierSprite set, a hero holding the Stake ability never presses
+                // With blockedByStake set, a hero holding the Stake ability never presses
                 // the marker.
-                if (!checkStoneBarrierSprite || !Hero.Instance.Abilities.Contains(Hero.Ability.Stake))
+                if (!blockedByStake || !Hero.Instance.Abilities.Contains(Hero.Ability.Stake))
                 {
                     RectangleF rectangle = Hero.Instance.BaseRectangle();
 
@@ -125,11 +125,11 @@ public sealed class ProximitySprite : XNSprite
                     }
                 }
             }
-            if (!sensitiveToCoophole)
+            if (!heroOnly)
             {
                 foreach (EffectSprite entity in EffectSprite.ActiveEffects)
                 {
-                    // Stone barriers never press the marker, and an effect counts only when its
+                    // Dying effects never press the marker, and an effect counts only when its
                     // Options is this marker's anchor.
                     if (entity.Kind != EffectSprite.EffectKind.Dying && entity.Options == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
                     {
