@@ -117,7 +117,7 @@ public sealed class ProximitySprite : XNSprite
                     if (rectangle.Intersects(BoundingRectangle()))
                     {
                         if (!IsTriggered)
-                            buttonArrow();
+                            PressArrow();
                         foundIntersect = true;
                         // Returning here skips both the effect scan and the reset, so a hero
                         // overlap keeps the marker pressed.
@@ -134,7 +134,7 @@ public sealed class ProximitySprite : XNSprite
                     if (entity.Kind != EffectSprite.EffectKind.Dying && entity.Options == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
                     {
                         if (!IsTriggered)
-                            buttonArrow();
+                            PressArrow();
                         foundIntersect = true;
                         break;
                     }
@@ -144,7 +144,7 @@ public sealed class ProximitySprite : XNSprite
             // overlaps it.
             if (!foundIntersect && IsTriggered)
             {
-                resetArrow();
+                ResetArrow();
             }
         }
     }
@@ -152,7 +152,7 @@ public sealed class ProximitySprite : XNSprite
     /// <summary>
     /// Callers invoke this only while not triggered, so the sound plays once per press.
     /// </summary>
-    private void buttonArrow()
+    private void PressArrow()
     {
         IsTriggered = true;
 
@@ -167,7 +167,7 @@ public sealed class ProximitySprite : XNSprite
         else
             XNSound.Play(arrowSoundOther, 1f, 0, Position, screen.GetCamera().Position);
     }
-    private void resetArrow()
+    private void ResetArrow()
     {
         IsTriggered = false;
 
