@@ -184,8 +184,8 @@ public sealed class ProximitySprite : XNSprite
     public override RectangleF BoundingRectangle()
     {
         return new RectangleF(
-            Position.X - ((18)),
-            Position.Y - ((18)),
+            Position.X - 18,
+            Position.Y - 18,
             18 * 2, 15 * 2);
     }
 
