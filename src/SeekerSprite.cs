@@ -11,7 +11,7 @@ public sealed class SeekerSprite : XNSprite
 {
     static Texture2D spriteSheetEffectTexture;
     static Texture2D particleTexture;
-    static Texture2D spriteSheetEffectSprite;
+    static Texture2D spriteSheetTexture;
 
     GameplayScreen game;
 
@@ -37,14 +37,14 @@ public sealed class SeekerSprite : XNSprite
         SortLevel = 9;
         system = new FallingSparkSystem(particleTexture, 5);
         system.SortLevel = 2;
-        spriteSheetSprite = new XNSprite(spriteSheetEffectSprite);
+        spriteSheetSprite = new XNSprite(spriteSheetTexture);
     }
 
     public static void LoadTextures(ContentManager content)
     {
         spriteSheetEffectTexture = content.Load<Texture2D>("Images/Effects/SpriteEffectPS");
         particleTexture = content.Load<Texture2D>("Images/Effects/EXPLOSION");
-        spriteSheetEffectSprite = content.Load<Texture2D>("Images/Effects/SpriteEffectSS");
+        spriteSheetTexture = content.Load<Texture2D>("Images/Effects/SpriteEffectSS");
     }
 
     /// <summary>
