@@ -9,7 +9,7 @@ using Core;
 #endregion
 
 /// <summary>
-/// ThisShieldLevel is static and shared by every instance. Each Attach raises it by one, capped at
+/// shieldLevel is static and shared by every instance. Each Attach raises it by one, capped at
 /// 3.
 /// </summary>
 public sealed class StackSprite : XNSprite
@@ -21,7 +21,7 @@ public sealed class StackSprite : XNSprite
 
     public TileSprite Target;
     public bool IsCommitted;
-    private static int ThisShieldLevel;
+    private static int shieldLevel;
 
     #endregion
 
@@ -36,7 +36,7 @@ public sealed class StackSprite : XNSprite
         shieldFull = content.Load<Texture2D>(@"Character/UI/ShieldFull");
         shieldCracked = content.Load<Texture2D>(@"Character/UI/ShieldCracked");
         // LoadContent must run before any Attach or Commit, since both use these shared textures.
-        ThisShieldLevel = 0;
+        shieldLevel = 0;
     }
 
     public StackSprite()
@@ -53,7 +53,7 @@ public sealed class StackSprite : XNSprite
         Target = target;
         Initialise(shieldFull);
         // Successive attaches give 1, 2, 3, 3.
-        ThisShieldLevel = (ThisShieldLevel < 3) ? ThisShieldLevel + 1 : 3;
+        shieldLevel = (shieldLevel < 3) ? shieldLevel + 1 : 3;
         Position = Target.Position;
         IsCommitted = false;
     }
@@ -63,7 +63,7 @@ public sealed class StackSprite : XNSprite
     /// </summary>
     public void ResetStacks()
     {
-        ThisShieldLevel = 0;
+        shieldLevel = 0;
     }
 
     /// <summary>
@@ -74,7 +74,7 @@ public sealed class StackSprite : XNSprite
     {
         Initialise(shieldCracked);
 
-        GameScreen.Instance.ShowLevelIntro(ThisShieldLevel);
+        GameScreen.Instance.ShowLevelIntro(shieldLevel);
 
         Position = Target.Position;
         IsCommitted = true;
