@@ -11,8 +11,8 @@ using Core;
 /// </summary>
 public sealed class Blinker : XNAnimatedSprite
 {
-    private static Texture2D frameTexture1;
-    private static Texture2D frameTexture2;
+    private static Texture2D litTexture;
+    private static Texture2D unlitTexture;
     private static Texture2D sparkTexture;
     private static Texture2D sparkRingTexture;
     private GameplayScreen screen;
@@ -28,16 +28,16 @@ public sealed class Blinker : XNAnimatedSprite
     }
     public static void LoadContent(ContentManager contentManager)
     {
-        frameTexture1 = contentManager.Load<Texture2D>(StringResolver.ResolveString(-387817946));
-        frameTexture2 = contentManager.Load<Texture2D>(StringResolver.ResolveString(-387817969));
+        litTexture = contentManager.Load<Texture2D>(StringResolver.ResolveString(-387817946));
+        unlitTexture = contentManager.Load<Texture2D>(StringResolver.ResolveString(-387817969));
         sparkTexture = contentManager.Load<Texture2D>(StringResolver.ResolveString(-387817988));
         sparkRingTexture = contentManager.Load<Texture2D>(StringResolver.ResolveString(-387818044));
         blinkSound = contentManager.Load<SoundEffect>(StringResolver.ResolveString(-387817080));
     }
     public void Attach(GameplayScreen screen, TileSprite tile, float angle)
     {
-        this.Animations[0].Initialise(frameTexture1, new Vector2(80, 101), StringResolver.ResolveString(-387817961), 0.1f, XNAnimationFrameDirection.Forward, false);
-        this.Animations[1].Initialise(frameTexture2, new Vector2(80, 101), StringResolver.ResolveString(-387817875), 0.1f, XNAnimationFrameDirection.Forward, false);
+        this.Animations[0].Initialise(litTexture, new Vector2(80, 101), StringResolver.ResolveString(-387817961), 0.1f, XNAnimationFrameDirection.Forward, false);
+        this.Animations[1].Initialise(unlitTexture, new Vector2(80, 101), StringResolver.ResolveString(-387817875), 0.1f, XNAnimationFrameDirection.Forward, false);
         this.SetAnimation(1);
         isLit = false;
         // Placed 20 units out from the tile along the angle.
