@@ -57,7 +57,7 @@ public sealed class Blinker : XNAnimatedSprite
         trigger.CheckTrigger();
         // On release the unlit animation restarts, so the next trigger begins from the unlit
         // state.
-        if (!trigger.IsTriggered && wasTriggered != false)
+        if (!trigger.IsTriggered && wasTriggered)
         {
             this.AnimationController.SetAnimation(this.Animations[1], true);
             isLit = false;
