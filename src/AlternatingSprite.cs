@@ -16,10 +16,10 @@ public sealed class AlternatingSprite : XNSprite
 
     private static Texture2D textureSpin;
 
-    private float spin;
+    private float pulse;
 
     private TimeSpan aliveTime;
-    private TimeSpan spinChangeTime;
+    private TimeSpan swapTime;
 
     public bool Expired;
 
@@ -55,9 +55,9 @@ public sealed class AlternatingSprite : XNSprite
         Position = pos;
 
         aliveTime = TimeSpan.Zero;
-        spinChangeTime = TimeSpan.FromSeconds(XNMath.RandomBetween(0.1F, 1F));
+        swapTime = TimeSpan.FromSeconds(XNMath.RandomBetween(0.1F, 1F));
 
-        spin = 0;
+        pulse = 0;
 
         Expired = false;
     }
@@ -68,9 +68,9 @@ public sealed class AlternatingSprite : XNSprite
 
         if (aliveTime.TotalSeconds > 10) Expired = true;
 
-        spinChangeTime -= gameTime;
+        swapTime -= gameTime;
 
-        if (spinChangeTime.TotalSeconds <= 0)
+        if (swapTime.TotalSeconds <= 0)
         {
             // Position and scale are kept across Initialise so the texture swap doesn't move or
             // resize the sprite.
@@ -81,13 +81,13 @@ public sealed class AlternatingSprite : XNSprite
             Position = tempPos;
             Scale = tempScale;
 
-            spinChangeTime = TimeSpan.FromSeconds(XNMath.RandomBetween(0.1F, 1F));
+            swapTime = TimeSpan.FromSeconds(XNMath.RandomBetween(0.1F, 1F));
         }
 
-        // spin grows 10 per second, so the scale swings 0.9 to 1.1 about every 0.63 s.
-        Scale = new Vector2(1 + (0.1F * (float)Math.Sin(spin)));
+        // pulse grows 10 per second, so the scale swings 0.9 to 1.1 about every 0.63 s.
+        Scale = new Vector2(1 + (0.1F * (float)Math.Sin(pulse)));
 
-        spin += (float)gameTime.TotalSeconds * 10;
+        pulse += (float)gameTime.TotalSeconds * 10;
     }
 
     public override void Draw(SpriteBatch spriteBatch)
