@@ -14,7 +14,7 @@ public sealed class DebrisSprite : XNSprite
 
     public bool IsFinished;
     GameplayScreen screen;
-    public TileSprite Context;
+    public TileSprite Tile;
 
     public DebrisSprite()
     {
@@ -26,7 +26,7 @@ public sealed class DebrisSprite : XNSprite
     {
         Initialise(tex);
         screen = room;
-        Context = tile;
+        Tile = tile;
 
         Position = basePos;
         position = basePos;
@@ -43,7 +43,7 @@ public sealed class DebrisSprite : XNSprite
         if (!IsFinished)
         {
             // MoveWithCollision may change the tile, position and heading through the refs.
-            screen.MoveWithCollision(ref Context, ref position, ref direction, speed);
+            screen.MoveWithCollision(ref Tile, ref position, ref direction, speed);
 
             Rotation += speed * 0.1f;
             Position = position;
@@ -52,7 +52,7 @@ public sealed class DebrisSprite : XNSprite
             if (speed <= 0)
             {
                 // Debris that comes to rest on a fire tile is darkened to half colour.
-                if (Context.Kind == StateKind.Fire)
+                if (Tile.Kind == StateKind.Fire)
                 {
                     Colour *= 0.5f;
                 }
