@@ -55,7 +55,7 @@ public sealed class BulletTurret : XNSprite
         this.screen = screen;
         this.origin = origin;
         // Next's upper bound is exclusive, so each offset component runs from -40 to 39.
-        Vector2 sparkOffset = new Vector2((float)XNMath.Random.Next(-40, 40), (float)XNMath.Random.Next(-40, 40));
+        Vector2 sparkOffset = new Vector2(XNMath.Random.Next(-40, 40), XNMath.Random.Next(-40, 40));
         trigger.ConfigureWithTextures(screen, target, sparkOffset, sparkTexture, sparkRingTexture, false, false, true);
     }
     public void Tick(TimeSpan gameTime)
@@ -120,7 +120,7 @@ public sealed class BulletTurret : XNSprite
                 foreach (XNPool<ExplosiveContainer>.Node containerNode in screen.explosiveContainers.ActiveNodes)
                 {
                     container = containerNode.Item;
-                    if (container.State == 0 && XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
+                    if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), projectile.BoundingCircle()))
                     {
                         container.TakeHit(1, projectile.Velocity, false);
                         projectile.Phase = Projectile.BallPhase.Dead;
@@ -129,7 +129,7 @@ public sealed class BulletTurret : XNSprite
             }
             if (projectile.Phase != Projectile.BallPhase.Dead &&
                 screen.hasChest &&
-                screen.chest.State == 0 &&
+                screen.chest.State == Chest.ChestState.Initalise &&
                 XNMath.CirclesIntersect(screen.chest.BoundingCircle(), projectile.BoundingCircle()))
             {
                 screen.chest.Hit(1, projectile.Velocity);

@@ -42,7 +42,7 @@ public sealed class LightSprite : XNAnimatedSprite
     public bool HasFlashed;
     //if the charge has finished
     private bool hasFinished;
-    private GameplayScreen player;
+    private GameplayScreen screen;
     public TileSprite Arena;
     //if this is a bright light
     public bool IsBright;
@@ -60,9 +60,9 @@ public sealed class LightSprite : XNAnimatedSprite
     private static SoundEffect victorySound;
     private TimeSpan animationTimer;
     private TimeSpan waitTimer;
-    private int fullLights;
-    private int aToMTimer;
-    private int aToMState;
+    private int fullCharge;
+    private int chargeLeft;
+    private int chargeStage;
 
     /// <summary>
     /// Sprites, pending lists and particle systems are created once here, so a reused light is set
@@ -112,7 +112,7 @@ public sealed class LightSprite : XNAnimatedSprite
         seppukuTexture = Content.Load<Texture2D>("Enviroment/ChestSeppuku");
         readyTexture = Content.Load<Texture2D>("Enviroment/ChestReady");
 
-        // Indexed by aToMState: 0 when the charge is full, 1 at the halfway point, 2 once the
+        // Indexed by chargeStage: 0 when the charge is full, 1 at the halfway point, 2 once the
         // charge reaches zero.
         lightsTexture = new Texture2D[3];
         lightsTexture[0] = Content.Load<Texture2D>("Enviroment/ChestLights");
@@ -147,10 +147,10 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
     /// <param name="_isBright">If this is a bright light</param>
-    public void SpawnLight(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena, bool _isBright)
+    public void SpawnLight(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena, bool _isBright)
     {
         IsBright = _isBright;
         State = LightState.LIGHT;
@@ -163,7 +163,7 @@ public sealed class LightSprite : XNAnimatedSprite
             CurrentAnimation.Initialise(unlockedTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
         }
         // The Scale set just after this overrides the size InitialiseCommon leaves on the sprite.
-        InitialiseCommon(position, rotation, _player, _arena);
+        InitialiseCommon(position, rotation, _screen, _arena);
         Scale = new Vector2(1.5f);
         if (_isBright)
         {   //blue
@@ -180,13 +180,13 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
-    public void SpawnHit(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
+    public void SpawnHit(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena)
     {
         State = LightState.HIT;
         CurrentAnimation.Initialise(lockedWaitTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
-        InitialiseCommon(position, rotation, _player, _arena);
+        InitialiseCommon(position, rotation, _screen, _arena);
         Scale = new Vector2(2.0f);
         lightColour = new Color(255, 220, 220);
         // Toggling waits until 0.2 s of drawn time have passed since spawning.
@@ -198,21 +198,21 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
-    public void SpawnCharge(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
+    public void SpawnCharge(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena)
     {
         State = LightState.CHARGE;
         CurrentAnimation.Initialise(seppukuTexture, new Vector2(36, 33), "Default", 0.2f, XNAnimationFrameDirection.Forward, true);
-        InitialiseCommon(position, rotation, _player, _arena);
+        InitialiseCommon(position, rotation, _screen, _arena);
         Scale = new Vector2(2.0f);
         lightColour = new Color(255, 220, 255);
         animationTimer = TimeSpan.Zero;
         waitTimer = TimeSpan.Zero;
         // Set after InitialiseCommon, which resets these to 1 and hasFinished to true. With 18,
         // the halfway switch happens at 9 or less.
-        aToMTimer = 18;
-        fullLights = 18;
+        chargeLeft = 18;
+        fullCharge = 18;
         hasFinished = false;
     }
 
@@ -221,9 +221,9 @@ public sealed class LightSprite : XNAnimatedSprite
     /// </summary>
     /// <param name="position">The position of the light</param>
     /// <param name="rotation">The rotation of the light</param>
-    /// <param name="_player">The gameplay screen to use for looking at stats and doing checks</param>
+    /// <param name="_screen">The gameplay screen to use for looking at stats and doing checks</param>
     /// <param name="_arena">The tile the light belongs to</param>
-    private void InitialiseCommon(Vector2 position, float rotation, GameplayScreen _player, TileSprite _arena)
+    private void InitialiseCommon(Vector2 position, float rotation, GameplayScreen _screen, TileSprite _arena)
     {
         Position = position;
         Rotation = rotation;
@@ -239,7 +239,7 @@ public sealed class LightSprite : XNAnimatedSprite
         lightsSprite.Rotation = Rotation;
         lightsSprite.Scale = new Vector2(2.0f);
 
-        player = _player;
+        screen = _screen;
         Arena = _arena;
 
         // Cleared so a reused light never releases beams or shots queued during an earlier spawn.
@@ -247,9 +247,9 @@ public sealed class LightSprite : XNAnimatedSprite
         pendingShots.Clear();
         IsHit = false;
         HasFlashed = false;
-        fullLights = 1;
-        aToMTimer = 1;
-        aToMState = 0;
+        fullCharge = 1;
+        chargeLeft = 1;
+        chargeStage = 0;
         // LIGHT and HIT lights count as finished from the start. Only SpawnCharge clears this
         // flag.
         hasFinished = true;
@@ -259,7 +259,7 @@ public sealed class LightSprite : XNAnimatedSprite
     /// Adds a beam to be released when the light is hit
     /// </summary>
     /// <param name="beam"></param>
-    public void AddBullet(BeamKind beam)
+    public void AddBeam(BeamKind beam)
     {
         pendingBeams.Add(beam);
     }
@@ -290,12 +290,12 @@ public sealed class LightSprite : XNAnimatedSprite
         //release everything the light was holding
         foreach (BeamKind beam in pendingBeams)
         {
-            PooledUnitSprite.SpawnAt(beam, Position, 0.0f, MathHelper.TwoPi, player, Arena);
+            PooledUnitSprite.SpawnAt(beam, Position, 0.0f, MathHelper.TwoPi, screen, Arena);
         }
         pendingBeams.Clear();
         foreach (Particle.ParticleKind shot in pendingShots)
         {
-            ParticleSystem2.Spawn(shot, 1, Position, 0.0f, MathHelper.TwoPi, player, Arena);
+            ParticleSystem2.Spawn(shot, 1, Position, 0.0f, MathHelper.TwoPi, screen, Arena);
         }
         // Clearing the lists means queued items are released only by the first hit after queuing.
         pendingShots.Clear();
@@ -338,22 +338,22 @@ public sealed class LightSprite : XNAnimatedSprite
             {
                 // Clamped so overkill still lands on exactly 0. For example, 5 left and 8 damage
                 // gives 0.
-                aToMTimer -= damage;
-                if (aToMTimer < 0)
+                chargeLeft -= damage;
+                if (chargeLeft < 0)
                 {
-                    aToMTimer = 0;
+                    chargeLeft = 0;
                 }
                 //which state are we in
                 bool addParticle = false;
-                if (aToMTimer == 0)
+                if (chargeLeft == 0)
                 {
-                    aToMState = 2;
+                    chargeStage = 2;
                     hasFinished = true;
                     addParticle = true;
                 }
-                else if (aToMTimer <= fullLights / 2 && aToMState == 0)
+                else if (chargeLeft <= fullCharge / 2 && chargeStage == 0)
                 {
-                    aToMState = 1;
+                    chargeStage = 1;
                     addParticle = true;
                 }
                 if (addParticle)
@@ -364,7 +364,7 @@ public sealed class LightSprite : XNAnimatedSprite
                     var rotation = lightsSprite.Rotation;
                     var scale = lightsSprite.Scale;
 
-                    lightsSprite.Initialise(lightsTexture[aToMState]);
+                    lightsSprite.Initialise(lightsTexture[chargeStage]);
 
                     lightsSprite.Position = position;
                     lightsSprite.Rotation = rotation;
@@ -374,7 +374,7 @@ public sealed class LightSprite : XNAnimatedSprite
 
                 // The final hit plays the victory sound. Every other charge hit plays the seppuku
                 // sound.
-                XNSound.Play(aToMState == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+                XNSound.Play(chargeStage == 2 ? victorySound : seppukuSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 seppukuParticles.Add(Position, Color.White, Color.White, minAngle, maxAngle);
             }
         }
@@ -384,7 +384,7 @@ public sealed class LightSprite : XNAnimatedSprite
             if (IsBright)
             {
                 particles.Add(Position, Color.White, Color.LightBlue, minAngle, maxAngle);
-                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 HasFlashed = true;
             }
             else
@@ -394,8 +394,8 @@ public sealed class LightSprite : XNAnimatedSprite
                 angle = XNMath.AngleFromDirection(direction);
                 minAngle = angle - 2.0f;
                 maxAngle = angle + 2.0f;
-                ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, minAngle, maxAngle, 2.0f, 20.0f, player, Arena);
-                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+                ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, minAngle, maxAngle, 2.0f, 20.0f, screen, Arena);
+                XNSound.Play(unlockedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
                 HasFlashed = true;
             }
             // Time-attack runs are not counted. SteamManager.Manager is only non-null between a
@@ -424,7 +424,7 @@ public sealed class LightSprite : XNAnimatedSprite
             // Next(2) returns 0 or 1, so this is a 50% chance. Next(3) + 1 adds 1 to 3 objects.
             if (!GameScreen.Instance.IsTimeAttack && XNMath.Random.Next(2) == 1)
             {
-                player.AddObjects(XNMath.Random.Next(3) + 1);
+                screen.AddObjects(XNMath.Random.Next(3) + 1);
             }
         }
         else
@@ -434,9 +434,9 @@ public sealed class LightSprite : XNAnimatedSprite
             lightColour = new Color(255, 220, 255);
             //Create the texture sparkle particles
             particles.Add(Position, Color.White, Color.Purple, 0.0f, MathHelper.TwoPi);
-            player.SpawnGem();
+            screen.SpawnGem();
         }
-        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: player.GetPlayer().Position);
+        XNSound.Play(dominatedSound, volume: 1.0f, pitch: 0.0f, position: Position, listener: screen.GetPlayer().Position);
         IsHit = true;
     }
 

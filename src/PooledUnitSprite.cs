@@ -14,13 +14,13 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 {
     public static XNPool<PooledUnitSprite> ActivePool;
     public static XNHashSet<BeamKind> EnabledKinds;
-    private static List<Texture2D> details;
+    private static List<Texture2D> textures;
 
     public BeamKind Kind;
     GameplayScreen gameplay;
     public TileSprite target;
     Vector2 direction;
-    Vector2 where;
+    Vector2 movePosition;
     float speed;
     float addToTheta;
     float theta;
@@ -43,19 +43,19 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         // Textures are indexed by (int)Kind. The eight named ones cover kinds 0 to 7 and the
         // twenty numbered ones cover kinds 8 to 27, so load order must match the BeamKind order.
-        details = new List<Texture2D>();
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810690)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810725)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810656)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810673)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810668)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810563)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810619)));
-        details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810521)));
+        textures = new List<Texture2D>();
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810690)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810725)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810656)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810673)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810668)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810563)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810619)));
+        textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387810521)));
 
         for (int i = 0; i < 20; i++)
         {
-            details.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387827750) + i.ToString()));
+            textures.Add(content.Load<Texture2D>(StringResolver.ResolveString(-387827750) + i.ToString()));
         }
     } // LoadTextures()
 
@@ -101,7 +101,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         target = tile;
 
-        Texture2D currentTexture = details[(int)kind];
+        Texture2D currentTexture = textures[(int)kind];
 
         // Heart is cut into 32x32 frames. Every other kind uses its whole texture as one
         // frame.
@@ -114,7 +114,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         Position = target.Position;
 
-        where = target.Position;
+        movePosition = target.Position;
 
         addToTheta = 1;
 
@@ -125,7 +125,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         HasSettled = true;
 
         // Item kinds pulse smaller than pickup kinds.
-        if ((int)Kind > 7)
+        if (Kind > BeamKind.Gem)
         {
             minPulseScale = 0.4f;
             maxPulseScale = 0.7f;
@@ -145,7 +145,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         target = tile;
 
-        Texture2D currentTexture = details[(int)kind];
+        Texture2D currentTexture = textures[(int)kind];
 
         CurrentAnimation.Initialise(currentTexture,
                                     Kind == BeamKind.Heart ? new Vector2(32, 32) : new Vector2(currentTexture.Width, currentTexture.Height),
@@ -156,7 +156,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
 
         Position = position;
 
-        where = position;
+        movePosition = position;
 
         // Flies off in a random direction between the given angles at 5 to 8 per update, then
         // settles.
@@ -173,7 +173,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
         // Not settled until speed reaches zero and a further 0.1 s has passed.
         HasSettled = false;
 
-        if ((int)Kind > 7)
+        if (Kind > BeamKind.Gem)
         {
             minPulseScale = 0.5f;
             maxPulseScale = 0.7f;
@@ -195,7 +195,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             // One-shot rules: DashItem unlocks DashStrikeItem, and RapidShotItem and SpreadShotItem
             // exclude each other. SpawnAt and DisableKind apply the same rules, and
             // ReturnAllActive undoes them.
-            if ((int)kind > 7)
+            if (kind > BeamKind.Gem)
             {
                 EnabledKinds.Remove(kind);
 
@@ -211,7 +211,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
                 {
                     EnabledKinds.Remove(BeamKind.RapidShotItem);
                 } // if kind statement
-            } // if kind > 7 statement
+            } // if kind > Gem statement
         } // if spawn statement
     } // Spawn()
 
@@ -222,7 +222,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             ActivePool.Get().Item.Initialize(kind, position, minAngle, maxAngle, gameplay, tile);
 
             // Same consumption rules as Spawn.
-            if ((int)kind > 7)
+            if (kind > BeamKind.Gem)
             {
                 EnabledKinds.Remove(kind);
 
@@ -238,7 +238,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
                 {
                     EnabledKinds.Remove(BeamKind.RapidShotItem);
                 } // if kind statement
-            } // if kind > 7 statement
+            } // if kind > Gem statement
         } // if spawn statement
     } // SpawnAt()
 
@@ -296,7 +296,7 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
     public static void DisableKind(BeamKind kind)
     {
         // Pickup kinds (0 to 7) are never disabled here.
-        if (EnabledKinds.Contains(kind) && (int)kind > 7)
+        if (EnabledKinds.Contains(kind) && kind > BeamKind.Gem)
         {
             EnabledKinds.Remove(kind);
 
@@ -374,11 +374,11 @@ public sealed class PooledUnitSprite : XNAnimatedSprite
             if (speed > 0)
             {
                 // Movement relies on gameplay, which only the angled Initialize sets.
-                gameplay.MoveWithCollision(ref target, ref where, ref direction, speed);
+                gameplay.MoveWithCollision(ref target, ref movePosition, ref direction, speed);
 
                 Rotation += speed * 0.05f;
 
-                Position = where;
+                Position = movePosition;
 
                 // Slows by 0.01 per frame millisecond, so at 16 ms a speed of 8 stops after 50
                 // frames. Milliseconds is the TimeSpan component, not the total.

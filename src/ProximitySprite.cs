@@ -22,9 +22,9 @@ public sealed class ProximitySprite : XNSprite
     public TileSprite Anchor;
     Vector2 offsetToDoorway;
     public bool IsTriggered;
-    bool sensitiveToCoophole;
-    bool sensitiveToStake;
-    bool checkStoneBarrierSprite;
+    bool heroOnly;
+    bool latches;
+    bool blockedByStake;
 
     private static SoundEffect arrowSound;
     private static SoundEffect arrowSoundOther;
@@ -52,15 +52,15 @@ public sealed class ProximitySprite : XNSprite
     /// <summary>
     /// Markers set up here play arrowSoundOther and sort at level 9.
     /// </summary>
-    public void ConfigureWithTextures(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, Texture2D texture, Texture2D textureEmpty, bool sensitiveToCoophole, bool sensitiveToStake, bool checkStoneBarrierSprite)
+    public void ConfigureWithTextures(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, Texture2D texture, Texture2D textureEmpty, bool heroOnly, bool latches, bool blockedByStake)
     {
         this.texture = texture;
         this.textureEmpty = textureEmpty;
         this.screen = screen;
         this.Anchor = doorway;
-        this.sensitiveToCoophole = sensitiveToCoophole;
-        this.sensitiveToStake = sensitiveToStake;
-        this.checkStoneBarrierSprite = checkStoneBarrierSprite;
+        this.heroOnly = heroOnly;
+        this.latches = latches;
+        this.blockedByStake = blockedByStake;
 
         base.Initialise(texture);
 
@@ -75,15 +75,15 @@ public sealed class ProximitySprite : XNSprite
         SortLevel = 9;
     }
 
-    public void ConfigureWithDefaults(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, bool sensitiveToCoophole, bool sensitiveToStake, bool checkStoneBarrierSprite)
+    public void ConfigureWithDefaults(GameplayScreen screen, TileSprite doorway, Vector2 offsetToDoorway, bool heroOnly, bool latches, bool blockedByStake)
     {
         this.texture = textureArrow;
         this.textureEmpty = textureArrowButtoned;
         this.screen = screen;
         this.Anchor = doorway;
-        this.sensitiveToCoophole = sensitiveToCoophole;
-        this.sensitiveToStake = sensitiveToStake;
-        this.checkStoneBarrierSprite = checkStoneBarrierSprite;
+        this.heroOnly = heroOnly;
+        this.latches = latches;
+        this.blockedByStake = blockedByStake;
 
         base.Initialise(texture);
 
@@ -100,24 +100,24 @@ public sealed class ProximitySprite : XNSprite
 
     public void CheckTrigger()
     {
-        // Once triggered, a stake-sensitive marker skips the whole check and stays pressed. Any
+        // Once triggered, a latching marker skips the whole check and stays pressed. Any
         // other marker is re-evaluated on every call.
-        if (!IsTriggered || !sensitiveToStake)
+        if (!IsTriggered || !latches)
         {
             bool foundIntersect = false;
 
             if (Hero.Instance.CurrentTile == Anchor)
             {
-                // With checkStoneBarrierSprite set, a hero holding the Stake ability never presses
+                // With blockedByStake set, a hero holding the Stake ability never presses
                 // the marker.
-                if (!checkStoneBarrierSprite || !Hero.Instance.Abilities.Contains(Hero.Ability.Stake))
+                if (!blockedByStake || !Hero.Instance.Abilities.Contains(Hero.Ability.Stake))
                 {
                     RectangleF rectangle = Hero.Instance.BaseRectangle();
 
                     if (rectangle.Intersects(BoundingRectangle()))
                     {
                         if (!IsTriggered)
-                            buttonArrow();
+                            PressArrow();
                         foundIntersect = true;
                         // Returning here skips both the effect scan and the reset, so a hero
                         // overlap keeps the marker pressed.
@@ -125,16 +125,16 @@ public sealed class ProximitySprite : XNSprite
                     }
                 }
             }
-            if (!sensitiveToCoophole)
+            if (!heroOnly)
             {
                 foreach (EffectSprite entity in EffectSprite.ActiveEffects)
                 {
-                    // Stone barriers never press the marker, and an effect counts only when its
+                    // Dying effects never press the marker, and an effect counts only when its
                     // Options is this marker's anchor.
                     if (entity.Kind != EffectSprite.EffectKind.Dying && entity.Options == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
                     {
                         if (!IsTriggered)
-                            buttonArrow();
+                            PressArrow();
                         foundIntersect = true;
                         break;
                     }
@@ -144,7 +144,7 @@ public sealed class ProximitySprite : XNSprite
             // overlaps it.
             if (!foundIntersect && IsTriggered)
             {
-                resetArrow();
+                ResetArrow();
             }
         }
     }
@@ -152,7 +152,7 @@ public sealed class ProximitySprite : XNSprite
     /// <summary>
     /// Callers invoke this only while not triggered, so the sound plays once per press.
     /// </summary>
-    private void buttonArrow()
+    private void PressArrow()
     {
         IsTriggered = true;
 
@@ -167,7 +167,7 @@ public sealed class ProximitySprite : XNSprite
         else
             XNSound.Play(arrowSoundOther, 1f, 0, Position, screen.GetCamera().Position);
     }
-    private void resetArrow()
+    private void ResetArrow()
     {
         IsTriggered = false;
 
@@ -184,8 +184,8 @@ public sealed class ProximitySprite : XNSprite
     public override RectangleF BoundingRectangle()
     {
         return new RectangleF(
-            Position.X - ((18)),
-            Position.Y - ((18)),
+            Position.X - 18,
+            Position.Y - 18,
             18 * 2, 15 * 2);
     }
 
