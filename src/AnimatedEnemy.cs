@@ -53,7 +53,7 @@ public sealed class AnimatedEnemy : EffectSprite
             {
                 // Spawns 1 to 3 particles every 100 ms, each living 1 to 4 s; about 20 a second
                 // living 2.5 s on average keeps some 50 alive, a tenth of the shared pool.
-                ParticleSpawner.Spawn(XNMath.Random.Next(3) + 1, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(4), Position, 0, MathHelper.TwoPi, 1, 10, Owner, Options);
+                ParticleSpawner.Spawn(XNMath.Random.Next(3) + 1, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(4), Position, 0, MathHelper.TwoPi, 1, 10, Owner, Tile);
                 particleTimer = TimeSpan.FromMilliseconds(100);
             }
         }

@@ -211,7 +211,7 @@ public sealed class Boss5Enemy : EffectSprite
                                     angle = XNMath.AngleFromDirection(XNMath.GetDirection(Position, Hero.Instance.Position));
                                     for (count = 0; count < 3; count++)
                                     {
-                                        _bullets.Get().Item.Initialize(Owner, Options, _bulletTexture, _bulletCapTexture, 1, Position,
+                                        _bullets.Get().Item.Initialize(Owner, Tile, _bulletTexture, _bulletCapTexture, 1, Position,
                                             XNMath.DirectionFromAngle(angle - 0.7853982f + count * 0.7853982f), 0.2f, 10f);
                                     }
                                     _shootTimer = TimeSpan.Zero;
@@ -391,8 +391,8 @@ public sealed class Boss5Enemy : EffectSprite
                 light.TakeDamage(1, XNMath.GetDirection(Position, light.Position));
             }
         }
-        ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-        ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Tile);
         // Clearing the pool removes bullets still in flight when the boss dies.
         _bullets.Clear();
         XNMusic.Instance.Stop(true);

@@ -119,7 +119,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 					speed = 0.08f;
 					// After each attack the escort is respawned and placed back above the boss,
 					// and the cycle restarts from zero.
-					escort.Activate(Owner, Options);
+					escort.Activate(Owner, Tile);
 					escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
 				}
 			} else {
@@ -130,7 +130,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				// If the escort dies in this phase, it is respawned and the walking speed is
 				// restored.
 				if(escort.Kind == global::EffectSprite.EffectKind.Dying) {
-					escort.Activate(Owner, Options);
+					escort.Activate(Owner, Tile);
 					escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
 					charging = false;
 					speed = 0.08f;
@@ -149,7 +149,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 					for(int i = 0; i < 3; i++) {
 						// 0.7853982 rad is 45°, so the three shots go at aim −45°, aim and aim
 						// +45°.
-						bullets.Get().Item.Initialize(Owner, Options, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - 0.7853982f + i * 0.7853982f), 0.25f, 10f);
+						bullets.Get().Item.Initialize(Owner, Tile, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - 0.7853982f + i * 0.7853982f), 0.25f, 10f);
 					}
 					fireTimer = global::System.TimeSpan.Zero;
 				}
@@ -234,8 +234,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 			}
 		}
 		// The 0 to 2π range spreads debris and smoke in a full circle.
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, 6.2831855f, Owner, Options);
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, 6.2831855f, Owner, Options);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, 6.2831855f, Owner, Tile);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, 6.2831855f, Owner, Tile);
 		bullets.Clear();
 		global::Core.XNMusic.Instance.Stop(true);
 		// Lets Update end boss mode one second after death.

@@ -486,7 +486,7 @@ public sealed class Charger2 : EffectSprite
         
         circlePos = XNMath.DirectionFromAngle(XNMath.RandomBetween(angleMin, angleMax));
         launchAngle = force;
-        launchLastGrid = Options;
+        launchLastGrid = Tile;
         launchLastPos = Position;
         Rune.Position = launchLastPos;
         isRuned = true;

@@ -134,7 +134,7 @@ public sealed class ChargingEnemy : EffectSprite {
 
                     GameScreen.Instance.Vibrate(Hero.Instance.Player, 5f, TimeSpan.FromMilliseconds(50));
                 }
-            } else if(Hero.Instance.Arena == Options) {
+            } else if(Hero.Instance.Arena == Tile) {
                 armUp = true;
                 XNSound.Play(castInital, 1, 0, Position, Owner.GetPlayer().Position);
             }

@@ -78,17 +78,17 @@ public sealed class Chaser : EffectSprite
         }
         // The timer counts down in every state, including while fleeing.
         this.teleportTimer -= elapsed;
-        // No teleport while Options already matches the target's. The timer then stays at or below
+        // No teleport while Tile already matches the target's. The timer then stays at or below
         // zero, so the teleport fires on the first frame they differ.
-        if (this.teleportTimer.TotalSeconds > 0.0 || (object)this.Options == (object)this.Owner.crawlers.ActiveNodes[0].Item.Options)
+        if (this.teleportTimer.TotalSeconds > 0.0 || (object)this.Tile == (object)this.Owner.crawlers.ActiveNodes[0].Item.Tile)
         {
             return;
         }
         // This effect call runs before Position changes, so the two calls mark the old spot and
         // then the new one.
         this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
-        this.Options = this.Owner.crawlers.ActiveNodes[0].Item.Options;
-        base.Position = ((XNSpriteBase)this.Options).Position;
+        this.Tile = this.Owner.crawlers.ActiveNodes[0].Item.Tile;
+        base.Position = ((XNSpriteBase)this.Tile).Position;
         this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
         this.teleportTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(3f, 6f));
     }

@@ -149,9 +149,9 @@ public sealed class Crawler : EffectSprite
                     dormantMarker.Rotation += 10f * (float)gameTime.TotalSeconds;
                     if (Vector2.Distance(this.Position, Hero.Instance.Position) > 300f)
                     {
-                        // Leaving dormancy by distance activates and highlights the Options tile.
-                        Owner.StrikeTile(Options, 0);
-                        Owner.SpawnSmoke(Options.Position, Vector2.One, Color.White);
+                        // Leaving dormancy by distance activates and highlights its Tile.
+                        Owner.StrikeTile(Tile, 0);
+                        Owner.SpawnSmoke(Tile.Position, Vector2.One, Color.White);
                         isDormant = false;
                     }
                 }
@@ -212,7 +212,7 @@ public sealed class Crawler : EffectSprite
                             if (newTarget != null)
                             {
                                 Owner.SpawnSmoke(this.Position, new Vector2(this.Scale.X), Color.White);
-                                Options = newTarget;
+                                Tile = newTarget;
                                 // Integer division bounds the jitter to a third of the tile size
                                 // each way, e.g. -30 to 29 for a 90-unit width.
                                 targetOffset = new Vector2((float)XNMath.Random.Next(-newTarget.Width / 3, newTarget.Width / 3), (float)XNMath.Random.Next(-newTarget.Height / 3, newTarget.Height / 3));

@@ -21,7 +21,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	public GameplayScreen Owner;
 
-	public TileSprite Options;
+	public TileSprite Tile;
 
 	private static int instanceCounter;
 
@@ -239,7 +239,7 @@ public partial class EffectSprite : XN4DirectionSprite
 			Scale = scaleBeforeDeath;
 		}
 		Owner = screen;
-		Options = tile;
+		Tile = tile;
 		Position = tile.Position;
 		Kind = EffectKind.Active;
 		IsReady = false;
@@ -344,7 +344,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	/// <summary>
 	/// Moves by delta over the floor. The floor's collision move keeps the enemy out of walls and
-	/// keeps Options on the tile it stands on; when it turns the heading, a wall was met.
+	/// keeps Tile on the tile it stands on; when it turns the heading, a wall was met.
 	/// </summary>
 	protected void Move(Vector2 delta)
 	{
@@ -356,10 +356,10 @@ public partial class EffectSprite : XN4DirectionSprite
 		Vector2 heading = delta / distance;
 		Vector2 direction = heading;
 		Vector2 position = Position;
-		TileSprite tile = Options;
+		TileSprite tile = Tile;
 		Owner.MoveWithCollision(ref tile, ref position, ref direction, distance);
 		Position = position;
-		Options = tile;
+		Tile = tile;
 		if (direction != heading)
 		{
 			HandleEvent(CollisionKind.Wall);
@@ -423,11 +423,11 @@ public partial class EffectSprite : XN4DirectionSprite
 		fadeParticles.Add(Position);
 		if (Stage > 0)
 		{
-			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, Stage, Position, 0f, MathHelper.TwoPi, Owner, Options);
+			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, Stage, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
 		foreach (BeamKind beam in beams)
 		{
-			PooledUnitSprite.SpawnAt(beam, Position, 0f, MathHelper.TwoPi, Owner, Options);
+			PooledUnitSprite.SpawnAt(beam, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
 		beams.Clear();
 		SteamManager.Manager.AddToStat(PlayerStat.STAT_ENEMIESDEFEATED, 1);

@@ -298,7 +298,7 @@ public sealed class BladeEnemy : EffectSprite
             angle = XNMath.AngleFromDirection(attackerPosition);
             // Each of the three fragments leaves at a random offset of up to 1 radian, about 57
             // degrees, either side of the same angle.
-            f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+            f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
         }
 
         XNSound.Play(fireDamageSound, 1f, 0, Position, Owner.GetPlayer().Position);

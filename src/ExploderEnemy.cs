@@ -100,13 +100,13 @@ public sealed class ExploderEnemy : EffectSprite
 			if (spawnTime.TotalSeconds >= 1.0)
 			{
 				TileSprite spawnPosition = Owner.GetRandomTile();
-				// If no spawn point is free, the enemy reuses the last one. Options is stored so
+				// If no spawn point is free, the enemy reuses the last one. Tile is stored so
 				// the next fallback has it.
 				if (spawnPosition == null)
 				{
-					spawnPosition = Options;
+					spawnPosition = Tile;
 				}
-				Options = spawnPosition;
+				Tile = spawnPosition;
 
 				// Random.Next excludes its upper bound. A 64-wide tile gives an X offset from -16
 				// to 15.

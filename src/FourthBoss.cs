@@ -157,16 +157,16 @@ public sealed class FourthBoss
 		else
 			result = base.TakeHit(0, origin, knock * 0.5f);
 
-		// Every hit outside the charge calls Owner with Options and a count that is one higher
+		// Every hit outside the charge calls Owner with Tile and a count that is one higher
 		// when damage is above 1.
 		if (!isCharging)
 		{
 			// This compares with Hard exactly, while isHardMode is true for any choice but Easy.
 			// On Hard, about one hit in three takes this branch.
 			if (Owner.menuChoice == GameplayScreen.MenuChoice.Hard && XNMath.Random.Next(3) == 1)
-				Owner.StrikeTile(Options, (damage > 1) ? 2 : 1);
+				Owner.StrikeTile(Tile, (damage > 1) ? 2 : 1);
 			else
-				Owner.StrikeTile(Options, (damage > 1) ? 3 : 2);
+				Owner.StrikeTile(Tile, (damage > 1) ? 3 : 2);
 		}
 
 		return result;
@@ -221,8 +221,8 @@ public sealed class FourthBoss
 		}
 
 		//loot
-		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 
 		XNMusic.Instance.Stop(true);
 

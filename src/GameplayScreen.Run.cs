@@ -210,7 +210,7 @@ public sealed partial class GameplayScreen
             }
             else
             {
-                boss.Activate(this, boss.Options);
+                boss.Activate(this, boss.Tile);
                 finalBossFights = !boss.isPassive;
             }
         }

@@ -294,7 +294,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         {
             // Each leg flies off within ±1 rad of the death direction.
             float floatAngle = XNMath.AngleFromDirection(direction);
-            leg.Launch(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+            leg.Launch(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
         }
 
         XNSound.Play(bossHit, 1, 0, Position, Owner.GetPlayer().Position);

@@ -130,8 +130,8 @@ public sealed class ProximitySprite : XNSprite
                 foreach (EffectSprite entity in EffectSprite.ActiveEffects)
                 {
                     // Stone barriers never press the marker, and an effect counts only when its
-                    // Options is this marker's anchor.
-                    if (entity.Kind != EffectSprite.EffectKind.Dying && entity.Options == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
+                    // Tile is this marker's anchor.
+                    if (entity.Kind != EffectSprite.EffectKind.Dying && entity.Tile == Anchor && entity.BaseRectangle().Intersects(BoundingRectangle()))
                     {
                         if (!IsTriggered)
                             buttonArrow();

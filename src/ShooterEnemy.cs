@@ -100,7 +100,7 @@ public sealed class ShooterEnemy : EffectSprite
                     if (d != null)
                     {
                         this.Owner.SpawnSmoke(this.Position, new Vector2(base.Scale.X), Color.White);
-                        this.Options = d;
+                        this.Tile = d;
                         // The offset stays within a third of the tile size; the upper bound is
                         // exclusive. A 96-wide tile gives -32 to 31.
                         Vector2 offset = new Vector2((float)(XNMath.Random.Next(-d.Width / 3, d.Width / 3)), (float)(XNMath.Random.Next(-d.Height / 3, d.Height / 3)));
@@ -139,7 +139,7 @@ public sealed class ShooterEnemy : EffectSprite
                     {
                         // The bolt is aimed at the player's direction at firing time and flies at
                         // speed 0.15.
-                        this.bolts.Get().Item.Start(this, this.Owner, this.Options, this.Position, this.direction, 0.15f);
+                        this.bolts.Get().Item.Start(this, this.Owner, this.Tile, this.Position, this.direction, 0.15f);
                         this.shotTimer = TimeSpan.Zero;
                         this.isShooting = true;
                         this.SetAnimation(1);

@@ -138,7 +138,7 @@ public sealed class ShooterEnemy2 : EffectSprite
                     {
                         if (acidBlobs.AvailableCount > 0)
                         {
-                            acidBlobs.Get().Item.Initialize(Owner, Options, blobTexture, blobBoundingTexture,
+                            acidBlobs.Get().Item.Initialize(Owner, Tile, blobTexture, blobBoundingTexture,
                                 1, Position, Hero.DirectionToPlayer(Position), 0.15f, 10f);
                             XNSound.Play(spitSound, 1f, 0f, Position, Owner.GetPlayer().Position);
                         }
@@ -330,9 +330,9 @@ public sealed class ShooterEnemy2 : EffectSprite
             Rotation = XNMath.RandomBetween(-0.05f, 0.05f);
 
             // Emit a spark
-            if (Options.isEdge)
+            if (Tile.isEdge)
             {
-                // Emitted a third of the height below the centre, and only when Options.isEdge is
+                // Emitted a third of the height below the centre, and only when Tile.isEdge is
                 // set.
                 SparkEffects.EmitSpark(
                     new Vector2(Position.X, Position.Y + Height / 3f), 2f);

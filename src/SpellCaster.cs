@@ -98,7 +98,7 @@ public sealed class SpellCaster : EffectSprite
                 Wander(new TimeSpan(gameTime.Ticks * 3));
                 // A flash burst is added every frame while the orb is out.
                 flash.Add(new Vector2(this.Position.X, this.Position.Y - 30));
-                if (Orb.Kind == EffectKind.Active) { Orb.Activate(Owner, Options); Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50); }
+                if (Orb.Kind == EffectKind.Active) { Orb.Activate(Owner, Tile); Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50); }
                 // Every 0.5 s of firing the caster calls its own TakeHit. Resetting to zero
                 // drops any overshoot: with 16 ms frames it fires on the 32nd frame, at 0.512 s.
                 smallerBeamActive += gameTime;

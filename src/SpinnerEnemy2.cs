@@ -280,7 +280,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         float angle2 = num + 1f;
         this.hammerDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(angle, angle2));
         this.hammerSpeed = force;
-        this.hammerTile = this.Options;
+        this.hammerTile = this.Tile;
         this.hammerPosition = this.Position;
         this.hammer.Position = this.hammerPosition;
     }

@@ -113,7 +113,7 @@ public sealed class Spitter : EffectSprite
                 && bolts.AvailableCount > 0)
             {
                 // Fires along the current heading, not straight at the hero.
-                bolts.Get().Item.Start(this, Owner, Options, Position, direction, 0.15f);
+                bolts.Get().Item.Start(this, Owner, Tile, Position, direction, 0.15f);
                 shotTimer = TimeSpan.Zero;
                 XNSound.Play(shotSound, 0.5f, 0.5f, Position, Owner.GetCamera().Position);
             }

@@ -122,11 +122,11 @@ public sealed class TeleportEnemy : EffectSprite
                 if (!_markerShown)
                 {
                     // Even odds of landing on the hero's arena or on a random spawner. A null pick
-                    // falls back to Options.
+                    // falls back to Tile.
                     _target = XNMath.Random.Next(2) == 1 ? Hero.Instance.Arena : Owner.GetRandomTile();
                     if (_target == null)
                     {
-                        _target = Options;
+                        _target = Tile;
                     }
                     _marker.Position = _target.Position;
                     _markerShown = true;
@@ -137,7 +137,7 @@ public sealed class TeleportEnemy : EffectSprite
                 if (_teleportTimer.TotalSeconds >= 1)
                 {
                     Owner.SpawnSmoke(Position, Vector2.One, Color.White);
-                    Options = _target;
+                    Tile = _target;
                     Position = _target.Position;
                     if (Vector2.Distance(Position, Hero.Instance.Position) <= 100f)
                     {

@@ -198,7 +198,7 @@ public sealed partial class ThirdBoss
 									{
 										// The spread is −45°, 0° and +45° around the line to the
 										// hero.
-										projectiles.Get().Item.Initialize(Owner, Options, projectileTexture, projectileOverlayTexture, 1, Position, XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + i * MathHelper.PiOver4), 0.2f, 10f);
+										projectiles.Get().Item.Initialize(Owner, Tile, projectileTexture, projectileOverlayTexture, 1, Position, XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + i * MathHelper.PiOver4), 0.2f, 10f);
 									}
 
 									throwTimer = TimeSpan.Zero;
@@ -217,11 +217,11 @@ public sealed partial class ThirdBoss
 							if (!isTargeting)
 							{
 								// One time in three the target is the hero's Arena tile; otherwise
-								// Owner.cjk() picks it, with Options as the fallback when that
+								// Owner.cjk() picks it, with Tile as the fallback when that
 								// gives null.
 								targetTile = (XNMath.Random.Next(3) == 1) ? Hero.Instance.Arena : Owner.GetRandomTile();
 								if (targetTile == null)
-									targetTile = Options;
+									targetTile = Tile;
 
 								targetMarker.Position = targetTile.Position;
 
@@ -235,9 +235,9 @@ public sealed partial class ThirdBoss
 							if (teleportTimer.TotalSeconds >= 1.0)
 							{
 								Owner.SpawnSmoke(Position, Vector2.One, Color.White);
-								// Options moves with the boss, so later uses of Options, such as
+								// Tile moves with the boss, so later uses of Tile, such as
 								// the loot spawn, take the landing tile.
-								Options = targetTile;
+								Tile = targetTile;
 								Position = targetTile.Position;
 
 								// Landing hits the hero for 3 within 175 units; the third argument
@@ -381,8 +381,8 @@ public sealed partial class ThirdBoss
 		}
 
 		//loot
-		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 
 		// Clearing the pool stops live projectiles from hitting the hero after defeat; clearing
 		// isTargeting hides the marker in Draw.

@@ -318,7 +318,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     {
                         // Each shard flies within 1 rad either side of targetReference's angle.
                         float currentAngle = XNMath.AngleFromDirection(targetReference);
-                        shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+                        shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
                     }
 
                     XNSound.Play(gemDefendSound, 1f, 0f, Position, Owner.GetPlayer().Position);
@@ -327,7 +327,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     if (XNMath.Random.Next(2) == 1)
                     {
                         float number = XNMath.AngleFromDirection(targetReference);
-                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, number - 0.5f, number + 0.5f, Owner, Options);
+                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, number - 0.5f, number + 0.5f, Owner, Tile);
                     }
                 }
             }
@@ -391,12 +391,12 @@ public sealed partial class WanderingBoss : EffectSprite
             {
                 // Shards spread within 1 rad either side of the angle of direction.
                 float currentAngle = XNMath.AngleFromDirection(direction);
-                shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+                shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
             }
 
             XNSound.Play(gemDefendSound, 1f, 0f, Position, Owner.GetPlayer().Position);
 
-            ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, 0, MathHelper.TwoPi, 5f, 30f, Owner, Options);
+            ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, 0, MathHelper.TwoPi, 5f, 30f, Owner, Tile);
 
             burnEmitter.Add(Position, Color.OrangeRed, Color.Yellow);
             XNSound.Play(gemDeathSound, 1f, 0f, Position, Owner.GetPlayer().Position);

@@ -250,7 +250,7 @@ public sealed partial class WanderingChaser : EffectSprite
     public override DamageResult TakeHit(int damage, Vector2 causeOfDamageDirection, float knockBackAmount)
     {
         XNSound.Play(thrustSound, 1f, 0.7f, Position, Owner.GetPlayer().Position);
-        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 10, Position, 0f, MathHelper.TwoPi, Owner, Options);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 10, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 
         if (phase == ColourState.SlowTrail || phase == ColourState.PurpleEmpty)
         {
