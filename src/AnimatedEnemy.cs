@@ -36,7 +36,7 @@ public sealed class AnimatedEnemy : EffectSprite
 
         particleTimer = TimeSpan.Zero;
 
-        Variant = 6;
+        Health = 6;
         Play(true);
         OnStateChanged(AttackType.Blasted, true);
     }

@@ -99,7 +99,7 @@ public sealed class Boss5Enemy : EffectSprite
         base.Activate(Level, Target);
         if (Level.menuChoice == GameplayScreen.MenuChoice.Easy)
         {
-            Variant = 100;
+            Health = 100;
             _speed = 0.06f;
             _turnRate = 0.02f;
             _wanderDuration = 5;
@@ -108,7 +108,7 @@ public sealed class Boss5Enemy : EffectSprite
         }
         else
         {
-            Variant = 125;
+            Health = 125;
             _speed = 0.08f;
             _turnRate = 0.03f;
             _wanderDuration = 4;

@@ -117,16 +117,16 @@ public sealed class BossEnemy : EffectSprite
 		// dependent on difficulty
 		if ( screen.menuChoice == 0 )
 		{
-			// Both difficulties share the same speeds. Only Variant differs, plus m_hardMode,
+			// Both difficulties share the same speeds. Only Health differs, plus m_hardMode,
 			// which picks the achievement in Die.
-			Variant = 150;
+			Health = 150;
 			m_chargeSpeed = 0.02f;
 			m_dashSpeed = 0.4f;
 			m_hardMode = false;
 		}
 		else
 		{
-			Variant = 200;
+			Health = 200;
 			m_chargeSpeed = 0.02f;
 			m_dashSpeed = 0.4f;
 			m_hardMode = true;

@@ -504,7 +504,7 @@ public sealed class BossMonster : EffectSprite
 			State = EffectState.Idle;
 			sleepBossAnim = 0;
 
-			Variant = 20;
+			Health = 20;
 			SetAnimation(0);
 			Stage = 10;
 		}
@@ -513,7 +513,7 @@ public sealed class BossMonster : EffectSprite
 			State = EffectState.Boss;
 			sleepBossAnim = 4;
 
-			Variant = 200;
+			Health = 200;
 			SetAnimation(4);
 			Stage = 200;
 		}

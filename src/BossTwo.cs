@@ -52,13 +52,13 @@ public sealed partial class BossTwo : global::EffectSprite {
 
 	public override void Activate(global::GameplayScreen screen, global::TileSprite tile) {
 		base.Activate(screen, tile);
-		// Difficulty 0 gives Variant 150 and normal mode. Any other value gives 200 and hardMode,
+		// Difficulty 0 gives Health 150 and normal mode. Any other value gives 200 and hardMode,
 		// which picks the achievement in Die.
 		if(screen.menuChoice == 0) {
-			Variant = 150;
+			Health = 150;
 			hardMode = false;
 		} else {
-			Variant = 200;
+			Health = 200;
 			hardMode = true;
 		}
 		// Speed is per millisecond of frame time. At about 16 ms a frame, 0.08 moves about 1.3

@@ -88,7 +88,7 @@ public sealed class Charger : EffectSprite
         base.Activate(context, clump);
 
         SetAnimation(0);
-        Variant = 60;
+        Health = 60;
         SetGlow(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
         speed = 0.05f;
         chargeSpeed = 0.35f;

@@ -97,7 +97,7 @@ public sealed class Charger2 : EffectSprite
 
         speed = 0.03f;
         launchSpeed = 1f;
-        Variant = 18;
+        Health = 18;
 
         SetGlow(Color.Red, 0.4f, 1.2f,2f, 6f,true);
 

@@ -51,7 +51,7 @@ public sealed class ChargingEnemy : EffectSprite {
         SetAnimation(0);
         this.Scale = new Vector2(2f);
         summonRate = 0.1f;
-        Variant = 12;
+        Health = 12;
         Play(true);
         SetGlow(Microsoft.Xna.Framework.Color.Purple, 0.4f, 1.2f, 2f, 5, false);
         summonCount = 0;

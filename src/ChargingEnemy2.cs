@@ -53,7 +53,7 @@ public sealed class ChargingEnemy2 : EffectSprite
         base.Activate(game, tile);
 
         Position = tile.Position;
-        Variant = 24;
+        Health = 24;
 
         SetGlow(Color.Green, 0.4f, 1.2f, 2f, 5f, true);
 

@@ -86,7 +86,7 @@ public sealed class ChaseEnemy : EffectSprite
         // Lunge speed is 1 unit per ms, ten times the walk speed.
         speed = 1;
 
-        Variant = 18;
+        Health = 18;
 
         // Begin
         Play(true);

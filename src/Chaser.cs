@@ -36,7 +36,7 @@ public sealed class Chaser : EffectSprite
     {
         base.Activate(screen, tile);
         this.speed = 0.2f;
-        this.Variant = 1;
+        this.Health = 1;
         this.IsHidden = false;
         this.isFleeing = false;
         // The flag is cleared so a reused instance starts out chasing. The first teleport comes 3

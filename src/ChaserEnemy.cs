@@ -36,7 +36,7 @@ public sealed class ChaserEnemy : EffectSprite
 	{
 		base.Activate(map, startNode);
 		SetAnimation(0);
-		Variant = 100;
+		Health = 100;
 		SetGlow(Color.Red, 0.4f, 1.2f, 2.0f, 6.0f, true);
 		// The first active update moves with a factor of 0.5; after that the Min on hitEnd holds
 		// it at 0.2.

@@ -73,7 +73,7 @@ public sealed class Crawler : EffectSprite
     public void Activate(GameplayScreen screen, TileSprite tile, bool dormant)
     {
         base.Activate(screen, tile);
-        this.Variant = 9;
+        this.Health = 9;
         this.SetView(XN4DirectionSprite.SpriteView.Down);
         // The set index follows the hero's shot mode, so Mode must stay within 0 to 3.
         this.SetAnimation((int)Hero.Instance.ShotController.state);

@@ -150,7 +150,7 @@ public sealed class DetonatingMine : EffectSprite
         // per second.
         this.speed = 0.1f;
 
-        this.Variant = 9;
+        this.Health = 9;
 
         this.Play(true);
         this.SetGlow(Color.Red, 0.4f, 1.2f, 2.0f, 6.0f, true);

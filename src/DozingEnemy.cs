@@ -68,7 +68,7 @@ public sealed class DozingEnemy : EffectSprite
         Position = tile.Position + offset;
         Scale = new Microsoft.Xna.Framework.Vector2(1.2f);
         speed = 0.03f;
-        Variant = 10;
+        Health = 10;
         // The enemy starts asleep. Kind stays Inactive until the last waking frame is reached.
         isWaking = true;
         isDozing = false;

@@ -43,7 +43,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	private List<BeamKind> beams;
 
-	public int Variant;
+	public int Health;
 
 	public ModeSelector Settings;
 
@@ -229,7 +229,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	/// <summary>
 	/// Puts a pooled enemy into play on a tile of the floor, alive and unhurt. Subclasses set
-	/// their health (Variant), glow and exclusions after calling this.
+	/// their Health, glow and exclusions after calling this.
 	/// </summary>
 	public virtual void Activate(GameplayScreen screen, TileSprite tile)
 	{
@@ -383,8 +383,8 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// A hit: the knockback sets the enemy moving along direction, damage comes off its health
-	/// (Variant) with a flash, and the hit that empties it kills. An enemy already dying is not
+	/// A hit: the knockback sets the enemy moving along direction, damage comes off its Health
+	/// with a flash, and the hit that empties it kills. An enemy already dying is not
 	/// hit again (None). Subclasses guard, scale the knockback or answer Blocked first.
 	/// </summary>
 	public virtual DamageResult TakeHit(int damage, Vector2 direction, float knockback)
@@ -396,11 +396,11 @@ public partial class EffectSprite : XN4DirectionSprite
 		Velocity = direction * knockback;
 		if (damage > 0)
 		{
-			Variant -= damage;
+			Health -= damage;
 			HasGlow = true;
 			glowTimer = TimeSpan.Zero;
 			sparkParticles.Add(Position);
-			if (Variant <= 0)
+			if (Health <= 0)
 			{
 				Die(direction);
 			}

@@ -94,7 +94,7 @@ public sealed class BladeEnemy : EffectSprite
         // Every timer resets and the boss returns to the charge phase, so a reused instance starts
         // a fresh cycle.
         moveSpeed = 0.15f;
-        Variant = 12;   
+        Health = 12;   
         Play(true);
         elapsed = TimeSpan.Zero;
         directionTimer = TimeSpan.Zero;

@@ -71,7 +71,7 @@ public sealed class ExploderEnemy : EffectSprite
 	{
 		base.Activate(map, startNode);
 		Position = startNode.Position;
-		Variant = 1;
+		Health = 1;
 		SetGlow(Color.Red, 0.4f, 1.2f, 1.0f, 4.0f, true);
 		exploding = false;
 		attacking = false;

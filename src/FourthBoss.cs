@@ -49,12 +49,12 @@ public sealed class FourthBoss
 
 		if (level.menuChoice == GameplayScreen.MenuChoice.Easy)
 		{
-			Variant = 100;
+			Health = 100;
 			isHardMode = false;
 		}
 		else
 		{
-			Variant = 150;
+			Health = 150;
 			isHardMode = true;
 		}
 

@@ -84,7 +84,7 @@ public sealed class LungingEnemy : EffectSprite {
         base.Activate(s, p);
         attackMove = 1f;
         moveRate = 0.1f;
-        Variant = 9;
+        Health = 9;
         Play(true);
         attackTime = TimeSpan.Zero;
         tauntTime = TimeSpan.Zero;

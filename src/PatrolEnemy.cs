@@ -74,7 +74,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         base.Activate(level, tile);
         speed = 0.1f;
         rotationSpeed = 1f;
-        Variant = 12;
+        Health = 12;
         Play(true);
 
         #region IdleSearching Members

@@ -57,7 +57,7 @@ public sealed class ShooterEnemy : EffectSprite
     {
         base.Activate(screen, tile);
         this.speed = 0.1f;
-        this.Variant = 6;
+        this.Health = 6;
         this.Play(true);
         this.isShooting = false;
         this.shootAnimationTimer = TimeSpan.Zero;

@@ -92,7 +92,7 @@ public sealed class ShooterEnemy2 : EffectSprite
 
         Position = tile.Position;
 
-        Variant = 24;
+        Health = 24;
 
         SetGlow(Color.Olive, 0.4f, 1.2f, 2f, 5f, true);
 

@@ -45,7 +45,7 @@ public sealed class SpellCaster : EffectSprite
     {
         base.Activate(screen, tile);
         ang = 0.02f;
-        Variant = 30;
+        Health = 30;
         SetView(SpriteView.Down);
         SetAnimation(0);
         this.Play(true);

@@ -59,7 +59,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
     public override void Activate(GameplayScreen screen, TileSprite tile)
     {
         base.Activate(screen, tile);
-        this.Variant = 9;
+        this.Health = 9;
         // While the glow lasts, base motion is skipped and no charge starts, so this glow doubles
         // as a start-up pause.
         this.SetGlow(Color.Red, 0.4f, 1.2f, 2f, 6f, true);

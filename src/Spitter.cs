@@ -64,7 +64,7 @@ public sealed class Spitter : EffectSprite
         base.Activate(context, clump);
 
         SetAnimation(0);
-        Variant = 60;
+        Health = 60;
         SetGlow(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
         speed = 0f;
         // The speed cap varies per activation between 0.15 and 0.25.

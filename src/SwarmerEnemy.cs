@@ -72,7 +72,7 @@ public sealed class SwarmerEnemy : EffectSprite
         base.Activate(screen, tile);
 
         SetAnimation(0);
-        Variant = 5;
+        Health = 5;
 
         currentSpeed = 0;
         maxSpeed = XNMath.RandomBetween(0.15f, 0.25f);

@@ -89,7 +89,7 @@ public sealed class TeleportEnemy : EffectSprite
         Vector2 direction = new Vector2(XNMath.Random.Next(-Target.Width / 3, Target.Width / 3), XNMath.Random.Next(-Target.Height / 3, Target.Height / 3));
         Position = Target.Position + direction;
         _speed = 0.1f;
-        Variant = 9;
+        Health = 9;
         SetGlow(Color.Purple,
             0.4f, 1.2f, 2f, 5f, false);
         _teleporting = false;

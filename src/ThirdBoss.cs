@@ -86,14 +86,14 @@ public sealed partial class ThirdBoss
 		// achievement.
 		if (level.menuChoice == GameplayScreen.MenuChoice.Easy)
 		{
-			Variant = 100;
+			Health = 100;
 			moveSpeed = 0.06f;
 			turnRate = 0.02f;
 			isHardMode = false;
 		}
 		else
 		{
-			Variant = 125;
+			Health = 125;
 			moveSpeed = 0.08f;
 			turnRate = 0.03f;
 			isHardMode = true;

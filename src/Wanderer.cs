@@ -36,7 +36,7 @@ public sealed class Wanderer : EffectSprite
     {
         base.Activate(screen, tile);
         this.speed = 0.2f;
-        this.Variant = 1;
+        this.Health = 1;
         this.IsHidden = false;
         this.Frame = 1;
     }

@@ -167,7 +167,7 @@ public sealed partial class WanderingBoss : EffectSprite
         // kill.
         numberShots = 0;
         exploding = false;
-        Variant = 1;
+        Health = 1;
         // All four attack types are excluded from the start. Only the normal form's burst clears
         // the list.
         Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Blasted, AttackType.Slowed });

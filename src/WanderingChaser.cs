@@ -73,7 +73,7 @@ public sealed partial class WanderingChaser : EffectSprite
         Position = tile.Position + distance;
         Scale = new Vector2(1.5f);
         speed = 0.15f;
-        Variant = 3;
+        Health = 3;
         SetGlow(Color.White, 0.3f, 0.8f, 1f, 3f, true);
         Settings.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Marked, AttackType.Stunned, AttackType.Slowed });
         IsHidden = false;

@@ -55,10 +55,10 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
                 EffectSprite target = spawned.FirstOrDefault(e => e.Kind == EffectSprite.EffectKind.Active && !(e is Crawler));
                 if (target != null)
                 {
-                    int health = target.Variant;
+                    int health = target.Health;
                     Shoot(hero, floor, target.Position, sides[frame % 4]);
                     game.Step();
-                    hurt |= target.Variant < health;
+                    hurt |= target.Health < health;
                 }
                 else
                 {
@@ -97,7 +97,7 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         int kills = SteamManager.Manager.GetStat(PlayerStat.STAT_ENEMIESDEFEATED);
 
         Assert.Equal(DamageResult.Hit, swarmer.TakeHit(2, Vector2.UnitX, 5f));
-        Assert.Equal(3, swarmer.Variant);
+        Assert.Equal(3, swarmer.Health);
         Assert.Equal(EffectSprite.EffectKind.Active, swarmer.Kind);
         swarmer.TakeHit(3, Vector2.UnitX, 5f);
         Assert.Equal(EffectSprite.EffectKind.Dying, swarmer.Kind);
@@ -132,12 +132,12 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         floor.SpawnKind(5, floor.exitTile);
         Charger2 knight = floor.altChargers.ActiveNodes[0].Item;
         knight.SetView(XN4DirectionSprite.SpriteView.Down);
-        int health = knight.Variant;
+        int health = knight.Health;
 
         DamageResult result = knight.TakeHit(1, Vector2.UnitY, 5f);
 
         Assert.True(result == DamageResult.Blocked || result == DamageResult.Deflected);
-        Assert.Equal(health, knight.Variant);
+        Assert.Equal(health, knight.Health);
     }
 
     /// <summary>
