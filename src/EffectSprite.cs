@@ -41,7 +41,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	private float rotationSpeed;
 
-	private List<BeamKind> beams;
+	private List<BeamKind> drops;
 
 	public int Health;
 
@@ -173,7 +173,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		sparkParticles.SortLevel = 2;
 		fadeParticles = new FadeParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387835626)), 50);
 		fadeParticles.SortLevel = 2;
-		beams = new List<BeamKind>();
+		drops = new List<BeamKind>();
 		IsRunning = true;
 		IsEmitting = true;
 		State = EffectState.Idle;
@@ -253,7 +253,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		wanderTimer = TimeSpan.Zero;
 		Colour = Color.White;
 		Settings.Reset();
-		beams.Clear();
+		drops.Clear();
 		glowParticles.Clear();
 		sparkParticles.Clear();
 		fadeParticles.Clear();
@@ -410,7 +410,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	/// <summary>
 	/// The enemy is killed: it drops its points (Stage of them) and the pickups set with
-	/// SetSprite, counts as a defeated enemy, and fades out in the following updates.
+	/// SetDrop, counts as a defeated enemy, and fades out in the following updates.
 	/// </summary>
 	public virtual void Die(Vector2 direction)
 	{
@@ -425,11 +425,11 @@ public partial class EffectSprite : XN4DirectionSprite
 		{
 			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, Stage, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
-		foreach (BeamKind beam in beams)
+		foreach (BeamKind drop in drops)
 		{
-			PooledUnitSprite.SpawnAt(beam, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+			PooledUnitSprite.SpawnAt(drop, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
-		beams.Clear();
+		drops.Clear();
 		SteamManager.Manager.AddToStat(PlayerStat.STAT_ENEMIESDEFEATED, 1);
 	}
 
@@ -477,10 +477,10 @@ public partial class EffectSprite : XN4DirectionSprite
 	/// <summary>
 	/// The pickup this enemy leaves when it dies.
 	/// </summary>
-	protected void SetSprite(BeamKind kind)
+	protected void SetDrop(BeamKind kind)
 	{
-		beams.Clear();
-		beams.Add(kind);
+		drops.Clear();
+		drops.Add(kind);
 	}
 
 	/// <summary>

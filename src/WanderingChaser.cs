@@ -98,7 +98,7 @@ public sealed partial class WanderingChaser : EffectSprite
         if (screen.damageType != GameplayScreen.DamageType.Empty)
         {
             // Next(4) returns 0 to 3, so Flame has a 1 in 4 chance.
-            SetSprite(XNMath.Random.Next(4) == 1 ? BeamKind.Heart : BeamKind.Token);
+            SetDrop(XNMath.Random.Next(4) == 1 ? BeamKind.Heart : BeamKind.Token);
         }
     }
 
