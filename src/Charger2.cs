@@ -20,20 +20,20 @@ public sealed class Charger2 : EffectSprite
     private XNSprite Rune;
 
     private Vector2 launchLastPos;
-    private Vector2 circlePos;
-    private float launchAngle;
+    private Vector2 runeDirection;
+    private float runeSpin;
     private bool runeFinished;
     private TileSprite launchLastGrid;
-    bool isRecoiling, isFarAttacking, attackThenRun ,isRange;
+    bool isRecoiling, isFarAttacking, attackThenRun ,isCounterCharge;
     TimeSpan farTime = TimeSpan.Zero;
 
     TimeSpan afterHit,rangeAfter;
 
 
     private SoundEffect swordSound;
-    private SoundEffect swordSound2;
-    private SoundEffectInstance xilip;
-    private SoundEffectInstance wep;
+    private SoundEffect counterSwordSound;
+    private SoundEffectInstance deflectSound;
+    private SoundEffectInstance runStabSound;
     SoundEffectInstance runeInst;
 
     public Charger2()
@@ -85,7 +85,7 @@ public sealed class Charger2 : EffectSprite
 
 
         swordSound = Content.Load<SoundEffect>("SFXs/sword_enemy");
-        swordSound2 = Content.Load<SoundEffect>("SFXs/sword_enemy_2");
+        counterSwordSound = Content.Load<SoundEffect>("SFXs/sword_enemy_2");
 
         
         Stage = 15;
@@ -113,7 +113,7 @@ public sealed class Charger2 : EffectSprite
         afterHit = TimeSpan.Zero;
         rangeAfter = TimeSpan.Zero;
 
-        isRange = false;
+        isCounterCharge = false;
         isRecoiling = false;
 
         Play(true);
@@ -137,9 +137,9 @@ public sealed class Charger2 : EffectSprite
             {
                 // Recoil lasts 0.5 s when runed and 1 s otherwise. The knight then goes back to
                 // idle (group 0) or to the rune loop (group 3).
-                float faa = isRuned ? 0.5f : 1f;
+                float recoilSeconds = isRuned ? 0.5f : 1f;
                 afterHit += elapsedTime;
-                if (afterHit.TotalSeconds >faa)
+                if (afterHit.TotalSeconds >recoilSeconds)
                 {
                     afterHit = TimeSpan.Zero;
                     isRecoiling = false;
@@ -155,22 +155,22 @@ public sealed class Charger2 : EffectSprite
             }
             else if (isFarAttacking)
             {
-                float ba;
-                // attackThenRun makes LaunchedAttack fire once per charge, on the frame the slash
+                float window;
+                // attackThenRun makes Strike fire once per charge, on the frame the slash
                 // animation finishes. Groups 2 and 4 are non-looping for this reason: a looping
                 // one would never report IsFinished.
                 if (!attackThenRun)
                 {
                     if (AnimationController.IsFinished)
                     {
-                        LaunchedAttack();
+                        Strike();
 
 
                         attackThenRun = true;
                         rangeAfter = TimeSpan.Zero;
-                        if (isRange)
+                        if (isCounterCharge)
                         {
-                            XNSound.Play(swordSound2, 1, -0.2f, Position, Owner.GetPlayer().Position);
+                            XNSound.Play(counterSwordSound, 1, -0.2f, Position, Owner.GetPlayer().Position);
                         }
                         else
                         {
@@ -184,9 +184,9 @@ public sealed class Charger2 : EffectSprite
                     // After the strike the knight holds still for 1 s after a counter-charge or
                     // 0.2 s after a normal slash, then returns to idle (group 0) or to the rune
                     // loop (group 3).
-                    ba = isRange ? 1f : 0.2f;
+                    window = isCounterCharge ? 1f : 0.2f;
                     rangeAfter += elapsedTime;
-                    if (rangeAfter.TotalSeconds > ba)
+                    if (rangeAfter.TotalSeconds > window)
                     {
                         if (isRuned)
                         {
@@ -199,7 +199,7 @@ public sealed class Charger2 : EffectSprite
                         }
                         isFarAttacking = false;
                         attackThenRun = false;
-                        isRange = false;
+                        isCounterCharge = false;
 
                         rangeAfter = TimeSpan.Zero;
                     }
@@ -209,8 +209,8 @@ public sealed class Charger2 : EffectSprite
                 // after a normal slash. At launchSpeed 1 and a 16 ms frame that is 16 units per
                 // frame. Milliseconds is the 0–999 component, so this assumes frame deltas under a
                 // second.
-                ba = isRange ? 0.1f : 0.02f;
-                if (AnimationController.IsFinished && rangeAfter.TotalSeconds < ba)
+                window = isCounterCharge ? 0.1f : 0.02f;
+                if (AnimationController.IsFinished && rangeAfter.TotalSeconds < window)
                 {
                     Move(launchDir * (launchSpeed * elapsedTime.Milliseconds));
                 }
@@ -258,27 +258,27 @@ public sealed class Charger2 : EffectSprite
 
         if (isRuned && !runeFinished)
         {
-            // ReflectLaser takes the rune's grid, position and direction by ref, and the rune is
+            // MoveWithCollision takes the rune's tile, position and direction by ref, and the rune is
             // drawn at whatever launchLastPos ends up as.
-            Owner.MoveWithCollision(ref launchLastGrid, ref launchLastPos, ref circlePos, launchAngle);
-            Rune.Rotation += launchAngle * 0.1f;
+            Owner.MoveWithCollision(ref launchLastGrid, ref launchLastPos, ref runeDirection, runeSpin);
+            Rune.Rotation += runeSpin * 0.1f;
             Rune.Position = launchLastPos;
-            // The spin decays by 0.1 per millisecond. Launch seeds launchAngle with the hit force,
+            // The spin decays by 0.1 per millisecond. Launch seeds runeSpin with the hit force,
             // so a force of 15 lasts about 150 ms. Rotation added per frame shrinks with it, so
             // the rune slows down before it stops.
-            launchAngle -= 0.1f * elapsedTime.Milliseconds;
-            if (launchAngle <= 0f)
+            runeSpin -= 0.1f * elapsedTime.Milliseconds;
+            if (runeSpin <= 0f)
             {
                 runeFinished = true;
             }
         }
     }
-    protected override void Move(float fadeTime)
+    protected override void Move(float seconds)
     {
         // Base stepping is held off for the whole of a charge or a recoil.
         if (!isFarAttacking&& !isRecoiling)
         {
-            base.Move(fadeTime);
+            base.Move(seconds);
         }
     }
     protected override void HandleEvent(CollisionKind source)
@@ -321,11 +321,11 @@ public sealed class Charger2 : EffectSprite
     /// </summary>
     public override DamageResult TakeHit(int damage, Vector2 direction, float force)
     {
-        DamageResult launchAttack = DamageResult.Blocked;
+        DamageResult result = DamageResult.Blocked;
         bool changeToLaunch = false;
         if ((XNMath.Random.Next(4)==1 && isRuned) || isFarAttacking || damage >= 10 || damage == 0)
         {
-            launchAttack = base.TakeHit(damage, direction, force*0.75f);
+            result = base.TakeHit(damage, direction, force*0.75f);
             if (damage >= 10)
             {
                 Launch(direction, force * XNMath.RandomBetween(1f,1.5f));
@@ -341,30 +341,30 @@ public sealed class Charger2 : EffectSprite
                 case SpriteView.Up:
                     if (direction.Y > 0)
                     {
-                        launchAttack = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
                 case SpriteView.Down:
                     if (direction.Y < 0)
                     {
-                        launchAttack = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
                 case SpriteView.Right:
                     if (direction.X < 0)
                     {
-                        launchAttack = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
                 case SpriteView.Left:
                     if (direction.X > 0)
                     {
-                        launchAttack = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
             }
 
-            if (launchAttack == DamageResult.Hit)
+            if (result == DamageResult.Hit)
             {
                 base.TakeHit(damage, direction, force * 0.75f);
             }
@@ -373,7 +373,7 @@ public sealed class Charger2 : EffectSprite
                 if (isRecoiling)
                 {
                     base.TakeHit(0, direction, force * 0.5f);
-                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, Owner.GetPlayer().Position);
+                    runStabSound = XNSound.PlayIfFinished(runStabSound, "Sound/RunStab", 1f, 0, Position, Owner.GetPlayer().Position);
                 }
                 else
                 {
@@ -386,7 +386,7 @@ public sealed class Charger2 : EffectSprite
                     isRecoiling = true;
                     afterHit = TimeSpan.Zero;
                     base.TakeHit(0, direction, force * 0.5f);
-                    wep = XNSound.PlayIfFinished(wep, "Sound/RunStab", 1f, 0, Position, Owner.GetPlayer().Position);
+                    runStabSound = XNSound.PlayIfFinished(runStabSound, "Sound/RunStab", 1f, 0, Position, Owner.GetPlayer().Position);
                     }
                     else
                     {
@@ -394,7 +394,7 @@ public sealed class Charger2 : EffectSprite
                         changeToLaunch = true;
                     }
                 }
-                launchAttack = DamageResult.Blocked;
+                result = DamageResult.Blocked;
             }
             else
             {
@@ -431,18 +431,18 @@ public sealed class Charger2 : EffectSprite
                         }
                     }
                 }
-                xilip = XNSound.PlayIfFinished(xilip, "Sound/XilipLaser", 1f, -1, Position, Owner.GetPlayer().Position);
-                launchAttack = DamageResult.Deflected;
+                deflectSound = XNSound.PlayIfFinished(deflectSound, "Sound/XilipLaser", 1f, -1, Position, Owner.GetPlayer().Position);
+                result = DamageResult.Deflected;
             }
         }
 
         // A counter-charge winds up slowly (0.5 s frames instead of 0.1) and lunges along
-        // -direction, back the way the hit came. isRange picks the longer lunge, the longer pause
-        // and swordSound2.
+        // -direction, back the way the hit came. isCounterCharge picks the longer lunge, the longer
+        // pause and counterSwordSound.
         if (changeToLaunch)
         {
             isFarAttacking = true;
-            isRange = true;
+            isCounterCharge = true;
             if (isRuned)
             {
                 SetAnimation(4);
@@ -464,14 +464,14 @@ public sealed class Charger2 : EffectSprite
             Launch(direction, force);
         }
 
-        if (launchAttack == DamageResult.Hit && damage>0)
+        if (result == DamageResult.Hit && damage>0)
         {
             runeInst = XNSound.PlayIfFinished(runeInst, "Sound/RuneHit", 1f, XNMath.RandomBetween(-0.1f,-0.2f), Position, Owner.GetPlayer().Position);
         }
 
         farTime = TimeSpan.Zero;
 
-        return launchAttack;
+        return result;
     }
     /// <summary>
     /// Launch runes the knight: it picks a rune direction within ±1 radian of the hit, starts the
@@ -484,8 +484,8 @@ public sealed class Charger2 : EffectSprite
         float angleMax = directionAngle + 1f;
 
         
-        circlePos = XNMath.DirectionFromAngle(XNMath.RandomBetween(angleMin, angleMax));
-        launchAngle = force;
+        runeDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(angleMin, angleMax));
+        runeSpin = force;
         launchLastGrid = Tile;
         launchLastPos = Position;
         Rune.Position = launchLastPos;
@@ -498,7 +498,7 @@ public sealed class Charger2 : EffectSprite
         // and doesn't call Launch again.
         TakeHit(0, direction, force);
     }
-    private void LaunchedAttack()
+    private void Strike()
     {
         Circle c = new Circle();
         switch (View)
