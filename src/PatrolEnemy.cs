@@ -4,9 +4,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Core;
 using System;
 
-public sealed partial class PatrolEnemy : global::EffectSprite
+public sealed partial class PatrolEnemy : EffectSprite
 {
-    private PatrolEnemy.EffectSprite[] legs;
+    private Leg[] legs;
 
     #region IdleSearching Members
 
@@ -55,10 +55,10 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         // were added in that order.
         SetAnimation(0);
 
-        legs = new EffectSprite[3];
+        legs = new Leg[3];
         for (int i = 0; i < 3; i++)
         {
-            legs[i] = new EffectSprite(Content.Load<Texture2D>("Visual/leg" + i.ToString()));
+            legs[i] = new Leg(Content.Load<Texture2D>("Visual/leg" + i.ToString()));
         }
 
         bossLeap = Content.Load<SoundEffect>("Sound/bossLeap");
@@ -200,7 +200,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         else if(Kind == EffectKind.Dying)
         {
             // Legs are updated and drawn only while dying.
-            foreach (EffectSprite leg in legs)
+            foreach (Leg leg in legs)
             {
                 leg.Update(elapsedTime);
             }   
@@ -290,11 +290,11 @@ public sealed partial class PatrolEnemy : global::EffectSprite
     {
         base.Die(direction);
 
-        foreach (EffectSprite leg in legs)
+        foreach (Leg leg in legs)
         {
             // Each leg flies off within ±1 rad of the death direction.
-            float floatAngle = XNMath.AngleFromDirection(direction);
-            leg.Launch(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
+            float angle = XNMath.AngleFromDirection(direction);
+            leg.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
         }
 
         XNSound.Play(bossHit, 1, 0, Position, Owner.GetPlayer().Position);
@@ -358,7 +358,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
         for (int i = 0; i < ActiveEffects.Count; i++)
         {
-            global::EffectSprite e = ActiveEffects[i];
+            EffectSprite e = ActiveEffects[i];
             // Casting to object makes this a reference check, so the enemy never strikes itself.
             if ((object)e != this)
             {
@@ -385,7 +385,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
         if (Kind == EffectKind.Dying)
         {
-            foreach (EffectSprite leg in legs)
+            foreach (Leg leg in legs)
             {
                 leg.Draw(spriteBatch);
             }
@@ -394,16 +394,16 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
     #region Nested Leg Class
 
-    private sealed partial class EffectSprite : XNSprite
+    private sealed partial class Leg : XNSprite
     {
         private GameplayScreen level;
-        private TileSprite content;
-        private Vector2 speed;
+        private TileSprite currentTile;
+        private Vector2 velocity;
         private float rotationSpeed;
 
-        private bool isKilling;
+        private bool isFlying;
 
-        public EffectSprite( Texture2D texture) : base(texture)
+        public Leg( Texture2D texture) : base(texture)
         {
             SortLevel = 7;
         }
@@ -414,11 +414,11 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         public void Launch(Vector2 position, Vector2 direction, GameplayScreen screen, TileSprite tile)
         {
             level = screen;
-            content = tile;
+            currentTile = tile;
             Position = position;
-            speed = direction * XNMath.RandomBetween(2f, 10f);
+            velocity = direction * XNMath.RandomBetween(2f, 10f);
             rotationSpeed = XNMath.RandomBetween(-0.3f, 0.3f);
-            isKilling = true;
+            isFlying = true;
         }
 
         /// <summary>
@@ -427,17 +427,17 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         /// </summary>
         public void Update(TimeSpan elapsed)
         {
-            if (isKilling)
+            if (isFlying)
             {
-                float step = speed.Length();
-                Vector2 heading = speed / step;
+                float step = velocity.Length();
+                Vector2 heading = velocity / step;
                 Vector2 position = Position;
-                level.MoveWithCollision(ref content, ref position, ref heading, step);
+                level.MoveWithCollision(ref currentTile, ref position, ref heading, step);
                 Position = position;
                 Rotation += rotationSpeed;
                 step -= 0.01f * elapsed.Milliseconds;
-                isKilling = step > 0f;
-                speed = heading * step;
+                isFlying = step > 0f;
+                velocity = heading * step;
             }
         }
     }
