@@ -11,7 +11,7 @@ public sealed partial class PatrolEnemy : EffectSprite
     #region IdleSearching Members
 
     private float speed;
-    private float rotationSpeed;
+    private float leapSpeed;
 
     private bool spinning;
     private bool resting;
@@ -73,7 +73,7 @@ public sealed partial class PatrolEnemy : EffectSprite
     {
         base.Activate(level, tile);
         speed = 0.1f;
-        rotationSpeed = 1f;
+        leapSpeed = 1f;
         Health = 12;
         Play(true);
 
@@ -105,7 +105,7 @@ public sealed partial class PatrolEnemy : EffectSprite
                 {
                     if (AnimationController.IsFinished)
                     {
-                        SpawnLasers();
+                        Strike();
                         resting = true;
                         spinTime = TimeSpan.Zero;
                         XNSound.Play(bossLeap, 1, -1, Position, Owner.GetPlayer().Position);
@@ -129,7 +129,7 @@ public sealed partial class PatrolEnemy : EffectSprite
                 // Offset * 16.
                 if(AnimationController.IsFinished && spinTime.TotalSeconds < 0.01f)
                 {
-                    Move(Offset * (rotationSpeed * elapsedTime.Milliseconds));
+                    Move(Offset * (leapSpeed * elapsedTime.Milliseconds));
                 }
             }
             else if(charging)
@@ -190,7 +190,7 @@ public sealed partial class PatrolEnemy : EffectSprite
                 else
                 {
                     Wander(elapsedTime);
-                    // chargeTime grows only while plain patrolling. It acts as a cooldown: AI
+                    // chargeTime grows only while plain patrolling. It acts as a cooldown:
                     // contact needs more than 1 s of it and a hit needs more than 0.5 s before
                     // searching starts.
                     chargeTime += elapsedTime;
@@ -207,19 +207,19 @@ public sealed partial class PatrolEnemy : EffectSprite
         }
     }
 
-    protected override void Move(float time)
+    protected override void Move(float seconds)
     {
         // The base knockback step is suppressed while spinning or charging so it does not fight
         // the leap or retreat.
         if (!spinning && !charging)
         {
-            base.Move(time);
+            base.Move(seconds);
         }
     }
 
-    public override void OnStateChanged(AttackType direction, bool mapCheck)
+    public override void OnStateChanged(AttackType type, bool lasting)
     {
-        base.OnStateChanged(direction, mapCheck);
+        base.OnStateChanged(type, lasting);
         if (IsActive)
         {
             // A status mode cancels every mode and returns to the idle animation; the rest after a
@@ -232,11 +232,11 @@ public sealed partial class PatrolEnemy : EffectSprite
         }
     }
 
-    protected override void HandleEvent(CollisionKind ai)
+    protected override void HandleEvent(CollisionKind kind)
     {
-        base.HandleEvent(ai);
+        base.HandleEvent(kind);
 
-        if (ai != CollisionKind.Wall)
+        if (kind != CollisionKind.Wall)
         {
             if (!searching && chargeTime.TotalSeconds > 1d)
             {
@@ -300,7 +300,7 @@ public sealed partial class PatrolEnemy : EffectSprite
         XNSound.Play(bossHit, 1, 0, Position, Owner.GetPlayer().Position);
     }
 
-    private void SpawnLasers()
+    private void Strike()
     {
         Circle attackArea = new Circle();
 
