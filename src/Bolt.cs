@@ -97,7 +97,7 @@ public sealed class Bolt
                 foreach (XNPool<ExplosiveContainer>.Node containerNode in map.explosiveContainers.ActiveNodes)
                 {
                     ExplosiveContainer container = containerNode.Item;
-                    if (container.State == 0 && XNMath.CirclesIntersect(container.BoundingCircle(), ball.BoundingCircle()))
+                    if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(container.BoundingCircle(), ball.BoundingCircle()))
                     {
                         container.TakeHit(1, ball.Velocity, false);
                         ball.Phase = Projectile.BallPhase.Dead;
@@ -108,7 +108,7 @@ public sealed class Bolt
 
             if (ball.Phase != Projectile.BallPhase.Dead &&
                 map.hasChest &&
-                map.chest.State == 0 &&
+                map.chest.State == Chest.ChestState.Initalise &&
                 XNMath.CirclesIntersect(map.chest.BoundingCircle(), ball.BoundingCircle()))
             {
                 map.chest.Hit(1, ball.Velocity);
