@@ -237,8 +237,8 @@ public sealed class Crawler : EffectSprite
                             XNSound.Play(chargeSounds[XNMath.Random.Next(3)], 1f, XNMath.RandomBetween(0f, 0.5f), this.Position, Owner.GetPlayer().Position);
                         }
                     }
-                    // With shot mode 0 it shows a message every 3 seconds instead of pulsing.
-                    if (Hero.Instance.ShotController.state == 0)
+                    // With the shot controller Idle it shows a message every 3 s instead of pulsing.
+                    if (Hero.Instance.ShotController.state == PlayerCharacter.CharacterState.Idle)
                     {
                         messageTimer += gameTime;
                         if (messageTimer.TotalSeconds >= 3d)
@@ -247,7 +247,7 @@ public sealed class Crawler : EffectSprite
                             messageTimer = TimeSpan.Zero;
                         }
                     }
-                    if (Hero.Instance.ShotController.state != 0)
+                    if (Hero.Instance.ShotController.state != PlayerCharacter.CharacterState.Idle)
                     {
                         pulseTimer += gameTime;
                         // Once a second it emits a burst and deals 1 damage to every other live
