@@ -51,7 +51,7 @@ public sealed class Chaser : EffectSprite
         {
             return;
         }
-        float num = Vector2.Distance(((XNSpriteBase)Hero.Instance).Position, base.Position);
+        float num = Vector2.Distance(Hero.Instance.Position, base.Position);
         // Fleeing starts at 75 units or closer and ends only at 150 or more. The gap stops the
         // state flipping back and forth around one distance.
         if (this.isFleeing)
@@ -73,14 +73,14 @@ public sealed class Chaser : EffectSprite
         {
             // Heads for the item of ActiveNodes[0] with up to 0.5 radians of jitter. ActiveNodes
             // must hold at least one entry.
-            this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, ((XNSpriteBase)this.Owner.crawlers.ActiveNodes[0].Item).Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
+            this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, this.Owner.crawlers.ActiveNodes[0].Item.Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
             this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
         }
         // The timer counts down in every state, including while fleeing.
         this.teleportTimer -= elapsed;
         // No teleport while Tile already matches the target's. The timer then stays at or below
         // zero, so the teleport fires on the first frame they differ.
-        if (this.teleportTimer.TotalSeconds > 0.0 || (object)this.Tile == (object)this.Owner.crawlers.ActiveNodes[0].Item.Tile)
+        if (this.teleportTimer.TotalSeconds > 0.0 || this.Tile == this.Owner.crawlers.ActiveNodes[0].Item.Tile)
         {
             return;
         }
@@ -88,7 +88,7 @@ public sealed class Chaser : EffectSprite
         // then the new one.
         this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
         this.Tile = this.Owner.crawlers.ActiveNodes[0].Item.Tile;
-        base.Position = ((XNSpriteBase)this.Tile).Position;
+        base.Position = this.Tile.Position;
         this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
         this.teleportTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(3f, 6f));
     }

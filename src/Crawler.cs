@@ -259,7 +259,7 @@ public sealed class Crawler : EffectSprite
                             for (i = 0; i < EffectSprite.ActiveEffects.Count; i++)
                             {
                                 other = EffectSprite.ActiveEffects[i];
-                                if ((object)other != (object)this && other.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(this.Position, other.Position) <= 50f)
+                                if (other != this && other.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(this.Position, other.Position) <= 50f)
                                 {
                                     other.TakeHit(1, XNMath.GetDirection(this.Position, other.Position), 5f);
                                 }
