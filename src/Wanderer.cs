@@ -70,7 +70,7 @@ public sealed class Wanderer : EffectSprite
             return;
         }
         // The new heading can point anywhere in the full circle, 0 to 2π radians.
-        this.direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, 6.28318548f));
+        this.direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
         this.directionTimer = TimeSpan.Zero;
     }
 }
