@@ -83,9 +83,9 @@ public sealed class Charger : EffectSprite
         Stage = 15;
     }
 
-    public override void Activate(GameplayScreen context, TileSprite clump)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Activate(context, clump);
+        base.Activate(screen, tile);
 
         SetAnimation(0);
         Health = 60;
@@ -242,13 +242,13 @@ public sealed class Charger : EffectSprite
             {
                 foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
                 {
-                    ExplosiveContainer tower = node.Item;
-                    if (tower.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
+                    ExplosiveContainer container = node.Item;
+                    if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                     {
                         RectangleF rect = BaseRectangle();
-                        if (rect.Intersects(tower.BaseRectangle()))
+                        if (rect.Intersects(container.BaseRectangle()))
                         {
-                            tower.TakeHit(10, XNMath.GetDirection(Position, tower.Position),
+                            container.TakeHit(10, XNMath.GetDirection(Position, container.Position),
                                 false);
                         }
                     }
@@ -285,7 +285,7 @@ public sealed class Charger : EffectSprite
             else if (isCharging)
             {
                 // Any other collision kind during a charge ends the charge and lights the fuse. A
-                // player, tower, boss or minion collision never does.
+                // player, container, boss or minion collision never does.
                 GameScreen.Instance.Vibrate(Hero.Instance.Player, 10f, TimeSpan.FromMilliseconds(100));
                 // Calls the base directly, which skips this class's damage sound and knockback
                 // halving. The recoil therefore uses the full 13, away from the charge.
@@ -307,11 +307,11 @@ public sealed class Charger : EffectSprite
     /// Blocks base movement while charging or while the fuse is lit. The charge itself moves
     /// through the Vector2 overload instead.
     /// </summary>
-    protected override void Move(float knockback)
+    protected override void Move(float seconds)
     {
         if (!isCharging && !isFuseLit)
         {
-            base.Move(knockback);
+            base.Move(seconds);
         }
     }
 
@@ -343,9 +343,9 @@ public sealed class Charger : EffectSprite
         }
     }
 
-    public override void Die(Vector2 goTo)
+    public override void Die(Vector2 direction)
     {
-        base.Die(goTo);
+        base.Die(direction);
         // Clears the fuse so Draw stops showing the bomb after death.
         isFuseLit = false;
     }

@@ -59,9 +59,9 @@ public sealed class Spitter : EffectSprite
         Stage = 15;
     }
 
-    public override void Activate(GameplayScreen context, TileSprite clump)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Activate(context, clump);
+        base.Activate(screen, tile);
 
         SetAnimation(0);
         Health = 60;
@@ -155,13 +155,13 @@ public sealed class Spitter : EffectSprite
         {
             foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
             {
-                ExplosiveContainer tower = node.Item;
-                if (tower.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
+                ExplosiveContainer container = node.Item;
+                if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {
                     RectangleF rect = BaseRectangle();
-                    if (rect.Intersects(tower.BaseRectangle()))
+                    if (rect.Intersects(container.BaseRectangle()))
                     {
-                        tower.TakeHit(10, XNMath.GetDirection(Position, tower.Position),
+                        container.TakeHit(10, XNMath.GetDirection(Position, container.Position),
                             false);
                     }
                 }
@@ -211,9 +211,9 @@ public sealed class Spitter : EffectSprite
         return base.TakeHit(damage, dir, knockback * 0.5f);
     }
 
-    public override void Die(Vector2 goTo)
+    public override void Die(Vector2 direction)
     {
-        base.Die(goTo);
+        base.Die(direction);
         // Death spawns debris and counts one kill.
         Owner.SpawnSmoke(Position, Vector2.One, Color.White);
         Owner.RegisterKill(1);
