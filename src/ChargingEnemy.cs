@@ -14,7 +14,7 @@ using Core;
 /// units.
 /// </summary>
 public sealed class ChargingEnemy : EffectSprite {
-    float summonRate;
+    float speed;
     Vector2 beaconDirection;
     XNParticleSystem ps;
     int summonCount;
@@ -46,11 +46,11 @@ public sealed class ChargingEnemy : EffectSprite {
         beaconApear = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387827007));
         Stage = 5;
     }
-    public override void Activate(GameplayScreen s, TileSprite p) {
-        base.Activate(s, p);
+    public override void Activate(GameplayScreen screen, TileSprite tile) {
+        base.Activate(screen, tile);
         SetAnimation(0);
         this.Scale = new Vector2(2f);
-        summonRate = 0.1f;
+        speed = 0.1f;
         Health = 12;
         Play(true);
         SetGlow(Microsoft.Xna.Framework.Color.Purple, 0.4f, 1.2f, 2f, 5, false);
@@ -105,10 +105,10 @@ public sealed class ChargingEnemy : EffectSprite {
                 if(!setUp) {
                     if(Microsoft.Xna.Framework.Vector2.Distance(Hero.Instance.Position, Position) <= 300) {
                         beaconDirection = Hero.DirectionToPlayer(this.Position);
-                        // Step is summonRate times the frame's milliseconds, e.g. 0.1 * 16 ms =
+                        // Step is speed times the frame's milliseconds, e.g. 0.1 * 16 ms =
                         // 1.6 units. TimeSpan.Milliseconds is only the 0-999 component, so frames
                         // of a second or more do not scale the step up.
-                        this.Move(beaconDirection * (summonRate * time.Milliseconds));
+                        this.Move(beaconDirection * (speed * time.Milliseconds));
                     } else Wander(time);
                 } else {
                     goTime += time;
@@ -141,32 +141,32 @@ public sealed class ChargingEnemy : EffectSprite {
         }
         ps.Update(time);
     }
-    public override DamageResult TakeHit(int D, Vector2 direction, float speed) {
-        if(D > 0) {
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback) {
+        if(damage > 0) {
             // PlayIfFinished reuses the instance, so repeated hits do not stack the same sound.
             summonCastInstance = XNSound.PlayIfFinished(summonCastInstance, StringResolver.ResolveString(-387827943), 1, -1, Position, Owner.GetPlayer().Position);
         }
         // Once casting has begun, hits carry their full knockback speed.
-        if(summonGo) return base.TakeHit(D, direction, speed);
+        if(summonGo) return base.TakeHit(damage, direction, knockback);
         else {
-            if(D > 0) {
+            if(damage > 0) {
                 // Every damaging hit before casting sets armUp. goTime is not reset here, so
                 // further hits do not lengthen the 0.5 s wind-up.
                 armUp = true;
                 XNSound.Play(castInital, 1, 0, Position, Owner.GetPlayer().Position);
             }
             // Before casting, knockback speed is forced to 0, so the enemy stays where it stands.
-            return base.TakeHit(D, direction, 0);
+            return base.TakeHit(damage, direction, 0);
         }
     }
-    public override void Draw(TimeSpan time, SpriteBatch sB) {
+    public override void Draw(TimeSpan time, SpriteBatch spriteBatch) {
         // Particles are drawn before the sprite so the pulse appears beneath it.
-        ps.Draw(sB);
-        if(summonGo || armUp) base.Draw(time, sB);
+        ps.Draw(spriteBatch);
+        if(summonGo || armUp) base.Draw(time, spriteBatch);
         else {
             // While idle, the animation gets no elapsed time and stays frozen on its current
             // frame.
-            base.Draw(TimeSpan.Zero, sB);
+            base.Draw(TimeSpan.Zero, spriteBatch);
         }
     }
 }

@@ -21,7 +21,7 @@ public sealed class ChargingEnemy2 : EffectSprite
     SoundEffectInstance spinInstance;
     SoundEffect shootSound;
 
-    bool spinSoundPlayed;
+    bool shootSoundPlayed;
 
     public ChargingEnemy2()
     {
@@ -76,7 +76,7 @@ public sealed class ChargingEnemy2 : EffectSprite
 
         CurrentAnimation.FrameTime = 0.15f;
 
-        spinSoundPlayed = false;
+        shootSoundPlayed = false;
     }
 
     public override void OnUpdate(TimeSpan elapsedTime)
@@ -92,10 +92,10 @@ public sealed class ChargingEnemy2 : EffectSprite
                 // once per volley, and ShootUpdate runs on every update while this frame shows.
                 if (AnimationController.FrameIndex == 1)
                 {
-                    if (!spinSoundPlayed)
+                    if (!shootSoundPlayed)
                     {
                         XNSound.Play(shootSound, 1f, 0, Position, Owner.GetPlayer().Position);
-                        spinSoundPlayed = true;
+                        shootSoundPlayed = true;
                     }
 
                     CurrentAnimation.FrameTime = 1;
@@ -115,7 +115,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                     //reset back to default.
                     shooting = false;
                     CurrentAnimation.FrameTime = 0.15f;
-                    spinSoundPlayed = false;
+                    shootSoundPlayed = false;
                 }
             }
             else if (spinning)
@@ -201,11 +201,11 @@ public sealed class ChargingEnemy2 : EffectSprite
         }
     }
 
-    public override DamageResult TakeHit(int type, Vector2 direction, float newSpeed)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
-        // Positive types start a spin and halve the knockback speed; other types keep only a tenth
+        // Positive damage starts a spin and halves the knockback speed; other hits keep only a tenth
         // of it.
-        if (type > 0)
+        if (damage > 0)
         {
             spinRotation = 0;
             spinning = true;
@@ -219,11 +219,11 @@ public sealed class ChargingEnemy2 : EffectSprite
 
             spinInstance = XNSound.PlayIfFinished(spinInstance, "Sounds/enemySpinning", 1f, 0, Position, Owner.GetPlayer().Position);
 
-            return base.TakeHit(type, direction, newSpeed * 0.5f);
+            return base.TakeHit(damage, direction, knockback * 0.5f);
         }
         else
         {
-            return base.TakeHit(type, direction, newSpeed * 0.1f);
+            return base.TakeHit(damage, direction, knockback * 0.1f);
         }
     }
 
