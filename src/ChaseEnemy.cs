@@ -17,14 +17,14 @@ public sealed class ChaseEnemy : EffectSprite
     bool lunging;
     bool lungeCooldown;
     bool lungingBack;
-    bool retreating;
+    bool charging;
     TimeSpan attackCooldown, attackTime;
     TimeSpan startLungeTime;
-    TimeSpan retreatingTime;
+    TimeSpan chargeTime;
 
     SoundEffect lungeHitSound, lungeSound;
 
-    SoundEffectInstance lungeSoundInstance, growlSound;
+    SoundEffectInstance breathingSound, growlSound;
 
     /// <summary>
     /// Initializes a new instance of the <c>ChaseEnemy</c> class.
@@ -96,14 +96,14 @@ public sealed class ChaseEnemy : EffectSprite
         // Timers and flags are cleared so a reactivated sprite starts idle with no state carried
         // over.
         startLungeTime = TimeSpan.Zero;
-        retreatingTime = TimeSpan.Zero;
+        chargeTime = TimeSpan.Zero;
 
         // Clear flags
         attacking = false;
         lunging = false;
         lungeCooldown = false;
         lungingBack = false;
-        retreating = false;
+        charging = false;
     }
 
     /// <summary>
@@ -191,8 +191,8 @@ public sealed class ChaseEnemy : EffectSprite
                     Move(velocity * (speed * elapsedTime.Milliseconds));
                 }
             }
-            // Handle retreating
-            else if (retreating)
+            // Handle charging
+            else if (charging)
             {
                 // Attack the player
                 Move((velocity * startSpeed * 2) * elapsedTime.Milliseconds);
@@ -200,15 +200,15 @@ public sealed class ChaseEnemy : EffectSprite
                 // again on each frame.
                 RamAttack();
 
-                // Break out of retreating
-                retreatingTime += elapsedTime;
+                // Break out of charging
+                chargeTime += elapsedTime;
                 // The charge moves at twice the walk speed, 0.2 units per ms (3.2 units in a 16 ms
                 // frame), and ends after one second.
-                if (retreatingTime.TotalSeconds >= 1)
+                if (chargeTime.TotalSeconds >= 1)
                 {
                     SetAnimation(0);
-                    retreatingTime = TimeSpan.Zero;
-                    retreating = false;
+                    chargeTime = TimeSpan.Zero;
+                    charging = false;
                 }
             }
             // Stayed idle
@@ -258,7 +258,7 @@ public sealed class ChaseEnemy : EffectSprite
     {
         // While lunging, in the stance, charging or glowing, base movement is not applied, so only
         // the Move calls in OnUpdate shift the sprite.
-        if (!lunging && !attacking && !retreating && !HasGlow)
+        if (!lunging && !attacking && !charging && !HasGlow)
         {
             base.Move(amount);
         }
@@ -267,9 +267,9 @@ public sealed class ChaseEnemy : EffectSprite
     /// <summary>
     /// Called when this sprite takes damage.
     /// </summary>
-    public override void OnStateChanged(AttackType attack, bool dropsPowerup)
+    public override void OnStateChanged(AttackType type, bool lasting)
     {
-        base.OnStateChanged(attack, dropsPowerup);
+        base.OnStateChanged(type, lasting);
 
         // Lunge, stance and charge are cancelled and walking resumes only while the sprite is
         // still active. The strike latch and lunge-back flag go too, so the next lunge strikes.
@@ -279,7 +279,7 @@ public sealed class ChaseEnemy : EffectSprite
             lungeCooldown = false;
             lungingBack = false;
             attacking = false;
-            retreating = false;
+            charging = false;
             SetAnimation(0);
         }
     }
@@ -292,7 +292,7 @@ public sealed class ChaseEnemy : EffectSprite
         base.HandleEvent(kind);
 
         // Attack
-        if (retreating == false && lunging == false && attacking == false && attackCooldown.TotalSeconds > 0.5)
+        if (charging == false && lunging == false && attacking == false && attackCooldown.TotalSeconds > 0.5)
         {
             // Wall, enemy and hero contact all start a forward lunge along the last velocity;
             // other collision kinds are ignored.
@@ -316,8 +316,8 @@ public sealed class ChaseEnemy : EffectSprite
     /// </summary>
     public override DamageResult TakeHit(int damage, Vector2 direction, float knockbackDistance)
     {
-        DamageResult ds = DamageResult.Blocked;
-        bool startRetreating = false;
+        DamageResult result = DamageResult.Blocked;
+        bool startLungingBack = false;
         bool startCharging = false;
 
         // Random chance to be hit normally
@@ -325,7 +325,7 @@ public sealed class ChaseEnemy : EffectSprite
         {
             // One blow in four (Next(4) returns 0 to 3), any blow while lunging, blows of 10 or
             // more and zero-damage blows skip the side check and use the base handling.
-            ds = base.TakeHit(damage, direction, knockbackDistance);
+            result = base.TakeHit(damage, direction, knockbackDistance);
         }
         else
         {
@@ -337,31 +337,31 @@ public sealed class ChaseEnemy : EffectSprite
                     // zero component counts as blocked.
                     if (direction.Y > 0)
                     {
-                        ds = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
                 case XN4DirectionSprite.SpriteView.Up:
                     if (direction.Y < 0)
                     {
-                        ds = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
                 case XN4DirectionSprite.SpriteView.Left:
                     if (direction.X < 0)
                     {
-                        ds = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
                 case XN4DirectionSprite.SpriteView.Right:
                     if (direction.X > 0)
                     {
-                        ds = DamageResult.Hit;
+                        result = DamageResult.Hit;
                     }
                     break;
             }
 
-            // The base result is not used here; ds stays Hit.
-            if (ds == DamageResult.Hit)
+            // The base result is not used here; result stays Hit.
+            if (result == DamageResult.Hit)
             {
                 base.TakeHit(damage, direction, knockbackDistance);
             }
@@ -398,7 +398,7 @@ public sealed class ChaseEnemy : EffectSprite
                     // Lunge back or charge
                     if (XNMath.Random.Next(2) == 1)
                     {
-                        startRetreating = true;
+                        startLungingBack = true;
                     }
                     else
                     {
@@ -408,12 +408,12 @@ public sealed class ChaseEnemy : EffectSprite
 
                 // Every block path reports Blocked to the caller, even though base was still
                 // called with zero damage for the knockback.
-                ds = DamageResult.Blocked;
+                result = DamageResult.Blocked;
             }
         }
 
-        // Retreat
-        if (startRetreating)
+        // Lunge back
+        if (startLungingBack)
         {
             lunging = true;
             lungingBack = true;
@@ -429,10 +429,10 @@ public sealed class ChaseEnemy : EffectSprite
         // Charge with a ram attack
         else if (startCharging)
         {
-            retreating = true;
+            charging = true;
 
             SetAnimation(3);
-            retreatingTime = TimeSpan.Zero;
+            chargeTime = TimeSpan.Zero;
 
             velocity = Hero.DirectionToPlayer(Position);
             XNSound.Play(lungeSound, 1, 0, Position, Owner.GetPlayer().Position);
@@ -440,17 +440,17 @@ public sealed class ChaseEnemy : EffectSprite
 
         // Breathing plays only for a Hit result with real damage; the returned instance is
         // kept and handed back on the next call.
-        if (ds == DamageResult.Hit && damage > 0)
+        if (result == DamageResult.Hit && damage > 0)
         {
             // Play breathing sound
-            lungeSoundInstance = XNSound.PlayIfFinished(lungeSoundInstance, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
+            breathingSound = XNSound.PlayIfFinished(breathingSound, "breathing", 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
         }
 
         // Every call, blocked or not, restarts the 0.5 s wait that HandleEvent needs before a
         // contact lunge.
         attackCooldown = TimeSpan.Zero;
 
-        return ds;
+        return result;
     }
 
     /// <summary>
