@@ -51,19 +51,19 @@ public sealed class Chaser : EffectSprite
         {
             return;
         }
-        float num = Vector2.Distance(Hero.Instance.Position, base.Position);
+        float distance = Vector2.Distance(Hero.Instance.Position, base.Position);
         // Fleeing starts at 75 units or closer and ends only at 150 or more. The gap stops the
         // state flipping back and forth around one distance.
         if (this.isFleeing)
         {
             this.direction = -Hero.DirectionToPlayer(base.Position);
             this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
-            if (num >= 150f)
+            if (distance >= 150f)
             {
                 this.isFleeing = false;
             }
         }
-        else if (num <= 75f)
+        else if (distance <= 75f)
         {
             // There is no movement on the frame fleeing begins; running away starts on the next
             // update.
@@ -93,10 +93,10 @@ public sealed class Chaser : EffectSprite
         this.teleportTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(3f, 6f));
     }
 
-    public override void Die(Vector2 position)
+    public override void Die(Vector2 direction)
     {
         // Full volume and no pitch variation, unlike Wanderer.
         XNSound.Play(this.landSound, 1f, 0f, base.Position, this.Owner.GetPlayer().Position);
-        base.Die(position);
+        base.Die(direction);
     }
 }

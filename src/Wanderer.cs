@@ -41,12 +41,12 @@ public sealed class Wanderer : EffectSprite
         this.Frame = 1;
     }
 
-    public override void Die(Vector2 position)
+    public override void Die(Vector2 direction)
     {
         // Plays at half volume with the pitch varied by up to 0.1 either way, then the base
         // handling runs.
         XNSound.Play(this.landSound, 0.5f, XNMath.RandomBetween(-0.1f, 0.1f), base.Position, this.Owner.GetPlayer().Position);
-        base.Die(position);
+        base.Die(direction);
     }
 
     public override void Update(TimeSpan elapsed)
