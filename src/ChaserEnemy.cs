@@ -10,8 +10,8 @@ using Core;
 public sealed class ChaserEnemy : EffectSprite
 {
 	#region Fields
-	private Vector2 hitDirection;
-	private float hitEnd;
+	private Vector2 heading;
+	private float speed;
 	private SoundEffectInstance hitSound;
 	#endregion
 
@@ -32,15 +32,15 @@ public sealed class ChaserEnemy : EffectSprite
 	#endregion
 
 	#region Reset
-	public override void Activate(GameplayScreen map, TileSprite startNode)
+	public override void Activate(GameplayScreen map, TileSprite tile)
 	{
-		base.Activate(map, startNode);
+		base.Activate(map, tile);
 		SetAnimation(0);
 		Health = 100;
 		SetGlow(Color.Red, 0.4f, 1.2f, 2.0f, 6.0f, true);
-		// The first active update moves with a factor of 0.5; after that the Min on hitEnd holds
+		// The first active update moves with a factor of 0.5; after that the Min on speed holds
 		// it at 0.2.
-		hitEnd = 0.5f;
+		speed = 0.5f;
 		Play(true);
 		// All four directional attack types are excluded for this enemy.
 		Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
@@ -59,10 +59,10 @@ public sealed class ChaserEnemy : EffectSprite
 			// Eases the heading 2% of the way toward the player each update, so turning speed
 			// depends on frame rate. Example: from (0,0) toward (1,0), the first step gives
 			// (0.02,0).
-			hitDirection += (direction - hitDirection) * 0.02f;
+			heading += (direction - heading) * 0.02f;
 			// Milliseconds is the 0-999 part of the TimeSpan, so a 16.7 ms frame counts as 16.
-			Move(hitDirection * (hitEnd * elapsedTime.Milliseconds));
-			hitEnd = MathHelper.Min(hitEnd + 0.65f * (float)elapsedTime.TotalSeconds, 0.2f);
+			Move(heading * (speed * elapsedTime.Milliseconds));
+			speed = MathHelper.Min(speed + 0.65f * (float)elapsedTime.TotalSeconds, 0.2f);
 			// On frames 0 and 3 the origin moves down 3 texture pixels, which draws the sprite 3
 			// pixels higher than on the other frames.
 			if (AnimationController.FrameIndex == 0 || AnimationController.FrameIndex == 3)
@@ -103,15 +103,15 @@ public sealed class ChaserEnemy : EffectSprite
 
 			case CollisionKind.Container:
 			{
-				// Only containers in the Player state are damaged.
-				foreach (var fireball in Owner.explosiveContainers.ActiveNodes)
+				// Only intact containers are damaged.
+				foreach (var node in Owner.explosiveContainers.ActiveNodes)
 				{
-					if (fireball.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
+					if (node.Item.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
 					{
 						var rectangle = BaseRectangle();
-						if (rectangle.Intersects(fireball.Item.BaseRectangle()))
+						if (rectangle.Intersects(node.Item.BaseRectangle()))
 						{
-							fireball.Item.TakeHit(100, XNMath.GetDirection(Position, fireball.Item.Position), false);
+							node.Item.TakeHit(100, XNMath.GetDirection(Position, node.Item.Position), false);
 						}
 					}
 				}
@@ -144,9 +144,9 @@ public sealed class ChaserEnemy : EffectSprite
 	/// </summary>
 	/// <param name="damage">The damage that should be applied to the enemy</param>
 	/// <param name="direction">The direction of the attack</param>
-	/// <param name="sleepTime">The time the enemy is stunned for</param>
+	/// <param name="knockback">How hard the hit pushes the enemy</param>
 	/// <returns>The damage result of the enemy</returns>
-	public override DamageResult TakeHit(int damage, Vector2 direction, float sleepTime)
+	public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
 	{
 		if (damage > 0)
 		{
@@ -154,8 +154,8 @@ public sealed class ChaserEnemy : EffectSprite
 			// not overlap.
 			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387828598), 1.0f, 0.0f, Position, Owner.GetPlayer().Position);
 		}
-		// This enemy takes only half of any stun time.
-		return base.TakeHit(damage, direction, sleepTime * 0.5f);
+		// This enemy takes only half of any knockback.
+		return base.TakeHit(damage, direction, knockback * 0.5f);
 	}
 	#endregion
 
