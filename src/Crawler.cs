@@ -283,7 +283,7 @@ public sealed class Crawler : EffectSprite
         // unchanged.
         return base.TakeHit(0, direction, knockbackAmount);
     }
-    public override void Die(Vector2 origin)
+    public override void Die(Vector2 direction)
     {
         // Any damage event ends it and drops the weapon at its position, as on the non-Hard finish
         // path.

@@ -240,7 +240,7 @@ public sealed class DetonatingMine : EffectSprite
     /// <summary>
     /// Arms the mine when it is hit.
     /// </summary>
-    public override DamageResult TakeHit(int hp, Vector2 position, float rotation)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
         // Only the first hit arms the mine and switches to the fast animation. armedTime is not
         // touched, so later hits do not extend the fuse. The base handling still runs on every
@@ -252,7 +252,7 @@ public sealed class DetonatingMine : EffectSprite
             this.isArmed = true;
         }
 
-        return base.TakeHit(hp, position, rotation);
+        return base.TakeHit(damage, direction, knockback);
     }
 
     /// <summary>

@@ -219,7 +219,7 @@ public sealed class DozingEnemy : EffectSprite
         // sleeps or wakes. New ones are added only while awake.
         particles.Update(elapsed);
     }
-    public override DamageResult TakeHit(int damage, Microsoft.Xna.Framework.Vector2 knockback, float force)
+    public override DamageResult TakeHit(int damage, Microsoft.Xna.Framework.Vector2 direction, float knockback)
     {
         // The hit sound is skipped only while dozing, so it still plays during the waking
         // sequence. Damage is passed to the base in every case.
@@ -227,7 +227,7 @@ public sealed class DozingEnemy : EffectSprite
         {
             hitSound = Core.XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetCamera().Position);
         }
-        return base.TakeHit(damage, knockback, force);
+        return base.TakeHit(damage, direction, knockback);
     }
     public override void Draw(System.TimeSpan elapsed, Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch)
     {
