@@ -16,9 +16,9 @@ public sealed class ExploderEnemy : EffectSprite
 	private bool attacking;
 	private bool canAttack;
 	private TimeSpan attackTime;
-	private TimeSpan hitTime;
+	private TimeSpan flickerTime;
 	private TimeSpan spawnTime;
-	private XNSprite skullSacred;
+	private XNSprite skullSprite;
 	private XNAnimatedSprite explosion;
 	private XNParticleSystem spawnEffect;
 	private SoundEffect explodeSound;
@@ -49,9 +49,9 @@ public sealed class ExploderEnemy : EffectSprite
 		SetView(SpriteView.Down);
 		SetAnimation(0);
 		Scale = new Vector2(2.0f);
-		skullSacred = new XNSprite(Content.Load<Texture2D>(StringResolver.ResolveString(-387826639)));
-		skullSacred.Scale = new Vector2(3.0f);
-		skullSacred.SortLevel = 9;
+		skullSprite = new XNSprite(Content.Load<Texture2D>(StringResolver.ResolveString(-387826639)));
+		skullSprite.Scale = new Vector2(3.0f);
+		skullSprite.SortLevel = 9;
 		explosion = new XNAnimatedSprite();
 		explosion.Scale = new Vector2(2.0f);
 		explosion.SortLevel = 5;
@@ -67,16 +67,16 @@ public sealed class ExploderEnemy : EffectSprite
 	#endregion
 
 	#region Reset
-	public override void Activate(GameplayScreen map, TileSprite startNode)
+	public override void Activate(GameplayScreen map, TileSprite tile)
 	{
-		base.Activate(map, startNode);
-		Position = startNode.Position;
+		base.Activate(map, tile);
+		Position = tile.Position;
 		Health = 1;
 		SetGlow(Color.Red, 0.4f, 1.2f, 1.0f, 4.0f, true);
 		exploding = false;
 		attacking = false;
 		attackTime = TimeSpan.Zero;
-		hitTime = TimeSpan.Zero;
+		flickerTime = TimeSpan.Zero;
 		spawnTime = TimeSpan.Zero;
 		// Cycle: hidden for 1 s, skull flashing for 1 s, appear animation, 1.5 s idle, attack
 		// animation, then hidden again.
@@ -99,20 +99,20 @@ public sealed class ExploderEnemy : EffectSprite
 			spawnTime += elapsedTime;
 			if (spawnTime.TotalSeconds >= 1.0)
 			{
-				TileSprite spawnPosition = Owner.GetRandomTile();
+				TileSprite spawnTile = Owner.GetRandomTile();
 				// If no spawn point is free, the enemy reuses the last one. Tile is stored so
 				// the next fallback has it.
-				if (spawnPosition == null)
+				if (spawnTile == null)
 				{
-					spawnPosition = Tile;
+					spawnTile = Tile;
 				}
-				Tile = spawnPosition;
+				Tile = spawnTile;
 
 				// Random.Next excludes its upper bound. A 64-wide tile gives an X offset from -16
 				// to 15.
-				var random = new Vector2(XNMath.Random.Next(-spawnPosition.Width / 4, spawnPosition.Width / 4), XNMath.Random.Next(-spawnPosition.Height / 4, spawnPosition.Height / 4));
-				Position = spawnPosition.Position + random;
-				skullSacred.Position = Position;
+				var offset = new Vector2(XNMath.Random.Next(-spawnTile.Width / 4, spawnTile.Width / 4), XNMath.Random.Next(-spawnTile.Height / 4, spawnTile.Height / 4));
+				Position = spawnTile.Position + offset;
+				skullSprite.Position = Position;
 				explosion.Position = Position;
 				atSpawn = false;
 				spawning = true;
@@ -137,16 +137,16 @@ public sealed class ExploderEnemy : EffectSprite
 			}
 
 			// Flicker the skull
-			hitTime += elapsedTime;
+			flickerTime += elapsedTime;
 			// Switches every 0.2 s between white and a dim, translucent colour.
-			if (hitTime.TotalSeconds >= 0.2f)
+			if (flickerTime.TotalSeconds >= 0.2f)
 			{
-				skullSacred.Colour = (skullSacred.Colour == Color.White) ? new Color(0.2f, 0.2f, 0.2f, 0.2f) : Color.White;
-				hitTime = TimeSpan.Zero;
+				skullSprite.Colour = (skullSprite.Colour == Color.White) ? new Color(0.2f, 0.2f, 0.2f, 0.2f) : Color.White;
+				flickerTime = TimeSpan.Zero;
 			}
 			// Scale swings between 2.5 and 3.5. swing grows by 0.01 per ms, so one cycle takes
 			// about 628 ms. Starting at 5 gives a scale of about 2.52.
-			skullSacred.Scale = new Vector2(3.0f + 0.5f * (float)Math.Sin(swing));
+			skullSprite.Scale = new Vector2(3.0f + 0.5f * (float)Math.Sin(swing));
 			swing += elapsedTime.Milliseconds * 0.01f;
 		}
 		else
@@ -211,7 +211,7 @@ public sealed class ExploderEnemy : EffectSprite
 					{
 						if (XNMath.CirclesIntersect(enemy.BoundingCircle(), explosion.BoundingCircle()))
 						{
-							// Other enemies take 10 damage and a 15 stun.
+							// Other enemies take 10 damage and a knockback of 15.
 							enemy.TakeHit(10, XNMath.GetDirection(explosion.Position, enemy.Position), 15.0f);
 						}
 					}
@@ -230,16 +230,16 @@ public sealed class ExploderEnemy : EffectSprite
 	/// </summary>
 	/// <param name="damage">The damage that should be applied to the enemy</param>
 	/// <param name="direction">The direction of the attack</param>
-	/// <param name="sleepTime">The time the enemy is stunned for</param>
+	/// <param name="knockback">How hard the hit pushes the enemy</param>
 	/// <returns>The damage result of the enemy</returns>
-	public override DamageResult TakeHit(int damage, Vector2 direction, float sleepTime)
+	public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
 	{
 		// No hit sound while the skull is flashing, but the damage is still passed on.
 		if (!spawning)
 		{
 			hitSound = XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetPlayer().Position);
 		}
-		return base.TakeHit(damage, direction, sleepTime);
+		return base.TakeHit(damage, direction, knockback);
 	}
 	#endregion
 
@@ -258,7 +258,7 @@ public sealed class ExploderEnemy : EffectSprite
 		{
 			if (spawning)
 			{
-				skullSacred.Draw(spriteBatch);
+				skullSprite.Draw(spriteBatch);
 			}
 			else
 			{
