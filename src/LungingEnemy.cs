@@ -16,7 +16,7 @@ using Core;
 public sealed class LungingEnemy : EffectSprite {
     float attackMove;
     float moveRate;
-    Vector2 beaconDirection;
+    Vector2 lungeDirection;
     bool armUp;
     bool canTaunt;
     bool taunted;
@@ -80,8 +80,8 @@ public sealed class LungingEnemy : EffectSprite {
         this.SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
         Stage = 5;
     }
-    public override void Activate(GameplayScreen s, TileSprite p) {
-        base.Activate(s, p);
+    public override void Activate(GameplayScreen screen, TileSprite tile) {
+        base.Activate(screen, tile);
         attackMove = 1f;
         moveRate = 0.1f;
         Health = 9;
@@ -146,16 +146,16 @@ public sealed class LungingEnemy : EffectSprite {
                 // about 112 units.
                 secTime = blockFree ? 0.1f : 0.01f;
                 if(AnimationController.IsFinished && blockFreTime.TotalSeconds < secTime)
-                    this.Move(beaconDirection * (attackMove * time.Milliseconds));
+                    this.Move(lungeDirection * (attackMove * time.Milliseconds));
             }
             else {
-                float distFromDel = Microsoft.Xna.Framework.Vector2.Distance(Hero.Instance.Position, Position);
+                float distance = Microsoft.Xna.Framework.Vector2.Distance(Hero.Instance.Position, Position);
                 // The enemy chases within 300 units and starts a bash inside 50. Farther away, it
                 // wanders through Wander.
-                if(distFromDel < 300) {
-                    beaconDirection = Hero.DirectionToPlayer(this.Position);
-                    this.Move(beaconDirection * (moveRate * time.Milliseconds));
-                    if(distFromDel < 50) {
+                if(distance < 300) {
+                    lungeDirection = Hero.DirectionToPlayer(this.Position);
+                    this.Move(lungeDirection * (moveRate * time.Milliseconds));
+                    if(distance < 50) {
                         this.SetAnimation(1);
                         // The chase-triggered bash runs its frames at 0.1 s instead of the default
                         // 0.5 s.
@@ -171,13 +171,13 @@ public sealed class LungingEnemy : EffectSprite {
             }
         }
     }
-    protected override void Move(float mT) {
+    protected override void Move(float seconds) {
         // Base movement is skipped while bashing or taunting, so it cannot pull the enemy off the
         // lunge or the taunt pose.
-        if(!armUp && !taunted) base.Move(mT);
+        if(!armUp && !taunted) base.Move(seconds);
     }
-    public override void OnStateChanged(AttackType attack, bool enabled) {
-        base.OnStateChanged(attack, enabled);
+    public override void OnStateChanged(AttackType type, bool lasting) {
+        base.OnStateChanged(type, lasting);
         // A target change while active cancels any bash or taunt and goes back to walking; the
         // recovery and counter flags go too, so the next bash strikes with its own timing.
         if(IsActive) {
@@ -188,9 +188,9 @@ public sealed class LungingEnemy : EffectSprite {
             this.SetAnimation(0);
         }
     }
-    protected override void HandleEvent(CollisionKind bS) {
-        base.HandleEvent(bS);
-        switch(bS) {
+    protected override void HandleEvent(CollisionKind kind) {
+        base.HandleEvent(kind);
+        switch(kind) {
             case CollisionKind.Player:
             case CollisionKind.Enemy:
             case CollisionKind.Wall:
@@ -207,13 +207,13 @@ public sealed class LungingEnemy : EffectSprite {
             break;
         }
     }
-    public override DamageResult TakeHit(int D, Vector2 direction, float speed) {
-        DamageResult dS = DamageResult.Blocked;
-        bool slowerConstant = false;
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback) {
+        DamageResult result = DamageResult.Blocked;
+        bool startCounter = false;
         // The hit bypasses the shield on a 1-in-4 roll, during a bash, for damage of 10 or more,
         // or for zero damage. Such hits return whatever the base hit returns.
-        if(XNMath.Random.Next(4) == 1 || armUp || D >= 10 || D == 0) {
-            dS = base.TakeHit(D, direction, speed);
+        if(XNMath.Random.Next(4) == 1 || armUp || damage >= 10 || damage == 0) {
+            result = base.TakeHit(damage, direction, knockback);
         } else {
             // Determine direction of shield
             switch(View) {
@@ -221,46 +221,46 @@ public sealed class LungingEnemy : EffectSprite {
             // example, with Up the bash circle sits at Y+50, and the hit needs direction.Y > 0.
             // Any other direction is blocked.
             case XN4DirectionSprite.SpriteView.Up:
-                if(direction.Y > 0) dS = DamageResult.Hit;
+                if(direction.Y > 0) result = DamageResult.Hit;
                 break;
             case XN4DirectionSprite.SpriteView.Down:
-                if(direction.Y < 0) dS = DamageResult.Hit;
+                if(direction.Y < 0) result = DamageResult.Hit;
                 break;
             case XN4DirectionSprite.SpriteView.Left:
-                if(direction.X < 0) dS = DamageResult.Hit;
+                if(direction.X < 0) result = DamageResult.Hit;
                 break;
             case XN4DirectionSprite.SpriteView.Right:
-                if(direction.X > 0) dS = DamageResult.Hit;
+                if(direction.X > 0) result = DamageResult.Hit;
                 break;
             }
             
-            if(dS == DamageResult.Hit) {
-                base.TakeHit(D, direction, speed);
+            if(result == DamageResult.Hit) {
+                base.TakeHit(damage, direction, knockback);
             } else {
                 // Blocked hits during a taunt deal no damage, use half knockback, and growl
                 // without restarting the taunt.
                 if(taunted) {
-                    base.TakeHit(0, direction, speed * 0.5f);
+                    base.TakeHit(0, direction, knockback * 0.5f);
                     growling = XNSound.PlayIfFinished(growling, StringResolver.ResolveString(-387835840), 1, 0, Position, Owner.GetPlayer().Position);
                 }
                 else if(XNMath.Random.Next(2) == 0 || blockFreTime.TotalSeconds < 2) {
                     this.SetAnimation(2);
                     taunted = true;
                     tauntTime = TimeSpan.Zero;
-                    base.TakeHit(0, direction, speed * 0.5f);
+                    base.TakeHit(0, direction, knockback * 0.5f);
                     growling = XNSound.PlayIfFinished(growling, StringResolver.ResolveString(-387835840), 1, 0, Position, Owner.GetPlayer().Position);
                 }
                 else {
                     // Counter: full knockback, no damage, then the lunge setup below.
-                    base.TakeHit(0, direction, speed);
-                    slowerConstant = true;
+                    base.TakeHit(0, direction, knockback);
+                    startCounter = true;
                 }
                 // Every hit that takes the shield path is reported as Blocked, even though the
                 // base hit was applied with zero damage.
-                dS = DamageResult.Blocked;
+                result = DamageResult.Blocked;
             }
         }
-        if(slowerConstant) {
+        if(startCounter) {
             // Setting canTaunt is left to Update, so the counter still plays its bash animation
             // first.
             armUp = true;
@@ -268,16 +268,16 @@ public sealed class LungingEnemy : EffectSprite {
             this.SetAnimation(1);
             this.CurrentAnimation.FrameTime = 0.5f;
             // The counter lunges opposite to the incoming hit's direction.
-            beaconDirection = -direction;
+            lungeDirection = -direction;
             blockFreTime = TimeSpan.Zero;
         }
         // The shield sound plays only for damaging hits that landed through the shield check.
-        if(dS == DamageResult.Hit && D > 0)
+        if(result == DamageResult.Hit && damage > 0)
             shielding = XNSound.PlayIfFinished(shielding, StringResolver.ResolveString(-387835823), 1, XNMath.RandomBetween(0.1f, 0.2f), Position, Owner.GetPlayer().Position);
         // Every TakeHit call resets attackTime, including zero-damage ones, and so delays the
         // parry-triggered bash.
         attackTime = TimeSpan.Zero;
-        return dS;
+        return result;
     }
     /// <summary>
     /// The bash strikes a 20-unit circle centred 50 units out on the side given by View. It deals 2
@@ -307,11 +307,11 @@ public sealed class LungingEnemy : EffectSprite {
                     XNMath.GetDirection(Position, Hero.Instance.Position), true);
         }
         // Check containers
-        foreach(XNPool<ExplosiveContainer>.Node spawn in Owner.explosiveContainers.ActiveNodes) {
-            ExplosiveContainer sPE = spawn.Item;
-            if(sPE.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(
-                sPE.BoundingCircle(), area)) sPE.TakeHit(1, XNMath.GetDirection(
-                Position, sPE.Position), false);
+        foreach(XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes) {
+            ExplosiveContainer container = node.Item;
+            if(container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED && XNMath.CirclesIntersect(
+                container.BoundingCircle(), area)) container.TakeHit(1, XNMath.GetDirection(
+                Position, container.Position), false);
         }
         // Check defending
         if(Owner.hasChest && Owner.chest.State == Chest.ChestState.Initalise 
