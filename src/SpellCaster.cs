@@ -10,10 +10,10 @@ using Core;
 public sealed class SpellCaster : EffectSprite
 {
     public SpellOrb Orb;
-    private float ang;
-    private Vector2 random;
+    private float speed;
+    private Vector2 direction;
     private XNParticleSystem explosion, flash;
-    private TimeSpan smallerBeamActive;
+    private TimeSpan selfHitTimer;
 
     public SpellCaster()
     {
@@ -44,7 +44,7 @@ public sealed class SpellCaster : EffectSprite
     public override void Activate(GameplayScreen screen, TileSprite tile)
     {
         base.Activate(screen, tile);
-        ang = 0.02f;
+        speed = 0.02f;
         Health = 30;
         SetView(SpriteView.Down);
         SetAnimation(0);
@@ -52,7 +52,7 @@ public sealed class SpellCaster : EffectSprite
         SetGlow(Color.Red, 0.4f, 1.2f, 2, 4, true);
         Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
         this.Scale = new Vector2(2.5f);
-        smallerBeamActive = TimeSpan.Zero;
+        selfHitTimer = TimeSpan.Zero;
 
         this.Position = tile.Position;
 
@@ -80,10 +80,10 @@ public sealed class SpellCaster : EffectSprite
                 // Chases only within 200 units of the hero and idles when farther away.
                 if (Vector2.Distance(Hero.Instance.Position, this.Position) < 200)
                 {
-                    random = Hero.DirectionToPlayer(Position);
+                    direction = Hero.DirectionToPlayer(Position);
                     // Milliseconds is only the 0–999 part of the TimeSpan; a 16 ms frame moves
                     // 0.02 × 16 = 0.32 times the direction.
-                    this.Move((random * (ang * gameTime.Milliseconds)));
+                    this.Move((direction * (speed * gameTime.Milliseconds)));
                 }
                 else
                 {
@@ -101,11 +101,11 @@ public sealed class SpellCaster : EffectSprite
                 if (Orb.Kind == EffectKind.Active) { Orb.Activate(Owner, Tile); Orb.Position = new Vector2(this.Position.X, this.Position.Y - 50); }
                 // Every 0.5 s of firing the caster calls its own TakeHit. Resetting to zero
                 // drops any overshoot: with 16 ms frames it fires on the 32nd frame, at 0.512 s.
-                smallerBeamActive += gameTime;
-                if (smallerBeamActive.TotalSeconds >= 0.5)
+                selfHitTimer += gameTime;
+                if (selfHitTimer.TotalSeconds >= 0.5)
                 {
                     TakeHit(1, Vector2.Zero, 0);
-                    smallerBeamActive = TimeSpan.Zero;
+                    selfHitTimer = TimeSpan.Zero;
                 }
 
             }
@@ -117,19 +117,19 @@ public sealed class SpellCaster : EffectSprite
     }
 
     /// <summary>
-    /// Before the orb arrives, the damage type becomes 0 and knockback 30%; afterward the type
+    /// Before the orb arrives, the damage becomes 0 and knockback 30%; afterward the damage
     /// passes through and knockback is halved.
     /// </summary>
-    public override DamageResult TakeHit(int _DMGType, Vector2 dir, float kb)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
-        if (Orb.HasArrived) return base.TakeHit(_DMGType, dir, kb * 0.5f);
+        if (Orb.HasArrived) return base.TakeHit(damage, direction, knockback * 0.5f);
 
-        return base.TakeHit(0, dir, kb * 0.3f);
+        return base.TakeHit(0, direction, knockback * 0.3f);
     }
 
-    public override void Die(Vector2 hitpos)
+    public override void Die(Vector2 direction)
     {
-        base.Die(hitpos);
+        base.Die(direction);
         explosion.Add(Position);
         // The orb dies together with the caster.
         Orb.Die(Vector2.Zero);
@@ -154,7 +154,7 @@ public sealed class SpellCaster : EffectSprite
         private float endTimeConst;
         private TimeSpan TimeBeforeNextAttack, TimeUntilBeamTouchesGround;
         public bool HasArrived;
-        private XNParticleSystem physical_dust_particles;
+        private XNParticleSystem dustParticles;
         private SoundEffectInstance shootingLoopsound;
         private SoundEffect shootingLoopsoundConst;
 
@@ -178,8 +178,8 @@ public sealed class SpellCaster : EffectSprite
             SetView(SpriteView.Down);
             SetAnimation(0);
 
-            physical_dust_particles = new ExplosionParticles(Content.Load<Texture2D>("Circle"), 1);
-            physical_dust_particles.SortLevel = 2;
+            dustParticles = new ExplosionParticles(Content.Load<Texture2D>("Circle"), 1);
+            dustParticles.SortLevel = 2;
 
             SortLevel = 4;
             DepthSort = false;
@@ -206,7 +206,7 @@ public sealed class SpellCaster : EffectSprite
         public override void Draw(TimeSpan gameTime, SpriteBatch spritebatch)
         {
             // Dust is drawn before the orb.
-            physical_dust_particles.Draw(spritebatch);
+            dustParticles.Draw(spritebatch);
 
             base.Draw(gameTime, spritebatch);
 
