@@ -73,7 +73,7 @@ public sealed class ShooterEnemy : EffectSprite
         base.Update(elapsed);
         if (this.Kind == EffectSprite.EffectKind.Active && !this.IsPaused)
         {
-            float num = Vector2.Distance(Hero.Instance.Position, this.Position);
+            float distance = Vector2.Distance(Hero.Instance.Position, this.Position);
             if (this.isShooting)
             {
                 this.shootAnimationTimer += elapsed;
@@ -96,15 +96,15 @@ public sealed class ShooterEnemy : EffectSprite
                 // returned, the timer still resets and it tries again 1.5 s later.
                 if (this.fleeTimer.TotalSeconds >= 1.5)
                 {
-                    TileSprite d = this.Owner.GetRandomTile();
-                    if (d != null)
+                    TileSprite tile = this.Owner.GetRandomTile();
+                    if (tile != null)
                     {
                         this.Owner.SpawnSmoke(this.Position, new Vector2(base.Scale.X), Color.White);
-                        this.Tile = d;
+                        this.Tile = tile;
                         // The offset stays within a third of the tile size; the upper bound is
                         // exclusive. A 96-wide tile gives -32 to 31.
-                        Vector2 offset = new Vector2((float)(XNMath.Random.Next(-d.Width / 3, d.Width / 3)), (float)(XNMath.Random.Next(-d.Height / 3, d.Height / 3)));
-                        this.Position = d.Position + offset;
+                        Vector2 offset = new Vector2((float)(XNMath.Random.Next(-tile.Width / 3, tile.Width / 3)), (float)(XNMath.Random.Next(-tile.Height / 3, tile.Height / 3)));
+                        this.Position = tile.Position + offset;
                         this.Owner.SpawnSmoke(this.Position, new Vector2(base.Scale.X), Color.White);
                     }
 
@@ -113,23 +113,23 @@ public sealed class ShooterEnemy : EffectSprite
 
                 // Fleeing starts at 150 but ends only at 300, so the enemy doesn't flip between
                 // states at one threshold.
-                if (num >= 300f)
+                if (distance >= 300f)
                 {
                     this.isFleeing = false;
                     this.fleeTimer = TimeSpan.Zero;
                 }
             }
-            else if (num <= 150f)
+            else if (distance <= 150f)
             {
                 this.isFleeing = true;
             }
             else
             {
-                if (num <= 300f && num > 150f)
+                if (distance <= 300f && distance > 150f)
                 {
                     this.direction = Hero.DirectionToPlayer(base.Position);
                     // Between 150 and 200 it holds its ground and only shoots.
-                    if (num >= 200f)
+                    if (distance >= 200f)
                     {
                         this.Move(this.direction * (this.speed * (float)elapsed.Milliseconds));
                     }
@@ -146,7 +146,7 @@ public sealed class ShooterEnemy : EffectSprite
                         XNSound.Play(this.shotSound, 0.5f, 0.5f, base.Position, this.Owner.GetPlayer().Position);
                     }
                 }
-                else if (num > 300f)
+                else if (distance > 300f)
                 {
                     this.Wander(elapsed);
                 }

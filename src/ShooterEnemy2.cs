@@ -24,13 +24,13 @@ public sealed class ShooterEnemy2 : EffectSprite
     private XNParticleSystem acidTrail;
 
     // Logic
-    private bool startTimer;
+    private bool isFiring;
     private bool startCooldown;
-    private int nofShots;
+    private int shotCount;
     private TimeSpan firingTimer;
     private bool wobble;
     private TimeSpan spawnTimer;
-    private float currentAngle;
+    private float speed;
     private float wobbleAddition;
 
     // Sound
@@ -105,9 +105,9 @@ public sealed class ShooterEnemy2 : EffectSprite
         });
 
         // Clears all firing and wobble state so a reused enemy starts again in the moving state.
-        startTimer = false;
+        isFiring = false;
         startCooldown = false;
-        nofShots = 0;
+        shotCount = 0;
         firingTimer = TimeSpan.Zero;
         wobble = false;
         wobbleAddition = 0f;
@@ -118,7 +118,7 @@ public sealed class ShooterEnemy2 : EffectSprite
 
         // Used as the movement speed per millisecond of the frame. A 16 ms frame moves 0.05 * 16 =
         // 0.8 times the direction vector.
-        currentAngle = 0.05f;
+        speed = 0.05f;
         CurrentAnimation.FrameTime = 0.15f;
     }
 
@@ -128,7 +128,7 @@ public sealed class ShooterEnemy2 : EffectSprite
 
         if (Kind == EffectKind.Active && !IsPaused)
         {
-            if (startTimer)
+            if (isFiring)
             {
                 // A shot is fired only when the animation reaches frame 1. startCooldown limits
                 // this to one shot per pass through that frame.
@@ -144,20 +144,20 @@ public sealed class ShooterEnemy2 : EffectSprite
                         }
                         // Counted even when no blob was available, so the burst always ends after
                         // three passes through frame 1.
-                        nofShots++;
+                        shotCount++;
                         startCooldown = true;
                     }
                 }
                 else
                 {
-                    // nofShots > 2 means three shots have been taken. The enemy then returns to
+                    // shotCount > 2 means three shots have been taken. The enemy then returns to
                     // moving and the 2 second timer restarts.
-                    if (nofShots > 2)
+                    if (shotCount > 2)
                     {
                         // Reset timer
-                        startTimer = false;
+                        isFiring = false;
                         startCooldown = false;
-                        nofShots = 0;
+                        shotCount = 0;
                         firingTimer = TimeSpan.Zero;
                     }
                     else
@@ -193,7 +193,7 @@ public sealed class ShooterEnemy2 : EffectSprite
                 if (dist <= 300f)
                 {
                     Offset = Hero.DirectionToPlayer(Position);
-                    Move(Offset * (currentAngle * timeSpan.Milliseconds));
+                    Move(Offset * (speed * timeSpan.Milliseconds));
                 }
                 else
                 {
@@ -220,7 +220,7 @@ public sealed class ShooterEnemy2 : EffectSprite
                 spawnTimer += timeSpan;
                 if (spawnTimer.TotalSeconds >= 2.0)
                 {
-                    startTimer = true;
+                    isFiring = true;
                     spawnTimer = TimeSpan.Zero;
                     AnimationController.FrameIndex = 0;
                 }
@@ -318,10 +318,10 @@ public sealed class ShooterEnemy2 : EffectSprite
     }
 
     /// <summary>
-    /// Positive damage restarts the wobble, adds a small random tilt and halves the stun. Zero or
-    /// negative damage skips all of that and passes on a tenth of the stun.
+    /// Positive damage restarts the wobble, adds a small random tilt and halves the knockback.
+    /// Zero or negative damage skips all of that and passes on a tenth of the knockback.
     /// </summary>
-    public override DamageResult TakeHit(int damage, Vector2 attackDirection, float stunTime)
+    public override DamageResult TakeHit(int damage, Vector2 attackDirection, float knockback)
     {
         if (damage > 0)
         {
@@ -342,10 +342,10 @@ public sealed class ShooterEnemy2 : EffectSprite
             wobbleSound = XNSound.PlayIfFinished(wobbleSound, @"SFX/Acid", 1f, 0f,
                 Position, Owner.GetPlayer().Position);
 
-            return base.TakeHit(damage, attackDirection, stunTime * 0.5f);
+            return base.TakeHit(damage, attackDirection, knockback * 0.5f);
         }
 
-        return base.TakeHit(damage, attackDirection, stunTime * 0.1f);
+        return base.TakeHit(damage, attackDirection, knockback * 0.1f);
     }
 
     #endregion
