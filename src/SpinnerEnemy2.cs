@@ -109,7 +109,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         {
             if (this.Kind == EffectSprite.EffectKind.Dying && !this.hammerLanded)
             {
-                // The hammer carries its own tile through MoveProjectile, starting from the tile
+                // The hammer carries its own tile through MoveWithCollision, starting from the tile
                 // this enemy was on at the throw.
                 this.Owner.MoveWithCollision(ref this.hammerTile, ref this.hammerPosition, ref this.hammerDirection, this.hammerSpeed);
                 this.hammer.Rotation += this.hammerSpeed * 0.1f;
@@ -135,8 +135,8 @@ public sealed class SpinnerEnemy2 : EffectSprite
         {
             if (Hero.Instance.State != Hero.PlayerState.Dead)
             {
-                RectangleF rectangleF = this.BaseRectangle();
-                if (rectangleF.Intersects(Hero.Instance.BaseRectangle()))
+                RectangleF rect = this.BaseRectangle();
+                if (rect.Intersects(Hero.Instance.BaseRectangle()))
                 {
                     Hero.Instance.TakeHit(2, XNMath.GetDirection(this.Position, Hero.Instance.Position), true);
                     return;
@@ -150,8 +150,8 @@ public sealed class SpinnerEnemy2 : EffectSprite
                 ExplosiveContainer container = current.Item;
                 if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {
-                    RectangleF rectangleF2 = this.BaseRectangle();
-                    if (rectangleF2.Intersects(container.BaseRectangle()))
+                    RectangleF rect = this.BaseRectangle();
+                    if (rect.Intersects(container.BaseRectangle()))
                     {
                         container.TakeHit(10, XNMath.GetDirection(this.Position, container.Position), false);
                     }
@@ -162,8 +162,8 @@ public sealed class SpinnerEnemy2 : EffectSprite
         {
             if (this.Owner.chest.State == Chest.ChestState.Initalise)
             {
-                RectangleF rectangleF3 = this.BaseRectangle();
-                if (rectangleF3.Intersects(this.Owner.chest.BaseRectangle()))
+                RectangleF rect = this.BaseRectangle();
+                if (rect.Intersects(this.Owner.chest.BaseRectangle()))
                 {
                     this.Owner.chest.Hit(10, XNMath.GetDirection(this.Position, this.Owner.chest.Position));
                     return;
@@ -179,8 +179,8 @@ public sealed class SpinnerEnemy2 : EffectSprite
                 {
                     if (other.Kind != EffectSprite.EffectKind.Dying)
                     {
-                        RectangleF rectangleF4 = this.BaseRectangle();
-                        if (rectangleF4.Intersects(other.BaseRectangle()))
+                        RectangleF rect = this.BaseRectangle();
+                        if (rect.Intersects(other.BaseRectangle()))
                         {
                             // Other live effects are pushed away with 1 damage and no force.
                             other.TakeHit(1, XNMath.GetDirection(this.Position, other.Position), 0f);
@@ -274,11 +274,11 @@ public sealed class SpinnerEnemy2 : EffectSprite
 
     private void ThrowHammer(Vector2 direction, float force)
     {
-        float num = XNMath.AngleFromDirection(direction);
+        float directionAngle = XNMath.AngleFromDirection(direction);
         // The throw is spread ±1 radian around the hit direction.
-        float angle = num - 1f;
-        float angle2 = num + 1f;
-        this.hammerDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(angle, angle2));
+        float angleMin = directionAngle - 1f;
+        float angleMax = directionAngle + 1f;
+        this.hammerDirection = XNMath.DirectionFromAngle(XNMath.RandomBetween(angleMin, angleMax));
         this.hammerSpeed = force;
         this.hammerTile = this.Tile;
         this.hammerPosition = this.Position;
