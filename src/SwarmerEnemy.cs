@@ -167,7 +167,7 @@ public sealed class SwarmerEnemy : EffectSprite
             Position.Y, 40, Height / 2f);
     }
 
-    public override DamageResult TakeHit(int damage, Vector2 pos, float magnitude)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
         // Only damaging hits play the hurt sound. The returned instance is kept so the next hit
         // can pass it back in.
@@ -177,8 +177,8 @@ public sealed class SwarmerEnemy : EffectSprite
 
         hasLaunched = false;
 
-        // Knockback is scaled to 90% of the incoming magnitude.
-        return base.TakeHit(damage, pos, magnitude * 0.9f);
+        // Knockback is scaled to 90%.
+        return base.TakeHit(damage, direction, knockback * 0.9f);
     }
 
     #endregion

@@ -86,8 +86,8 @@ public sealed class TeleportEnemy : EffectSprite
         base.Activate(Level, Target);
         // Placed at a random offset of up to a third of the target's width and height around its
         // centre. Random.Next's upper bound is exclusive.
-        Vector2 direction = new Vector2(XNMath.Random.Next(-Target.Width / 3, Target.Width / 3), XNMath.Random.Next(-Target.Height / 3, Target.Height / 3));
-        Position = Target.Position + direction;
+        Vector2 offset = new Vector2(XNMath.Random.Next(-Target.Width / 3, Target.Width / 3), XNMath.Random.Next(-Target.Height / 3, Target.Height / 3));
+        Position = Target.Position + offset;
         _speed = 0.1f;
         Health = 9;
         SetGlow(Color.Purple,
@@ -196,7 +196,7 @@ public sealed class TeleportEnemy : EffectSprite
         _explodeParticles.Update(GameTime);
         _landParticles.Update(GameTime);
     }
-    public override DamageResult TakeHit(int Mod, Vector2 Direction, float Knockback)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
         // The first hit only starts the chase, and every later hit sets teleporting. A blast can
         // only start the chase.
@@ -211,7 +211,7 @@ public sealed class TeleportEnemy : EffectSprite
         // The returned instance is kept so the next hit can check whether it has finished.
         _damageSound = XNSound.PlayIfFinished(_damageSound, @"Sounds/EnemyDamage", 1f,
             XNMath.RandomBetween(0.9f, 1f), Position, Owner.GetPlayer().Position);
-        return base.TakeHit(Mod, Direction, Knockback);
+        return base.TakeHit(damage, direction, knockback);
     }
     protected override void HandleEvent(CollisionKind Collision)
     {
