@@ -10,7 +10,7 @@ public sealed partial class WanderingChaser : EffectSprite
 {
     private float speed;
     private Vector2 direction;
-    private bool arrowMode;
+    private bool isFleeing;
     private ColourState phase;
 
     private XNParticleSystem particles;
@@ -67,10 +67,10 @@ public sealed partial class WanderingChaser : EffectSprite
 
         // Random offset of up to a third of the tile size either way, upper bound exclusive. A
         // 90-wide tile gives -30 to 29.
-        Vector2 distance = new Vector2(XNMath.Random.Next(-tile.Width / 3, tile.Width / 3), XNMath.Random.Next(-tile.Height / 3, tile.Height / 3));
+        Vector2 offset = new Vector2(XNMath.Random.Next(-tile.Width / 3, tile.Width / 3), XNMath.Random.Next(-tile.Height / 3, tile.Height / 3));
 
         SetAnimation(0);
-        Position = tile.Position + distance;
+        Position = tile.Position + offset;
         Scale = new Vector2(1.5f);
         speed = 0.15f;
         Health = 3;
@@ -79,7 +79,7 @@ public sealed partial class WanderingChaser : EffectSprite
         IsHidden = false;
         Play(true);
 
-        arrowMode = false;
+        isFleeing = false;
         phase = ColourState.SlowTrail;
         Kind = EffectKind.Active;
 
@@ -97,7 +97,7 @@ public sealed partial class WanderingChaser : EffectSprite
         XNSound.Play(hitSound, 1f, 0.7f, Position, Owner.GetPlayer().Position);
         if (screen.damageType != GameplayScreen.DamageType.Empty)
         {
-            // Next(4) returns 0 to 3, so Flame has a 1 in 4 chance.
+            // Next(4) returns 0 to 3, so Heart has a 1 in 4 chance.
             SetDrop(XNMath.Random.Next(4) == 1 ? BeamKind.Heart : BeamKind.Token);
         }
     }
@@ -111,7 +111,7 @@ public sealed partial class WanderingChaser : EffectSprite
         if (Kind == EffectKind.Active && !IsPaused)
         {
             float distance = Vector2.Distance(Hero.Instance.Position, Position);
-            if (arrowMode)
+            if (isFleeing)
             {
                 // Adds up to ±0.5 radians of jitter each update, so fleeing flight wobbles.
                 direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(direction) + XNMath.RandomBetween(-0.5f, 0.5f));
@@ -129,7 +129,7 @@ public sealed partial class WanderingChaser : EffectSprite
                     {
                         // Player has escaped, head back towards them
                         direction = Hero.DirectionToPlayer(Position);
-                        arrowMode = false;
+                        isFleeing = false;
                         timer = TimeSpan.Zero;
                         particleColour = Color.White;
                         SetAnimation(0);
@@ -149,7 +149,7 @@ public sealed partial class WanderingChaser : EffectSprite
                             particleColour = Color.Purple;
                             SetAnimation(2);
                         }
-                        ArrowHit();
+                        Pulse();
                     }
                     // Reset in both branches, so the next decision is a full 2 seconds later.
                     timer = TimeSpan.Zero;
@@ -162,8 +162,8 @@ public sealed partial class WanderingChaser : EffectSprite
                     // We're close to the player, move away from them
                     direction = -Hero.DirectionToPlayer(Position);
                     // Only the direction is set here. Movement starts on the next update through
-                    // the arrow-mode branch.
-                    arrowMode = true;
+                    // the fleeing branch.
+                    isFleeing = true;
                 }
                 else
                 {
@@ -205,7 +205,7 @@ public sealed partial class WanderingChaser : EffectSprite
     /// Pulse: Green stuns and Purple thrusts, while any other phase sends AttackType.None. It
     /// reaches the player and other living effects within 170 units.
     /// </summary>
-    private void ArrowHit()
+    private void Pulse()
     {
         // Affect the player if they are close
         AttackType type = AttackType.None;
@@ -264,12 +264,12 @@ public sealed partial class WanderingChaser : EffectSprite
             particleColour = Color.Purple;
             SetAnimation(2);
         }
-        ArrowHit();
+        Pulse();
 
-        // Flees along the negation of causeOfDamageDirection. The arrow-mode branch then decides
+        // Flees along the negation of causeOfDamageDirection. The fleeing branch then decides
         // after 2 seconds.
         direction = -causeOfDamageDirection;
-        arrowMode = true;
+        isFleeing = true;
 
         return base.TakeHit(1, causeOfDamageDirection, knockBackAmount * 3);
     }
