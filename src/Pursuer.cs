@@ -269,14 +269,14 @@ public sealed partial class Pursuer : XN4DirectionSprite {
     /// angle 0 and Right on π/2. For example, an angle of 1.0 gives Right.
     /// </summary>
     private void FaceHero() {
-        float num = XNMath.AngleFromDirection(XNMath.GetDirection(this.Position, Hero.Instance.Position));
-        if (num < 0.7853982f || num >= 5.4977875f) {
+        float angle = XNMath.AngleFromDirection(XNMath.GetDirection(this.Position, Hero.Instance.Position));
+        if (angle < 0.7853982f || angle >= 5.4977875f) {
             this.SetView(XN4DirectionSprite.SpriteView.Up);
         }
-        else if (num < 2.3561945f) {
+        else if (angle < 2.3561945f) {
             this.SetView(XN4DirectionSprite.SpriteView.Right);
         }
-        else if (num < 3.926991f) {
+        else if (angle < 3.926991f) {
             this.SetView(XN4DirectionSprite.SpriteView.Down);
         }
         else {
