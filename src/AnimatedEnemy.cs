@@ -27,7 +27,7 @@ public sealed class AnimatedEnemy : EffectSprite
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
 
         IsRunning = false;
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen map, TileSprite tile)

@@ -53,6 +53,6 @@ public sealed partial class AnimatedSprite : EffectSprite
 
         Scale = new Vector2(1.25f);
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 20));
-        Stage = 3;
+        PointDrops = 3;
     }
 }

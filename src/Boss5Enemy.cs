@@ -92,7 +92,7 @@ public sealed class Boss5Enemy : EffectSprite
         SortLevel = 5;
         DepthSort = true;
         _stompSound = Content.Load<SoundEffect>(@"Sounds/Earthquake");
-        Stage = 100;
+        PointDrops = 100;
     }
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {

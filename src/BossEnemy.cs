@@ -100,7 +100,7 @@ public sealed class BossEnemy : EffectSprite
 		m_chargesound = Content.Load<SoundEffect>( StringResolver.ResolveString(-387828651) );
 		m_slamsound = Content.Load<SoundEffect>( StringResolver.ResolveString(-387827007) );
 
-		Stage = 100;
+		PointDrops = 100;
 	}
 	
 

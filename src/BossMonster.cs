@@ -506,7 +506,7 @@ public sealed class BossMonster : EffectSprite
 
 			Health = 20;
 			SetAnimation(0);
-			Stage = 10;
+			PointDrops = 10;
 		}
 		else
 		{
@@ -515,7 +515,7 @@ public sealed class BossMonster : EffectSprite
 
 			Health = 200;
 			SetAnimation(4);
-			Stage = 200;
+			PointDrops = 200;
 		}
 
 		Play(true);

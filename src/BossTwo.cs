@@ -47,7 +47,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		muzzleFlash.SortLevel = 6;
 		SortLevel = 5;
 		DepthSort = true;
-		Stage = 100;
+		PointDrops = 100;
 	}
 
 	public override void Activate(global::GameplayScreen screen, global::TileSprite tile) {

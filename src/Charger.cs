@@ -80,7 +80,7 @@ public sealed class Charger : EffectSprite
         pressSound = Content.Load<SoundEffect>("Sounds/Enemies/Button_Press");
         crumbleSound = Content.Load<SoundEffect>("Sounds/Crumble");
 
-        Stage = 15;
+        PointDrops = 15;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

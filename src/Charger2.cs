@@ -88,7 +88,7 @@ public sealed class Charger2 : EffectSprite
         counterSwordSound = Content.Load<SoundEffect>("SFXs/sword_enemy_2");
 
         
-        Stage = 15;
+        PointDrops = 15;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

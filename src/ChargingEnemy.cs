@@ -44,7 +44,7 @@ public sealed class ChargingEnemy : EffectSprite {
         ps.SortLevel = 6;
         castInital = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387835359));
         beaconApear = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387827007));
-        Stage = 5;
+        PointDrops = 5;
     }
     public override void Activate(GameplayScreen screen, TileSprite tile) {
         base.Activate(screen, tile);

@@ -45,7 +45,7 @@ public sealed class ChargingEnemy2 : EffectSprite
 
         shootSound = Content.Load<SoundEffect>("Sounds/enemyShotgun");
 
-        Stage = 10;
+        PointDrops = 10;
     }
 
     public override void Activate(GameplayScreen game, TileSprite tile)

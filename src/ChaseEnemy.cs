@@ -71,7 +71,7 @@ public sealed class ChaseEnemy : EffectSprite
         // Modify hit zone to be smaller and lower on the sprite.
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
 
-        Stage = 10;
+        PointDrops = 10;
     }
 
     /// <summary>

@@ -68,7 +68,7 @@ public sealed class Crawler : EffectSprite
         burst.SortLevel = 6;
 
         this.IsRunning = false;
-        this.Stage = 0;
+        this.PointDrops = 0;
     }
     public void Activate(GameplayScreen screen, TileSprite tile, bool dormant)
     {

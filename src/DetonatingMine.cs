@@ -135,7 +135,7 @@ public sealed class DetonatingMine : EffectSprite
         // Set the sounds
         this.explodeSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387829616));
 
-        this.Stage = 5;
+        this.PointDrops = 5;
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ public sealed class DozingEnemy : EffectSprite
         // Initialize.
         particles = new YellowFlareParticles(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973)), 50);
         particles.SortLevel = 2;
-        Stage = 2;
+        PointDrops = 2;
     }
     public override void Activate(GameplayScreen screen, TileSprite tile)
     {

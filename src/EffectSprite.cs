@@ -79,7 +79,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	protected int Frame;
 
-	protected int Stage;
+	protected int PointDrops;
 
 	public bool IsReady;
 
@@ -166,7 +166,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		Settings = new ModeSelector();
 		Configure(1f, 2f);
 		SetGlow(Color.Red, 0.4f, 1.2f, 2f, 5f, true);
-		Stage = 1;
+		PointDrops = 1;
 		glowParticles = new GlowParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387833334)), 50);
 		glowParticles.SortLevel = 2;
 		sparkParticles = new FountainSparkParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387829320)), 50);
@@ -409,7 +409,7 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// The enemy is killed: it drops its points (Stage of them) and the pickups set with
+	/// The enemy is killed: it drops its points (PointDrops of them) and the pickups set with
 	/// SetDrop, counts as a defeated enemy, and fades out in the following updates.
 	/// </summary>
 	public virtual void Die(Vector2 direction)
@@ -421,9 +421,9 @@ public partial class EffectSprite : XN4DirectionSprite
 		fadeTimer = TimeSpan.Zero;
 		scaleBeforeDeath = Scale;
 		fadeParticles.Add(Position);
-		if (Stage > 0)
+		if (PointDrops > 0)
 		{
-			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, Stage, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, PointDrops, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
 		foreach (BeamKind drop in drops)
 		{

@@ -85,7 +85,7 @@ public sealed class BladeEnemy : EffectSprite
         // Set up Collision radius
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

@@ -62,7 +62,7 @@ public sealed class ExploderEnemy : EffectSprite
 		spawnEffect = new OrangeSparkParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 1);
 		spawnEffect.SortLevel = 2;
 		explodeSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387817080));
-		Stage = 5;
+		PointDrops = 5;
 	}
 	#endregion
 

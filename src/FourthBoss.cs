@@ -41,7 +41,7 @@ public sealed class FourthBoss
 		trailParticles = new BloodParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 50);
 		trailParticles.SortLevel = 2;
 
-		Stage = 100;
+		PointDrops = 100;
 	}
 	public override void Activate(GameplayScreen level, TileSprite block)
 	{

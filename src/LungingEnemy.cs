@@ -78,7 +78,7 @@ public sealed class LungingEnemy : EffectSprite {
         clank = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387835903));
         attackTaunt = EffectSprite.Content.Load<SoundEffect>(StringResolver.ResolveString(-387835796));
         this.SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
-        Stage = 5;
+        PointDrops = 5;
     }
     public override void Activate(GameplayScreen screen, TileSprite tile) {
         base.Activate(screen, tile);

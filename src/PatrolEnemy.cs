@@ -66,7 +66,7 @@ public sealed partial class PatrolEnemy : EffectSprite
 
         SetCollisionBox(new Vector2(Width / 20f, Width / 20f), new Vector2(0, 32));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen level, TileSprite tile)

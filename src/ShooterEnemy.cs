@@ -50,7 +50,7 @@ public sealed class ShooterEnemy : EffectSprite
         this.bolts = new XNPool<Bolt>(1);
         this.shotSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387826887));
         this.SetCollisionBox(new Vector2(base.Width / 20f), new Vector2(0f, base.Height / 2f));
-        this.Stage = 5;
+        this.PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

@@ -74,7 +74,7 @@ public sealed class ShooterEnemy2 : EffectSprite
         spitSound = Content.Load<SoundEffect>(@"SFX/AcidSplash");
 
         IsRunning = false;
-        Stage = 10;
+        PointDrops = 10;
     }
 
     #endregion

@@ -65,7 +65,7 @@ public sealed class ShooterEnemy3 : global::EffectSprite {
 		burst = new global::LongBurstParticles(global::EffectSprite.Content.Load<global::Microsoft.Xna.Framework.Graphics.Texture2D>(global::StringResolver.ResolveString(-387825973)), 5);
 		burst.SortLevel = 6;
 		fireSound = global::EffectSprite.Content.Load<global::Microsoft.Xna.Framework.Audio.SoundEffect>(global::StringResolver.ResolveString(-387827007));
-		Stage = 100;
+		PointDrops = 100;
 	}
 
 	/// <summary>

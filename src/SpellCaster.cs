@@ -38,7 +38,7 @@ public sealed class SpellCaster : EffectSprite
 
         SetCollisionBox(new Vector2(this.Width / 20f), new Vector2(0, 28));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

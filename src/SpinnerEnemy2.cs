@@ -53,7 +53,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         this.Scale = new Vector2(1.5f);
         this.SetView(XN4DirectionSprite.SpriteView.Up);
         this.SetAnimation(0);
-        this.Stage = 15;
+        this.PointDrops = 15;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

@@ -56,7 +56,7 @@ public sealed class Spitter : EffectSprite
         // A pool of one keeps at most one bolt in flight.
         bolts = new XNPool<Bolt>(1);
 
-        Stage = 15;
+        PointDrops = 15;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)

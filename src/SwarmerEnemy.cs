@@ -60,7 +60,7 @@ public sealed class SwarmerEnemy : EffectSprite
 
         buzzSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387828651));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     #endregion

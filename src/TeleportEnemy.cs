@@ -79,7 +79,7 @@ public sealed class TeleportEnemy : EffectSprite
         _teleportSound = Content.Load<SoundEffect>(@"Sounds/Teleport");
         _explodeSound = Content.Load<SoundEffect>(@"Sounds/E6S2");
         _landSound = Content.Load<SoundEffect>(@"Sounds/Earthquake");
-        Stage = 5;
+        PointDrops = 5;
     }
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {

@@ -76,7 +76,7 @@ public sealed partial class ThirdBoss
 
 		impactSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387827007));
 
-		Stage = 100;
+		PointDrops = 100;
 	}
 	public override void Activate(GameplayScreen level, TileSprite block)
 	{

@@ -149,7 +149,7 @@ public sealed partial class WanderingBoss : EffectSprite
             // first hit.
             bossSpeed = 0.3f;
             Frame = 10;
-            Stage = 5;
+            PointDrops = 5;
         }
         else
         {
@@ -157,7 +157,7 @@ public sealed partial class WanderingBoss : EffectSprite
             Scale = Vector2.One;
             bossSpeed = 0.1f;
             Frame = 5;
-            Stage = 3;
+            PointDrops = 3;
         }
 
         // Set after Scale so the box matches this form's size; TakeHit recomputes it when the

@@ -58,7 +58,7 @@ public sealed partial class WanderingChaser : EffectSprite
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, 27f));
 
         Phase = EffectPhase.Spear;
-        Stage = 10;
+        PointDrops = 10;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)
