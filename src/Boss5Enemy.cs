@@ -120,7 +120,7 @@ public sealed class Boss5Enemy : EffectSprite
         Play(true);
         SetGlow(Color.Green,
             0.4f, 1.2f, 2f, 8f, false);
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,

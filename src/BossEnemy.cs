@@ -140,7 +140,7 @@ public sealed class BossEnemy : EffectSprite
 		// reset particles
 		m_particlestun.Clear();
 
-		Settings.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
+		Modes.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
 
 		// no movement
 		m_firstChargeFrame	= false;

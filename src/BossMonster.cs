@@ -533,7 +533,7 @@ public sealed class BossMonster : EffectSprite
 		lastLaserShoot = false;
 
 		// Exclude attack modes
-		Settings.SetExcluded(new AttackType[]
+		Modes.SetExcluded(new AttackType[]
 		{
 			AttackType.Blasted,
 			AttackType.Stunned,

@@ -68,7 +68,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		SetAnimation(0);
 		Play(true);
 		SetGlow(global::Microsoft.Xna.Framework.Color.Red, 0.4f, 1.4f, 2f, 8f, true);
-		Settings.SetExcluded(new global::AttackType[] { global::AttackType.Slowed, global::AttackType.Stunned, global::AttackType.Blasted, global::AttackType.Marked });
+		Modes.SetExcluded(new global::AttackType[] { global::AttackType.Slowed, global::AttackType.Stunned, global::AttackType.Blasted, global::AttackType.Marked });
 		Scale = new global::Microsoft.Xna.Framework.Vector2(3f);
 		phaseTimer = global::System.TimeSpan.Zero;
 		showIntro = true;

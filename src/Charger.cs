@@ -94,7 +94,7 @@ public sealed class Charger : EffectSprite
         chargeSpeed = 0.35f;
         Play(true);
         explosionParticles.Clear();
-        Settings.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
+        Modes.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
 
         // Clears the charge, fuse and timer state so every activation starts in the seek phase.
         isCharging = false;

@@ -118,7 +118,7 @@ public sealed class Charger2 : EffectSprite
 
         Play(true);
 
-        Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned });
+        Modes.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned });
 
 
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0f, Height / 2f));

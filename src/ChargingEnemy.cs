@@ -57,7 +57,7 @@ public sealed class ChargingEnemy : EffectSprite {
         summonCount = 0;
         summonAppeared = false;
         fired = false;
-        Settings.SetExcluded(new AttackType[] { AttackType.None, AttackType.Stunned, AttackType.Marked, AttackType.Slowed });
+        Modes.SetExcluded(new AttackType[] { AttackType.None, AttackType.Stunned, AttackType.Marked, AttackType.Slowed });
         setUp = false;
         goTime = TimeSpan.Zero;
         summonGo = false;

@@ -60,7 +60,7 @@ public sealed class ChargingEnemy2 : EffectSprite
         numShots = 0;
         shotParticles.Clear();
 
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,

@@ -43,7 +43,7 @@ public sealed class ChaserEnemy : EffectSprite
 		speed = 0.5f;
 		Play(true);
 		// All four directional attack types are excluded for this enemy.
-		Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
+		Modes.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
 		Frame = 1000;
 	}
 	#endregion

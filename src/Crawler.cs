@@ -78,7 +78,7 @@ public sealed class Crawler : EffectSprite
         // The set index follows the hero's shot mode, so Mode must stay within 0 to 3.
         this.SetAnimation((int)Hero.Instance.ShotController.state);
         this.Play(true);
-        this.Settings.SetExcluded(new AttackType[]
+        this.Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,

@@ -165,7 +165,7 @@ public sealed class DetonatingMine : EffectSprite
 
         this.isArmed = false;
 
-        this.Settings.SetExcluded(new AttackType[] {
+        this.Modes.SetExcluded(new AttackType[] {
             AttackType.Marked,
             AttackType.Stunned,
             AttackType.Slowed,

@@ -45,7 +45,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	public int Health;
 
-	public ModeSelector Settings;
+	public ModeSelector Modes;
 
 	private TimeSpan elapsed;
 
@@ -163,7 +163,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		chargeSprite = new XNSprite(Content.Load<Texture2D>(StringResolver.ResolveString(-387835626)));
 		chargeSprite.Scale = new Vector2(2f);
 		chargeSprite.SortLevel = 2;
-		Settings = new ModeSelector();
+		Modes = new ModeSelector();
 		Configure(1f, 2f);
 		SetGlow(Color.Red, 0.4f, 1.2f, 2f, 5f, true);
 		PointDrops = 1;
@@ -203,11 +203,11 @@ public partial class EffectSprite : XN4DirectionSprite
 			sparkParticles.Draw(spriteBatch);
 			fadeParticles.Draw(spriteBatch);
 			// Only Marked and Stunned have an indicator sprite. Any other mode draws none.
-			if (Settings.Current == AttackType.Marked)
+			if (Modes.Current == AttackType.Marked)
 			{
 				chargeSprite.Draw(spriteBatch);
 			}
-			else if (Settings.Current == AttackType.Stunned)
+			else if (Modes.Current == AttackType.Stunned)
 			{
 				shieldSprite.Draw(spriteBatch);
 			}
@@ -252,7 +252,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
 		wanderTimer = TimeSpan.Zero;
 		Colour = Color.White;
-		Settings.Reset();
+		Modes.Reset();
 		drops.Clear();
 		glowParticles.Clear();
 		sparkParticles.Clear();
@@ -298,7 +298,7 @@ public partial class EffectSprite : XN4DirectionSprite
 				if (this.elapsed >= duration)
 				{
 					IsActive = false;
-					Settings.Current = AttackType.None;
+					Modes.Current = AttackType.None;
 				}
 			}
 			UpdateGlow(elapsed);
@@ -453,12 +453,12 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// Applies a status mode through Settings, which refuses excluded modes and lower priorities.
+	/// Applies a status mode through Modes, which refuses excluded modes and lower priorities.
 	/// A mode taken sets IsActive until it wears off (StatusDuration), or for good when lasting.
 	/// </summary>
 	public virtual void OnStateChanged(AttackType type, bool lasting)
 	{
-		if (Settings.TrySelect(type))
+		if (Modes.TrySelect(type))
 		{
 			IsActive = true;
 			elapsed = TimeSpan.Zero;

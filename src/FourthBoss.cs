@@ -63,7 +63,7 @@ public sealed class FourthBoss
 
 		SetGlow(Color.Red, 0.8f, 2f, 2f, 8f, true);
 		Play(true);
-		Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
+		Modes.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
 		Scale = new Vector2(2.5f);
 
 		base.SetView(SpriteView.Right);

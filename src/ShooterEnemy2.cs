@@ -96,7 +96,7 @@ public sealed class ShooterEnemy2 : EffectSprite
 
         SetGlow(Color.Olive, 0.4f, 1.2f, 2f, 5f, true);
 
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Blasted,

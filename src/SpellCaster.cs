@@ -50,7 +50,7 @@ public sealed class SpellCaster : EffectSprite
         SetAnimation(0);
         this.Play(true);
         SetGlow(Color.Red, 0.4f, 1.2f, 2, 4, true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
+        Modes.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Slowed, AttackType.Blasted });
         this.Scale = new Vector2(2.5f);
         selfHitTimer = TimeSpan.Zero;
 

@@ -66,7 +66,7 @@ public sealed class SpinnerEnemy2 : EffectSprite
         this.hammerLanded = false;
         this.Play(true);
         // These attack types are excluded from this enemy's settings.
-        this.Settings.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Slowed, AttackType.Marked, AttackType.Stunned });
+        this.Modes.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Slowed, AttackType.Marked, AttackType.Stunned });
         this.idleTime = TimeSpan.Zero;
         this.moveDirection = Hero.DirectionToPlayer(base.Position);
         this.speed = 0f;

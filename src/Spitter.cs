@@ -70,7 +70,7 @@ public sealed class Spitter : EffectSprite
         // The speed cap varies per activation between 0.15 and 0.25.
         maxSpeed = XNMath.RandomBetween(0.15f, 0.25f);
         Play(true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
+        Modes.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
 
         idleTimer = TimeSpan.Zero;
         direction = Hero.DirectionToPlayer(Position);

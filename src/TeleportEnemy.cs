@@ -97,7 +97,7 @@ public sealed class TeleportEnemy : EffectSprite
         _teleportCount = 0;
         _chasing = false;
         _chaseTimer = TimeSpan.Zero;
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,

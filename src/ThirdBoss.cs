@@ -103,7 +103,7 @@ public sealed partial class ThirdBoss
 		base.SetAnimation(0);
 		base.Play(true);
 		SetGlow(Color.IndianRed, 0.4f, 1.2f, 2f, 8f, false);
-		Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
+		Modes.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
 
 		Scale = new Vector2(2f);
 

@@ -170,7 +170,7 @@ public sealed partial class WanderingBoss : EffectSprite
         Health = 1;
         // All four attack types are excluded from the start. Only the normal form's burst clears
         // the list.
-        Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Blasted, AttackType.Slowed });
+        Modes.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Blasted, AttackType.Slowed });
         IsHidden = false;
 
         // The instance is reused, so particles from its previous life are cleared.
@@ -312,7 +312,7 @@ public sealed partial class WanderingBoss : EffectSprite
 
                     // Clearing the exclusions lets later hits of any attack type through, so they
                     // can reach the base from the third hit on.
-                    Settings.Excluded.Clear();
+                    Modes.Excluded.Clear();
                     exploding = true;
                     foreach (Shard shard in shards)
                     {

@@ -75,7 +75,7 @@ public sealed partial class WanderingChaser : EffectSprite
         speed = 0.15f;
         Health = 3;
         SetGlow(Color.White, 0.3f, 0.8f, 1f, 3f, true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Marked, AttackType.Stunned, AttackType.Slowed });
+        Modes.SetExcluded(new AttackType[] { AttackType.Blasted, AttackType.Marked, AttackType.Stunned, AttackType.Slowed });
         IsHidden = false;
         Play(true);
 
