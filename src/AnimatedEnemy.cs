@@ -38,7 +38,7 @@ public sealed class AnimatedEnemy : EffectSprite
 
         Health = 6;
         Play(true);
-        OnStateChanged(AttackType.Blasted, true);
+        ActivateMode(AttackType.Blasted, true);
     }
 
     public override void OnUpdate(TimeSpan deltaTime)

@@ -194,7 +194,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                 {
                     if (Vector2.Distance(Position, enemy.Position) <= 120)
                     {
-                        enemy.OnStateChanged(AttackType.Blasted, false);
+                        enemy.ActivateMode(AttackType.Blasted, false);
                     }
                 }
             }

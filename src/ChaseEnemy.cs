@@ -267,9 +267,9 @@ public sealed class ChaseEnemy : EffectSprite
     /// <summary>
     /// Called when this sprite takes damage.
     /// </summary>
-    public override void OnStateChanged(AttackType type, bool lasting)
+    public override void ActivateMode(AttackType type, bool lasting)
     {
-        base.OnStateChanged(type, lasting);
+        base.ActivateMode(type, lasting);
 
         // Lunge, stance and charge are cancelled and walking resumes only while the sprite is
         // still active. The strike latch and lunge-back flag go too, so the next lunge strikes.

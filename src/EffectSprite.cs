@@ -456,7 +456,7 @@ public partial class EffectSprite : XN4DirectionSprite
 	/// Applies a status mode through Modes, which refuses excluded modes and lower priorities.
 	/// A mode taken sets IsActive until it wears off (StatusDuration), or for good when lasting.
 	/// </summary>
-	public virtual void OnStateChanged(AttackType type, bool lasting)
+	public virtual void ActivateMode(AttackType type, bool lasting)
 	{
 		if (Modes.TrySelect(type))
 		{

@@ -240,9 +240,9 @@ public sealed class BladeEnemy : EffectSprite
     {
     }
 
-    public override void OnStateChanged(AttackType attack, bool knockback)
+    public override void ActivateMode(AttackType attack, bool knockback)
     {
-        base.OnStateChanged(attack, knockback);
+        base.ActivateMode(attack, knockback);
         if (IsActive)
         {
             // After any base animation change, an active boss is put back on the spinning set,

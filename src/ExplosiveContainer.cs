@@ -513,7 +513,7 @@ public sealed partial class ExplosiveContainer : XNSprite
 
             if (effect.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(explosive.Position, effect.Position) <= 150)
             {
-                effect.OnStateChanged(explosionAttack, false);
+                effect.ActivateMode(explosionAttack, false);
             }
         }
 

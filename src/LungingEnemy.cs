@@ -176,8 +176,8 @@ public sealed class LungingEnemy : EffectSprite {
         // lunge or the taunt pose.
         if(!armUp && !taunted) base.Move(seconds);
     }
-    public override void OnStateChanged(AttackType type, bool lasting) {
-        base.OnStateChanged(type, lasting);
+    public override void ActivateMode(AttackType type, bool lasting) {
+        base.ActivateMode(type, lasting);
         // A target change while active cancels any bash or taunt and goes back to walking; the
         // recovery and counter flags go too, so the next bash strikes with its own timing.
         if(IsActive) {

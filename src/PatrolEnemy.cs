@@ -217,9 +217,9 @@ public sealed partial class PatrolEnemy : EffectSprite
         }
     }
 
-    public override void OnStateChanged(AttackType type, bool lasting)
+    public override void ActivateMode(AttackType type, bool lasting)
     {
-        base.OnStateChanged(type, lasting);
+        base.ActivateMode(type, lasting);
         if (IsActive)
         {
             // A status mode cancels every mode and returns to the idle animation; the rest after a

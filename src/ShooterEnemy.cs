@@ -175,9 +175,9 @@ public sealed class ShooterEnemy : EffectSprite
         }
     }
 
-    public override void OnStateChanged(AttackType attackType, bool value)
+    public override void ActivateMode(AttackType attackType, bool value)
     {
-        base.OnStateChanged(attackType, value);
+        base.ActivateMode(attackType, value);
         // Any state change while active cancels the shoot pose.
         if (this.IsActive)
         {

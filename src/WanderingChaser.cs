@@ -232,7 +232,7 @@ public sealed partial class WanderingChaser : EffectSprite
             {
                 if (Vector2.Distance(Position, currentEnemy.Position) <= 170)
                 {
-                    currentEnemy.OnStateChanged(type, false);
+                    currentEnemy.ActivateMode(type, false);
                 }
             }
         }
