@@ -273,7 +273,7 @@ public sealed class ChaseEnemy : EffectSprite
 
         // Lunge, stance and charge are cancelled and walking resumes only while the sprite is
         // still active. The strike latch and lunge-back flag go too, so the next lunge strikes.
-        if (IsActive)
+        if (HasMode)
         {
             lunging = false;
             lungeCooldown = false;

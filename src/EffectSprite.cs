@@ -65,7 +65,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	protected bool HasGlow;
 
-	public bool IsActive;
+	public bool HasMode;
 
 	private bool glowVisible;
 
@@ -245,7 +245,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		IsReady = false;
 		IsDead = false;
 		IsSuspended = false;
-		IsActive = false;
+		HasMode = false;
 		HasGlow = false;
 		glowVisible = false;
 		Velocity = Vector2.Zero;
@@ -292,12 +292,12 @@ public partial class EffectSprite : XN4DirectionSprite
 		}
 		else
 		{
-			if (IsActive)
+			if (HasMode)
 			{
 				this.elapsed += elapsed;
 				if (this.elapsed >= duration)
 				{
-					IsActive = false;
+					HasMode = false;
 					Modes.Current = AttackType.None;
 				}
 			}
@@ -416,7 +416,7 @@ public partial class EffectSprite : XN4DirectionSprite
 	{
 		Kind = EffectKind.Dying;
 		IsReady = false;
-		IsActive = false;
+		HasMode = false;
 		HasGlow = false;
 		fadeTimer = TimeSpan.Zero;
 		scaleBeforeDeath = Scale;
@@ -454,13 +454,13 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	/// <summary>
 	/// Applies a status mode through Modes, which refuses excluded modes and lower priorities.
-	/// A mode taken sets IsActive until it wears off (StatusDuration), or for good when lasting.
+	/// A mode taken sets HasMode until it wears off (StatusDuration), or for good when lasting.
 	/// </summary>
 	public virtual void ActivateMode(AttackType type, bool lasting)
 	{
 		if (Modes.TrySelect(type))
 		{
-			IsActive = true;
+			HasMode = true;
 			elapsed = TimeSpan.Zero;
 			duration = lasting ? TimeSpan.MaxValue : StatusDuration;
 		}

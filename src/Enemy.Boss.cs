@@ -243,7 +243,7 @@ public sealed class BladeEnemy : EffectSprite
     public override void ActivateMode(AttackType attack, bool knockback)
     {
         base.ActivateMode(attack, knockback);
-        if (IsActive)
+        if (HasMode)
         {
             // After any base animation change, an active boss is put back on the spinning set,
             // index 1.

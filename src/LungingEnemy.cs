@@ -180,7 +180,7 @@ public sealed class LungingEnemy : EffectSprite {
         base.ActivateMode(type, lasting);
         // A target change while active cancels any bash or taunt and goes back to walking; the
         // recovery and counter flags go too, so the next bash strikes with its own timing.
-        if(IsActive) {
+        if(HasMode) {
             armUp = false;
             canTaunt = false;
             blockFree = false;

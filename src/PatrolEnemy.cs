@@ -220,7 +220,7 @@ public sealed partial class PatrolEnemy : EffectSprite
     public override void ActivateMode(AttackType type, bool lasting)
     {
         base.ActivateMode(type, lasting);
-        if (IsActive)
+        if (HasMode)
         {
             // A status mode cancels every mode and returns to the idle animation; the rest after a
             // spin goes too, so the next spin strikes.

@@ -156,7 +156,7 @@ public sealed partial class Pursuer : XN4DirectionSprite {
 
                     case Pursuer.PursuerKind.Hunter:
                         this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.Red);
-                        this.gameplay.SpawnSmoke(this.targetTile.Position, Vector2.One, this.gameplay.currentEffect.IsActive ? Color.SkyBlue : Color.Red);
+                        this.gameplay.SpawnSmoke(this.targetTile.Position, Vector2.One, this.gameplay.currentEffect.HasMode ? Color.SkyBlue : Color.Red);
                         this.gameplay.StrikeTile(this.targetTile, 1);
                         break;
                 }
@@ -188,7 +188,7 @@ public sealed partial class Pursuer : XN4DirectionSprite {
             }
             // While no effect is active, a Hunter never chases the hero. After 1 second of walking
             // it strikes a random tile and finishes.
-            if (this.kind == Pursuer.PursuerKind.Hunter && !this.gameplay.currentEffect.IsActive) {
+            if (this.kind == Pursuer.PursuerKind.Hunter && !this.gameplay.currentEffect.HasMode) {
                 this.timer += elapsed;
                 if (this.timer.TotalSeconds >= 1.0) {
                     this.gameplay.SpawnSmoke(this.Position, this.Scale, Color.White);

@@ -179,7 +179,7 @@ public sealed class ShooterEnemy : EffectSprite
     {
         base.ActivateMode(attackType, value);
         // Any state change while active cancels the shoot pose.
-        if (this.IsActive)
+        if (this.HasMode)
         {
             this.isShooting = false;
             this.SetAnimation(0);
