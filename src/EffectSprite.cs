@@ -47,9 +47,9 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	public ModeSelector Modes;
 
-	private TimeSpan elapsed;
+	private TimeSpan modeTimer;
 
-	private TimeSpan duration;
+	private TimeSpan modeDuration;
 
 	private TimeSpan spawnTimer;
 
@@ -294,8 +294,8 @@ public partial class EffectSprite : XN4DirectionSprite
 		{
 			if (HasMode)
 			{
-				this.elapsed += elapsed;
-				if (this.elapsed >= duration)
+				modeTimer += elapsed;
+				if (modeTimer >= modeDuration)
 				{
 					HasMode = false;
 					Modes.Current = AttackType.None;
@@ -461,8 +461,8 @@ public partial class EffectSprite : XN4DirectionSprite
 		if (Modes.TrySelect(type))
 		{
 			HasMode = true;
-			elapsed = TimeSpan.Zero;
-			duration = lasting ? TimeSpan.MaxValue : StatusDuration;
+			modeTimer = TimeSpan.Zero;
+			modeDuration = lasting ? TimeSpan.MaxValue : StatusDuration;
 		}
 	}
 
