@@ -194,7 +194,7 @@ public sealed class Charger : EffectSprite
                     CurrentAnimation.FrameTime = 0.2f;
                     speed = 0.05f;
                     Wander(elapsedTime);
-                    direction = Offset;
+                    direction = Heading;
                 }
 
                 if (AnimationController.FrameIndex == 0 ||

@@ -139,10 +139,10 @@ public sealed class ChargingEnemy2 : EffectSprite
                 float distance = Vector2.Distance(Hero.Instance.Position, Position);
                 if (distance <= 300)
                 {
-                    Offset = Hero.DirectionToPlayer(Position);
+                    Heading = Hero.DirectionToPlayer(Position);
                     // Milliseconds is the 0-999 component of the frame time. At 16 ms, one step is
                     // 0.05 * 16 = 0.8 px.
-                    Move(Offset * (speed * elapsedTime.Milliseconds));
+                    Move(Heading * (speed * elapsedTime.Milliseconds));
                 }
                 else
                 {

@@ -133,15 +133,15 @@ public sealed class Crawler : EffectSprite
                 {
                     // Each frame the heading drifts by up to ±0.1 radians, and a fresh random
                     // heading is picked every 0.5 seconds.
-                    Offset = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+                    Heading = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Heading) + XNMath.RandomBetween(-0.1f, 0.1f));
                     // Milliseconds is the 0–999 component of the frame time, so whole seconds are
                     // not counted. The step is 0.1 per millisecond, e.g. 1.6 units for a 16 ms
                     // frame.
-                    this.Move(Offset * 0.1f * (float)gameTime.Milliseconds);
+                    this.Move(Heading * 0.1f * (float)gameTime.Milliseconds);
                     turnTimer += gameTime;
                     if (turnTimer.TotalSeconds > 0.5)
                     {
-                        Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+                        Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
                         turnTimer = TimeSpan.Zero;
                     }
                     dormantMarker.Position = new Vector2(this.Position.X, this.Position.Y - 65f);
@@ -222,15 +222,15 @@ public sealed class Crawler : EffectSprite
                             retargetTimer = TimeSpan.Zero;
                         }
                     }
-                    Offset = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+                    Heading = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Heading) + XNMath.RandomBetween(-0.1f, 0.1f));
                     // Same per-millisecond step as in dormancy, scaled by the difficulty speed.
-                    this.Move(Offset * speed * (float)gameTime.Milliseconds);
+                    this.Move(Heading * speed * (float)gameTime.Milliseconds);
                     turnTimer += gameTime;
                     // The heading is re-rolled every 2 seconds, with an even chance of playing one
                     // of three charge sounds.
                     if (turnTimer.TotalSeconds > 2d)
                     {
-                        Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+                        Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
                         turnTimer = TimeSpan.Zero;
                         if (XNMath.Random.Next(2) == 1)
                         {

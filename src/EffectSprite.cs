@@ -57,7 +57,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	private TimeSpan fadeTimer;
 
-	protected Vector2 Offset;
+	protected Vector2 Heading;
 
 	private float glowAlpha;
 
@@ -249,7 +249,7 @@ public partial class EffectSprite : XN4DirectionSprite
 		HasGlow = false;
 		glowVisible = false;
 		Velocity = Vector2.Zero;
-		Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+		Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
 		wanderTimer = TimeSpan.Zero;
 		Colour = Color.White;
 		Modes.Reset();
@@ -367,19 +367,19 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// Drifts along Offset at wandering pace and turns to a new random heading every one to three
-	/// seconds; callers read Offset as the heading afterwards.
+	/// Drifts along Heading at wandering pace and turns to a new random heading every one to three
+	/// seconds; callers read Heading afterwards.
 	/// </summary>
 	protected void Wander(TimeSpan elapsed)
 	{
 		wanderTimer -= elapsed;
 		if (wanderTimer <= TimeSpan.Zero)
 		{
-			Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+			Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
 			wanderTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(1f, 3f));
 		}
 		// Milliseconds is the 0 to 999 part of the frame time, as in the subclasses' own steps.
-		Move(Offset * (WanderSpeed * elapsed.Milliseconds));
+		Move(Heading * (WanderSpeed * elapsed.Milliseconds));
 	}
 
 	/// <summary>

@@ -116,13 +116,13 @@ public sealed class BladeEnemy : EffectSprite
             {
                 // Nudges the heading by up to 0.1 radian each frame so the spin wanders instead of
                 // running straight.
-                Offset = XNMath.DirectionFromAngle(
-                    XNMath.AngleFromDirection(Offset)
+                Heading = XNMath.DirectionFromAngle(
+                    XNMath.AngleFromDirection(Heading)
                     + XNMath.RandomBetween(-0.1f, 0.1f));
 
                 // moveSpeed is per millisecond: a 16 ms frame moves 0.15 × 16 = 2.4 units, about
                 // 150 units per second.
-                Move(Offset * moveSpeed
+                Move(Heading * moveSpeed
                     * (float)delta.Milliseconds);
 
                 directionTimer += delta;
@@ -130,7 +130,7 @@ public sealed class BladeEnemy : EffectSprite
                 // has passed.
                 if (directionTimer.TotalSeconds > 1.0)
                 {
-                    Offset = XNMath.DirectionFromAngle(
+                    Heading = XNMath.DirectionFromAngle(
                         XNMath.RandomBetween(0, MathHelper.TwoPi));
                     directionTimer = TimeSpan.Zero;
                 }

@@ -126,10 +126,10 @@ public sealed partial class PatrolEnemy : EffectSprite
                 // Leap thrust is applied only while the rest timer is still under 0.01 s, which is
                 // normally just the frame the spin ends, since that step sets resting and zeroes
                 // spinTime first. It uses elapsedTime.Milliseconds (0–999), so a 16 ms frame adds
-                // Offset * 16.
+                // Heading * 16.
                 if(AnimationController.IsFinished && spinTime.TotalSeconds < 0.01f)
                 {
-                    Move(Offset * (leapSpeed * elapsedTime.Milliseconds));
+                    Move(Heading * (leapSpeed * elapsedTime.Milliseconds));
                 }
             }
             else if(charging)
@@ -140,7 +140,7 @@ public sealed partial class PatrolEnemy : EffectSprite
                 {
                     charging = false;
                     chargeTime = TimeSpan.Zero;
-                    Offset = -Offset;
+                    Heading = -Heading;
                 }
             }
             else
@@ -171,17 +171,17 @@ public sealed partial class PatrolEnemy : EffectSprite
                         {
                             // Each frame nudges the heading by up to ±0.1 rad so the search path
                             // wanders.
-                            Offset = XNMath.DirectionFromAngle(
-                                XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+                            Heading = XNMath.DirectionFromAngle(
+                                XNMath.AngleFromDirection(Heading) + XNMath.RandomBetween(-0.1f, 0.1f));
 
-                           // At speed 0.1 a 16 ms frame adds Offset * 1.6.
-                           Move(Offset * speed * elapsedTime.Milliseconds);
+                           // At speed 0.1 a 16 ms frame adds Heading * 1.6.
+                           Move(Heading * speed * elapsedTime.Milliseconds);
 
                             // A new random heading is picked every 0.5 s of patrolTime, both while
                             // searching and when the enemy meets a wall.
                             if (patrolTime.TotalSeconds > 0.5f)
                             {
-                                Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                                Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                                 patrolTime = TimeSpan.Zero;
                             }
                         }
@@ -249,7 +249,7 @@ public sealed partial class PatrolEnemy : EffectSprite
         {
             if (patrolTime.TotalSeconds > 0.5f)
             {
-                Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                 patrolTime = TimeSpan.Zero;
             }
         }

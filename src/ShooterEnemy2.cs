@@ -192,8 +192,8 @@ public sealed class ShooterEnemy2 : EffectSprite
                 float dist = Vector2.Distance(Hero.Instance.Position, Position);
                 if (dist <= 300f)
                 {
-                    Offset = Hero.DirectionToPlayer(Position);
-                    Move(Offset * (speed * timeSpan.Milliseconds));
+                    Heading = Hero.DirectionToPlayer(Position);
+                    Move(Heading * (speed * timeSpan.Milliseconds));
                 }
                 else
                 {

@@ -81,7 +81,7 @@ public sealed class SwarmerEnemy : EffectSprite
 
         elapsed = TimeSpan.Zero;
 
-        Offset = Hero.DirectionToPlayer(Position);
+        Heading = Hero.DirectionToPlayer(Position);
 
         turnRate = XNMath.RandomBetween(0.02f, 0.04f);
 
@@ -103,7 +103,7 @@ public sealed class SwarmerEnemy : EffectSprite
             // speed. TakeHit clears hasLaunched, so each hit leads to a fresh re-aim.
             if (!HasGlow && !hasLaunched)
             {
-                Offset = Hero.DirectionToPlayer(Position);
+                Heading = Hero.DirectionToPlayer(Position);
                 currentSpeed = 0;
                 hasLaunched = true;
             }
@@ -111,11 +111,11 @@ public sealed class SwarmerEnemy : EffectSprite
             {
                 Vector2 dir = Hero.DirectionToPlayer(Position);
 
-                Move(Offset * (currentSpeed * gameTime.Milliseconds));
+                Move(Heading * (currentSpeed * gameTime.Milliseconds));
 
                 // Steers by closing turnRate of the gap each update. At 0.03, about 3% of the
                 // difference between heading and player direction is removed per frame.
-                Offset += (dir - Offset) * turnRate;
+                Heading += (dir - Heading) * turnRate;
             }
 
             buzzTimer -= gameTime;
