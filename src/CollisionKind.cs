@@ -1,5 +1,5 @@
 /// <summary>
-/// What an enemy touched, as EffectSprite.Update hands it to the collision slot: the hero, an
+/// What an enemy touched, as EffectSprite.Update hands it to HandleEvent: the hero, an
 /// explosive container, the boss, another enemy, or a wall its movement ran into.
 /// </summary>
 public enum CollisionKind

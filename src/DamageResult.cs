@@ -1,5 +1,5 @@
 /// <summary>
-/// What a hit did to an enemy, as the EffectSprite damage slot returns it. None: nothing happened
+/// What a hit did to an enemy, as EffectSprite.TakeHit returns it. None: nothing happened
 /// (the enemy was already dying). Hit: the hit landed. Blocked and Deflected: a guard stopped it
 /// and no damage was done; Charger2 tells a guarded hit it turns aside (Deflected) from one it
 /// only blocks.
