@@ -19,7 +19,7 @@ public sealed class DozingEnemy : EffectSprite
     private bool hasAlerted;
     public DozingEnemy()
     {
-        // Animation index 0 in each view is the waking sequence. It is replayed on Initialize and
+        // Animation index 0 in each view is the waking sequence. It is replayed on Activate and
         // after every doze.
         base.AddAnimation(Core.XN4DirectionSprite.SpriteView.Up, new Core.XNAnimation(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387821369)), new Microsoft.Xna.Framework.Vector2(33f, 38f), StringResolver.ResolveString(-387826459), 0.2f, Core.XNAnimationFrameDirection.Forward, false));
         base.AddAnimation(Core.XN4DirectionSprite.SpriteView.Right, new Core.XNAnimation(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387821369)), new Microsoft.Xna.Framework.Vector2(33f, 38f), StringResolver.ResolveString(-387826446), 0.2f, Core.XNAnimationFrameDirection.Forward, false));
@@ -54,7 +54,7 @@ public sealed class DozingEnemy : EffectSprite
         base.SetView(Core.XN4DirectionSprite.SpriteView.Up);
         base.SetAnimation(0);
         // The particle pool is created once with room for 50 particles and is reused across every
-        // Initialize.
+        // Activate.
         particles = new YellowFlareParticles(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973)), 50);
         particles.SortLevel = 2;
         PointDrops = 2;
