@@ -27,7 +27,7 @@ public sealed class AnimatedEnemy : EffectSprite
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, Height / 2f));
 
         IsRunning = false;
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen map, TileSprite tile)
@@ -36,9 +36,9 @@ public sealed class AnimatedEnemy : EffectSprite
 
         particleTimer = TimeSpan.Zero;
 
-        Variant = 6;
+        Health = 6;
         Play(true);
-        OnStateChanged(AttackType.Blasted, true);
+        ActivateMode(AttackType.Blasted, true);
     }
 
     public override void OnUpdate(TimeSpan deltaTime)
@@ -53,7 +53,7 @@ public sealed class AnimatedEnemy : EffectSprite
             {
                 // Spawns 1 to 3 particles every 100 ms, each living 1 to 4 s; about 20 a second
                 // living 2.5 s on average keeps some 50 alive, a tenth of the shared pool.
-                ParticleSpawner.Spawn(XNMath.Random.Next(3) + 1, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(4), Position, 0, MathHelper.TwoPi, 1, 10, Owner, Options);
+                ParticleSpawner.Spawn(XNMath.Random.Next(3) + 1, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(4), Position, 0, MathHelper.TwoPi, 1, 10, Owner, Tile);
                 particleTimer = TimeSpan.FromMilliseconds(100);
             }
         }

@@ -85,7 +85,7 @@ public sealed class BladeEnemy : EffectSprite
         // Set up Collision radius
         SetCollisionBox(new Vector2(Width / 20f), new Vector2(0, 32));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen screen, TileSprite tile)
@@ -94,7 +94,7 @@ public sealed class BladeEnemy : EffectSprite
         // Every timer resets and the boss returns to the charge phase, so a reused instance starts
         // a fresh cycle.
         moveSpeed = 0.15f;
-        Variant = 12;   
+        Health = 12;   
         Play(true);
         elapsed = TimeSpan.Zero;
         directionTimer = TimeSpan.Zero;
@@ -116,13 +116,13 @@ public sealed class BladeEnemy : EffectSprite
             {
                 // Nudges the heading by up to 0.1 radian each frame so the spin wanders instead of
                 // running straight.
-                Offset = XNMath.DirectionFromAngle(
-                    XNMath.AngleFromDirection(Offset)
+                Heading = XNMath.DirectionFromAngle(
+                    XNMath.AngleFromDirection(Heading)
                     + XNMath.RandomBetween(-0.1f, 0.1f));
 
                 // moveSpeed is per millisecond: a 16 ms frame moves 0.15 × 16 = 2.4 units, about
                 // 150 units per second.
-                Move(Offset * moveSpeed
+                Move(Heading * moveSpeed
                     * delta.Milliseconds);
 
                 directionTimer += delta;
@@ -130,7 +130,7 @@ public sealed class BladeEnemy : EffectSprite
                 // has passed.
                 if (directionTimer.TotalSeconds > 1.0)
                 {
-                    Offset = XNMath.DirectionFromAngle(
+                    Heading = XNMath.DirectionFromAngle(
                         XNMath.RandomBetween(0, MathHelper.TwoPi));
                     directionTimer = TimeSpan.Zero;
                 }
@@ -240,10 +240,10 @@ public sealed class BladeEnemy : EffectSprite
     {
     }
 
-    public override void OnStateChanged(AttackType attack, bool lasting)
+    public override void ActivateMode(AttackType attack, bool lasting)
     {
-        base.OnStateChanged(attack, lasting);
-        if (IsActive)
+        base.ActivateMode(attack, lasting);
+        if (HasMode)
         {
             // After any base animation change, an active boss is put back on the spinning set,
             // index 1.
@@ -298,7 +298,7 @@ public sealed class BladeEnemy : EffectSprite
             angle = XNMath.AngleFromDirection(direction);
             // Each of the three fragments leaves at a random offset of up to 1 radian, about 57
             // degrees, either side of the same angle.
-            f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+            f.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
         }
 
         XNSound.Play(fireDamageSound, 1f, 0, Position, Owner.GetPlayer().Position);

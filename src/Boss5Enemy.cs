@@ -92,14 +92,14 @@ public sealed class Boss5Enemy : EffectSprite
         SortLevel = 5;
         DepthSort = true;
         _stompSound = Content.Load<SoundEffect>(@"Sounds/Earthquake");
-        Stage = 100;
+        PointDrops = 100;
     }
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {
         base.Activate(Level, Target);
         if (Level.menuChoice == GameplayScreen.MenuChoice.Easy)
         {
-            Variant = 100;
+            Health = 100;
             _speed = 0.06f;
             _turnRate = 0.02f;
             _wanderDuration = 5;
@@ -108,7 +108,7 @@ public sealed class Boss5Enemy : EffectSprite
         }
         else
         {
-            Variant = 125;
+            Health = 125;
             _speed = 0.08f;
             _turnRate = 0.03f;
             _wanderDuration = 4;
@@ -120,7 +120,7 @@ public sealed class Boss5Enemy : EffectSprite
         Play(true);
         SetGlow(Color.Green,
             0.4f, 1.2f, 2f, 8f, false);
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,
@@ -211,7 +211,7 @@ public sealed class Boss5Enemy : EffectSprite
                                     angle = XNMath.AngleFromDirection(XNMath.GetDirection(Position, Hero.Instance.Position));
                                     for (count = 0; count < 3; count++)
                                     {
-                                        _bullets.Get().Item.Initialize(Owner, Options, _bulletTexture, _bulletCapTexture, 1, Position,
+                                        _bullets.Get().Item.Initialize(Owner, Tile, _bulletTexture, _bulletCapTexture, 1, Position,
                                             XNMath.DirectionFromAngle(angle - MathHelper.PiOver4 + count * MathHelper.PiOver4), 0.2f, 10f);
                                     }
                                     _shootTimer = TimeSpan.Zero;
@@ -391,8 +391,8 @@ public sealed class Boss5Enemy : EffectSprite
                 light.TakeDamage(1, XNMath.GetDirection(Position, light.Position));
             }
         }
-        ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-        ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+        ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Tile);
         // Clearing the pool removes bullets still in flight when the boss dies.
         _bullets.Clear();
         XNMusic.Instance.Stop(true);

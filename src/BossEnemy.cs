@@ -100,7 +100,7 @@ public sealed class BossEnemy : EffectSprite
 		m_chargesound = Content.Load<SoundEffect>( StringResolver.ResolveString(-387828651) );
 		m_slamsound = Content.Load<SoundEffect>( StringResolver.ResolveString(-387827007) );
 
-		Stage = 100;
+		PointDrops = 100;
 	}
 	
 
@@ -117,16 +117,16 @@ public sealed class BossEnemy : EffectSprite
 		// dependent on difficulty
 		if ( screen.menuChoice == 0 )
 		{
-			// Both difficulties share the same speeds. Only Variant differs, plus m_hardMode,
+			// Both difficulties share the same speeds. Only Health differs, plus m_hardMode,
 			// which picks the achievement in Die.
-			Variant = 150;
+			Health = 150;
 			m_chargeSpeed = 0.02f;
 			m_dashSpeed = 0.4f;
 			m_hardMode = false;
 		}
 		else
 		{
-			Variant = 200;
+			Health = 200;
 			m_chargeSpeed = 0.02f;
 			m_dashSpeed = 0.4f;
 			m_hardMode = true;
@@ -140,7 +140,7 @@ public sealed class BossEnemy : EffectSprite
 		// reset particles
 		m_particlestun.Clear();
 
-		Settings.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
+		Modes.SetExcluded( new AttackType[] { AttackType.Slowed, AttackType.Blasted, AttackType.Marked, AttackType.Stunned } );
 
 		// no movement
 		m_charging			= false;

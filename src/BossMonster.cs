@@ -504,18 +504,18 @@ public sealed class BossMonster : EffectSprite
 			State = EffectState.Idle;
 			sleepBossAnim = 0;
 
-			Variant = 20;
+			Health = 20;
 			SetAnimation(0);
-			Stage = 10;
+			PointDrops = 10;
 		}
 		else
 		{
 			State = EffectState.Boss;
 			sleepBossAnim = 4;
 
-			Variant = 200;
+			Health = 200;
 			SetAnimation(4);
-			Stage = 200;
+			PointDrops = 200;
 		}
 
 		Play(true);
@@ -533,7 +533,7 @@ public sealed class BossMonster : EffectSprite
 		lastLaserShoot = false;
 
 		// Exclude attack modes
-		Settings.SetExcluded(new AttackType[]
+		Modes.SetExcluded(new AttackType[]
 		{
 			AttackType.Blasted,
 			AttackType.Stunned,

@@ -47,18 +47,18 @@ public sealed partial class BossTwo : global::EffectSprite {
 		muzzleFlash.SortLevel = 6;
 		SortLevel = 5;
 		DepthSort = true;
-		Stage = 100;
+		PointDrops = 100;
 	}
 
 	public override void Activate(global::GameplayScreen screen, global::TileSprite tile) {
 		base.Activate(screen, tile);
-		// Difficulty 0 gives Variant 150 and normal mode. Any other value gives 200 and hardMode,
+		// Difficulty 0 gives Health 150 and normal mode. Any other value gives 200 and hardMode,
 		// which picks the achievement in Die.
 		if(screen.menuChoice == 0) {
-			Variant = 150;
+			Health = 150;
 			hardMode = false;
 		} else {
-			Variant = 200;
+			Health = 200;
 			hardMode = true;
 		}
 		// Speed is per millisecond of frame time. At about 16 ms a frame, 0.08 moves about 1.3
@@ -68,7 +68,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 		SetAnimation(0);
 		Play(true);
 		SetGlow(global::Microsoft.Xna.Framework.Color.Red, 0.4f, 1.4f, 2f, 8f, true);
-		Settings.SetExcluded(new global::AttackType[] { global::AttackType.Slowed, global::AttackType.Stunned, global::AttackType.Blasted, global::AttackType.Marked });
+		Modes.SetExcluded(new global::AttackType[] { global::AttackType.Slowed, global::AttackType.Stunned, global::AttackType.Blasted, global::AttackType.Marked });
 		Scale = new global::Microsoft.Xna.Framework.Vector2(3f);
 		phaseTimer = global::System.TimeSpan.Zero;
 		showIntro = true;
@@ -119,7 +119,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 					speed = 0.08f;
 					// After each attack the escort is respawned and placed back above the boss,
 					// and the cycle restarts from zero.
-					escort.Activate(Owner, Options);
+					escort.Activate(Owner, Tile);
 					escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
 				}
 			} else {
@@ -130,7 +130,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 				// If the escort dies in this phase, it is respawned and the walking speed is
 				// restored.
 				if(escort.Kind == global::EffectSprite.EffectKind.Dying) {
-					escort.Activate(Owner, Options);
+					escort.Activate(Owner, Tile);
 					escort.Position = new global::Microsoft.Xna.Framework.Vector2(Position.X, Position.Y - 60f);
 					charging = false;
 					speed = 0.08f;
@@ -149,7 +149,7 @@ public sealed partial class BossTwo : global::EffectSprite {
 					for(int i = 0; i < 3; i++) {
 						// PiOver4 rad is 45°, so the three shots go at aim −45°, aim and aim
 						// +45°.
-						bullets.Get().Item.Initialize(Owner, Options, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - global::Microsoft.Xna.Framework.MathHelper.PiOver4 + i * global::Microsoft.Xna.Framework.MathHelper.PiOver4), 0.25f, 10f);
+						bullets.Get().Item.Initialize(Owner, Tile, bulletTexture, bulletGlowTexture, 1, Position, global::Core.XNMath.DirectionFromAngle(aimAngle - global::Microsoft.Xna.Framework.MathHelper.PiOver4 + i * global::Microsoft.Xna.Framework.MathHelper.PiOver4), 0.25f, 10f);
 					}
 					fireTimer = global::System.TimeSpan.Zero;
 				}
@@ -234,8 +234,8 @@ public sealed partial class BossTwo : global::EffectSprite {
 			}
 		}
 		// The 0 to 2π range spreads debris and smoke in a full circle.
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, global::Microsoft.Xna.Framework.MathHelper.TwoPi, Owner, Options);
-		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, global::Microsoft.Xna.Framework.MathHelper.TwoPi, Owner, Options);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Grey, 4, Position, 0f, global::Microsoft.Xna.Framework.MathHelper.TwoPi, Owner, Tile);
+		global::ParticleSystem2.Spawn(global::Particle.ParticleKind.Red, 1, Position, 0f, global::Microsoft.Xna.Framework.MathHelper.TwoPi, Owner, Tile);
 		bullets.Clear();
 		global::Core.XNMusic.Instance.Stop(true);
 		// Lets Update end boss mode one second after death.

@@ -21,7 +21,7 @@ public sealed class ChargingEnemy2 : EffectSprite
     SoundEffectInstance spinInstance;
     SoundEffect shootSound;
 
-    bool spinSoundPlayed;
+    bool shootSoundPlayed;
 
     public ChargingEnemy2()
     {
@@ -45,7 +45,7 @@ public sealed class ChargingEnemy2 : EffectSprite
 
         shootSound = Content.Load<SoundEffect>("Sounds/enemyShotgun");
 
-        Stage = 10;
+        PointDrops = 10;
     }
 
     public override void Activate(GameplayScreen game, TileSprite tile)
@@ -53,14 +53,14 @@ public sealed class ChargingEnemy2 : EffectSprite
         base.Activate(game, tile);
 
         Position = tile.Position;
-        Variant = 24;
+        Health = 24;
 
         SetGlow(Color.Green, 0.4f, 1.2f, 2f, 5f, true);
 
         numShots = 0;
         shotParticles.Clear();
 
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,
@@ -76,7 +76,7 @@ public sealed class ChargingEnemy2 : EffectSprite
 
         CurrentAnimation.FrameTime = 0.15f;
 
-        spinSoundPlayed = false;
+        shootSoundPlayed = false;
     }
 
     public override void OnUpdate(TimeSpan elapsedTime)
@@ -92,10 +92,10 @@ public sealed class ChargingEnemy2 : EffectSprite
                 // once per volley, and ShootUpdate runs on every update while this frame shows.
                 if (AnimationController.FrameIndex == 1)
                 {
-                    if (!spinSoundPlayed)
+                    if (!shootSoundPlayed)
                     {
                         XNSound.Play(shootSound, 1f, 0, Position, Owner.GetPlayer().Position);
-                        spinSoundPlayed = true;
+                        shootSoundPlayed = true;
                     }
 
                     CurrentAnimation.FrameTime = 1;
@@ -115,7 +115,7 @@ public sealed class ChargingEnemy2 : EffectSprite
                     //reset back to default.
                     shooting = false;
                     CurrentAnimation.FrameTime = 0.15f;
-                    spinSoundPlayed = false;
+                    shootSoundPlayed = false;
                 }
             }
             else if (spinning)
@@ -139,10 +139,10 @@ public sealed class ChargingEnemy2 : EffectSprite
                 float distance = Vector2.Distance(Hero.Instance.Position, Position);
                 if (distance <= 300)
                 {
-                    Offset = Hero.DirectionToPlayer(Position);
+                    Heading = Hero.DirectionToPlayer(Position);
                     // Milliseconds is the 0-999 component of the frame time. At 16 ms, one step is
                     // 0.05 * 16 = 0.8 px.
-                    Move(Offset * (speed * elapsedTime.Milliseconds));
+                    Move(Heading * (speed * elapsedTime.Milliseconds));
                 }
                 else
                 {
@@ -194,18 +194,18 @@ public sealed class ChargingEnemy2 : EffectSprite
                 {
                     if (Vector2.Distance(Position, enemy.Position) <= 120)
                     {
-                        enemy.OnStateChanged(AttackType.Blasted, false);
+                        enemy.ActivateMode(AttackType.Blasted, false);
                     }
                 }
             }
         }
     }
 
-    public override DamageResult TakeHit(int type, Vector2 direction, float newSpeed)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
-        // Positive types start a spin and halve the knockback speed; other types keep only a tenth
+        // Positive damage starts a spin and halves the knockback speed; other hits keep only a tenth
         // of it.
-        if (type > 0)
+        if (damage > 0)
         {
             spinRotation = 0;
             spinning = true;
@@ -219,11 +219,11 @@ public sealed class ChargingEnemy2 : EffectSprite
 
             spinInstance = XNSound.PlayIfFinished(spinInstance, "Sounds/enemySpinning", 1f, 0, Position, Owner.GetPlayer().Position);
 
-            return base.TakeHit(type, direction, newSpeed * 0.5f);
+            return base.TakeHit(damage, direction, knockback * 0.5f);
         }
         else
         {
-            return base.TakeHit(type, direction, newSpeed * 0.1f);
+            return base.TakeHit(damage, direction, knockback * 0.1f);
         }
     }
 

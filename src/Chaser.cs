@@ -36,7 +36,7 @@ public sealed class Chaser : EffectSprite
     {
         base.Activate(screen, tile);
         this.speed = 0.2f;
-        this.Variant = 1;
+        this.Health = 1;
         this.IsHidden = false;
         this.isFleeing = false;
         // The flag is cleared so a reused instance starts out chasing. The first teleport comes 3
@@ -51,19 +51,19 @@ public sealed class Chaser : EffectSprite
         {
             return;
         }
-        float num = Vector2.Distance(((XNSpriteBase)Hero.Instance).Position, base.Position);
+        float distance = Vector2.Distance(Hero.Instance.Position, base.Position);
         // Fleeing starts at 75 units or closer and ends only at 150 or more. The gap stops the
         // state flipping back and forth around one distance.
         if (this.isFleeing)
         {
             this.direction = -Hero.DirectionToPlayer(base.Position);
             this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
-            if (num >= 150f)
+            if (distance >= 150f)
             {
                 this.isFleeing = false;
             }
         }
-        else if (num <= 75f)
+        else if (distance <= 75f)
         {
             // There is no movement on the frame fleeing begins; running away starts on the next
             // update.
@@ -73,30 +73,30 @@ public sealed class Chaser : EffectSprite
         {
             // Heads for the item of ActiveNodes[0] with up to 0.5 radians of jitter. ActiveNodes
             // must hold at least one entry.
-            this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, ((XNSpriteBase)this.Owner.crawlers.ActiveNodes[0].Item).Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
+            this.direction = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(XNMath.GetDirection(base.Position, this.Owner.crawlers.ActiveNodes[0].Item.Position)) + XNMath.RandomBetween(-0.5f, 0.5f));
             this.Move(this.direction * this.speed * (float)elapsed.Milliseconds);
         }
         // The timer counts down in every state, including while fleeing.
         this.teleportTimer -= elapsed;
-        // No teleport while Options already matches the target's. The timer then stays at or below
+        // No teleport while Tile already matches the target's. The timer then stays at or below
         // zero, so the teleport fires on the first frame they differ.
-        if (this.teleportTimer.TotalSeconds > 0.0 || (object)this.Options == (object)this.Owner.crawlers.ActiveNodes[0].Item.Options)
+        if (this.teleportTimer.TotalSeconds > 0.0 || this.Tile == this.Owner.crawlers.ActiveNodes[0].Item.Tile)
         {
             return;
         }
         // This effect call runs before Position changes, so the two calls mark the old spot and
         // then the new one.
         this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
-        this.Options = this.Owner.crawlers.ActiveNodes[0].Item.Options;
-        base.Position = ((XNSpriteBase)this.Options).Position;
+        this.Tile = this.Owner.crawlers.ActiveNodes[0].Item.Tile;
+        base.Position = this.Tile.Position;
         this.Owner.SpawnSmoke(base.Position, new Vector2(0.5f), Color.White);
         this.teleportTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(3f, 6f));
     }
 
-    public override void Die(Vector2 position)
+    public override void Die(Vector2 direction)
     {
         // Full volume and no pitch variation, unlike Wanderer.
         XNSound.Play(this.landSound, 1f, 0f, base.Position, this.Owner.GetPlayer().Position);
-        base.Die(position);
+        base.Die(direction);
     }
 }

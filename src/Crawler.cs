@@ -68,17 +68,17 @@ public sealed class Crawler : EffectSprite
         burst.SortLevel = 6;
 
         this.IsRunning = false;
-        this.Stage = 0;
+        this.PointDrops = 0;
     }
     public void Activate(GameplayScreen screen, TileSprite tile, bool dormant)
     {
         base.Activate(screen, tile);
-        this.Variant = 9;
+        this.Health = 9;
         this.SetView(XN4DirectionSprite.SpriteView.Down);
         // The set index follows the hero's shot mode, so Mode must stay within 0 to 3.
         this.SetAnimation((int)Hero.Instance.ShotController.state);
         this.Play(true);
-        this.Settings.SetExcluded(new AttackType[]
+        this.Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,
@@ -133,15 +133,15 @@ public sealed class Crawler : EffectSprite
                 {
                     // Each frame the heading drifts by up to ±0.1 radians, and a fresh random
                     // heading is picked every 0.5 seconds.
-                    Offset = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+                    Heading = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Heading) + XNMath.RandomBetween(-0.1f, 0.1f));
                     // Milliseconds is the 0–999 component of the frame time, so whole seconds are
                     // not counted. The step is 0.1 per millisecond, e.g. 1.6 units for a 16 ms
                     // frame.
-                    this.Move(Offset * 0.1f * (float)gameTime.Milliseconds);
+                    this.Move(Heading * 0.1f * (float)gameTime.Milliseconds);
                     turnTimer += gameTime;
                     if (turnTimer.TotalSeconds > 0.5)
                     {
-                        Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+                        Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
                         turnTimer = TimeSpan.Zero;
                     }
                     dormantMarker.Position = new Vector2(this.Position.X, this.Position.Y - 65f);
@@ -149,9 +149,9 @@ public sealed class Crawler : EffectSprite
                     dormantMarker.Rotation += 10f * (float)gameTime.TotalSeconds;
                     if (Vector2.Distance(this.Position, Hero.Instance.Position) > 300f)
                     {
-                        // Leaving dormancy by distance activates and highlights the Options tile.
-                        Owner.StrikeTile(Options, 0);
-                        Owner.SpawnSmoke(Options.Position, Vector2.One, Color.White);
+                        // Leaving dormancy by distance activates and highlights its Tile.
+                        Owner.StrikeTile(Tile, 0);
+                        Owner.SpawnSmoke(Tile.Position, Vector2.One, Color.White);
                         isDormant = false;
                     }
                 }
@@ -212,7 +212,7 @@ public sealed class Crawler : EffectSprite
                             if (newTarget != null)
                             {
                                 Owner.SpawnSmoke(this.Position, new Vector2(this.Scale.X), Color.White);
-                                Options = newTarget;
+                                Tile = newTarget;
                                 // Integer division bounds the jitter to a third of the tile size
                                 // each way, e.g. -30 to 29 for a 90-unit width.
                                 targetOffset = new Vector2((float)XNMath.Random.Next(-newTarget.Width / 3, newTarget.Width / 3), (float)XNMath.Random.Next(-newTarget.Height / 3, newTarget.Height / 3));
@@ -222,23 +222,23 @@ public sealed class Crawler : EffectSprite
                             retargetTimer = TimeSpan.Zero;
                         }
                     }
-                    Offset = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+                    Heading = XNMath.DirectionFromAngle(XNMath.AngleFromDirection(Heading) + XNMath.RandomBetween(-0.1f, 0.1f));
                     // Same per-millisecond step as in dormancy, scaled by the difficulty speed.
-                    this.Move(Offset * speed * (float)gameTime.Milliseconds);
+                    this.Move(Heading * speed * (float)gameTime.Milliseconds);
                     turnTimer += gameTime;
                     // The heading is re-rolled every 2 seconds, with an even chance of playing one
                     // of three charge sounds.
                     if (turnTimer.TotalSeconds > 2d)
                     {
-                        Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+                        Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
                         turnTimer = TimeSpan.Zero;
                         if (XNMath.Random.Next(2) == 1)
                         {
                             XNSound.Play(chargeSounds[XNMath.Random.Next(3)], 1f, XNMath.RandomBetween(0f, 0.5f), this.Position, Owner.GetPlayer().Position);
                         }
                     }
-                    // With shot mode 0 it shows a message every 3 seconds instead of pulsing.
-                    if (Hero.Instance.ShotController.state == 0)
+                    // With the shot controller Idle it shows a message every 3 s instead of pulsing.
+                    if (Hero.Instance.ShotController.state == PlayerCharacter.CharacterState.Idle)
                     {
                         messageTimer += gameTime;
                         if (messageTimer.TotalSeconds >= 3d)
@@ -247,7 +247,7 @@ public sealed class Crawler : EffectSprite
                             messageTimer = TimeSpan.Zero;
                         }
                     }
-                    if (Hero.Instance.ShotController.state != 0)
+                    if (Hero.Instance.ShotController.state != PlayerCharacter.CharacterState.Idle)
                     {
                         pulseTimer += gameTime;
                         // Once a second it emits a burst and deals 1 damage to every other live
@@ -259,7 +259,7 @@ public sealed class Crawler : EffectSprite
                             for (i = 0; i < EffectSprite.ActiveEffects.Count; i++)
                             {
                                 other = EffectSprite.ActiveEffects[i];
-                                if ((object)other != (object)this && other.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(this.Position, other.Position) <= 50f)
+                                if (other != this && other.Kind == EffectSprite.EffectKind.Active && Vector2.Distance(this.Position, other.Position) <= 50f)
                                 {
                                     other.TakeHit(1, XNMath.GetDirection(this.Position, other.Position), 5f);
                                 }
@@ -283,7 +283,7 @@ public sealed class Crawler : EffectSprite
         // unchanged.
         return base.TakeHit(0, direction, knockbackAmount);
     }
-    public override void Die(Vector2 origin)
+    public override void Die(Vector2 direction)
     {
         // Any damage event ends it and drops the weapon at its position, as on the non-Hard finish
         // path.

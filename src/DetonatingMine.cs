@@ -135,7 +135,7 @@ public sealed class DetonatingMine : EffectSprite
         // Set the sounds
         this.explodeSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387829616));
 
-        this.Stage = 5;
+        this.PointDrops = 5;
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ public sealed class DetonatingMine : EffectSprite
         // per second.
         this.speed = 0.1f;
 
-        this.Variant = 9;
+        this.Health = 9;
 
         this.Play(true);
         this.SetGlow(Color.Red, 0.4f, 1.2f, 2.0f, 6.0f, true);
@@ -165,7 +165,7 @@ public sealed class DetonatingMine : EffectSprite
 
         this.isArmed = false;
 
-        this.Settings.SetExcluded(new AttackType[] {
+        this.Modes.SetExcluded(new AttackType[] {
             AttackType.Marked,
             AttackType.Stunned,
             AttackType.Slowed,
@@ -240,7 +240,7 @@ public sealed class DetonatingMine : EffectSprite
     /// <summary>
     /// Arms the mine when it is hit.
     /// </summary>
-    public override DamageResult TakeHit(int hp, Vector2 position, float rotation)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
         // Only the first hit arms the mine and switches to the fast animation. armedTime is not
         // touched, so later hits do not extend the fuse. The base handling still runs on every
@@ -252,7 +252,7 @@ public sealed class DetonatingMine : EffectSprite
             this.isArmed = true;
         }
 
-        return base.TakeHit(hp, position, rotation);
+        return base.TakeHit(damage, direction, knockback);
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ public sealed class DozingEnemy : EffectSprite
     private bool hasAlerted;
     public DozingEnemy()
     {
-        // Animation index 0 in each view is the waking sequence. It is replayed on Initialize and
+        // Animation index 0 in each view is the waking sequence. It is replayed on Activate and
         // after every doze.
         base.AddAnimation(Core.XN4DirectionSprite.SpriteView.Up, new Core.XNAnimation(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387821369)), new Microsoft.Xna.Framework.Vector2(33f, 38f), StringResolver.ResolveString(-387826459), 0.2f, Core.XNAnimationFrameDirection.Forward, false));
         base.AddAnimation(Core.XN4DirectionSprite.SpriteView.Right, new Core.XNAnimation(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387821369)), new Microsoft.Xna.Framework.Vector2(33f, 38f), StringResolver.ResolveString(-387826446), 0.2f, Core.XNAnimationFrameDirection.Forward, false));
@@ -54,10 +54,10 @@ public sealed class DozingEnemy : EffectSprite
         base.SetView(Core.XN4DirectionSprite.SpriteView.Up);
         base.SetAnimation(0);
         // The particle pool is created once with room for 50 particles and is reused across every
-        // Initialize.
+        // Activate.
         particles = new YellowFlareParticles(EffectSprite.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringResolver.ResolveString(-387825973)), 50);
         particles.SortLevel = 2;
-        Stage = 2;
+        PointDrops = 2;
     }
     public override void Activate(GameplayScreen screen, TileSprite tile)
     {
@@ -68,7 +68,7 @@ public sealed class DozingEnemy : EffectSprite
         Position = tile.Position + offset;
         Scale = new Microsoft.Xna.Framework.Vector2(1.2f);
         speed = 0.03f;
-        Variant = 10;
+        Health = 10;
         // The enemy starts asleep. Kind stays Inactive until the last waking frame is reached.
         isWaking = true;
         isDozing = false;
@@ -219,7 +219,7 @@ public sealed class DozingEnemy : EffectSprite
         // sleeps or wakes. New ones are added only while awake.
         particles.Update(elapsed);
     }
-    public override DamageResult TakeHit(int damage, Microsoft.Xna.Framework.Vector2 knockback, float force)
+    public override DamageResult TakeHit(int damage, Microsoft.Xna.Framework.Vector2 direction, float knockback)
     {
         // The hit sound is skipped only while dozing, so it still plays during the waking
         // sequence. Damage is passed to the base in every case.
@@ -227,7 +227,7 @@ public sealed class DozingEnemy : EffectSprite
         {
             hitSound = Core.XNSound.PlayIfFinished(hitSound, StringResolver.ResolveString(-387841931), 0.3f, Core.XNMath.RandomBetween(0.5f, 0.6f), Position, Owner.GetCamera().Position);
         }
-        return base.TakeHit(damage, knockback, force);
+        return base.TakeHit(damage, direction, knockback);
     }
     public override void Draw(System.TimeSpan elapsed, Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch)
     {

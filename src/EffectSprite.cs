@@ -21,7 +21,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	public GameplayScreen Owner;
 
-	public TileSprite Options;
+	public TileSprite Tile;
 
 	private static int instanceCounter;
 
@@ -41,15 +41,15 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	private float rotationSpeed;
 
-	private List<BeamKind> beams;
+	private List<BeamKind> drops;
 
-	public int Variant;
+	public int Health;
 
-	public ModeSelector Settings;
+	public ModeSelector Modes;
 
-	private TimeSpan elapsed;
+	private TimeSpan modeTimer;
 
-	private TimeSpan duration;
+	private TimeSpan modeDuration;
 
 	private TimeSpan spawnTimer;
 
@@ -57,7 +57,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	private TimeSpan fadeTimer;
 
-	protected Vector2 Offset;
+	protected Vector2 Heading;
 
 	private float glowAlpha;
 
@@ -65,7 +65,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	protected bool HasGlow;
 
-	public bool IsActive;
+	public bool HasMode;
 
 	private bool glowVisible;
 
@@ -79,7 +79,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	protected int Frame;
 
-	protected int Stage;
+	protected int PointDrops;
 
 	public bool IsReady;
 
@@ -163,17 +163,17 @@ public partial class EffectSprite : XN4DirectionSprite
 		chargeSprite = new XNSprite(Content.Load<Texture2D>(StringResolver.ResolveString(-387835626)));
 		chargeSprite.Scale = new Vector2(2f);
 		chargeSprite.SortLevel = 2;
-		Settings = new ModeSelector();
+		Modes = new ModeSelector();
 		Configure(1f, 2f);
 		SetGlow(Color.Red, 0.4f, 1.2f, 2f, 5f, true);
-		Stage = 1;
+		PointDrops = 1;
 		glowParticles = new GlowParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387833334)), 50);
 		glowParticles.SortLevel = 2;
 		sparkParticles = new FountainSparkParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387829320)), 50);
 		sparkParticles.SortLevel = 2;
 		fadeParticles = new FadeParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387835626)), 50);
 		fadeParticles.SortLevel = 2;
-		beams = new List<BeamKind>();
+		drops = new List<BeamKind>();
 		IsRunning = true;
 		IsEmitting = true;
 		State = EffectState.Idle;
@@ -203,11 +203,11 @@ public partial class EffectSprite : XN4DirectionSprite
 			sparkParticles.Draw(spriteBatch);
 			fadeParticles.Draw(spriteBatch);
 			// Only Marked and Stunned have an indicator sprite. Any other mode draws none.
-			if (Settings.Current == AttackType.Marked)
+			if (Modes.Current == AttackType.Marked)
 			{
 				chargeSprite.Draw(spriteBatch);
 			}
-			else if (Settings.Current == AttackType.Stunned)
+			else if (Modes.Current == AttackType.Stunned)
 			{
 				shieldSprite.Draw(spriteBatch);
 			}
@@ -229,7 +229,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	/// <summary>
 	/// Puts a pooled enemy into play on a tile of the floor, alive and unhurt. Subclasses set
-	/// their health (Variant), glow and exclusions after calling this.
+	/// their Health, glow and exclusions after calling this.
 	/// </summary>
 	public virtual void Activate(GameplayScreen screen, TileSprite tile)
 	{
@@ -239,21 +239,21 @@ public partial class EffectSprite : XN4DirectionSprite
 			Scale = scaleBeforeDeath;
 		}
 		Owner = screen;
-		Options = tile;
+		Tile = tile;
 		Position = tile.Position;
 		Kind = EffectKind.Active;
 		IsReady = false;
 		IsDead = false;
 		IsSuspended = false;
-		IsActive = false;
+		HasMode = false;
 		HasGlow = false;
 		glowVisible = false;
 		Velocity = Vector2.Zero;
-		Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+		Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
 		wanderTimer = TimeSpan.Zero;
 		Colour = Color.White;
-		Settings.Reset();
-		beams.Clear();
+		Modes.Reset();
+		drops.Clear();
 		glowParticles.Clear();
 		sparkParticles.Clear();
 		fadeParticles.Clear();
@@ -292,13 +292,13 @@ public partial class EffectSprite : XN4DirectionSprite
 		}
 		else
 		{
-			if (IsActive)
+			if (HasMode)
 			{
-				this.elapsed += elapsed;
-				if (this.elapsed >= duration)
+				modeTimer += elapsed;
+				if (modeTimer >= modeDuration)
 				{
-					IsActive = false;
-					Settings.Current = AttackType.None;
+					HasMode = false;
+					Modes.Current = AttackType.None;
 				}
 			}
 			UpdateGlow(elapsed);
@@ -344,7 +344,7 @@ public partial class EffectSprite : XN4DirectionSprite
 
 	/// <summary>
 	/// Moves by delta over the floor. The floor's collision move keeps the enemy out of walls and
-	/// keeps Options on the tile it stands on; when it turns the heading, a wall was met.
+	/// keeps Tile on the tile it stands on; when it turns the heading, a wall was met.
 	/// </summary>
 	protected void Move(Vector2 delta)
 	{
@@ -356,10 +356,10 @@ public partial class EffectSprite : XN4DirectionSprite
 		Vector2 heading = delta / distance;
 		Vector2 direction = heading;
 		Vector2 position = Position;
-		TileSprite tile = Options;
+		TileSprite tile = Tile;
 		Owner.MoveWithCollision(ref tile, ref position, ref direction, distance);
 		Position = position;
-		Options = tile;
+		Tile = tile;
 		if (direction != heading)
 		{
 			HandleEvent(CollisionKind.Wall);
@@ -367,24 +367,24 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// Drifts along Offset at wandering pace and turns to a new random heading every one to three
-	/// seconds; callers read Offset as the heading afterwards.
+	/// Drifts along Heading at wandering pace and turns to a new random heading every one to three
+	/// seconds; callers read Heading afterwards.
 	/// </summary>
 	protected void Wander(TimeSpan elapsed)
 	{
 		wanderTimer -= elapsed;
 		if (wanderTimer <= TimeSpan.Zero)
 		{
-			Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
+			Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
 			wanderTimer = TimeSpan.FromSeconds(XNMath.RandomBetween(1f, 3f));
 		}
 		// Milliseconds is the 0 to 999 part of the frame time, as in the subclasses' own steps.
-		Move(Offset * (WanderSpeed * elapsed.Milliseconds));
+		Move(Heading * (WanderSpeed * elapsed.Milliseconds));
 	}
 
 	/// <summary>
-	/// A hit: the knockback sets the enemy moving along direction, damage comes off its health
-	/// (Variant) with a flash, and the hit that empties it kills. An enemy already dying is not
+	/// A hit: the knockback sets the enemy moving along direction, damage comes off its Health
+	/// with a flash, and the hit that empties it kills. An enemy already dying is not
 	/// hit again (None). Subclasses guard, scale the knockback or answer Blocked first.
 	/// </summary>
 	public virtual DamageResult TakeHit(int damage, Vector2 direction, float knockback)
@@ -396,11 +396,11 @@ public partial class EffectSprite : XN4DirectionSprite
 		Velocity = direction * knockback;
 		if (damage > 0)
 		{
-			Variant -= damage;
+			Health -= damage;
 			HasGlow = true;
 			glowTimer = TimeSpan.Zero;
 			sparkParticles.Add(Position);
-			if (Variant <= 0)
+			if (Health <= 0)
 			{
 				Die(direction);
 			}
@@ -409,27 +409,27 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// The enemy is killed: it drops its points (Stage of them) and the pickups set with
-	/// SetSprite, counts as a defeated enemy, and fades out in the following updates.
+	/// The enemy is killed: it drops its points (PointDrops of them) and the pickups set with
+	/// SetDrop, counts as a defeated enemy, and fades out in the following updates.
 	/// </summary>
 	public virtual void Die(Vector2 direction)
 	{
 		Kind = EffectKind.Dying;
 		IsReady = false;
-		IsActive = false;
+		HasMode = false;
 		HasGlow = false;
 		fadeTimer = TimeSpan.Zero;
 		scaleBeforeDeath = Scale;
 		fadeParticles.Add(Position);
-		if (Stage > 0)
+		if (PointDrops > 0)
 		{
-			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, Stage, Position, 0f, MathHelper.TwoPi, Owner, Options);
+			ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, PointDrops, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
-		foreach (BeamKind beam in beams)
+		foreach (BeamKind drop in drops)
 		{
-			PooledUnitSprite.SpawnAt(beam, Position, 0f, MathHelper.TwoPi, Owner, Options);
+			PooledUnitSprite.SpawnAt(drop, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 		}
-		beams.Clear();
+		drops.Clear();
 		SteamManager.Manager.AddToStat(PlayerStat.STAT_ENEMIESDEFEATED, 1);
 	}
 
@@ -453,16 +453,16 @@ public partial class EffectSprite : XN4DirectionSprite
 	}
 
 	/// <summary>
-	/// Applies a status mode through Settings, which refuses excluded modes and lower priorities.
-	/// A mode taken sets IsActive until it wears off (StatusDuration), or for good when lasting.
+	/// Applies a status mode through Modes, which refuses excluded modes and lower priorities.
+	/// A mode taken sets HasMode until it wears off (StatusDuration), or for good when lasting.
 	/// </summary>
-	public virtual void OnStateChanged(AttackType type, bool lasting)
+	public virtual void ActivateMode(AttackType type, bool lasting)
 	{
-		if (Settings.TrySelect(type))
+		if (Modes.TrySelect(type))
 		{
-			IsActive = true;
-			elapsed = TimeSpan.Zero;
-			duration = lasting ? TimeSpan.MaxValue : StatusDuration;
+			HasMode = true;
+			modeTimer = TimeSpan.Zero;
+			modeDuration = lasting ? TimeSpan.MaxValue : StatusDuration;
 		}
 	}
 
@@ -477,10 +477,10 @@ public partial class EffectSprite : XN4DirectionSprite
 	/// <summary>
 	/// The pickup this enemy leaves when it dies.
 	/// </summary>
-	protected void SetSprite(BeamKind kind)
+	protected void SetDrop(BeamKind kind)
 	{
-		beams.Clear();
-		beams.Add(kind);
+		drops.Clear();
+		drops.Add(kind);
 	}
 
 	/// <summary>

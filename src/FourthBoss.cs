@@ -41,7 +41,7 @@ public sealed class FourthBoss
 		trailParticles = new BloodParticles(Content.Load<Texture2D>(StringResolver.ResolveString(-387825973)), 50);
 		trailParticles.SortLevel = 2;
 
-		Stage = 100;
+		PointDrops = 100;
 	}
 	public override void Activate(GameplayScreen level, TileSprite block)
 	{
@@ -49,12 +49,12 @@ public sealed class FourthBoss
 
 		if (level.menuChoice == GameplayScreen.MenuChoice.Easy)
 		{
-			Variant = 100;
+			Health = 100;
 			isHardMode = false;
 		}
 		else
 		{
-			Variant = 150;
+			Health = 150;
 			isHardMode = true;
 		}
 
@@ -63,7 +63,7 @@ public sealed class FourthBoss
 
 		SetGlow(Color.Red, 0.8f, 2f, 2f, 8f, true);
 		Play(true);
-		Settings.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
+		Modes.SetExcluded(new AttackType[] { AttackType.Slowed, AttackType.Stunned, AttackType.Marked, AttackType.Blasted });
 		Scale = new Vector2(2.5f);
 
 		base.SetView(SpriteView.Right);
@@ -157,16 +157,16 @@ public sealed class FourthBoss
 		else
 			result = base.TakeHit(0, origin, knock * 0.5f);
 
-		// Every hit outside the charge calls Owner with Options and a count that is one higher
+		// Every hit outside the charge calls Owner with Tile and a count that is one higher
 		// when damage is above 1.
 		if (!isCharging)
 		{
 			// This compares with Hard exactly, while isHardMode is true for any choice but Easy.
 			// On Hard, about one hit in three takes this branch.
 			if (Owner.menuChoice == GameplayScreen.MenuChoice.Hard && XNMath.Random.Next(3) == 1)
-				Owner.StrikeTile(Options, (damage > 1) ? 2 : 1);
+				Owner.StrikeTile(Tile, (damage > 1) ? 2 : 1);
 			else
-				Owner.StrikeTile(Options, (damage > 1) ? 3 : 2);
+				Owner.StrikeTile(Tile, (damage > 1) ? 3 : 2);
 		}
 
 		return result;
@@ -221,8 +221,8 @@ public sealed class FourthBoss
 		}
 
 		//loot
-		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Options);
-		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Options);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Grey, 4, Position, 0f, MathHelper.TwoPi, Owner, Tile);
+		ParticleSystem2.Spawn(Particle.ParticleKind.Red, 1, Position, 0f, MathHelper.TwoPi, Owner, Tile);
 
 		XNMusic.Instance.Stop(true);
 

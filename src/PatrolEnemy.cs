@@ -4,14 +4,14 @@ using Microsoft.Xna.Framework.Graphics;
 using Core;
 using System;
 
-public sealed partial class PatrolEnemy : global::EffectSprite
+public sealed partial class PatrolEnemy : EffectSprite
 {
-    private PatrolEnemy.EffectSprite[] legs;
+    private Leg[] legs;
 
     #region IdleSearching Members
 
     private float speed;
-    private float rotationSpeed;
+    private float leapSpeed;
 
     private bool spinning;
     private bool resting;
@@ -55,10 +55,10 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         // were added in that order.
         SetAnimation(0);
 
-        legs = new EffectSprite[3];
+        legs = new Leg[3];
         for (int i = 0; i < 3; i++)
         {
-            legs[i] = new EffectSprite(Content.Load<Texture2D>("Visual/leg" + i.ToString()));
+            legs[i] = new Leg(Content.Load<Texture2D>("Visual/leg" + i.ToString()));
         }
 
         bossLeap = Content.Load<SoundEffect>("Sound/bossLeap");
@@ -66,15 +66,15 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
         SetCollisionBox(new Vector2(Width / 20f, Width / 20f), new Vector2(0, 32));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     public override void Activate(GameplayScreen level, TileSprite tile)
     {
         base.Activate(level, tile);
         speed = 0.1f;
-        rotationSpeed = 1f;
-        Variant = 12;
+        leapSpeed = 1f;
+        Health = 12;
         Play(true);
 
         #region IdleSearching Members
@@ -105,7 +105,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 {
                     if (AnimationController.IsFinished)
                     {
-                        SpawnLasers();
+                        Strike();
                         resting = true;
                         spinTime = TimeSpan.Zero;
                         XNSound.Play(bossLeap, 1, -1, Position, Owner.GetPlayer().Position);
@@ -126,10 +126,10 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 // Leap thrust is applied only while the rest timer is still under 0.01 s, which is
                 // normally just the frame the spin ends, since that step sets resting and zeroes
                 // spinTime first. It uses elapsedTime.Milliseconds (0–999), so a 16 ms frame adds
-                // Offset * 16.
+                // Heading * 16.
                 if(AnimationController.IsFinished && spinTime.TotalSeconds < 0.01f)
                 {
-                    Move(Offset * (rotationSpeed * elapsedTime.Milliseconds));
+                    Move(Heading * (leapSpeed * elapsedTime.Milliseconds));
                 }
             }
             else if(charging)
@@ -140,7 +140,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 {
                     charging = false;
                     chargeTime = TimeSpan.Zero;
-                    Offset = -Offset;
+                    Heading = -Heading;
                 }
             }
             else
@@ -171,17 +171,17 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                         {
                             // Each frame nudges the heading by up to ±0.1 rad so the search path
                             // wanders.
-                            Offset = XNMath.DirectionFromAngle(
-                                XNMath.AngleFromDirection(Offset) + XNMath.RandomBetween(-0.1f, 0.1f));
+                            Heading = XNMath.DirectionFromAngle(
+                                XNMath.AngleFromDirection(Heading) + XNMath.RandomBetween(-0.1f, 0.1f));
 
-                           // At speed 0.1 a 16 ms frame adds Offset * 1.6.
-                           Move(Offset * speed * elapsedTime.Milliseconds);
+                           // At speed 0.1 a 16 ms frame adds Heading * 1.6.
+                           Move(Heading * speed * elapsedTime.Milliseconds);
 
                             // A new random heading is picked every 0.5 s of patrolTime, both while
                             // searching and when the enemy meets a wall.
                             if (patrolTime.TotalSeconds > 0.5f)
                             {
-                                Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                                Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                                 patrolTime = TimeSpan.Zero;
                             }
                         }
@@ -190,7 +190,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
                 else
                 {
                     Wander(elapsedTime);
-                    // chargeTime grows only while plain patrolling. It acts as a cooldown: AI
+                    // chargeTime grows only while plain patrolling. It acts as a cooldown:
                     // contact needs more than 1 s of it and a hit needs more than 0.5 s before
                     // searching starts.
                     chargeTime += elapsedTime;
@@ -200,27 +200,27 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         else if(Kind == EffectKind.Dying)
         {
             // Legs are updated and drawn only while dying.
-            foreach (EffectSprite leg in legs)
+            foreach (Leg leg in legs)
             {
                 leg.Update(elapsedTime);
             }   
         }
     }
 
-    protected override void Move(float time)
+    protected override void Move(float seconds)
     {
         // The base knockback step is suppressed while spinning or charging so it does not fight
         // the leap or retreat.
         if (!spinning && !charging)
         {
-            base.Move(time);
+            base.Move(seconds);
         }
     }
 
-    public override void OnStateChanged(AttackType direction, bool mapCheck)
+    public override void ActivateMode(AttackType type, bool lasting)
     {
-        base.OnStateChanged(direction, mapCheck);
-        if (IsActive)
+        base.ActivateMode(type, lasting);
+        if (HasMode)
         {
             // A status mode cancels every mode and returns to the idle animation; the rest after a
             // spin goes too, so the next spin strikes.
@@ -232,11 +232,11 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         }
     }
 
-    protected override void HandleEvent(CollisionKind ai)
+    protected override void HandleEvent(CollisionKind kind)
     {
-        base.HandleEvent(ai);
+        base.HandleEvent(kind);
 
-        if (ai != CollisionKind.Wall)
+        if (kind != CollisionKind.Wall)
         {
             if (!searching && chargeTime.TotalSeconds > 1d)
             {
@@ -249,7 +249,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         {
             if (patrolTime.TotalSeconds > 0.5f)
             {
-                Offset = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
+                Heading = XNMath.DirectionFromAngle(XNMath.RandomBetween(0, MathHelper.TwoPi));
                 patrolTime = TimeSpan.Zero;
             }
         }
@@ -290,17 +290,17 @@ public sealed partial class PatrolEnemy : global::EffectSprite
     {
         base.Die(direction);
 
-        foreach (EffectSprite leg in legs)
+        foreach (Leg leg in legs)
         {
             // Each leg flies off within ±1 rad of the death direction.
-            float floatAngle = XNMath.AngleFromDirection(direction);
-            leg.Launch(Position, XNMath.DirectionFromAngle(floatAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+            float angle = XNMath.AngleFromDirection(direction);
+            leg.Launch(Position, XNMath.DirectionFromAngle(angle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
         }
 
         XNSound.Play(bossHit, 1, 0, Position, Owner.GetPlayer().Position);
     }
 
-    private void SpawnLasers()
+    private void Strike()
     {
         Circle attackArea = new Circle();
 
@@ -358,7 +358,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
         for (int i = 0; i < ActiveEffects.Count; i++)
         {
-            global::EffectSprite e = ActiveEffects[i];
+            EffectSprite e = ActiveEffects[i];
             // Casting to object makes this a reference check, so the enemy never strikes itself.
             if ((object)e != this)
             {
@@ -385,7 +385,7 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
         if (Kind == EffectKind.Dying)
         {
-            foreach (EffectSprite leg in legs)
+            foreach (Leg leg in legs)
             {
                 leg.Draw(spriteBatch);
             }
@@ -394,16 +394,16 @@ public sealed partial class PatrolEnemy : global::EffectSprite
 
     #region Nested Leg Class
 
-    private sealed partial class EffectSprite : XNSprite
+    private sealed partial class Leg : XNSprite
     {
         private GameplayScreen level;
-        private TileSprite content;
-        private Vector2 speed;
+        private TileSprite currentTile;
+        private Vector2 velocity;
         private float rotationSpeed;
 
-        private bool isKilling;
+        private bool isFlying;
 
-        public EffectSprite( Texture2D texture) : base(texture)
+        public Leg( Texture2D texture) : base(texture)
         {
             SortLevel = 7;
         }
@@ -414,11 +414,11 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         public void Launch(Vector2 position, Vector2 direction, GameplayScreen screen, TileSprite tile)
         {
             level = screen;
-            content = tile;
+            currentTile = tile;
             Position = position;
-            speed = direction * XNMath.RandomBetween(2f, 10f);
+            velocity = direction * XNMath.RandomBetween(2f, 10f);
             rotationSpeed = XNMath.RandomBetween(-0.3f, 0.3f);
-            isKilling = true;
+            isFlying = true;
         }
 
         /// <summary>
@@ -427,17 +427,17 @@ public sealed partial class PatrolEnemy : global::EffectSprite
         /// </summary>
         public void Update(TimeSpan elapsed)
         {
-            if (isKilling)
+            if (isFlying)
             {
-                float step = speed.Length();
-                Vector2 heading = speed / step;
+                float step = velocity.Length();
+                Vector2 heading = velocity / step;
                 Vector2 position = Position;
-                level.MoveWithCollision(ref content, ref position, ref heading, step);
+                level.MoveWithCollision(ref currentTile, ref position, ref heading, step);
                 Position = position;
                 Rotation += rotationSpeed;
                 step -= 0.01f * elapsed.Milliseconds;
-                isKilling = step > 0f;
-                speed = heading * step;
+                isFlying = step > 0f;
+                velocity = heading * step;
             }
         }
     }

@@ -56,21 +56,21 @@ public sealed class Spitter : EffectSprite
         // A pool of one keeps at most one bolt in flight.
         bolts = new XNPool<Bolt>(1);
 
-        Stage = 15;
+        PointDrops = 15;
     }
 
-    public override void Activate(GameplayScreen context, TileSprite clump)
+    public override void Activate(GameplayScreen screen, TileSprite tile)
     {
-        base.Activate(context, clump);
+        base.Activate(screen, tile);
 
         SetAnimation(0);
-        Variant = 60;
+        Health = 60;
         SetGlow(Color.Red, 0.4f, 1.2f, 2f, 6f, true);
         speed = 0f;
         // The speed cap varies per activation between 0.15 and 0.25.
         maxSpeed = XNMath.RandomBetween(0.15f, 0.25f);
         Play(true);
-        Settings.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
+        Modes.SetExcluded(new AttackType[] { AttackType.Stunned, AttackType.Marked, AttackType.Slowed, AttackType.Blasted });
 
         idleTimer = TimeSpan.Zero;
         direction = Hero.DirectionToPlayer(Position);
@@ -113,7 +113,7 @@ public sealed class Spitter : EffectSprite
                 && bolts.AvailableCount > 0)
             {
                 // Fires along the current heading, not straight at the hero.
-                bolts.Get().Item.Start(this, Owner, Options, Position, direction, 0.15f);
+                bolts.Get().Item.Start(this, Owner, Tile, Position, direction, 0.15f);
                 shotTimer = TimeSpan.Zero;
                 XNSound.Play(shotSound, 0.5f, 0.5f, Position, Owner.GetCamera().Position);
             }
@@ -155,13 +155,13 @@ public sealed class Spitter : EffectSprite
         {
             foreach (XNPool<ExplosiveContainer>.Node node in Owner.explosiveContainers.ActiveNodes)
             {
-                ExplosiveContainer tower = node.Item;
-                if (tower.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
+                ExplosiveContainer container = node.Item;
+                if (container.State == ExplosiveContainer.ContainerState.NOT_DESTROYED)
                 {
                     RectangleF rect = BaseRectangle();
-                    if (rect.Intersects(tower.BaseRectangle()))
+                    if (rect.Intersects(container.BaseRectangle()))
                     {
-                        tower.TakeHit(10, XNMath.GetDirection(Position, tower.Position),
+                        container.TakeHit(10, XNMath.GetDirection(Position, container.Position),
                             false);
                     }
                 }
@@ -211,9 +211,9 @@ public sealed class Spitter : EffectSprite
         return base.TakeHit(damage, dir, knockback * 0.5f);
     }
 
-    public override void Die(Vector2 goTo)
+    public override void Die(Vector2 direction)
     {
-        base.Die(goTo);
+        base.Die(direction);
         // Death spawns debris and counts one kill.
         Owner.SpawnSmoke(Position, Vector2.One, Color.White);
         Owner.RegisterKill(1);

@@ -60,7 +60,7 @@ public sealed class SwarmerEnemy : EffectSprite
 
         buzzSound = Content.Load<SoundEffect>(StringResolver.ResolveString(-387828651));
 
-        Stage = 5;
+        PointDrops = 5;
     }
 
     #endregion
@@ -72,7 +72,7 @@ public sealed class SwarmerEnemy : EffectSprite
         base.Activate(screen, tile);
 
         SetAnimation(0);
-        Variant = 5;
+        Health = 5;
 
         currentSpeed = 0;
         maxSpeed = XNMath.RandomBetween(0.15f, 0.25f);
@@ -81,7 +81,7 @@ public sealed class SwarmerEnemy : EffectSprite
 
         elapsed = TimeSpan.Zero;
 
-        Offset = Hero.DirectionToPlayer(Position);
+        Heading = Hero.DirectionToPlayer(Position);
 
         turnRate = XNMath.RandomBetween(0.02f, 0.04f);
 
@@ -103,7 +103,7 @@ public sealed class SwarmerEnemy : EffectSprite
             // speed. TakeHit clears hasLaunched, so each hit leads to a fresh re-aim.
             if (!HasGlow && !hasLaunched)
             {
-                Offset = Hero.DirectionToPlayer(Position);
+                Heading = Hero.DirectionToPlayer(Position);
                 currentSpeed = 0;
                 hasLaunched = true;
             }
@@ -111,11 +111,11 @@ public sealed class SwarmerEnemy : EffectSprite
             {
                 Vector2 dir = Hero.DirectionToPlayer(Position);
 
-                Move(Offset * (currentSpeed * gameTime.Milliseconds));
+                Move(Heading * (currentSpeed * gameTime.Milliseconds));
 
                 // Steers by closing turnRate of the gap each update. At 0.03, about 3% of the
                 // difference between heading and player direction is removed per frame.
-                Offset += (dir - Offset) * turnRate;
+                Heading += (dir - Heading) * turnRate;
             }
 
             buzzTimer -= gameTime;
@@ -167,7 +167,7 @@ public sealed class SwarmerEnemy : EffectSprite
             Position.Y, 40, Height / 2f);
     }
 
-    public override DamageResult TakeHit(int damage, Vector2 pos, float magnitude)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
         // Only damaging hits play the hurt sound. The returned instance is kept so the next hit
         // can pass it back in.
@@ -177,8 +177,8 @@ public sealed class SwarmerEnemy : EffectSprite
 
         hasLaunched = false;
 
-        // Knockback is scaled to 90% of the incoming magnitude.
-        return base.TakeHit(damage, pos, magnitude * 0.9f);
+        // Knockback is scaled to 90%.
+        return base.TakeHit(damage, direction, knockback * 0.9f);
     }
 
     #endregion

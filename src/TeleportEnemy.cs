@@ -79,17 +79,17 @@ public sealed class TeleportEnemy : EffectSprite
         _teleportSound = Content.Load<SoundEffect>(@"Sounds/Teleport");
         _explodeSound = Content.Load<SoundEffect>(@"Sounds/E6S2");
         _landSound = Content.Load<SoundEffect>(@"Sounds/Earthquake");
-        Stage = 5;
+        PointDrops = 5;
     }
     public override void Activate(GameplayScreen Level, TileSprite Target)
     {
         base.Activate(Level, Target);
         // Placed at a random offset of up to a third of the target's width and height around its
         // centre. Random.Next's upper bound is exclusive.
-        Vector2 direction = new Vector2(XNMath.Random.Next(-Target.Width / 3, Target.Width / 3), XNMath.Random.Next(-Target.Height / 3, Target.Height / 3));
-        Position = Target.Position + direction;
+        Vector2 offset = new Vector2(XNMath.Random.Next(-Target.Width / 3, Target.Width / 3), XNMath.Random.Next(-Target.Height / 3, Target.Height / 3));
+        Position = Target.Position + offset;
         _speed = 0.1f;
-        Variant = 9;
+        Health = 9;
         SetGlow(Color.Purple,
             0.4f, 1.2f, 2f, 5f, false);
         _teleporting = false;
@@ -97,7 +97,7 @@ public sealed class TeleportEnemy : EffectSprite
         _teleportCount = 0;
         _chasing = false;
         _chaseTimer = TimeSpan.Zero;
-        Settings.SetExcluded(new AttackType[]
+        Modes.SetExcluded(new AttackType[]
         {
             AttackType.Marked,
             AttackType.Stunned,
@@ -122,11 +122,11 @@ public sealed class TeleportEnemy : EffectSprite
                 if (!_markerShown)
                 {
                     // Even odds of landing on the hero's arena or on a random spawner. A null pick
-                    // falls back to Options.
+                    // falls back to Tile.
                     _target = XNMath.Random.Next(2) == 1 ? Hero.Instance.CurrentTile : Owner.GetRandomTile();
                     if (_target == null)
                     {
-                        _target = Options;
+                        _target = Tile;
                     }
                     _marker.Position = _target.Position;
                     _markerShown = true;
@@ -137,7 +137,7 @@ public sealed class TeleportEnemy : EffectSprite
                 if (_teleportTimer.TotalSeconds >= 1)
                 {
                     Owner.SpawnSmoke(Position, Vector2.One, Color.White);
-                    Options = _target;
+                    Tile = _target;
                     Position = _target.Position;
                     if (Vector2.Distance(Position, Hero.Instance.Position) <= 100f)
                     {
@@ -196,7 +196,7 @@ public sealed class TeleportEnemy : EffectSprite
         _explodeParticles.Update(GameTime);
         _landParticles.Update(GameTime);
     }
-    public override DamageResult TakeHit(int Mod, Vector2 Direction, float Knockback)
+    public override DamageResult TakeHit(int damage, Vector2 direction, float knockback)
     {
         // The first hit only starts the chase, and every later hit sets teleporting. A blast can
         // only start the chase.
@@ -211,7 +211,7 @@ public sealed class TeleportEnemy : EffectSprite
         // The returned instance is kept so the next hit can check whether it has finished.
         _damageSound = XNSound.PlayIfFinished(_damageSound, @"Sounds/EnemyDamage", 1f,
             XNMath.RandomBetween(0.9f, 1f), Position, Owner.GetPlayer().Position);
-        return base.TakeHit(Mod, Direction, Knockback);
+        return base.TakeHit(damage, direction, knockback);
     }
     protected override void HandleEvent(CollisionKind Collision)
     {

@@ -36,17 +36,17 @@ public sealed class Wanderer : EffectSprite
     {
         base.Activate(screen, tile);
         this.speed = 0.2f;
-        this.Variant = 1;
+        this.Health = 1;
         this.IsHidden = false;
         this.Frame = 1;
     }
 
-    public override void Die(Vector2 position)
+    public override void Die(Vector2 direction)
     {
         // Plays at half volume with the pitch varied by up to 0.1 either way, then the base
         // handling runs.
         XNSound.Play(this.landSound, 0.5f, XNMath.RandomBetween(-0.1f, 0.1f), base.Position, this.Owner.GetPlayer().Position);
-        base.Die(position);
+        base.Die(direction);
     }
 
     public override void Update(TimeSpan elapsed)
@@ -70,7 +70,7 @@ public sealed class Wanderer : EffectSprite
             return;
         }
         // The new heading can point anywhere in the full circle, 0 to 2π radians.
-        this.direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, 6.28318548f));
+        this.direction = XNMath.DirectionFromAngle(XNMath.RandomBetween(0f, MathHelper.TwoPi));
         this.directionTimer = TimeSpan.Zero;
     }
 }

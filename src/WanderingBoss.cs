@@ -149,7 +149,7 @@ public sealed partial class WanderingBoss : EffectSprite
             // first hit.
             bossSpeed = 0.3f;
             Frame = 10;
-            Stage = 5;
+            PointDrops = 5;
         }
         else
         {
@@ -157,7 +157,7 @@ public sealed partial class WanderingBoss : EffectSprite
             Scale = Vector2.One;
             bossSpeed = 0.1f;
             Frame = 5;
-            Stage = 3;
+            PointDrops = 3;
         }
 
         // Set after Scale so the box matches this form's size; TakeHit recomputes it when the
@@ -167,10 +167,10 @@ public sealed partial class WanderingBoss : EffectSprite
         // kill.
         numberShots = 0;
         exploding = false;
-        Variant = 1;
+        Health = 1;
         // All four attack types are excluded from the start. Only the normal form's burst clears
         // the list.
-        Settings.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Blasted, AttackType.Slowed });
+        Modes.SetExcluded(new AttackType[] { AttackType.Marked, AttackType.Stunned, AttackType.Blasted, AttackType.Slowed });
         IsHidden = false;
 
         // The instance is reused, so particles from its previous life are cleared.
@@ -312,13 +312,13 @@ public sealed partial class WanderingBoss : EffectSprite
 
                     // Clearing the exclusions lets later hits of any attack type through, so they
                     // can reach the base from the third hit on.
-                    Settings.Excluded.Clear();
+                    Modes.Excluded.Clear();
                     exploding = true;
                     foreach (Shard shard in shards)
                     {
                         // Each shard flies within 1 rad either side of the angle of direction.
                         float currentAngle = XNMath.AngleFromDirection(direction);
-                        shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+                        shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
                     }
 
                     XNSound.Play(gemDefendSound, 1f, 0f, Position, Owner.GetPlayer().Position);
@@ -327,7 +327,7 @@ public sealed partial class WanderingBoss : EffectSprite
                     if (XNMath.Random.Next(2) == 1)
                     {
                         float hitAngle = XNMath.AngleFromDirection(direction);
-                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, hitAngle - 0.5f, hitAngle + 0.5f, Owner, Options);
+                        ParticleSystem2.Spawn(Particle.ParticleKind.Dungeon, 1, Position, hitAngle - 0.5f, hitAngle + 0.5f, Owner, Tile);
                     }
                 }
             }
@@ -391,12 +391,12 @@ public sealed partial class WanderingBoss : EffectSprite
             {
                 // Shards spread within 1 rad either side of the angle of direction.
                 float currentAngle = XNMath.AngleFromDirection(direction);
-                shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Options);
+                shard.Launch(Position, XNMath.DirectionFromAngle(currentAngle + XNMath.RandomBetween(-1f, 1f)), Owner, Tile);
             }
 
             XNSound.Play(gemDefendSound, 1f, 0f, Position, Owner.GetPlayer().Position);
 
-            ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, 0, MathHelper.TwoPi, 5f, 30f, Owner, Options);
+            ParticleSpawner.Spawn(10, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), Position, 0, MathHelper.TwoPi, 5f, 30f, Owner, Tile);
 
             burnEmitter.Add(Position, Color.OrangeRed, Color.Yellow);
             XNSound.Play(gemDeathSound, 1f, 0f, Position, Owner.GetPlayer().Position);
