@@ -56,9 +56,8 @@ namespace Steamworks
     internal static class CallbackDispatcher
     {
         /// <summary>
-        /// Guards the registry, the queue and SteamUserStats' boards: screens loaded on a worker
-        /// thread make calls while the game thread runs RunCallbacks, and Steam takes calls from
-        /// any thread.
+        /// Guards the registry, the queue and SteamUserStats' boards: Steam takes calls from any
+        /// thread, also while the game thread runs RunCallbacks.
         /// </summary>
         internal static readonly object Sync = new object();
         private static readonly List<object> s_Callbacks = new List<object>();
@@ -107,9 +106,8 @@ namespace Steamworks
 
         /// <summary>
         /// Queues the answer to a new asynchronous call and returns its handle. The game registers
-        /// its CallResult after the call returns, maybe on a worker thread while the game thread
-        /// runs the callbacks, so an answer whose handler is not registered yet waits for a later
-        /// RunCallbacks. afterDelivery runs once the answer is out.
+        /// its CallResult after the call returns, so an answer whose handler is not registered yet
+        /// waits for a later RunCallbacks. afterDelivery runs once the answer is out.
         /// </summary>
         internal static SteamAPICall_t PostResult<T>(T param, Action afterDelivery = null) where T : struct
         {
