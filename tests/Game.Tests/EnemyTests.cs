@@ -225,4 +225,35 @@ public class EnemyTests : IClassFixture<FloorTests.Game>
         Assert.Equal(DamageResult.Blocked, result);
         Assert.True(Vector2.Dot(guard.Position - start, toHero) > 20f);
     }
+
+    /// <summary>
+    /// The two kinds that fire when their sheet reaches frame 1, each spawned near the hero on a
+    /// floor of its own: the first volley reaches him (ShooterEnemy2's blob takes a life,
+    /// ChargingEnemy2's blast throws him) and the kind walks again after it.
+    /// </summary>
+    [Fact]
+    public void TheFiringKindsFinishTheirFirstVolleyAndWalkAgain()
+    {
+        foreach (int kind in new[] { 16, 17 })
+        {
+            GameplayScreen floor = game.StartRun();
+            Hero hero = floor.GetPlayer();
+            TileSprite tile = floor.tiles.Where(t => t.Kind == StateKind.Dead && Vector2.Distance(t.Position, hero.Position) >= 60f).OrderBy(t => Vector2.Distance(t.Position, hero.Position)).First();
+            EffectSprite[] before = EffectSprite.ActiveEffects.ToArray();
+            floor.SpawnKind(kind, tile);
+            EffectSprite enemy = EffectSprite.ActiveEffects.Except(before).Single();
+            bool reached = false;
+
+            for (int frame = 0; frame < 600 && !reached; frame++)
+            {
+                hero.Lives = hero.MaxLives;
+                game.Step();
+                reached = kind == 17 ? hero.Lives < hero.MaxLives : hero.Modes.Current == AttackType.Blasted;
+            }
+            Vector2 stop = enemy.Position;
+
+            Assert.True(reached, enemy.GetType().Name + " volley");
+            Assert.True(game.RunUntil(() => Vector2.Distance(enemy.Position, stop) > 5f, 180), enemy.GetType().Name + " walks");
+        }
+    }
 }
